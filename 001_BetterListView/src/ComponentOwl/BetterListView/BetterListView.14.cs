@@ -1,0 +1,654 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Windows.Forms;
+using System.Drawing.Design;
+
+namespace ComponentOwl.BetterListView {
+	public partial class BetterListView : BetterListViewBase, IEnumerable<BetterListViewItem> {
+		[Category("Behavior"), DefaultValue((string)null)]
+		[Description("Images to be displayed on column headers")]
+		public ImageList ImageListColumns {
+			get { return columnImageList; }
+			set {
+				// Assigning the same list instance does nothing. A new list is always stored, but
+				// it triggers a redraw only while column headers are shown.
+				if (object.ReferenceEquals(columnImageList, value)) return;
+				columnImageList = value;
+				if (ShowColumnHeaders)
+				{
+					// Only a redraw is requested; nothing is remeasured.
+					l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+					RefreshView();
+				}
+			}
+		}
+
+		[Category("Behavior"), DefaultValue((string)null)]
+		[Description("Images to be displayed on groups")]
+		public ImageList ImageListGroups {
+			get { return groupImageList; }
+			set {
+				// Assigning the same list instance does nothing. A new list triggers a redraw only
+				// while group headers are shown.
+				if (object.ReferenceEquals(groupImageList, value)) return;
+				groupImageList = value;
+				if (ShowGroupHeaders)
+				{
+					l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+					RefreshView();
+				}
+			}
+		}
+
+		[Category("Behavior")]
+		[Description("Item Drag and Drop display mode when dragging data from another control")]
+		public BetterListViewDragDropDisplay ItemDropDisplayExternal {
+			get { return dragDropDisplay; }
+			set {
+				BetterListViewDragDropDisplay _gt;
+				
+				if (value == dragDropDisplay) return;
+				// This setter never stores Default; it becomes Highlight. The early return
+				// compares before this mapping, so assigning Default while Highlight is set still
+				// clears the insertion mark and redraws.
+				if (value != BetterListViewDragDropDisplay.Default) _gt = value;
+				else _gt = BetterListViewDragDropDisplay.Highlight;
+				
+				dragDropDisplay = _gt;
+				// Any insertion mark left from the previous display mode is discarded before the
+				// redraw.
+				insertionMark = BetterListViewInsertionMark.Empty;
+				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+
+		[Category("Behavior")]
+		[Description("Item Drag and Drop display mode when dragging data within control")]
+		public BetterListViewDragDropDisplay ItemDropDisplayInternal {
+			get { return dragInsertDisplay; }
+			set {
+				BetterListViewDragDropDisplay _gu;
+				
+				if (value == dragInsertDisplay) return;
+				// Default becomes InsertionMark. As in the external setter, assigning Default
+				// while InsertionMark is set still clears the mark and redraws.
+				if (value != BetterListViewDragDropDisplay.Default) _gu = value;
+				else _gu = BetterListViewDragDropDisplay.InsertionMark;
+				
+				dragInsertDisplay = _gu;
+				insertionMark = BetterListViewInsertionMark.Empty;
+				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+
+		internal BetterListViewItemReorderMode ItemReorderMode {
+			get { return itemReorderMode; }
+		}
+
+		internal BetterListViewItemReorderOptions ItemReorderOptions {
+			get { return itemReorderOptions; }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		[Category("Behavior")]
+		[MergableProperty(false)]
+		[Localizable(true)]
+		[Description("Collection of BetterListView items")]
+		public BetterListViewItemCollection Items { get { return items; } }
+
+		[Category("Behavior"), RefreshProperties(RefreshProperties.All), DefaultValue(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		[Description("Enable in-place item label editing")]
+		public bool LabelEdit {
+			// True if either items or sub-items can be edited.
+			get { return labelEditMode != BetterListViewLabelEditMode.None || labelEditModeAlt != BetterListViewLabelEditMode.None; }
+			set {
+				// Any running edit is ended before the early return, so assigning the current
+				// value still closes an open editor.
+				EndLabelEdit(true);
+				
+				BetterListViewLabelEditMode blt = (value ? BetterListViewLabelEditMode.Text : BetterListViewLabelEditMode.None);
+				
+				if (labelEditMode == blt) return;
+				labelEditMode = blt;
+				// Turning editing on only sets the item mode to Text and leaves the sub-item mode
+				// as it was. Turning it off clears both.
+				if (!value) labelEditModeAlt = BetterListViewLabelEditMode.None;
+				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
+			}
+		}
+
+		[Editor(typeof(EnumFlagEditor), typeof(UITypeEditor))]
+		[Category("Behavior")]
+		[Description("Label editing activation method")]
+		public BetterListViewLabelEditActivation LabelEditActivation {
+			get { return labelEditActivation; }
+			set {
+				// An open edit is ended before the activation method changes.
+				EndLabelEdit(true);
+				labelEditActivation = value;
+			}
+		}
+		[DefaultValue(true), Description("Gets or sets default label editing action when label editing is ended by the control"), Category("Behavior")]
+		public bool LabelEditDefaultAccept { get { return isItemEditAllowed; } set { isItemEditAllowed = value; } }
+
+		[Category("Behavior")]
+		[RefreshProperties(RefreshProperties.All)]
+		[Description("Label editing mode for items")]
+		public BetterListViewLabelEditMode LabelEditModeItems {
+			get { return labelEditMode; }
+			set {
+				// An open edit is ended before the mode changes, even when the value is the same.
+				EndLabelEdit(true);
+				labelEditMode = value;
+				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
+			}
+		}
+		[Category("Behavior")]
+		[Description("Label editing mode for sub-items")]
+		public BetterListViewLabelEditMode LabelEditModeSubItems {
+			get { return labelEditModeAlt; }
+			set {
+				EndLabelEdit(true);
+				labelEditModeAlt = value;
+				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
+			}
+		}
+
+		[Category("Behavior"), DefaultValue(1024)]
+		[Description("Maximum allowed automatic size of the column")]
+		public int MaximumAutoSizeWidth {
+			get { return maxTextLength; }
+			set {
+				// Zero is accepted; negative widths are rejected.
+				Guard.g(value >= 0, ResourceStrings.a(11156));
+				maxTextLength = value;
+			}
+		}
+
+		[DefaultValue(2f), Description("Relative number of items to scroll for a single mouse wheel detent"), Category("Behavior")]
+		public float MouseWheelScrollExtent {
+			get { return mouseWheelScrollExtent; }
+			set {
+				Guard.bj(value, ResourceStrings.a(13878));
+				// Zero is rejected, so each wheel detent scrolls some amount. Fractions such as
+				// 0.5 are allowed.
+				Guard.g(value > 0f, ResourceStrings.a(32010));
+				mouseWheelScrollExtent = value;
+			}
+		}
+
+		[DefaultValue(true), Description("Allow multiple items to be selected"), Category("Behavior")]
+		public bool MultiSelect {
+			get { return isAutoArrange; }
+			set {
+				if (isAutoArrange == value) return;
+				isAutoArrange = value;
+				
+				// With two or more items selected, only the item at index 0 of
+				// selectedItemCollection stays selected. With zero or one selected item the
+				// selection is left alone.
+				if (!value && SelectedItemKeys.Count > 1)
+				{
+					BetterListViewItem[] bli_ = new BetterListViewItem[1];
+					bli_[0] = selectedItemCollection[0];
+					
+					SelectedItemKeys = bli_; //Select only the first item
+				}
+			}
+		}
+
+		[DefaultValue(false), Category("Behavior"), Description("The control does not accept keyboard and mouse input")]
+		public bool ReadOnly {
+			get { return isFullRowSelect; }
+			set {
+				if (isFullRowSelect == value) return;
+				isFullRowSelect = value;
+				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+
+		[Category("Behavior")]
+		[Description("Keyboard searching options")]
+		public BetterListViewSearchSettings SearchSettings { get { return searchSettings; } set { searchSettings = value; } }
+
+		[DefaultValue(1000), Category("Behavior")]
+		[Description("Period between searches after the user stopped typing (in milliseconds)")]
+		public int SearchTimeoutDelay {
+			get { return searchTimeout; }
+			set {
+				// Zero is accepted; negative delays are rejected.
+				Guard.g(value >= 0, ResourceStrings.a(11156));
+				searchTimeout = value;
+			}
+		}
+
+		[Category("Behavior"), DefaultValue(true)]
+		[Description("Show header of a default group")]
+		public bool ShowDefaultGroupHeader {
+			get { return showDefaultGroupHeader; }
+			set {
+				if (showDefaultGroupHeader == value) return;
+				showDefaultGroupHeader = value;
+				
+
+				if (value == false)
+				{
+					// Focus on the default group is cleared when its header is hidden, so focus
+					// does not stay on a header that is no longer drawn.
+					if (object.ReferenceEquals(NavigationState.a, defaultGroup)) SetFocusedElement(BetterListViewNavigationState.ot, BetterListViewSelectionChangeMode.UserCode);
+				}
+				((IBetterListViewStateElement)defaultGroup).l(ElementState2.b);
+
+				// The default group and every group in Groups get the same state reset, followed
+				// by a remeasure and reposition.
+				foreach (BetterListViewGroup igp in Groups) ((IBetterListViewStateElement)igp).l(ElementState2.b);
+				
+				l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+		[Category("Behavior"), DefaultValue(false)]
+		[Description("Show all groups (including the groups without items)")]
+		public bool ShowEmptyGroups {
+			get { return allowColumnHide; }
+			set {
+				if (allowColumnHide == value) return;
+				allowColumnHide = value;
+				// Uses the Setup level, like ShowGroups, rather than the MeasureElements level
+				// used by the header settings.
+				l(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+
+		[Category("Behavior"), DefaultValue(true)]
+		[Description("Show expand buttons on groups")]
+		public bool ShowGroupExpandButtons {
+			get { return enableTooltips; }
+			set {
+				if (enableTooltips == value) return;
+				enableTooltips = value;
+				l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+		[DefaultValue(false)]
+		[Description("Show groups containing items")]
+		[Category("Behavior")]
+		public bool ShowGroups {
+			get { return isMultiLine; }
+			set {
+				if (isMultiLine == value) return;
+				isMultiLine = value;
+
+				// Every item enumerated by this control gets its state reset before the layout is
+				// rebuilt at the Setup level.
+				foreach (BetterListViewItem _Item in this) ((IBetterListViewStateElement)_Item).l(ElementState2.b);
+
+				l(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				RefreshView();
+			}
+		}
+
+		internal bool ShowHiddenItems {
+			get { return allowSort; }
+		}
+
+		[Category("Behavior"), DefaultValue(false)]
+		[Description("Show ToolTips on items")]
+		public bool ShowToolTips {
+			get { return showNodeLines; }
+			// The tooltip flags are only stored; no redraw is requested.
+			set { showNodeLines = value; }
+		}
+		[DefaultValue(false), Category("Behavior")]
+		[Description("Show ToolTips on column headers")]
+		public bool ShowToolTipsColumns {
+			get { return allowDoubleClick; }
+			set { allowDoubleClick = value; }
+		}
+
+		[Category("Behavior"), DefaultValue(false)]
+		[Description("Show ToolTips on groups")]
+		public bool ShowToolTipsGroups {
+			get { return showCheckAll; }
+			set { showCheckAll = value; }
+		}
+		[Category("Behavior"), DefaultValue(false)]
+		[Description("Show ToolTips on sub-items")]
+		public bool ShowToolTipsSubItems {
+			get { return isDoubleBuffered; }
+			set { isDoubleBuffered = value; }
+		}
+
+		[Description("Show sorted state, but do not physically sort items"), DefaultValue(false), Category("Behavior")]
+		public bool SortVirtual {
+			get { return isRightToLeftLayout; }
+			set {
+				if (isRightToLeftLayout == value) return;
+				isRightToLeftLayout = value;
+				
+				// Switching virtual sorting off while sort columns exist physically reorders the
+				// items once. Switching it on leaves the current order as it is.
+				if (sortList.Count > 0 && !value) ApplySort(false, false);
+			}
+		}
+
+		[Category("Behavior")]
+		[Description("Sub-item focus rectangle behavior")]
+		public BetterListViewSubItemFocusBehavior SubItemFocusBehavior {
+			get { return subItemFocusBehavior; }
+			set {
+				if (subItemFocusBehavior == value) return;
+				subItemFocusBehavior = value;
+				
+
+				// Focus is only re-checked when NavigationState.b is positive. None always resets
+				// the column, All never does, and Auto resets it when the item's am_ flag is
+				// false.
+				if (NavigationState.b > 0)
+				{
+					bool _focusedItem;
+					
+					switch (SubItemFocusBehavior)
+					{
+						case BetterListViewSubItemFocusBehavior.None:
+							_focusedItem = true;
+							break;
+							
+						case BetterListViewSubItemFocusBehavior.All:
+							_focusedItem = false;
+							break;
+							
+						case BetterListViewSubItemFocusBehavior.Auto:
+							_focusedItem = !((BetterListViewItem)NavigationState.a).am_;
+							break;
+							
+						default:
+							// An enum value outside the three named members, such as a cast
+							// integer, throws here after the field has already been stored.
+							throw new ApplicationException(string.Format(ResourceStrings.a(31901), SubItemFocusBehavior));
+					}
+					if (_focusedItem)
+					{
+						// Moves focus back to column 0 of the same item. RefreshView runs only in
+						// this case.
+						SetFocusedElement(new BetterListViewNavigationState((BetterListViewItem)NavigationState.a, 0), BetterListViewSelectionChangeMode.PropertyChanged);
+						RefreshView();
+					}
+				}
+			}
+		}
+
+		[Category("Behavior")]
+		[Description("ToolTip appearance and behavior options")]
+		public BetterListViewToolTipOptions ToolTipOptions {
+			get { return toolTipOptions; }
+			set { toolTipOptions = value; }
+		}
+
+		/// <summary>
+		/// The designer finds the Reset and ShouldSerialize members by name. Each default set here
+		/// must match the value its ShouldSerialize compares against.
+		/// </summary>
+		internal void ResetAllowDrop() { AllowDrop = false; }
+		internal bool ShouldSerializeAllowDrop() { return allowDropOverride; }
+		/// <summary>
+		/// Drop is enabled on the base control when AllowDrop was requested or when item reordering
+		/// is on. Reordering therefore works even with AllowDrop false.
+		/// </summary>
+		private void RefreshAllowDrop() { base.AllowDrop = allowDropOverride || ItemReorderMode != BetterListViewItemReorderMode.Disabled; }
+		private void ResetActivation() { Activation = ItemActivation.Standard; }
+		private void ResetAllowedDragEffects() { AllowedDragEffects = DragDropEffects.Move | DragDropEffects.Scroll; }
+		private void ResetColumnReorderMode() { ColumnReorderMode = BetterListViewColumnReorderMode.Disabled; }
+		private void ResetColumns() { Columns.Clear(); }
+		private void ResetGroupHeaderBehavior() { GroupHeaderBehavior = BetterListViewGroupHeaderBehavior.All; }
+		private void ResetGroups() { Groups.Clear(); }
+		private void ResetHideSelectionMode() { HideSelectionMode = BetterListViewHideSelectionMode.Hide; }
+		/// <summary>
+		/// Highlight and InsertionMark are the values the drop display setters store when given
+		/// Default.
+		/// </summary>
+		private void ResetItemDropDisplayExternal() { this.ItemDropDisplayExternal = BetterListViewDragDropDisplay.Highlight; }
+		private void ResetItemDropDisplayInternal() { ItemDropDisplayInternal = BetterListViewDragDropDisplay.InsertionMark; }
+		private void ResetItems() { Items.Clear(); }
+		private void ResetLabelEditActivation() { LabelEditActivation = BetterListViewLabelEditActivation.Default; }
+		private void ResetLabelEditModeItems() { LabelEditModeItems = BetterListViewLabelEditMode.None; }
+		private void ResetLabelEditModeSubItems() { LabelEditModeSubItems = BetterListViewLabelEditMode.None; }
+		private void ResetSearchSettings() { SearchSettings = DefaultSearchSettings; }
+		private void ResetSubItemFocusBehavior() { SubItemFocusBehavior = BetterListViewSubItemFocusBehavior.Auto; }
+		private void ResetToolTipOptions() { ToolTipOptions = BetterListViewToolTipOptions.Default; }
+		private bool ShouldSerializeActivation() { return Activation != ItemActivation.Standard; }
+		private bool ShouldSerializeAllowedDragEffects() { return AllowedDragEffects != (DragDropEffects.Move | DragDropEffects.Scroll); }
+		private bool ShouldSerializeColumnReorderMode() { return ColumnReorderMode != BetterListViewColumnReorderMode.Disabled; }
+		private bool ShouldSerializeColumns() { return Columns.Count > 0; }
+		private bool ShouldSerializeGroupHeaderBehavior() { return GroupHeaderBehavior != BetterListViewGroupHeaderBehavior.All; }
+		private bool ShouldSerializeGroups() { return Groups.Count > 0; }
+		private bool ShouldSerializeHideSelectionMode() { return HideSelectionMode != BetterListViewHideSelectionMode.Hide; }
+		private bool ShouldSerializeItemDropDisplayExternal() { return this.ItemDropDisplayExternal != BetterListViewDragDropDisplay.Highlight; }
+		private bool ShouldSerializeItemDropDisplayInternal() { return ItemDropDisplayInternal != BetterListViewDragDropDisplay.InsertionMark; }
+		private bool ShouldSerializeItems() { return Items.Count > 0; }
+		private bool ShouldSerializeLabelEditActivation() { return LabelEditActivation != BetterListViewLabelEditActivation.Default; }
+		private bool ShouldSerializeLabelEditModeItems() { return LabelEditModeItems != BetterListViewLabelEditMode.None; }
+		private bool ShouldSerializeLabelEditModeSubItems() { return LabelEditModeSubItems != BetterListViewLabelEditMode.None; }
+		private bool ShouldSerializeSearchSettings() { return SearchSettings != DefaultSearchSettings; }
+		private bool ShouldSerializeSubItemFocusBehavior() { return SubItemFocusBehavior != BetterListViewSubItemFocusBehavior.Auto; }
+		private bool ShouldSerializeToolTipOptions() { return ToolTipOptions != BetterListViewToolTipOptions.Default; }
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		[Browsable(false)]
+		public BetterListViewColumnHeader BottomColumn {
+			get {
+				if (bottomColumnRange.d) //ColumnHeader list is empty
+				{
+					return null;
+				}
+				
+				return columnHeaders[bottomColumnRange.b];
+			}
+		}
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public int BottomColumnIndex {
+			get {
+				BetterListViewColumnHeader bottomcolumn = BottomColumn;
+				
+				if (bottomcolumn != null) //Null if column header list is empty
+				{
+					return bottomcolumn.Index;
+				}
+				return -1;
+			}
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public BetterListViewGroup BottomGroup {
+			get {
+				if (altItemStyle.d) //Group list is empty
+				{
+					return null;
+				}
+				
+				BetterListViewGroup b = visibleGroups[altItemStyle.b];
+				
+				// The default group is never reported as the bottom group, so this returns null
+				// even when groups are visible.
+				if (object.ReferenceEquals(b, defaultGroup))
+				{
+					return null;
+				}
+				
+				return b;
+			}
+		}
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		[Browsable(false)]
+		public int BottomGroupIndex {
+			get {
+				// bottomgroup is also null when the last visible group is the default group, so
+				// the result is -1 then too.
+				BetterListViewGroup bottomgroup = BottomGroup;
+				
+				if (bottomgroup != null) //Null if Group list is empty
+				{
+					return bottomgroup.Index;
+				}
+				return -1;
+			}
+		}
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public BetterListViewItem BottomItem {
+			get {
+				if (bottomItemRange.d) //Items list is empty
+				{
+					return null;
+				}
+				
+				return visibleItems[bottomItemRange.b];
+			}
+		}
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public int BottomItemIndex {
+			get {
+				BetterListViewItem bottomitem = BottomItem;
+				
+				if (bottomitem != null) //Null if Items list is empty
+				{
+					return bottomitem.Index;
+				}
+				return -1;
+			}
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		[Browsable(false)]
+		public bool CheckBoxesVisible {
+			get { return CheckBoxes != BetterListViewCheckBoxes.Hide; }
+		}
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		[Browsable(false)]
+		public BetterListViewCheckedIndexCollection CheckedIndices {
+			get { return checkedIndices2; }
+		}
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden), Browsable(false)]
+		public BetterListViewCheckedItemCollection CheckedItems { get { return checkedItems; } }
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden), Browsable(false)]
+		public bool ColumnsVisible {
+			get {
+				if (ColumnHeaderDisplayMode != BetterListViewColumnHeaderDisplayMode.Hide)
+				{
+					// Columns must exist. In ShowDetails mode, headers count as visible only in
+					// Details view. Example: ShowDetails with three columns in another view gives
+					// false.
+					if (Columns.Count != 0 && ((ColumnHeaderDisplayMode != BetterListViewColumnHeaderDisplayMode.ShowDetails) || (View == BetterListViewView.Details)))
+					{
+						return true;
+					}
+				}
+				
+				return false;
+			}
+			// Setting true picks ShowAll, not ShowDetails, so reading back gives true in every
+			// view once columns exist.
+			set { ColumnHeaderDisplayMode = value ? BetterListViewColumnHeaderDisplayMode.ShowAll : BetterListViewColumnHeaderDisplayMode.Hide; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public override Cursor Cursor {
+			get { return base.Cursor; }
+			set {
+				// The value is kept in the cursor field as well as on the base control.
+				cursor = value;
+				base.Cursor = value;
+			}
+		}
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public BetterListViewGroup FocusedGroup {
+			get {
+				// Returns null whenever NavigationState.c is set, even if an element is stored.
+				if (NavigationState.c)
+				{
+					return null;
+				}
+				
+				return NavigationState.a as BetterListViewGroup;
+			}
+			set {
+				EndLabelEdit(true);
+				
+				if (object.ReferenceEquals(FocusedGroup, value))
+				{
+					return;
+				}
+				
+				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.ot;
+				
+				// A null group, or one owned by another control or by no collection, clears the
+				// focus instead of throwing.
+				if (value != null && value.OwnerCollection != null)
+				{
+					BetterListViewBase _collOwner = value.OwnerCollection.OwnerControl;
+					
+					if (_collOwner != null && object.ReferenceEquals(_collOwner, this))
+					{
+						_newfocus = new BetterListViewNavigationState(value);
+					}
+				}
+				
+				SetFocusedElement(_newfocus, BetterListViewSelectionChangeMode.UserCode);
+				RefreshView();
+			}
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public BetterListViewItem FocusedItem {
+			get {
+				if (NavigationState.c)
+				{
+					return null;
+				}
+				
+				return NavigationState.a as BetterListViewItem;
+			}
+			set {
+				EndLabelEdit(true);
+				
+				if (object.ReferenceEquals(FocusedItem, value))
+				{
+					return;
+				}
+				
+				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.ot;
+				
+				// The item also needs its s flag set. Otherwise, or when it belongs to another
+				// control, focus is cleared. A new focus always starts at column 0.
+				if (value != null && value.OwnerCollection != null && value.s)
+				{
+					BetterListViewBase _collOwner = value.OwnerCollection.OwnerControl;
+					
+					if (_collOwner != null && object.ReferenceEquals(_collOwner, this))
+					{
+						_newfocus = new BetterListViewNavigationState(value, 0);
+					}
+				}
+				
+				SetFocusedElement(_newfocus, BetterListViewSelectionChangeMode.UserCode);
+				RefreshView();
+			}
+		}
+	}
+}

@@ -1,0 +1,665 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentOwl.BetterListView {
+	public partial class BetterListView {
+		private static bool MatchSearchText(int subItemIndex, string search, string text, BetterListViewSearchMode searchMode, BetterListViewSearchOptions searchOptions, out bool isPrefixMatch, out BetterListViewSearchHighlight bestMatch) {
+			// With PrefixPreference a match at the very start of the whole text wins at once and
+			// is the only case reported as a prefix match. A word that starts with the search
+			// later in the text counts as an ordinary match.
+			if ((searchOptions & BetterListViewSearchOptions.PrefixPreference) == BetterListViewSearchOptions.PrefixPreference && text.StartsWith(search)) {
+				isPrefixMatch = true;
+				bestMatch = new BetterListViewSearchHighlight(subItemIndex, 0, search.Length);
+				return true;
+			}
+			isPrefixMatch = false;
+			List<KeyValuePair<int, string>> parts = new List<KeyValuePair<int, string>>(text.Length >> 1);
+			if ((searchOptions & BetterListViewSearchOptions.WordSearch) == BetterListViewSearchOptions.WordSearch) {
+				bool firstOnly = (searchOptions & BetterListViewSearchOptions.FirstWordOnly) == BetterListViewSearchOptions.FirstWordOnly;
+				int partStart = 0;
+				string part = string.Empty;
+				for (int i = 0; i < text.Length; i++) {
+					char c = text[i];
+					if (char.IsWhiteSpace(c)) {
+						if (part.Length != 0) {
+							parts.Add(new KeyValuePair<int, string>(partStart, part));
+							part = string.Empty;
+							// FirstWordOnly keeps just the first non-empty word. Leading
+							// whitespace is skipped first, so "  ab cd" yields only "ab" at offset
+							// 2.
+							if (firstOnly) {
+								break;
+							}
+						}
+					} else {
+						if (part.Length == 0) {
+							partStart = i;
+						}
+						part += c;
+					}
+				}
+				// Keeps the trailing word, because the loop only stores a word when whitespace
+				// follows it.
+				if (part.Length != 0) {
+					parts.Add(new KeyValuePair<int, string>(partStart, part));
+				}
+			} else {
+				parts.Add(new KeyValuePair<int, string>(0, text));
+			}
+			switch (searchMode) {
+			case BetterListViewSearchMode.Prefix:
+			case BetterListViewSearchMode.PrefixOrSubstring:
+				foreach (var p in parts) {
+					int i = p.Key;
+					string s = p.Value;
+					if (s.StartsWith(search)) {
+						bestMatch = new BetterListViewSearchHighlight(subItemIndex, i, search.Length);
+						return true;
+					}
+				}
+				// Prefix mode stops here when no word starts with the search. PrefixOrSubstring
+				// falls through to the substring pass below, and the other modes reach it
+				// directly.
+				switch (searchMode) {
+				case BetterListViewSearchMode.Prefix:
+					bestMatch = BetterListViewSearchHighlight.Empty;
+					return false;
+				}
+				break;
+			}
+			foreach (var p in parts) {
+				int i = p.Key;
+				string s = p.Value;
+				int v = s.IndexOf(search, StringComparison.Ordinal);
+				if (v != -1) {
+					bestMatch = new BetterListViewSearchHighlight(subItemIndex, i + v, search.Length);
+					return true;
+				}
+			}
+			bestMatch = BetterListViewSearchHighlight.Empty;
+			return false;
+		}
+
+		private static void AddSearchResult(aq result, bool isPrefixMatch, bool prefixPreference, int maxCount, ref List<aq> prefixResults, ref List<aq> otherResults) {
+			if (isPrefixMatch) {
+				prefixResults.Add(result);
+				if (prefixPreference) {
+					// A new prefix match pushes the newest non-prefix matches out so that the
+					// total stays within maxCount. Example: maxCount 3 with 1 prefix and 2 other
+					// results; adding a prefix match gives excess 1, so the last other result is
+					// dropped. Nothing is removed when the excess exceeds the number of other
+					// results.
+					int excess = prefixResults.Count + otherResults.Count - maxCount;
+					if (excess > 0) {
+						if (excess <= otherResults.Count) {
+							otherResults.RemoveRange(otherResults.Count - excess, excess);
+						}
+					}
+				}
+			} else {
+				// A non-prefix match is kept only while there is room. maxCount 0 means no limit.
+				if (!prefixPreference || maxCount == 0 || prefixResults.Count + otherResults.Count < maxCount) {
+					otherResults.Add(result);
+				}
+			}
+		}
+
+		private bool ProcessSearchKey(char keyChar) {
+			if (ShowItems) {
+				DateTime now = DateTime.Now;
+				// Typed characters older than SearchTimeoutDelay start a new search instead of
+				// extending the old one.
+				if (((now - lastKeyTime).TotalMilliseconds > SearchTimeoutDelay)) {
+					this.ClearTypedSearch();
+				}
+				BetterListViewNavigationState navigation = NavigationState;
+				SelectionSnapshot snapshot = SelectionSnapshot;
+				bool changed;
+				// Whitespace cannot start a typed search. It is ignored and reported as no change.
+				if (emptyText.Length == 0 && char.IsWhiteSpace(keyChar)) {
+					changed = false;
+				} else {
+					emptyText += keyChar;
+					char firstChar = emptyText[0];
+					bool sameChars = true;
+					for (int i = 1; i < emptyText.Length; i++) {
+						if (emptyText[i] != firstChar) {
+							sameChars = false;
+							break;
+						}
+					}
+					BetterListViewItem focusedItem = FocusedItem;
+					int startIndex = focusedItem != null && ((IBetterListViewStateElement)focusedItem).y ? ((IBetterListViewLayoutElementDisplayable)focusedItem).w : 0;
+					BetterListViewSearchOptions options = searchSettings.Options;
+					options |= BetterListViewSearchOptions.SelectableItemsOnly;
+					BetterListViewItemCollection results;
+					// Pressing the same key repeatedly ("aaa") cycles through items that start
+					// with that letter. The search uses only the first character and begins after
+					// the focused item, wrapping round to the start.
+					if (sameChars) {
+						// Only a single keystroke may land on an item that is not selectable.
+						// Repeats and longer text keep SelectableItemsOnly.
+						if (emptyText.Length == 1) {
+							options &= ~BetterListViewSearchOptions.SelectableItemsOnly;
+						}
+						BetterListViewSearchSettings prefixSettings = new BetterListViewSearchSettings(BetterListViewSearchMode.Prefix, options, searchSettings.SubItemIndices);
+						results = this.SearchItems(emptyText[0].ToString(System.Globalization.CultureInfo.InvariantCulture), (startIndex + 1) % visibleItems.Count, prefixSettings, 1);
+					} else {
+						BetterListViewSearchSettings textSettings = new BetterListViewSearchSettings(searchSettings.Mode, options, searchSettings.SubItemIndices);
+						// Mixed text searches from the focused item itself, so typing more letters
+						// keeps the current item while it still matches.
+						results = this.SearchItems(emptyText, startIndex, textSettings, 1);
+					}
+					if (results.Count != 0) {
+						BetterListViewItem foundItem = results[0];
+						this.BuildSelectionState(foundItem, SelectionOptions.Focus | SelectionOptions.Select | SelectionOptions.Anchor, BetterListViewSelectionChangeMode.Keyboard, ref snapshot, ref navigation);
+						// The change is measured against the live state. The working copies are
+						// applied below only when they differ.
+						changed = snapshot != SelectionSnapshot || navigation != NavigationState;
+						if (changed) {
+							this.EnsureVisible((BetterListViewElementBase)foundItem);
+						}
+					} else {
+						changed = false;
+					}
+					BetterListViewItemSearchEventArgs eventArgs = new BetterListViewItemSearchEventArgs(results, emptyText, changed, BetterListViewItemSearchSource.Keyboard);
+					this.OnItemSearch(eventArgs);
+				}
+				// The timeout is measured from the end of the previous keystroke, including
+				// ignored whitespace.
+				lastKeyTime = DateTime.Now;
+				if (changed) {
+					this.SetFocusedElement(navigation, BetterListViewSelectionChangeMode.Keyboard);
+					this.ApplySelectionSnapshot(snapshot, BetterListViewSelectionChangeMode.Keyboard);
+				}
+				return changed;
+			}
+			return false;
+		}
+
+		private void ClearTypedSearch() {
+			emptyText = string.Empty;
+		}
+
+		private BetterListViewItemCollection SearchItems(string search, int startIndex, BetterListViewSearchSettings settings, int maxCount) {
+			bool selectableOnly = (settings.Options & BetterListViewSearchOptions.SelectableItemsOnly) == BetterListViewSearchOptions.SelectableItemsOnly;
+			// An empty search, or nothing to search in, returns an empty collection without
+			// touching highlights.
+			if ((selectableOnly && !HasRows) || (!selectableOnly && !ShowItems) || search.Length == 0) {
+				return new BetterListViewItemCollection();
+			}
+			ReadOnlyCollection<BetterListViewItem> items;
+			if (selectableOnly) {
+				items = selectableItems;
+			} else {
+				items = visibleItems;
+			}
+			int capacity;
+			// maxCount 0 means unlimited, so the lists are sized for every item.
+			if (maxCount != 0) {
+				capacity = maxCount;
+			} else {
+				capacity = items.Count;
+			}
+			List<aq> prefixResults = new List<aq>(capacity);
+			List<aq> otherResults = new List<aq>(capacity);
+			try {
+				this.BeginUpdate();
+				// Case-insensitive matching upper-cases both the search and each sub-item text.
+				// The comparison itself therefore stays case-sensitive.
+				if ((settings.Options & BetterListViewSearchOptions.CaseSensitive) != BetterListViewSearchOptions.CaseSensitive) {
+					search = search.ToUpper();
+				}
+				if ((settings.Options & BetterListViewSearchOptions.UpdateSearchHighlight) == BetterListViewSearchOptions.UpdateSearchHighlight) {
+					this.RemoveSearchHighlight();
+				}
+				bool caseSensitive = (settings.Options & BetterListViewSearchOptions.CaseSensitive) == BetterListViewSearchOptions.CaseSensitive;
+				bool prefixPreference = (settings.Options & BetterListViewSearchOptions.PrefixPreference) == BetterListViewSearchOptions.PrefixPreference;
+				bool updateHighlight = (settings.Options & BetterListViewSearchOptions.UpdateSearchHighlight) == BetterListViewSearchOptions.UpdateSearchHighlight;
+				bool limitReached = false;
+				int index;
+				for (index = startIndex; index < items.Count; index++) {
+					// With prefix preference the limit counts only prefix matches, otherwise only
+					// other matches. It is checked before each item.
+					if (!limitReached && maxCount != 0) {
+						if (prefixPreference) {
+							if (prefixResults.Count == maxCount) {
+								limitReached = true;
+							}
+						} else {
+							if (otherResults.Count == maxCount) {
+								limitReached = true;
+							}
+						}
+						// Once the limit is hit, scanning goes on only to update highlights.
+						// Results found after that point carry the limit flag and are left out of
+						// the returned collection.
+						if (limitReached && !updateHighlight) {
+							break;
+						}
+					}
+					BetterListViewItem item = items[index];
+					// Only the first matching sub-item of an item counts, so each item is added at
+					// most once.
+					for (int subItemIndex = 0; subItemIndex < item.SubItems.Count; subItemIndex++) {
+						if (settings.SubItemIndices.Count == 0 || settings.SubItemIndices.Contains(subItemIndex)) {
+							string text = item.SubItems[subItemIndex].Text;
+							if (!string.IsNullOrEmpty(text)) {
+								if (!caseSensitive) {
+									text = text.ToUpper();
+								}
+								bool isPrefixMatch;
+								BetterListViewSearchHighlight highlight;
+								if (MatchSearchText(subItemIndex, search, text, settings.Mode, settings.Options, out isPrefixMatch, out highlight)) {
+									AddSearchResult(new aq(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
+									break;
+								}
+							}
+						}
+					}
+				}
+				// Second half of a wrap-around scan: items before startIndex are searched after
+				// the ones from startIndex onward.
+				for (index = 0; index < startIndex; index++) {
+					if (!limitReached && maxCount != 0) {
+						if (prefixPreference) {
+							if (prefixResults.Count == maxCount) {
+								limitReached = true;
+							}
+						} else {
+							if (otherResults.Count == maxCount) {
+								limitReached = true;
+							}
+						}
+						if (limitReached && !updateHighlight) {
+							break;
+						}
+					}
+					BetterListViewItem item = items[index];
+					for (int subItemIndex = 0; subItemIndex < item.SubItems.Count; subItemIndex++) {
+						if (settings.SubItemIndices.Count == 0 || settings.SubItemIndices.Contains(subItemIndex)) {
+							string text = item.SubItems[subItemIndex].Text;
+							if (!string.IsNullOrEmpty(text)) {
+								if (!caseSensitive) {
+									text = text.ToUpper();
+								}
+								bool isPrefixMatch;
+								BetterListViewSearchHighlight highlight;
+								if (MatchSearchText(subItemIndex, search, text, settings.Mode, settings.Options, out isPrefixMatch, out highlight)) {
+									AddSearchResult(new aq(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
+									break;
+								}
+							}
+						}
+					}
+				}
+				if ((settings.Options & BetterListViewSearchOptions.UpdateSearchHighlight) == BetterListViewSearchOptions.UpdateSearchHighlight) {
+					foreach (aq result in prefixResults) {
+						result.a.SearchHighlight = result.b;
+					}
+					foreach (aq result in otherResults) {
+						result.a.SearchHighlight = result.b;
+					}
+				}
+			} finally {
+				this.EndUpdate();
+			}
+			BetterListViewItemCollection foundItems = new BetterListViewItemCollection();
+			// Prefix matches come first in the result, then the others, each in scan order.
+			foreach (aq result in prefixResults) {
+				if (!result.c) {
+					foundItems.Add(result.a);
+				}
+			}
+			foreach (aq result in otherResults) {
+				if (!result.c) {
+					foundItems.Add(result.a);
+				}
+			}
+			if (foundItems.Count == 0) {
+				if ((settings.Options & BetterListViewSearchOptions.PlaySound) == BetterListViewSearchOptions.PlaySound) {
+					System.Media.SystemSounds.Beep.Play();
+				}
+			}
+			return foundItems;
+		}
+
+		public void EnsureVisible(int index) {
+			this.EnsureVisible(new int[] { index });
+		}
+
+		public void EnsureVisible(IEnumerable<int> indices) {
+			Guard.aw(indices, ResourceStrings.a(13852));
+			Rectangle bounds = this.BoundsContent;
+			// Nothing is scrolled while the content area has no size.
+			if (bounds.Width <= 0 || bounds.Height <= 0) {
+				return;
+			}
+			BetterListViewItemCollection items = new BetterListViewItemCollection();
+			int lastIndex = this.Items.Count - 1;
+			foreach (int index in indices) {
+				// Out-of-range indices are clamped to the nearest item. With 10 items, -5 becomes
+				// 0 and 100 becomes 9.
+				items.Add(this.Items[Math.Min(Math.Max(index, 0), lastIndex)]);
+			}
+			this.EnsureVisible(items);
+		}
+
+		public void EnsureVisible(ICollection<BetterListViewItem> items) {
+			BetterListViewScrollRequest request = new BetterListViewScrollRequest(items);
+			// While updating, the scroll is queued and runs later with its second argument set to
+			// true.
+			if (IsUpdating) {
+				this.PostponeCall(BetterListViewPostponedCallType.EnsureVisible, new EnsureVisibleDelegate(this.ScrollIntoView), new object[] { request, true }, BetterListViewRedrawOptions.Middle);
+			} else {
+				this.ScrollIntoView(request, false);
+			}
+		}
+
+		public void EnsureVisible(BetterListViewElementBase element) {
+			BetterListViewScrollRequest request = new BetterListViewScrollRequest(element);
+			if (IsUpdating) {
+				this.PostponeCall(BetterListViewPostponedCallType.EnsureVisible, new EnsureVisibleDelegate(this.ScrollIntoView), new object[] { request, true }, BetterListViewRedrawOptions.Middle);
+			} else {
+				this.ScrollIntoView(request, false);
+			}
+		}
+
+		public void EnsureVisible(Rectangle area) {
+			BetterListViewScrollRequest request = new BetterListViewScrollRequest(area);
+			if (IsUpdating) {
+				this.PostponeCall(BetterListViewPostponedCallType.EnsureVisible, new EnsureVisibleDelegate(this.ScrollIntoView), new object[] { request, true }, BetterListViewRedrawOptions.Middle);
+			} else {
+				this.ScrollIntoView(request, false);
+			}
+		}
+
+		public BetterListViewItem FindNearestItem(BetterListViewItem item, SearchDirectionHint searchDirection) {
+			Guard.aw(item, ResourceStrings.a(14066));
+			Guard.ax(item.ListView, ResourceStrings.a(32066), ResourceStrings.a(7023));
+			// An item owned by another list view is resolved by that list view.
+			if (!(object.ReferenceEquals(item.ListView, this))) {
+				return item.ListView.FindNearestItem(item, searchDirection);
+			}
+			if (!((IBetterListViewStateElement)item).y) {
+				return null;
+			}
+			bool vertical = CurrentLayoutItems.OrientationVertical;
+			bool horizontal = !vertical;
+			BetterListViewGroup group = this.ResolveItemGroup(item, false);
+			int layoutIndex = ((IBetterListViewLayoutElementDisplayable)item).w;
+			// These checks return null when a move in the given direction would leave the item's
+			// group. They compare the layout index, shifted by group.aa_.a or tested modulo it,
+			// against the group's limits.
+			if (vertical && searchDirection == SearchDirectionHint.Up) {
+				if (layoutIndex - group.aa_.a < group.w_) {
+					return null;
+				}
+			} else if (vertical && searchDirection == SearchDirectionHint.Down) {
+				if (layoutIndex + group.aa_.a > group.x_) {
+					return null;
+				}
+			} else if ((vertical && searchDirection == SearchDirectionHint.Left) || (horizontal && searchDirection == SearchDirectionHint.Up)) {
+				if (layoutIndex % group.aa_.a == 0) {
+					return null;
+				}
+			} else if ((vertical && searchDirection == SearchDirectionHint.Right) || (horizontal && searchDirection == SearchDirectionHint.Down)) {
+				if ((layoutIndex + 1) % group.aa_.a == 0) {
+					return null;
+				}
+			}
+			BetterListViewTargetElement targetElement;
+			switch (searchDirection) {
+			case SearchDirectionHint.Up:
+				targetElement = BetterListViewTargetElement.Up;
+				break;
+			case SearchDirectionHint.Down:
+				targetElement = BetterListViewTargetElement.Down;
+				break;
+			case SearchDirectionHint.Left:
+				targetElement = BetterListViewTargetElement.Left;
+				break;
+			case SearchDirectionHint.Right:
+				targetElement = BetterListViewTargetElement.Right;
+				break;
+			default:
+				throw new ApplicationException(string.Format(ResourceStrings.a(32076), searchDirection));
+			}
+			BetterListViewNavigationState target = this.FindNavigationTarget(new BetterListViewNavigationState(item, 0), targetElement);
+			// Null is returned when navigation stays on the same item.
+			return (!object.ReferenceEquals(item, target.a)) ? target.a as BetterListViewItem : null;
+		}
+
+		internal void SelectElement(BetterListViewElementBase element, SelectionOptions options, BetterListViewSelectionChangeMode mode) {
+			Guard.aw(element, ResourceStrings.a(32435));
+			BetterListViewNavigationState navigation = NavigationState;
+			SelectionSnapshot snapshot = SelectionSnapshot;
+			this.BuildSelectionState(element, options, mode, ref snapshot, ref navigation);
+			// Focus is set before the selection is applied, and the view is refreshed last.
+			this.SetFocusedElement(navigation, mode);
+			this.ApplySelectionSnapshot(snapshot, mode);
+			this.RefreshView();
+		}
+
+		private static void GetSelectionState(SelectionSnapshot snapshot, BetterListViewElementBase element, out bool isSelected, out bool hasSelection) {
+			// A null element is never selected. hasSelection still reports whether any item is
+			// selected.
+			if (element == null) {
+				isSelected = false;
+				hasSelection = snapshot.q_.Count != 0;
+				return;
+			}
+			BetterListViewItem item = element as BetterListViewItem;
+			if (item != null) {
+				isSelected = snapshot.q_.Keys.Contains(item);
+				hasSelection = snapshot.q_.Count != 0;
+				return;
+			}
+			BetterListViewGroup group = element as BetterListViewGroup;
+			if (group != null) {
+				isSelected = snapshot.p_.Contains(group);
+				hasSelection = snapshot.p_.Count != 0;
+				return;
+			}
+			// Only items and groups can be tested. Any other element type throws.
+			throw new ApplicationException(string.Format(ResourceStrings.a(32444), element.GetType().FullName));
+		}
+
+		private Rectangle GetSelectionRectangle(Point point) {
+			BetterListViewDragSelectionArgs dragSelection = InteractionState.h;
+			Rectangle bounds = this.BoundsContent;
+			Point scrollPoint = ScrollPoint;
+			// The current point is clamped inside the content bounds. Right and Bottom are
+			// exclusive, hence the -1.
+			int currentX = Math.Min(Math.Max(point.X, bounds.Left), bounds.Right - 1);
+			int currentY = Math.Min(Math.Max(point.Y, bounds.Top), bounds.Bottom - 1);
+			// The drag start is shifted by how far the view has scrolled since the drag began, so
+			// it stays on the same content.
+			int startX = dragSelection.a.X + (dragSelection.b.X - scrollPoint.X);
+			int startY = dragSelection.a.Y + (dragSelection.b.Y - scrollPoint.Y);
+			// The +1 makes both ends inclusive. A start at x 10 and a current x of 14 give a width
+			// of 5.
+			return new Rectangle(Math.Min(currentX, startX), Math.Min(currentY, startY), Math.Abs(currentX - startX) + 1, Math.Abs(currentY - startY) + 1);
+		}
+
+		private void UpdateSelection(BetterListViewElementBase element, bool control, bool shift, SelectionOptions options, BetterListViewSelectionChangeMode mode, ref SelectionSnapshot snapshot, ref BetterListViewNavigationState navigation) {
+			if (!control && !shift) {
+				options |= SelectionOptions.Select | SelectionOptions.Anchor;
+			} else if (shift) {
+				options |= SelectionOptions.Range;
+				if (control) {
+					bool anchorSelected;
+					bool hasSelection;
+					// Ctrl+Shift applies the range as an addition when the anchor is selected and
+					// as a removal when it is not. In single-select mode with an existing
+					// selection it selects instead.
+					GetSelectionState(snapshot, snapshot.c, out anchorSelected, out hasSelection);
+					if (anchorSelected) {
+						options |= SelectionOptions.Add;
+					} else if (!MultiSelect && hasSelection) {
+						options |= SelectionOptions.Select;
+					} else {
+						options |= SelectionOptions.Remove;
+					}
+				} else {
+					options |= SelectionOptions.Select;
+				}
+			} else {
+				bool isSelected;
+				bool hasSelection;
+				GetSelectionState(snapshot, element, out isSelected, out hasSelection);
+				if (isSelected) {
+					// Ctrl alone replaces the caller's options instead of adding to them, so flags
+					// such as Focus are dropped. Anchor is the only flag added back.
+					options = SelectionOptions.Remove;
+				} else if (!MultiSelect && hasSelection) {
+					options = SelectionOptions.Select;
+				} else {
+					options = SelectionOptions.Add;
+				}
+				options |= SelectionOptions.Anchor;
+			}
+			this.BuildSelectionState(element, options, mode, ref snapshot, ref navigation);
+		}
+
+		private void BuildSelectionState(BetterListViewElementBase element, SelectionOptions options, BetterListViewSelectionChangeMode mode, ref SelectionSnapshot snapshot, ref BetterListViewNavigationState navigation) {
+			bool focusFlag = (options & SelectionOptions.Focus) == SelectionOptions.Focus;
+			bool selectFlag = (options & SelectionOptions.Select) == SelectionOptions.Select;
+			bool rangeFlag = (options & SelectionOptions.Range) == SelectionOptions.Range;
+			bool addFlag = (options & SelectionOptions.Add) == SelectionOptions.Add;
+			bool removeFlag = (options & SelectionOptions.Remove) == SelectionOptions.Remove;
+			bool anchorFlag = (options & SelectionOptions.Anchor) == SelectionOptions.Anchor;
+			bool clearSearchFlag = (options & SelectionOptions.ClearSearch) == SelectionOptions.ClearSearch;
+			// Add, Remove and Select are mutually exclusive. Any pair of them throws.
+			Guard.e(addFlag & removeFlag, ResourceStrings.a(32412));
+			Guard.e(addFlag & selectFlag, ResourceStrings.a(32463));
+			Guard.e(removeFlag & selectFlag, ResourceStrings.a(32308));
+			BetterListViewItemSet itemSet = new BetterListViewItemSet();
+			BetterListViewElementBase anchor = snapshot.c;
+			// Without an anchor, the range starts at the first visible group or the first
+			// selectable item when navigation.c is set. Otherwise it starts at the focused
+			// element.
+			if (anchor == null) {
+				if (navigation.c) {
+					if (ShowGroups && visibleGroups.Count != 0) {
+						anchor = visibleGroups[0];
+					} else {
+						anchor = selectableItems[0];
+					}
+				} else {
+					anchor = navigation.a;
+				}
+			}
+			// The item set is rebuilt from scratch: Select replaces the selection, Add starts from
+			// the current selection, Remove subtracts from it, and no flag clears it.
+			if (rangeFlag) {
+				if (selectFlag) {
+					if (MultiSelect) {
+						ReadOnlyCollection<BetterListViewItem> rangeItems = this.GetItemsBetween(anchor, element);
+						if (addFlag) {
+							itemSet.AddRange(rangeItems);
+						} else if (!removeFlag) {
+							itemSet.AddRange(rangeItems);
+						}
+					} else if (!removeFlag) {
+						BetterListViewItem item = element as BetterListViewItem;
+						if (item != null) {
+							itemSet.Add(item);
+						}
+					}
+				} else {
+					if (MultiSelect) {
+						ReadOnlyCollection<BetterListViewItem> rangeItems = this.GetItemsBetween(anchor, element);
+						if (addFlag) {
+							itemSet.AddRange(snapshot.q_.Keys);
+							itemSet.AddRange(rangeItems);
+						} else if (removeFlag) {
+							itemSet.AddRange(snapshot.q_.Keys);
+							itemSet.RemoveRange(rangeItems);
+						} else {
+							itemSet.AddRange(rangeItems);
+						}
+					} else if (!removeFlag) {
+						BetterListViewItem item = element as BetterListViewItem;
+						if (item != null) {
+							itemSet.Add(item);
+						}
+					}
+				}
+			} else {
+				if (selectFlag) {
+					BetterListViewItem item = element as BetterListViewItem;
+					if (item != null) {
+						itemSet.Add(item);
+					}
+					// Selecting a group selects its items only in MultiSelect mode.
+					if (MultiSelect) {
+						BetterListViewGroup group = element as BetterListViewGroup;
+						if (group != null) {
+							itemSet.AddRange(group.d(this));
+						}
+					}
+				} else {
+					if (addFlag) {
+						itemSet.AddRange(snapshot.q_.Keys);
+						BetterListViewItem item = element as BetterListViewItem;
+						if (item != null) {
+							itemSet.Add(item);
+						}
+						if (MultiSelect) {
+							BetterListViewGroup group = element as BetterListViewGroup;
+							if (group != null) {
+								itemSet.AddRange(group.d(this));
+							}
+						}
+					} else {
+						if (removeFlag) {
+							itemSet.AddRange(snapshot.q_.Keys);
+							BetterListViewItem item = element as BetterListViewItem;
+							if (item != null) {
+								itemSet.Remove(item);
+							}
+							if (MultiSelect) {
+								BetterListViewGroup group = element as BetterListViewGroup;
+								if (group != null) {
+									itemSet.RemoveRange(group.d(this));
+								}
+							}
+						}
+					}
+				}
+			}
+			// Only items become the anchor. Clicking a group leaves it unchanged.
+			if (anchorFlag && element is BetterListViewItem) {
+				anchor = element;
+			}
+			if (focusFlag) {
+				if (!(object.ReferenceEquals(element, navigation.a))) {
+					if (element is BetterListViewItem) {
+						navigation = new BetterListViewNavigationState((BetterListViewItem)element, 0);
+					} else {
+						navigation = new BetterListViewNavigationState((BetterListViewGroup)element);
+					}
+					if (mode == BetterListViewSelectionChangeMode.Keyboard) {
+						FocusRectangleDisplayed = true;
+					}
+				}
+			}
+			if (clearSearchFlag) {
+				this.ClearTypedSearch();
+			}
+			// A keyboard change to the selected items shows the focus rectangle even when focus
+			// did not move.
+			if (!(itemSet.EqualsContent(new ComponentOwl.BetterListView.Collections.Set<BetterListViewItem>(snapshot.q_.Keys)))) {
+				if (mode == BetterListViewSelectionChangeMode.Keyboard) {
+					FocusRectangleDisplayed = true;
+				}
+			}
+			// Groups in the new snapshot are derived from the selected items.
+			snapshot = new SelectionSnapshot(this.GetItemGroups(itemSet), itemSet, anchor);
+		}
+	}
+}

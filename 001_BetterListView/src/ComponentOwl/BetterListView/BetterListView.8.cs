@@ -1,0 +1,791 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentOwl.BetterListView {
+
+	public partial class BetterListView:BetterListViewBase,IEnumerable<BetterListViewItem> {
+		#region Methods: elements
+		/// <summary>
+		/// With on set, a.a must be an item with a subitem column. Otherwise either an item or a
+		/// group is accepted.
+		/// </summary>
+		private void EnsureElementVisible(BetterListViewNavigationState a, bool on) {
+			if (on) {
+				BetterListViewItem item = a.a as BetterListViewItem;
+				Guard.g(item != null && a.b != -1, ResourceStrings.a(31941));
+			}
+			else {
+				BetterListViewItem item = a.a as BetterListViewItem;
+				Guard.g(item != null || a.a is BetterListViewGroup, ResourceStrings.a(31860));
+			}
+			if (on) {
+				BetterListViewNavigationState betterListViewElementPointer = a;
+				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.a).SubItems[betterListViewElementPointer.b];
+				this.EnsureVisible(element);
+			}
+			else {
+				this.EnsureVisible(a.a);
+			}
+			if (a.b == -1 || (a.b == 0 && !on)) {
+				this.EnsureVisible(a.a);
+				return;
+			}
+			else {
+				BetterListViewNavigationState betterListViewElementPointer = a;
+				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.a).SubItems[betterListViewElementPointer.b];
+				this.EnsureVisible(element);
+				return;
+			}
+		}
+		private BetterListViewNavigationState FindNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
+			// When a.c is set, any key goes to the first selectable item at column 0. With no
+			// selectable items it goes to the first visible group header, unless that group is the
+			// default group.
+			if (a.c) {
+				if (this.selectableItems.Count == 0) {
+					if (this.ShowGroups && this.visibleGroups.Count != 0 && !object.ReferenceEquals(this.visibleGroups[0], this.defaultGroup)) {
+						return new BetterListViewNavigationState(this.visibleGroups[0]);
+					}
+					else {
+						return BetterListViewNavigationState.ot;
+					}
+				}
+				else {
+					return new BetterListViewNavigationState(this.selectableItems[0], 0);
+				}
+			}
+			if (a.a is BetterListViewItem) {
+				return this.FindItemNavigationTarget(a, on);
+			}
+			if (!(a.a is BetterListViewGroup)) {
+				// Only items and groups can hold focus; any other element type throws.
+				throw new ApplicationException(string.Format(ResourceStrings.a(277), a.a.GetType().FullName));
+			}
+			return this.FindGroupNavigationTarget(a, on);
+		}
+		private BetterListViewNavigationState FindGroupNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
+			BetterListViewGroup group = (BetterListViewGroup)a.a;
+			switch (on) {
+				case BetterListViewTargetElement.Up: {
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					if (this.CircularSelection) {
+						index = currentIndex > 0 ? currentIndex - 1 : this.visibleGroups.Count - 1;
+						BetterListViewGroup previousGroup = this.visibleGroups[index];
+						// If the wrap lands on the default group while its header is hidden and it
+						// has no z_ item, the wrap goes on to the last group instead.
+						if (object.ReferenceEquals(previousGroup, this.defaultGroup) && !this.ShowDefaultGroupHeader && previousGroup.z_ == -1) {
+							index = this.visibleGroups.Count - 1;
+						}
+					}
+					else {
+						index = currentIndex - 1;
+					}
+					// index != currentIndex keeps a wrap from returning the same group when only
+					// one is visible.
+					if (index >= 0 && index != currentIndex) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						if (betterListViewGroup.IsExpanded && betterListViewGroup.z_ != -1) {
+							return new BetterListViewNavigationState(this.selectableItems[betterListViewGroup.z_], 0);
+						}
+						else if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+							return new BetterListViewNavigationState(betterListViewGroup);
+						}
+						else {
+							return a;
+						}
+					}
+					else {
+						return a;
+					}
+				}
+				case BetterListViewTargetElement.Down: {
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					if (this.CircularSelection) {
+						index = currentIndex < this.visibleGroups.Count - 1 ? currentIndex + 1 : 0;
+					}
+					else {
+						index = currentIndex + 1;
+					}
+					if (index < this.visibleGroups.Count && index != currentIndex) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						// This tests the current group, not the target. Down from the header of an
+						// expanded group with items enters that group's first item; only otherwise
+						// does focus go to the next header.
+						if (group.IsExpanded && group.y_ != -1) {
+							return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
+						}
+						else if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+							return new BetterListViewNavigationState(betterListViewGroup);
+						}
+						else {
+							return a;
+						}
+					}
+					// Also reached from the last group when there is no wrap, so Down from its
+					// header still enters its items.
+					if (group.IsExpanded && group.y_ != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
+					}
+					return a;
+				}
+				case BetterListViewTargetElement.Left: {
+					// Left and Right move between group headers only when groups are laid out
+					// horizontally. In vertical layout the focus stays put.
+					if (this.CurrentLayoutGroups.OrientationVertical) {
+						return a;
+					}
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					if (this.CircularSelection) {
+						index = currentIndex > 0 ? currentIndex - 1 : this.visibleGroups.Count - 1;
+					}
+					else {
+						index = currentIndex - 1;
+					}
+					if (index >= 0 && index != currentIndex) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+							return new BetterListViewNavigationState(betterListViewGroup);
+						}
+						else {
+							return a;
+						}
+					}
+					else {
+						return a;
+					}
+				}
+				case BetterListViewTargetElement.Right: {
+					if (this.CurrentLayoutGroups.OrientationVertical) {
+						return a;
+					}
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					if (this.CircularSelection) {
+						index = currentIndex < this.visibleGroups.Count - 1 ? currentIndex + 1 : 0;
+					}
+					else {
+						index = currentIndex + 1;
+					}
+					if (index < this.visibleGroups.Count && index != currentIndex) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+							return new BetterListViewNavigationState(betterListViewGroup);
+						}
+						else {
+							return a;
+						}
+					}
+					else {
+						return a;
+					}
+				}
+				case BetterListViewTargetElement.PageUp: {
+					BetterListViewGroup previousGroup = null;
+					// Only groups that have items and a shown header count as paging anchors.
+					for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						if (betterListViewGroup.y_ != -1 && this.ShouldShowGroupHeader(betterListViewGroup)) {
+							previousGroup = betterListViewGroup;
+							break;
+						}
+					}
+					if (previousGroup != null) {
+						// Paging starts from the current group's first item, or from the previous
+						// group's last item when the current group has none. It then defers to
+						// item paging.
+						BetterListViewItem betterListViewItem = this.selectableItems[group.y_ != -1 ? group.y_ : previousGroup.z_];
+						return this.FindItemNavigationTarget(new BetterListViewNavigationState(betterListViewItem, 0), BetterListViewTargetElement.PageUp);
+					}
+					else {
+						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
+							// When d returns null, ?? falls back to the first visible group.
+							BetterListViewGroup betterListViewGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
+							if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+								return new BetterListViewNavigationState(betterListViewGroup);
+							}
+							else {
+								return a;
+							}
+						}
+						else {
+							return a;
+						}
+					}
+				}
+				case BetterListViewTargetElement.PageDown: {
+					BetterListViewGroup nextGroup = null;
+					for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						if (betterListViewGroup.y_ != -1 && this.ShouldShowGroupHeader(betterListViewGroup)) {
+							nextGroup = betterListViewGroup;
+							break;
+						}
+					}
+					if (nextGroup != null) {
+						BetterListViewItem betterListViewItem = this.selectableItems[group.y_ != -1 ? group.y_ : nextGroup.z_];
+						return this.FindItemNavigationTarget(new BetterListViewNavigationState(betterListViewItem, 0), BetterListViewTargetElement.PageDown);
+					}
+					else {
+						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
+							// When d returns null, ?? falls back to the last visible group.
+							BetterListViewGroup betterListViewGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
+							if (this.ShouldShowGroupHeader(betterListViewGroup)) {
+								return new BetterListViewNavigationState(betterListViewGroup);
+							}
+							else {
+								return a;
+							}
+						}
+						else {
+							return a;
+						}
+					}
+				}
+				case BetterListViewTargetElement.Home: {
+					BetterListViewGroup firstGroup = this.visibleGroups[0];
+					if (firstGroup.y_ != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[firstGroup.y_], 0);
+					}
+					else if (this.ShouldShowGroupHeader(firstGroup)) {
+						return new BetterListViewNavigationState(firstGroup);
+					}
+					else {
+						return a;
+					}
+				}
+				case BetterListViewTargetElement.End: {
+					BetterListViewGroup lastGroup = this.visibleGroups[this.visibleGroups.Count - 1];
+					if (lastGroup.z_ != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[lastGroup.z_], 0);
+					}
+					else if (this.ShouldShowGroupHeader(lastGroup)) {
+						return new BetterListViewNavigationState(lastGroup);
+					}
+					else {
+						return a;
+					}
+				}
+				default:
+					throw new ApplicationException(string.Format(ResourceStrings.a(9731), on));
+			}
+		}
+		private BetterListViewNavigationState FindItemNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
+			BetterListViewItem item = (BetterListViewItem)a.a;
+			BetterListViewGroup group = this.ResolveItemGroup(item, false);
+			BetterListViewLayoutItems layoutItems = this.CurrentLayoutItems;
+			int pageSize;
+			// The page size is bottomItemRange.c when items are shown, altItemStyle.c when only
+			// headers are shown, and 0 otherwise. For the in-group search it is capped at
+			// selectableItems.Count.
+			if (this.ShowItems)
+				pageSize = this.bottomItemRange.c;
+			else if (this.ShowGroupHeaders)
+				pageSize = this.altItemStyle.c;
+			else
+				pageSize = 0;
+			// The in-group search through d runs only when the group has both y_ and z_ set.
+			// Otherwise navigation falls through to the cross-group cases below.
+			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.aa_.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, on) : null;
+			if (target != null) {
+				int num;
+				switch (this.SubItemFocusBehavior) {
+					case BetterListViewSubItemFocusBehavior.None:
+						num = 0;
+						break;
+					case BetterListViewSubItemFocusBehavior.All:
+						num = a.b;
+						break;
+					case BetterListViewSubItemFocusBehavior.Auto:
+						// Auto keeps the column only when the target's am_ is set.
+						num = target.am_ ? a.b : 0;
+						break;
+					default:
+						throw new ApplicationException(string.Format(ResourceStrings.a(31901), this.SubItemFocusBehavior));
+				}
+				// Example: keeping column 3 on a target with 2 subitem bounds yields column 1.
+				return new BetterListViewNavigationState(target, Math.Min(num, ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)target).v).SubItemBounds.Count - 1));
+			}
+			switch (on) {
+				case BetterListViewTargetElement.Up: {
+					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					// Moves to the previous group, wrapping when circular, until it finds a shown
+					// header or a group with a z_ item. In circular mode it stops after a full
+					// lap.
+					do {
+						if (this.ShouldShowGroupHeader(group))
+							return new BetterListViewNavigationState(group);
+						index = ((IBetterListViewLayoutElementSelectable)group).x;
+						if (this.CircularSelection) {
+							index = index == 0 ? this.visibleGroups.Count - 1 : index - 1;
+						}
+						else {
+							if (index == 0)
+								return a;
+							index--;
+						}
+						group = this.visibleGroups[index];
+						if (group.z_ != -1)
+							return new BetterListViewNavigationState(this.selectableItems[group.z_], a.b);
+					} while (!this.CircularSelection || index != startIndex);
+					return a;
+				}
+				case BetterListViewTargetElement.Down: {
+					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int index;
+					// This mirrors Up: a shown header is taken before the next group's first item.
+					do {
+						index = ((IBetterListViewLayoutElementSelectable)group).x;
+						if (this.CircularSelection) {
+							index = index < this.visibleGroups.Count - 1 ? index + 1 : 0;
+						}
+						else {
+							if (index == this.visibleGroups.Count - 1)
+								return a;
+							index++;
+						}
+						group = this.visibleGroups[index];
+						if (this.ShouldShowGroupHeader(group))
+							return new BetterListViewNavigationState(group);
+						if (group.y_ != -1)
+							return new BetterListViewNavigationState(this.selectableItems[group.y_], a.b);
+					} while (!this.CircularSelection || index != startIndex);
+					return a;
+				}
+				case BetterListViewTargetElement.Left: {
+					BetterListViewGroup previousGroup = null;
+					if (this.CircularSelection) {
+						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x - 1; index1 >= 0; --index1) {
+							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+							if (betterListViewGroup.y_ != -1) {
+								previousGroup = betterListViewGroup;
+								break;
+							}
+						}
+						if (previousGroup == null) {
+							// The wrap search runs down to the current group's own index, so it
+							// can end on the item's own group.
+							for (int index1 = this.visibleGroups.Count - 1; index1 >= ((IBetterListViewLayoutElementSelectable)group).x; --index1) {
+								BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+								if (betterListViewGroup.y_ != -1) {
+									previousGroup = betterListViewGroup;
+									break;
+								}
+							}
+						}
+					}
+					else {
+						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x - 1; index1 >= 0; --index1) {
+							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+							if (betterListViewGroup.y_ != -1) {
+								previousGroup = betterListViewGroup;
+								break;
+							}
+						}
+					}
+					if (previousGroup != null) {
+						if (layoutItems.OrientationVertical)
+							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], a.b);
+						// Worked example: previousGroup w_=10, x_=21, aa_.a=4 gives 21 - (11 % 4)
+						// = 18. An item at 13 in a group with w_=5 and aa_.a=4 adds (13 - 5) % 4 =
+						// 0, so num = 18. The result is capped at x_ and then stepped back past
+						// entries whose s is false.
+						int num = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.aa_.a + (((IBetterListViewLayoutElementDisplayable)item).w - group.w_) % group.aa_.a;
+						num = Math.Min(num, previousGroup.x_);
+						while (num >= 0 && !this.visibleItems[num].s)
+							--num;
+						if (num >= 0)
+							return new BetterListViewNavigationState(this.visibleItems[num], 0);
+						else
+							return a;
+					}
+					else
+						return a;
+				}
+				case BetterListViewTargetElement.Right: {
+					BetterListViewGroup nextGroup = null;
+					if (this.CircularSelection) {
+						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x + 1; index1 < this.visibleGroups.Count; ++index1) {
+							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+							if (betterListViewGroup.y_ != -1) {
+								nextGroup = betterListViewGroup;
+								break;
+							}
+						}
+						if (nextGroup == null) {
+							for (int index1 = 0; index1 <= ((IBetterListViewLayoutElementSelectable)group).x; ++index1) {
+								BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+								if (betterListViewGroup.y_ != -1) {
+									nextGroup = betterListViewGroup;
+									break;
+								}
+							}
+						}
+					}
+					else {
+						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x + 1; index1 < this.visibleGroups.Count; ++index1) {
+							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
+							if (betterListViewGroup.y_ != -1) {
+								nextGroup = betterListViewGroup;
+								break;
+							}
+						}
+					}
+					if (nextGroup != null) {
+						if (layoutItems.OrientationVertical)
+							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], a.b);
+						// This applies the same offset toward the next group. With nextGroup.w_=30
+						// and an offset of 3, num is 33, which is then capped at nextGroup.x_ and
+						// stepped forward past entries whose s is false.
+						int num = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).w - group.w_) % group.aa_.a;
+						num = Math.Min(num, nextGroup.x_);
+						while (num < this.visibleItems.Count && !this.visibleItems[num].s)
+							++num;
+						if (num < this.visibleItems.Count)
+							return new BetterListViewNavigationState(this.visibleItems[num], 0);
+						else
+							return a;
+					}
+					else
+						return a;
+				}
+				case BetterListViewTargetElement.PageUp: {
+					int w = ((IBetterListViewLayoutElementDisplayable)item).w;
+					// Example: an item at 25 with pageSize 10 aims at 15. If that entry's s is
+					// false, the search goes back toward 0, then forward up to but excluding 25.
+					int length = Math.Max(w - pageSize, 0);
+					bool flag1 = this.visibleItems[length].s;
+					if (!flag1) {
+						for (int index = length - 1; index >= 0; --index) {
+							if (this.visibleItems[index].s) {
+								length = index;
+								flag1 = true;
+								break;
+							}
+						}
+					}
+					if (!flag1) {
+						for (int index = length + 1; index < w; ++index) {
+							if (this.visibleItems[index].s) {
+								length = index;
+								flag1 = true;
+								break;
+							}
+						}
+					}
+					if (flag1)
+						return new BetterListViewNavigationState(this.visibleItems[length], a.b);
+					else
+						return a;
+				}
+				case BetterListViewTargetElement.PageDown: {
+					int w1 = ((IBetterListViewLayoutElementDisplayable)item).w;
+					// The target is clamped to the last index. If its s is false, later entries
+					// are searched first, then earlier ones down to but excluding w1.
+					int length1 = Math.Min(w1 + pageSize, this.visibleItems.Count - 1);
+					bool flag2 = this.visibleItems[length1].s;
+					if (!flag2) {
+						for (int index = length1 + 1; index < this.visibleItems.Count; ++index) {
+							if (this.visibleItems[index].s) {
+								length1 = index;
+								flag2 = true;
+								break;
+							}
+						}
+					}
+					if (!flag2) {
+						for (int index = length1 - 1; index > w1; --index) {
+							if (this.visibleItems[index].s) {
+								length1 = index;
+								flag2 = true;
+								break;
+							}
+						}
+					}
+					if (flag2)
+						return new BetterListViewNavigationState(this.visibleItems[length1], a.b);
+					else
+						return a;
+				}
+				// Home and End go to the first and last selectable item overall and keep the
+				// column.
+				case BetterListViewTargetElement.Home:
+					return new BetterListViewNavigationState(this.selectableItems[0], a.b);
+				case BetterListViewTargetElement.End:
+					return new BetterListViewNavigationState(this.selectableItems[this.selectableItems.Count - 1], a.b);
+				default:
+					throw new ApplicationException(string.Format(ResourceStrings.a(9731), on));
+			}
+		}
+		#endregion
+		#region Methods: edition
+		public void BeginEdit() {
+			// Does nothing when no subitem has focus.
+			if (this.FocusedSubItem == null)
+				return;
+			this.StartSubItemEdit(this.FocusedSubItem, true);
+		}
+		/// <summary>
+		/// Editing starts on the list view that owns the subitem, which may not be this one. A
+		/// subitem whose collection is not attached to a control is ignored.
+		/// </summary>
+		public void BeginEdit(BetterListViewSubItem subItem) {
+			Guard.aw(subItem, ResourceStrings.a(8223));
+			BetterListViewElementCollectionBase ownerCollection = subItem.OwnerCollection;
+			if (ownerCollection != null) {
+				BetterListViewBase ownerControl = ownerCollection.OwnerControl;
+				if (ownerControl != null)
+					((BetterListView) ownerControl).StartSubItemEdit(subItem, true);
+			}
+		}
+		public void EndEdit() {
+			this.EndEdit(this.LabelEditDefaultAccept);
+		}
+		public void EndEdit(bool accept) {
+			this.EndLabelEditCore(true, accept);
+		}
+		private void StartSubItemEdit(BetterListViewSubItem a, bool on) {
+			InteractionState state = this.InteractionState;
+			EditSession session = state.i;
+			// Ignored while a deferred start is pending or an edit is starting or active, so only
+			// one edit runs at a time.
+			if (this.hoverTimer.Enabled || state.a == BetterListViewState.LabelEditInit || state.a == BetterListViewState.LabelEdit)
+				return;
+			session.a = a;
+			state.a = BetterListViewState.LabelEditInit;
+			state.i = session;
+			this.SetInteractionState(state);
+			// With on set, the editor opens now. Otherwise it opens after one hoverTimer interval.
+			if (on)
+				this.ShowLabelEditor();
+			else
+				this.hoverTimer.Start();
+		}
+		private void InitializeEditComponents() {
+			this.hoverTimer = new System.Windows.Forms.Timer();
+			// One double-click time is the delay before a deferred edit opens.
+			this.hoverTimer.Interval = SystemInformation.DoubleClickTime;
+			this.hoverTimer.Tick += new EventHandler(this.OnEditTimerTick);
+			this.editLeaveHandler = new EventHandler(this.HandleViewChanged);
+			this.editLostFocusHandler = new EventHandler(this.HandleLabelEditChanged);
+			this.editAcceptHandler = new EventHandler(this.HandleGroupsChanged);
+			this.editCancelHandler = new EventHandler(this.HandleItemsChanged);
+		}
+		private bool EndLabelEdit(bool a) {
+			// Uses LabelEditDefaultAccept. Passing a as true skips the editor's refusal check.
+			return this.EndLabelEditCore(a, this.LabelEditDefaultAccept);
+		}
+		private bool EndLabelEditCore(bool a, bool on) {
+			// A pending deferred start is cancelled along with the edit.
+			if (this.hoverTimer.Enabled)
+				this.hoverTimer.Stop();
+			if (this.InteractionState.a == BetterListViewState.LabelEditInit || this.InteractionState.a == BetterListViewState.LabelEdit) {
+				InteractionState op1 = this.InteractionState;
+				EditSession i = op1.i;
+				IBetterListViewEmbeddedControl b1 = i.b;
+				IBetterListViewEmbeddedControlExtended op2 = i.b as IBetterListViewEmbeddedControlExtended;
+				// Only an editor already in LabelEdit state can refuse, and only when the end is
+				// not forced. Returning false leaves the edit open and the state unchanged.
+				if (this.InteractionState.a == BetterListViewState.LabelEdit && !a && op2 != null && !op2.RequestEndEdit())
+					return false;
+				op1.a = BetterListViewState.Normal;
+				op1.i = EditSession.tx;
+				if (b1 != null) {
+					try {
+						this.BeginUpdate();
+						bool flag = object.ReferenceEquals(i.a.ListView, this);
+						if (flag)
+							((IBetterListViewStateElement)i.a.Item).l(ElementState2.b);
+						this.l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+						// The state is set back to Normal before the after-edit events are raised,
+						// so their handlers run with no edit active.
+						this.SetInteractionState(op1);
+						// The cancel flag is the inverse of accept.
+						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!on, i.b.LabelText, i.a);
+						this.OnAfterLabelEditCancel(e);
+						// This is checked again because AfterLabelEditCancel handlers run in
+						// between and may have taken the subitem out of this list view.
+						flag = object.ReferenceEquals(i.a.ListView, this);
+						int index1;
+						int index2;
+						if (flag) {
+							this.SuspendSort();
+							index1 = i.a.Item.Index;
+							index2 = i.a.Index;
+							if (!e.CancelEdit) {
+								i.b.SetData(i.a, e.Label);
+								// Item and subitem are looked up again by the indexes taken before
+								// SetData. When either index is now out of range, the session
+								// subitem becomes null.
+								if (index1 < this.Items.Count) {
+									BetterListViewItem betterListViewItem = this.Items[index1];
+									if (index2 < betterListViewItem.SubItems.Count)
+										i.a = betterListViewItem.SubItems[index2];
+									else
+										i.a = null;
+								}
+								else
+									i.a = null;
+							}
+							// && binds tighter than ||, so column 0 follows LabelEditModeItems and
+							// every other column follows LabelEditModeSubItems.
+							if (index2 == 0 && this.LabelEditModeItems == BetterListViewLabelEditMode.CustomControl || index2 != 0 && this.LabelEditModeSubItems == BetterListViewLabelEditMode.CustomControl)
+								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, i.a, i.b));
+						}
+						else {
+							index1 = 0;
+							index2 = 0;
+						}
+						this.OnAfterLabelEdit(e);
+						Control control = (Control) i.b;
+						this.Controls.Remove(control);
+						// Handlers are detached before Dispose so the discarded editor keeps no
+						// links into this list view.
+						control.Leave -= this.editLeaveHandler;
+						control.LostFocus -= this.editLostFocusHandler;
+						i.b.RequestAccept -= this.editAcceptHandler;
+						i.b.RequestCancel -= this.editCancelHandler;
+						control.Dispose();
+						if (flag)
+							this.ResumeSort(!this.sortList.Contains(index2));
+					}
+					finally {
+						// This is in finally so updates resume even if an event handler throws.
+						this.EndUpdate(true);
+					}
+				}
+				else {
+					((IBetterListViewStateElement)i.a.Item).l(ElementState2.b);
+					// No editor exists yet, because the edit never left LabelEditInit, so only the
+					// item state and layout are reset.
+					this.l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+					this.SetInteractionState(op1);
+				}
+				this.RefreshView();
+			}
+			return true;
+		}
+		private void OnEditTimerTick(object a, EventArgs on) {
+			// The timer is stopped first so it fires only once per request.
+			this.hoverTimer.Stop();
+			this.ShowLabelEditor();
+		}
+		private void ShowLabelEditor() {
+			InteractionState state = this.InteractionState;
+			EditSession session = state.i;
+			BetterListViewSubItem subItem = session.a;
+			Rectangle rect1;
+			Rectangle rect2;
+			if (this.TryGetSubItemBounds(subItem, out rect1, out rect2)) {
+				BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(false, session.a.Text, session.a);
+				this.OnBeforeLabelEdit(e);
+				if (!e.CancelEdit) {
+					// Default alignment falls back to the layout's default. The editor is always
+					// anchored to the top of the cell.
+					TextAlignmentHorizontal alignment = subItem.AlignHorizontal == TextAlignmentHorizontal.Default ? this.CurrentLayoutItems.DefaultTextAlignmentHorizontal : subItem.AlignHorizontal;
+					ContentAlignment contentAlignment;
+					if (alignment == TextAlignmentHorizontal.Center)
+						contentAlignment = ContentAlignment.TopCenter;
+					else if (alignment == TextAlignmentHorizontal.Right)
+						contentAlignment = ContentAlignment.TopRight;
+					else
+						contentAlignment = ContentAlignment.TopLeft;
+					BetterListViewEmbeddedControlPlacement controlPlacement = new BetterListViewEmbeddedControlPlacement(rect1, rect2, true, contentAlignment);
+					BetterListViewRequestEmbeddedControlEventArgs e1 = new BetterListViewRequestEmbeddedControlEventArgs(subItem, controlPlacement);
+					IBetterListViewEmbeddedControl embeddedControl = this.OnRequestEmbeddedControl(e1);
+					// When no editor is supplied, the pending edit is ended as forced, so no
+					// refusal is possible.
+					if (embeddedControl != null) {
+						Guard.ay(embeddedControl, typeof(Control), ResourceStrings.a(32140));
+						embeddedControl.SetSize(subItem, controlPlacement);
+						Control control = (Control) embeddedControl;
+						control.Leave += this.editLeaveHandler;
+						control.LostFocus += this.editLostFocusHandler;
+						embeddedControl.RequestAccept += this.editAcceptHandler;
+						embeddedControl.RequestCancel += this.editCancelHandler;
+						// The editor stays hidden and behind other controls until its location is
+						// set further down.
+						control.Hide();
+						control.Parent = this;
+						control.SendToBack();
+						// e.Label seeds the editor, so a change made by a BeforeLabelEdit handler
+						// shows up here.
+						embeddedControl.GetData(subItem, e.Label);
+						int offsetX;
+						switch (e1.ControlPlacement.Alignment) {
+							case ContentAlignment.TopLeft:
+							case ContentAlignment.MiddleLeft:
+							case ContentAlignment.BottomLeft:
+								offsetX = 0;
+								break;
+							case ContentAlignment.TopCenter:
+							case ContentAlignment.MiddleCenter:
+							case ContentAlignment.BottomCenter:
+								// Example: with bounds 100 wide and a control 60 wide, center
+								// gives 20 and right gives 40.
+								offsetX = (e1.ControlPlacement.Bounds.Width - control.Width) / 2;
+								break;
+							case ContentAlignment.TopRight:
+							case ContentAlignment.MiddleRight:
+							case ContentAlignment.BottomRight:
+								offsetX = e1.ControlPlacement.Bounds.Width - control.Width;
+								break;
+							default:
+								offsetX = 0;
+								break;
+						}
+						int offsetY;
+						switch (e1.ControlPlacement.Alignment) {
+							case ContentAlignment.TopLeft:
+							case ContentAlignment.TopCenter:
+							case ContentAlignment.TopRight:
+								offsetY = 0;
+								break;
+							case ContentAlignment.MiddleLeft:
+							case ContentAlignment.MiddleCenter:
+							case ContentAlignment.MiddleRight:
+								offsetY = (e1.ControlPlacement.Bounds.Height - control.Height) / 2;
+								break;
+							case ContentAlignment.BottomLeft:
+							case ContentAlignment.BottomCenter:
+							case ContentAlignment.BottomRight:
+								offsetY = e1.ControlPlacement.Bounds.Height - control.Height;
+								break;
+							default:
+								offsetY = 0;
+								break;
+						}
+						// Scrolls the editor area into view first. Placement goes ahead only if
+						// the subitem still has bounds afterwards.
+						this.EnsureVisible(new Rectangle(e1.ControlPlacement.Bounds.Left + offsetX, e1.ControlPlacement.Bounds.Top + offsetY, control.Width, control.Height));
+						if (this.TryGetSubItemBounds(session.a, out rect1, out rect2)) {
+							Rectangle rect = this.BoundsContent;
+							// This clamps the editor into BoundsContent. Min is applied before
+							// Max, so when the control is wider or taller than the content area
+							// its left or top edge wins. Example: with content 0..200 wide and a
+							// control 80 wide, a wanted left of 150 gives 120, while a 250-wide
+							// control gives 0.
+							control.Location = new Point(Math.Max(Math.Min(e1.ControlPlacement.Bounds.Left + offsetX, rect.Right - control.Width), rect.Left), Math.Max(Math.Min(e1.ControlPlacement.Bounds.Top + offsetY, rect.Bottom - control.Height), rect.Top));
+							session.a = subItem;
+							session.b = embeddedControl;
+							state.a = BetterListViewState.LabelEdit;
+							state.i = session;
+							this.RefreshView();
+							control.Show();
+							control.Focus();
+							this.SetInteractionState(state);
+						}
+					}
+					else
+						this.EndLabelEdit(true);
+				}
+			}
+		}
+		#endregion
+	}
+}

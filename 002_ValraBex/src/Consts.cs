@@ -1,0 +1,13 @@
+namespace ValraBex
+{
+    /// <summary>
+    /// Holds only static text, and the private constructor keeps anyone from creating an instance.
+    /// </summary>
+    class Consts
+    {
+        private Consts() {}
+        public static readonly string Title = Globals.Unscramble("Pmdta2 Ja Zxk6b W1aXGE.");
+        public static readonly string Notice = Globals.Unscramble("IUd oGWxoZW5tY mh nIg..");
+        public static readonly string ShortLabel = Globals.Unscramble("R2 hnXg..");
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace ValraBex
+{
+    internal partial class Util
+    {
+        #region Logging
+        [DllImport("ValraBexNative.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        public static extern void Log_setModuleName(string name);
+
+        /// <summary>
+        /// These are flags. For example, ERR | GLE adds the last Win32 error to an error entry.
+        /// </summary>
+        [Flags]
+        public enum LogLevel : int { DBG = 0x02, INFO = 0x05, WARN = 0x08, ERR = 0x0B, GLE = 0x10 };
+        #endregion
+
+        public static void PaintMenuBackground(object sender, PaintEventArgs e)
+        {
+            // The two colours fill a 79-pixel strip on the left and a 1-pixel separator line at x
+            // = 79.
+            Brush brush = new SolidBrush(Color.FromArgb(236, 233, 226));
+            Brush blackBrush = new SolidBrush(Color.FromArgb(212, 205, 186));
+            Rectangle menu = new Rectangle(0, 0, 79, e.ClipRectangle.Bottom);
+            Rectangle sep = new Rectangle(79, 0, 1, e.ClipRectangle.Bottom);
+            e.Graphics.FillRectangle(brush, menu);
+            e.Graphics.FillRectangle(blackBrush, sep);
+            brush.Dispose();
+            blackBrush.Dispose();
+        }
+
+        public static void FlashMainWindow()
+        {
+            zz14az.zz150z flashInfo = new zz14az.zz150z();
+            // The first field receives the structure's own marshalled size before the call.
+            flashInfo.zz151z = (uint)Marshal.SizeOf(flashInfo);
+            flashInfo.zz152z = (System.IntPtr)(Settings.Dte.MainWindow.HWnd);
+            flashInfo.zz153z = 2;
+            flashInfo.zz154z = 0;
+            flashInfo.zz155z = 0;
+            zz14az.FlashWindowEx(ref flashInfo);
+        }
+
+        public static bool HaveCommonKey(Dictionary<int, int> first, Dictionary<int, int> second)
+        {
+            // Each key of first is checked against second, so the cost grows with the size of
+            // first.
+            foreach (int parent in first.Keys)
+            {
+                if (second.ContainsKey(parent)) return true;
+            }
+            return false;
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using Community.VisualStudio.Toolkit;
+
+namespace VSIX2022
+{
+    [Command(PackageIds.Command_ValraBexConfigure)]
+    internal sealed class ValraBexConfigure : BaseCommand<ValraBexConfigure>
+    {
+        protected override void Execute(object sender, EventArgs e)
+        {
+            // Sent unchanged to the add-in's Exec as its command name.
+            CommandRunner.run("Addin.Configure");
+        }
+    }
+}
