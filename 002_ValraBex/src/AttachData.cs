@@ -41,11 +41,11 @@ namespace ValraBex
         /// </summary>
         public void Serialize(StringBuilder sb)
         {
-            sb.Append(ProcessId).Append(Globals.Unscramble("Aw.."));
-            foreach (ExeSetting exe in Exes) sb.Append(exe.Exe).Append(Globals.Unscramble("Aw..")).Append(exe.ChildDebugging).Append(Globals.Unscramble("Aw.."));
-            sb.Append(Globals.Unscramble("Aw.."));
-            foreach (uint pid in Pids) sb.Append(pid).Append(Globals.Unscramble("Aw.."));
-            sb.Append(Globals.Unscramble("Aw.."));
+            sb.Append(ProcessId).Append(Settings.DecodeString("Aw.."));
+            foreach (ExeSetting exe in Exes) sb.Append(exe.Exe).Append(Settings.DecodeString("Aw..")).Append(exe.ChildDebugging).Append(Settings.DecodeString("Aw.."));
+            sb.Append(Settings.DecodeString("Aw.."));
+            foreach (uint pid in Pids) sb.Append(pid).Append(Settings.DecodeString("Aw.."));
+            sb.Append(Settings.DecodeString("Aw.."));
         }
     }
 }

@@ -6,8 +6,8 @@ namespace ValraBex
     class Consts
     {
         private Consts() {}
-        public static readonly string Title = Globals.Unscramble("Pmdta2 Ja Zxk6b W1aXGE.");
-        public static readonly string Notice = Globals.Unscramble("IUd oGWxoZW5tY mh nIg..");
-        public static readonly string ShortLabel = Globals.Unscramble("R2 hnXg..");
+        public static readonly string Title = Settings.DecodeString("Pmdta2 Ja Zxk6b W1aXGE.");
+        public static readonly string Notice = Settings.DecodeString("IUd oGWxoZW5tY mh nIg..");
+        public static readonly string ShortLabel = Settings.DecodeString("R2 hnXg..");
     }
 }

@@ -27,7 +27,12 @@ namespace ValraBex
 
             // Load public key
 
-            Stream stream = typeof(Licence).Assembly.GetManifestResourceStream(Globals.Unscramble("P mdta 2JaZzptbVpc Y SdCZ19oJ2BiXw.."));
+            Stream stream = typeof(Licence).Assembly.GetManifestResourceStream(Settings.DecodeString("P mdta 2JaZzptbVpc Y SdCZ19oJ2BiXw.."));
+            if (stream == null)
+            {
+                error = Settings.DecodeString("RWJcXm dsXh ls YmBnWm1u a 14Zb1plY l 1a bWJ oZxlfWmJlXl0n");
+                return false;
+            }
             StreamReader reader = new StreamReader(stream);
             string keystring = reader.ReadToEnd();
             reader.Close();
@@ -37,8 +42,8 @@ namespace ValraBex
 
             // Extract data and certificate
 
-            string start = Globals.Unscramble("JiY mGT5nbWtiW mc ZOm1tWlxh GUViXF5nb F4ZO2VoXGQZJiYm");
-            string end = Globals.Unscramble("JiY mGT5 nXR l o X xk,Z2 1rYlpnGTpt bVpcYRl FYlxeZ2 xeG TtlaFxkGSYmJg..");
+            string start = Settings.DecodeString("JiY mGT5nbWtiW mc ZOm1tWlxh GUViXF5nb F4ZO2VoXGQZJiYm");
+            string end = Settings.DecodeString("JiY mGT5 nXR l o X xk,Z2 1rYlpnGTpt bVpcYRl FYlxeZ2 xeG TtlaFxkGSYmJg..");
 
             int startpos = orig.IndexOf(start);
             int endpos = orig.IndexOf(end);
@@ -47,7 +52,7 @@ namespace ValraBex
             // Substring call could throw.
             if (startpos == -1 || endpos == -1 || startpos > endpos)
             {
-                error = Globals.Unscramble("U mhu a xllYlxeZ2xe GWRech libBlnaG0Zb1plYl0n GR lCb R lsYWhuZ V0ZZWhoZBlsaGZebWFiZ2A ZZWJk XhltYWJsMwYDBgM.") + start + Globals.Unscramble("BgM6WjtbPFw9XT5eP19AYE FhQmJ DY0RkRWVGZkd nSGh JaUpq S 2tMbE1 tTm5Pb1B wUXFSclNzBgM6 W j tbPFw9XT 5eP19AYEFhQmJ D Y0 RkR WVGZkd nSG hJaUpqS2tMbE1tTm5 Pb1B wUXFSclNzBgM6WjtbPFw9XT5eP19AY EFhQmJDY0 RkRWVGZkdn S G hJaUpq S2tMbE1tTm5Pb1BwUXFSclNzBgM.") + end;
+                error = Settings.DecodeString("U mhu a xllYlxeZ2xe GWRech libBlnaG0Zb1plYl0n GR lCb R lsYWhuZ V0ZZWhoZBlsaGZebWFiZ2A ZZWJk XhltYWJsMwYDBgM.") + start + Settings.DecodeString("BgM6WjtbPFw9XT5eP19AYE FhQmJ DY0RkRWVGZkd nSGh JaUpq S 2tMbE1 tTm5Pb1B wUXFSclNzBgM6 W j tbPFw9XT 5eP19AYEFhQmJ D Y0 RkR WVGZkd nSG hJaUpqS2tMbE1tTm5 Pb1B wUXFSclNzBgM6WjtbPFw9XT5eP19AY EFhQmJDY0 RkRWVGZkdn S G hJaUpq S2tMbE1tTm5Pb1BwUXFSclNzBgM.") + end;
                 return false;
             }
 
@@ -72,7 +77,7 @@ namespace ValraBex
             }
             catch (Exception ex)
             {
-                error = Globals.Unscramble("RWJcXmds X hlfWmJ l Xl0 ZbW gZX V5caF1eMxk.") + ex.Message;
+                error = Settings.DecodeString("RWJcXmds X hlfWmJ l Xl0 ZbW gZX V5caF1eMxk.") + ex.Message;
                 return false;
             }
 
@@ -89,7 +94,7 @@ namespace ValraBex
             }
             catch (Exception ex)
             {
-                error = Globals.Unscramble("R WJc XmdsXhldXlxo XV5dGUhEJ Rl b bm0ZX1piZV 5dGW1oGW laa 2xeGVFGRTMZ") + ex.Message;
+                error = Settings.DecodeString("R WJc XmdsXhldXlxo XV5dGUhEJ Rl b bm0ZX1piZV 5dGW1oGW laa 2xeGVFGRTMZ") + ex.Message;
                 return false;
             }
 
@@ -98,12 +103,12 @@ namespace ValraBex
             try
             {
                 SignedXml signedXml = new SignedXml(document);
-                XmlNode node = document.GetElementsByTagName(Globals.Unscramble("TGJgZ1ptbmte"), Globals.Unscramble("Y W1taTMoKHBwc CdwLCdoa 2AoKykpK SgpMihxZmVdbGJgHA..")).Item(0);
+                XmlNode node = document.GetElementsByTagName(Settings.DecodeString("TGJgZ1ptbmte"), Settings.DecodeString("Y W1taTMoKHBwc CdwLCdoa 2AoKykpK SgpMihxZmVdbGJgHA..")).Item(0);
                 signedXml.LoadXml((XmlElement) node);
 
                 // Name, number and code are read before the signature is checked, so they may be
                 // filled even when false is returned.
-                name = document.GetElementsByTagName(Globals.Unscramble("Z1pmXg..")).Item(0).InnerText;
+                name = document.GetElementsByTagName(Settings.DecodeString("Z1pmXg..")).Item(0).InnerText;
                 try
                 {
                     // A name stored as UTF-8 bytes but read as CP-1252 characters is put back
@@ -112,14 +117,14 @@ namespace ValraBex
                     name = utf8.GetString(cp1252.GetBytes(name.ToCharArray()));
                 }
                 catch (ArgumentException) { } // The name was not stored as UTF-8 bytes read as CP-1252 characters, so it is kept as it is.
-                num = document.GetElementsByTagName(Globals.Unscramble("b F 5rYlpl")).Item(0).InnerText;
-                string code = document.GetElementsByTagName(Globals.Unscramble("X GhuZ20.")).Item(0).InnerText;
+                num = document.GetElementsByTagName(Settings.DecodeString("b F 5rYlpl")).Item(0).InnerText;
+                string code = document.GetElementsByTagName(Settings.DecodeString("X GhuZ20.")).Item(0).InnerText;
                 // Any code other than the expected value is added to the shown name.
-                if (code != Globals.Unscramble("Kg..")) name += Globals.Unscramble("GSE.") + code + Globals.Unscramble("GW5sXmtsIg..");
+                if (code != Settings.DecodeString("Kg..")) name += Settings.DecodeString("GSE.") + code + Settings.DecodeString("GW5sXmtsIg..");
 
                 if (!signedXml.CheckSignature(key))
                 {
-                    error = Globals.Unscramble("RWJcXm dsXh ls YmBnWm1u a 14Zb1plY l 1a bWJ oZxlfWmJlXl0n");
+                    error = Settings.DecodeString("RWJcXm dsXh ls YmBnWm1u a 14Zb1plY l 1a bWJ oZxlfWmJlXl0n");
                     return false;
                 }
 
@@ -127,7 +132,7 @@ namespace ValraBex
             }
             catch (Exception ex)
             {
-                error = Globals.Unscramble("RW JcX mdsXh ldXlxoXV5dGVpnXRlRRkU ZaVprbF 5 dJRlbbm0ZX1pi Z V 5dGW1 oGW9aZWJdWm1eMxk.") + ex.Message;
+                error = Settings.DecodeString("RW JcX mdsXh ldXlxoXV5dGVpnXRlRRkU ZaVprbF 5 dJRlbbm0ZX1pi Z V 5dGW1 oGW9aZWJdWm1eMxk.") + ex.Message;
                 return false;
             }
         }

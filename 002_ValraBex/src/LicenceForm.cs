@@ -28,11 +28,11 @@ namespace ValraBex
             InitializeComponent();
             // Settings are loaded before the key is read, so the text box starts with the saved
             // key.
-            Globals.LoadSettings();
-            licenceTextBox.Text = Globals.LicenceKey;
+            Settings.Load();
+            licenceTextBox.Text = Settings.LicenseKey;
             // With a valid licence the close button gets focus, so the caret doesn't land in the
             // key box.
-            if (Globals.IsLicensed)
+            if (Settings.IsLicensed)
             {
                 closeButton.Select();
                 closeButton.Focus();
@@ -45,8 +45,8 @@ namespace ValraBex
         /// </summary>
         private void LicenceTextChanged(object sender, EventArgs e)
         {
-            Globals.LicenceKey = licenceTextBox.Text;
-            Globals.SaveSettings();
+            Settings.LicenseKey = licenceTextBox.Text;
+            Settings.Save();
             string name, number, error;
             if (Licence.Verify(licenceTextBox.Text, out name, out number, out error))
             {
@@ -54,8 +54,8 @@ namespace ValraBex
                 numberLabel.Text = number;
                 return;
             }
-            nameLabel.Text = Globals.Unscramble("IU 5nZGdocGci");
-            numberLabel.Text = Globals.Unscramble("IU 5 n Z GdocGci");
+            nameLabel.Text = Settings.DecodeString("IU 5nZGdocGci");
+            numberLabel.Text = Settings.DecodeString("IU 5 n Z GdocGci");
             // An empty box means the key was cleared, so no error is queued for it.
             if (licenceTextBox.Text != "")
             {
@@ -79,7 +79,7 @@ namespace ValraBex
 
         private void FormPaint(object sender, PaintEventArgs e)
         {
-            PictureTransparencyBorder.PaintBorder(sender, e);
+            Util.PaintMenuBackground(sender, e);
         }
 
         protected override void Dispose(bool disposing)
@@ -108,7 +108,7 @@ namespace ValraBex
             //
             logoPictureBox.Image = ValraBex.Properties.Resources.Solmeria_48;
             logoPictureBox.Location = new Point(16, 12);
-            logoPictureBox.Name = Globals.Unscramble("a WJc bW 5 rXjtocSo.");
+            logoPictureBox.Name = Settings.DecodeString("a WJc bW 5 rXjtocSo.");
             logoPictureBox.Size = new Size(48, 48);
             logoPictureBox.SizeMode = PictureBoxSizeMode.AutoSize;
             logoPictureBox.TabIndex = 7;
@@ -119,17 +119,17 @@ namespace ValraBex
             promptLabel.AutoSize = true;
             promptLabel.BackColor = Color.Transparent;
             promptLabel.Location = new Point(93, 12);
-            promptLabel.Name = Globals.Unscramble("Z VpbXmUq");
+            promptLabel.Name = Settings.DecodeString("Z VpbXmUq");
             promptLabel.Size = new Size(174, 13);
             promptLabel.TabIndex = 8;
-            promptLabel.Text = Globals.Unscramble("SWVeWm x e GWla bG 1eG X Jo bmsZZWJ cXmds XhlkXnIZYV5rXjM.");
+            promptLabel.Text = Settings.DecodeString("SWVeWm x e GWla bG 1eG X Jo bmsZZWJ cXmds XhlkXnIZYV5rXjM.");
             //
             // licenceTextBox
             //
             licenceTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             licenceTextBox.Location = new Point(96, 31);
             licenceTextBox.Multiline = true;
-            licenceTextBox.Name = Globals.Unscramble("ZWJcXmdsXk1ec W07aHE.");
+            licenceTextBox.Name = Settings.DecodeString("ZWJcXmdsXk1ec W07aHE.");
             licenceTextBox.ScrollBars = ScrollBars.Vertical;
             licenceTextBox.Size = new Size(462, 328);
             licenceTextBox.TabIndex = 9;
@@ -142,10 +142,10 @@ namespace ValraBex
             nameCaptionLabel.AutoSize = true;
             nameCaptionLabel.BackColor = Color.Transparent;
             nameCaptionLabel.Location = new Point(93, 368);
-            nameCaptionLabel.Name = Globals.Unscramble("ZVpbXmUs");
+            nameCaptionLabel.Name = Settings.DecodeString("ZVpbXmUs");
             nameCaptionLabel.Size = new Size(76, 13);
             nameCaptionLabel.TabIndex = 12;
-            nameCaptionLabel.Text = Globals.Unscramble("RWJcXmdsXh l n WmZeMw..");
+            nameCaptionLabel.Text = Settings.DecodeString("RWJcXmdsXh l n WmZeMw..");
             //
             // numberCaptionLabel
             //
@@ -153,44 +153,44 @@ namespace ValraBex
             numberCaptionLabel.AutoSize = true;
             numberCaptionLabel.BackColor = Color.Transparent;
             numberCaptionLabel.Location = new Point(93, 385);
-            numberCaptionLabel.Name = Globals.Unscramble("ZVpb XmUt");
+            numberCaptionLabel.Name = Settings.DecodeString("ZVpb XmUt");
             numberCaptionLabel.Size = new Size(74, 13);
             numberCaptionLabel.TabIndex = 13;
-            numberCaptionLabel.Text = Globals.Unscramble("TF5rYlpl GWdu ZlteazM.");
+            numberCaptionLabel.Text = Settings.DecodeString("TF5rYlpl GWdu ZlteazM.");
             //
             // closeButton
             //
             closeButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             closeButton.DialogResult = DialogResult.Cancel;
             closeButton.Location = new Point(483, 375);
-            closeButton.Name = Globals.Unscramble("XGVobF 47bm1taGc.");
+            closeButton.Name = Settings.DecodeString("XGVobF 47bm1taGc.");
             closeButton.Size = new Size(75, 23);
             closeButton.TabIndex = 14;
-            closeButton.Text = Globals.Unscramble("PG Vo bF4.");
+            closeButton.Text = Settings.DecodeString("PG Vo bF4.");
             closeButton.UseVisualStyleBackColor = true;
             //
             // nameLabel
             //
             nameLabel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             nameLabel.BackColor = Color.Transparent;
-            nameLabel.Font = new Font(Globals.Unscramble("RmJca2hsaF9tGUx aZ2wZTF5 rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
+            nameLabel.Font = new Font(Settings.DecodeString("RmJca2hsaF9tGUx aZ2wZTF5 rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
             nameLabel.Location = new Point(175, 368);
-            nameLabel.Name = Globals.Unscramble("ZWJcXmdsX kdaZl5 FWl teZQ..");
+            nameLabel.Name = Settings.DecodeString("ZWJcXmdsX kdaZl5 FWl teZQ..");
             nameLabel.Size = new Size(300, 17);
             nameLabel.TabIndex = 15;
-            nameLabel.Text = Globals.Unscramble("I U5n ZG docGci");
+            nameLabel.Text = Settings.DecodeString("I U5n ZG docGci");
             //
             // numberLabel
             //
             numberLabel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             numberLabel.AutoSize = true;
             numberLabel.BackColor = Color.Transparent;
-            numberLabel.Font = new Font(Globals.Unscramble("R mJca 2 hsa F9tGU xaZ2w ZTF5rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
+            numberLabel.Font = new Font(Settings.DecodeString("R mJca 2 hsa F9tGU xaZ2w ZTF5rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
             numberLabel.Location = new Point(175, 385);
-            numberLabel.Name = Globals.Unscramble("bF5rYlplRVp bXmU.");
+            numberLabel.Name = Settings.DecodeString("bF5rYlplRVp bXmU.");
             numberLabel.Size = new Size(68, 13);
             numberLabel.TabIndex = 16;
-            numberLabel.Text = Globals.Unscramble("IU 5nZGd ocGci");
+            numberLabel.Text = Settings.DecodeString("IU 5nZGd ocGci");
             //
             // errorTimer
             //
@@ -211,14 +211,14 @@ namespace ValraBex
             this.Controls.Add(licenceTextBox);
             this.Controls.Add(promptLabel);
             this.Controls.Add(logoPictureBox);
-            this.Icon = (Icon)resources.GetObject(Globals.Unscramble("H W1hYmwnQlxoZw.."));
+            this.Icon = (Icon)resources.GetObject(Settings.DecodeString("H W1hYmwnQlxoZw.."));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.MinimumSize = new Size(500, 300);
-            this.Name = Globals.Unscramble("R WJ cXmdsX j9oa2Y.");
+            this.Name = Settings.DecodeString("R WJ cXmdsX j9oa2Y.");
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
-            this.Text = Globals.Unscramble("RWJ c X mds XhlkXnI.");
+            this.Text = Settings.DecodeString("RWJ c X mds XhlkXnI.");
             this.Paint += new PaintEventHandler(FormPaint);
             ((ISupportInitialize)logoPictureBox).EndInit();
             this.ResumeLayout(false);

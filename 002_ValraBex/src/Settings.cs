@@ -74,7 +74,7 @@ class Settings
 	public static DTE2 Dte;
 	public static WindowProxy OwnerWindow = null;
 
-	public static string SolutionPath = zz56z.zz58z;
+	public static string SolutionPath = Consts.Notice;
 
 	static string lastSentXml = "";
 
@@ -152,9 +152,9 @@ class Settings
 	public static void SetSolution(string pathname, bool doLoadSave)
 	{
 		Util.Log_writeLog(Util.LogLevel.INFO, DecodeString("TF5tTGhlbm1iaGdJWm1hZ1pmXiEebCI."), pathname);
-		// A null or empty path falls back to the shared zz56z.zz58z key. This means settings are
+		// A null or empty path falls back to the shared Consts.Notice key. This means settings are
 		// still stored when no solution is open.
-		SolutionPath = (pathname == null || pathname == "" ? zz56z.zz58z : pathname);
+		SolutionPath = (pathname == null || pathname == "" ? Consts.Notice : pathname);
 		if (doLoadSave)
 		{
 			Load();
@@ -244,7 +244,7 @@ class Settings
 		}
 		catch (Exception ex)
 		{
-			MessageBox.Show(OwnerWindow, ex.Message, zz56z.zz57z, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show(OwnerWindow, ex.Message, Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 		}
 		finally
 		{
@@ -317,7 +317,7 @@ class Settings
 			// is overwritten on the next Save.
 			string error = string.Format(DecodeString("TWFea14Zc FpsG VpnGV 5ra2hrGWVoWl1iZ2A ZbWFeGWx ebW1iZ2BsGV9 iZV4Z dC l2AwM, c VxeaW1iaGczGX Qq dgMDS15sXm1 tYm dgGW1oGV1eX1puZW1sJw.."), SettingsFilePath, message);
 			CreateDefaultSolutionSettings();
-			MessageBox.Show(OwnerWindow, error, zz56z.zz57z, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			MessageBox.Show(OwnerWindow, error, Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			return;
 		}
 		finally
@@ -404,7 +404,7 @@ class Settings
 	static void UpdateLicense()
 	{
 		string licensedTo, licenseInfo, limit;
-		if (zzaez.zzafz(LicenseKey, out licensedTo, out licenseInfo, out limit))
+		if (Licence.Verify(LicenseKey, out licensedTo, out licenseInfo, out limit))
 		{
 			IsLicensed = true;
 			LicenseText = DecodeString("RWJc XmdsXl0 ZbWgZ") + licensedTo;
@@ -436,14 +436,14 @@ class Settings
 	public static void SendEmptyUpdate()
 	{
 		Util.Log_writeLog(Util.LogLevel.INFO, DecodeString("TF5tbWJnYGwnSGdMYW 5tXWhwZyEi"));
-		zz105z updateVS = new zz105z();
+		AttachData updateVS = new AttachData();
 		SendToService(updateVS, false, false);
 	}
 
 	public static void SendUpdate(bool onlyIfChanged, bool displayErrors)
 	{
 		if (!CheckTrial(true, false)) return;
-		zz105z updateVS = new zz105z();
+		AttachData updateVS = new AttachData();
 
 		// DebuggedProcesses may be null, so both the null check and the count check are needed.
 		bool isDebugging = (Dte.Debugger.DebuggedProcesses != null && Dte.Debugger.DebuggedProcesses.Count > 0);
@@ -471,7 +471,7 @@ class Settings
 					{
 						string name = Path.GetFileName(path);
 						// Only the file name is sent, not the full path.
-						updateVS.zz10az.Add(new zz105z.zz106z(name, (int)es.childDebugging));
+						updateVS.Exes.Add(new AttachData.ExeSetting(name, (int)es.childDebugging));
 					}
 				}
 			}
@@ -481,7 +481,7 @@ class Settings
 				{
 					// The IDs of already-debugged processes go along with the names, so the
 					// service receives both.
-					updateVS.zz10bz.Add((uint)p2.ProcessID);
+					updateVS.Pids.Add((uint)p2.ProcessID);
 				}
 			}
 		}
@@ -489,7 +489,7 @@ class Settings
 		SendToService(updateVS, onlyIfChanged, displayErrors);
 	}
 
-	static void SendToService(zz105z updateVS, bool onlyIfChanged, bool displayErrors)
+	static void SendToService(AttachData updateVS, bool onlyIfChanged, bool displayErrors)
 	{
 		// Certain command-line switches turn off error dialogs for the whole call, whatever the
 		// caller asked for.
@@ -500,7 +500,7 @@ class Settings
 			displayErrors = false;
 		}
 		StringBuilder sb = new StringBuilder();
-		updateVS.zz10cz(sb);
+		updateVS.Serialize(sb);
 		string xml = sb.ToString();
 		// With onlyIfChanged, an identical payload is not sent again.
 		if (!onlyIfChanged || xml != lastSentXml)
@@ -508,10 +508,10 @@ class Settings
 			Byte[] bytesToWrite = Encoding.UTF8.GetBytes(DecodeString("TmldWm1eT0wD") + xml);
 			Byte[] bytesRead = new Byte[100];
 			uint bytesReadCount = 0;
-			Util.Log_writeLog(Util.LogLevel.INFO, DecodeString("PFpleWJnYBlOT0wZX2hrGR5d"), updateVS.zz109z);
+			Util.Log_writeLog(Util.LogLevel.INFO, DecodeString("PFpleWJnYBlOT0wZX2hrGR5d"), updateVS.ProcessId);
 			// The pipe call waits up to 2000 ms. lastSentXml changes only on success, so a failed
 			// send is retried by the next update even when onlyIfChanged is set.
-			if (zz5az.CallNamedPipe(DecodeString("VVUnVWliaV5VXGhmJ15nbWtiWm cnOm1tWlxhJ0xea29iXF4."), bytesToWrite, (uint)bytesToWrite.Length, bytesRead, (uint)bytesRead.Length, out bytesReadCount, 2000))
+			if (NativeMethods.CallNamedPipe(DecodeString("VVUnVWliaV5VXGhmJ15nbWtiWm cnOm1tWlxhJ0xea29iXF4."), bytesToWrite, (uint)bytesToWrite.Length, bytesRead, (uint)bytesRead.Length, out bytesReadCount, 2000))
 			{
 				lastSentXml = xml;
 			}
@@ -522,7 +522,7 @@ class Settings
 				{
 					int lastError = Marshal.GetLastWin32Error();
 					string message = string.Format(DecodeString("Pmdt a2JaZ xk6bW1aXGEZXG huZV1nI G0 ZX2J n XRlibWwZbF5 rb2JcXhkm GV1 oGX JobhlnXl5 dGW1oGWxt Wmt tGW1h XhkbPmdta2 JaZxk6bW1aXGEbGWxea 29iXF4 4A 1Q,a2toaxkpcXQpM3F2Vg.."), lastError);
-					MessageBox.Show(OwnerWindow, message, zz56z.zz57z, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					MessageBox.Show(OwnerWindow, message, Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
 			}
 		}

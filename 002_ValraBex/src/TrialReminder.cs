@@ -31,7 +31,7 @@ namespace ValraBex
             InitializeComponent();
 
             daysLabel.Text = days.ToString();
-            if (days == 1) daysLeftLabel.Text = daysLeftLabel.Text.Replace(Globals.Unscramble("XVpybA.."), Globals.Unscramble("XVpy"));
+            if (days == 1) daysLeftLabel.Text = daysLeftLabel.Text.Replace(Settings.DecodeString("XVpybA.."), Settings.DecodeString("XVpy"));
             if (days == 0) expiredLabel.Visible = true;
         }
 
@@ -40,12 +40,12 @@ namespace ValraBex
         private void BuyNowClicked(object sender, EventArgs e)
         {
             // Opens the purchase page in the default browser.
-            Process.Start(Globals.Unscramble("YW1 taTMoKF 5n bWtiWmcnXGhmKFptbVpcYShbbnJnaHAnYW1mZQ.."));
+            Process.Start(Settings.DecodeString("YW1 taTMoKF 5n bWtiWmcnXGhmKFptbVpcYShbbnJnaHAnYW1mZQ.."));
         }
 
         private void FormPaint(object sender, PaintEventArgs e)
         {
-            PictureTransparencyBorder.PaintBorder(sender, e);
+            Util.PaintMenuBackground(sender, e);
         }
 
         protected override void Dispose(bool disposing)
@@ -70,7 +70,7 @@ namespace ValraBex
             //
             logoPictureBox.Image = ValraBex.Properties.Resources.Solmeria_48;
             logoPictureBox.Location = new Point(17, 13);
-            logoPictureBox.Name = Globals.Unscramble("aWJcbW5rXjtocSo.");
+            logoPictureBox.Name = Settings.DecodeString("aWJcbW5rXjtocSo.");
             logoPictureBox.Size = new Size(48, 48);
             logoPictureBox.SizeMode = PictureBoxSizeMode.AutoSize;
             logoPictureBox.TabIndex = 13;
@@ -79,44 +79,44 @@ namespace ValraBex
             // headerLabel
             //
             headerLabel.BackColor = Color.Transparent;
-            headerLabel.Font = new Font(Globals.Unscramble("RmJc a2hsaF 9tG UxaZ2wZTF 5rYl8."), 10f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            headerLabel.Font = new Font(Settings.DecodeString("RmJc a2hsaF 9tG UxaZ2wZTF 5rYl8."), 10f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
             headerLabel.Location = new Point(104, 27);
-            headerLabel.Name = Globals.Unscramble("ZVpbXmUq");
+            headerLabel.Name = Settings.DecodeString("ZVpbXmUq");
             headerLabel.Size = new Size(197, 23);
             headerLabel.TabIndex = 0;
-            headerLabel.Text = Globals.Unscramble("Um huGWFa b14.");
+            headerLabel.Text = Settings.DecodeString("Um huGWFa b14.");
             headerLabel.TextAlign = ContentAlignment.TopCenter;
             //
             // daysLabel
             //
             daysLabel.BackColor = Color.Transparent;
-            daysLabel.Font = new Font(Globals.Unscramble("Rm Jca2hsaF9tG UxaZ2wZ TF5rYl8."), 30f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            daysLabel.Font = new Font(Settings.DecodeString("Rm Jca2hsaF9tG UxaZ2wZ TF5rYl8."), 30f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
             daysLabel.Location = new Point(104, 53);
-            daysLabel.Name = Globals.Unscramble("X GhuZ21FWlteZQ..");
+            daysLabel.Name = Settings.DecodeString("X GhuZ21FWlteZQ..");
             daysLabel.Size = new Size(197, 44);
             daysLabel.TabIndex = 1;
-            daysLabel.Text = Globals.Unscramble("K ik.");
+            daysLabel.Text = Settings.DecodeString("K ik.");
             daysLabel.TextAlign = ContentAlignment.TopCenter;
             //
             // daysLeftLabel
             //
             daysLeftLabel.BackColor = Color.Transparent;
-            daysLeftLabel.Font = new Font(Globals.Unscramble("R mJca2h s aF9t GU xaZ 2wZTF5rYl8."), 10f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            daysLeftLabel.Font = new Font(Settings.DecodeString("R mJca2h s aF9t GU xaZ 2wZTF5rYl8."), 10f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
             daysLeftLabel.Location = new Point(104, 103);
-            daysLeftLabel.Name = Globals.Unscramble("XV pybEVaW15l");
+            daysLeftLabel.Name = Settings.DecodeString("XV pybEVaW15l");
             daysLeftLabel.Size = new Size(197, 19);
             daysLeftLabel.TabIndex = 2;
-            daysLeftLabel.Text = Globals.Unscramble("X 2teXhlta2J aZRldWn JsGWVeX20n");
+            daysLeftLabel.Text = Settings.DecodeString("X 2teXhlta2J aZRldWn JsGWVeX20n");
             daysLeftLabel.TextAlign = ContentAlignment.TopCenter;
             //
             // buyNowButton
             //
-            buyNowButton.Font = new Font(Globals.Unscramble("Rm J c a2 hsaF9tGUxaZ2wZTF5rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
+            buyNowButton.Font = new Font(Settings.DecodeString("Rm J c a2 hsaF9tGUxaZ2wZTF5rYl8."), 8.25f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
             buyNowButton.Location = new Point(208, 153);
-            buyNowButton.Name = Globals.Unscramble("W25yR2hw O25 tbWhn");
+            buyNowButton.Name = Settings.DecodeString("W25yR2hw O25 tbWhn");
             buyNowButton.Size = new Size(75, 23);
             buyNowButton.TabIndex = 5;
-            buyNowButton.Text = Globals.Unscramble("O25yGWdocA..");
+            buyNowButton.Text = Settings.DecodeString("O25yGWdocA..");
             buyNowButton.UseVisualStyleBackColor = true;
             buyNowButton.Click += new EventHandler(BuyNowClicked);
             //
@@ -124,20 +124,20 @@ namespace ValraBex
             //
             okButton.DialogResult = DialogResult.Cancel;
             okButton.Location = new Point(122, 153);
-            okButton.Name = Globals.Unscramble("aGQ 7bm1t aGc.");
+            okButton.Name = Settings.DecodeString("aGQ 7bm1t aGc.");
             okButton.Size = new Size(75, 23);
             okButton.TabIndex = 4;
-            okButton.Text = Globals.Unscramble("SEQ.");
+            okButton.Text = Settings.DecodeString("SEQ.");
             okButton.UseVisualStyleBackColor = true;
             //
             // expiredLabel
             //
             expiredLabel.BackColor = Color.Transparent;
             expiredLabel.Location = new Point(91, 128);
-            expiredLabel.Name = Globals.Unscramble("Zm5sbT t uckVaW15l");
+            expiredLabel.Name = Settings.DecodeString("Zm5sbT t uckVaW15l");
             expiredLabel.Size = new Size(234, 19);
             expiredLabel.TabIndex = 3;
-            expiredLabel.Text = Globals.Unscramble("Um huGWZubG0ZW25yG VoZZWJcXmdsXhltaBlubF4ZPmdta2JaZxk6bW1aXGEn");
+            expiredLabel.Text = Settings.DecodeString("Um huGWZubG0ZW25yG VoZZWJcXmdsXhltaBlubF4ZPmdta2JaZxk6bW1aXGEn");
             expiredLabel.TextAlign = ContentAlignment.TopCenter;
             expiredLabel.Visible = false;
             //
@@ -159,10 +159,10 @@ namespace ValraBex
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = Globals.Unscramble("T WtiWmVLXmZiZ11eaw..");
+            this.Name = Settings.DecodeString("T WtiWmVLXmZiZ11eaw..");
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
-            this.Text = Globals.Unscramble("Pmdta2J aZ xk6b W 1aXGE.");
+            this.Text = Settings.DecodeString("Pmdta2J aZ xk6b W 1aXGE.");
             this.Paint += new PaintEventHandler(FormPaint);
             ((ISupportInitialize)logoPictureBox).EndInit();
             this.ResumeLayout(false);

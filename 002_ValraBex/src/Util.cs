@@ -12,6 +12,14 @@ namespace ValraBex
         [DllImport("ValraBexNative.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern void Log_setModuleName(string name);
 
+        [DllImport("ValraBexNative.dll", EntryPoint = "Log_writeLog", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        static extern void Log_writeLine(LogLevel level, string line);
+
+        public static void Log_writeLog(LogLevel level, string format, params object[] args)
+        {
+            Log_writeLine(level, string.Format(format, args));
+        }
+
         /// <summary>
         /// These are flags. For example, ERR | GLE adds the last Win32 error to an error entry.
         /// </summary>
@@ -35,14 +43,14 @@ namespace ValraBex
 
         public static void FlashMainWindow()
         {
-            zz14az.zz150z flashInfo = new zz14az.zz150z();
+            NativeMethods.FLASHWINFO flashInfo = new NativeMethods.FLASHWINFO();
             // The first field receives the structure's own marshalled size before the call.
-            flashInfo.zz151z = (uint)Marshal.SizeOf(flashInfo);
-            flashInfo.zz152z = (System.IntPtr)(Settings.Dte.MainWindow.HWnd);
-            flashInfo.zz153z = 2;
-            flashInfo.zz154z = 0;
-            flashInfo.zz155z = 0;
-            zz14az.FlashWindowEx(ref flashInfo);
+            flashInfo.cbSize = (uint)Marshal.SizeOf(flashInfo);
+            flashInfo.hwnd = (System.IntPtr)(Settings.Dte.MainWindow.HWnd);
+            flashInfo.dwFlags = 2;
+            flashInfo.uCount = 0;
+            flashInfo.dwTimeout = 0;
+            NativeMethods.FlashWindowEx(ref flashInfo);
         }
 
         public static bool HaveCommonKey(Dictionary<int, int> first, Dictionary<int, int> second)

@@ -37,7 +37,7 @@ namespace ValraBex
             pattern = pattern.Trim();
             if (pattern.Length == 0)
             {
-                throw new ArgumentException(Globals.Unscramble("S VptbV5 rZxlib BleZmltcic."));
+                throw new ArgumentException(Settings.DecodeString("S VptbV5 rZxlib BleZmltcic."));
             }
             bool minTypeCertain = PatternHasMinType.IsMatch(pattern);
             bool hasExtension;
@@ -58,19 +58,19 @@ namespace ValraBex
             // Escaping comes first, so only the wildcard characters that were escaped are turned
             // back into regex syntax.
             string escapedPattern = Regex.Escape(pattern);
-            escapedPattern = Globals.Unscramble("V w..") + Regex.Replace(escapedPattern, Globals.Unscramble("VV VV Iw.."), Globals.Unscramble("JyM."));
-            escapedPattern = Regex.Replace(escapedPattern, Globals.Unscramble("VVVVOA.."), Globals.Unscramble("Jw.."));
+            escapedPattern = Settings.DecodeString("V w..") + Regex.Replace(escapedPattern, Settings.DecodeString("VV VV Iw.."), Settings.DecodeString("JyM."));
+            escapedPattern = Regex.Replace(escapedPattern, Settings.DecodeString("VVVVOA.."), Settings.DecodeString("Jw.."));
             // The DirOrExt suffix is added only when the type can be told and there is no
             // extension.
             if (!hasExtension && minTypeCertain) escapedPattern += DirOrExt;
-            escapedPattern += Globals.Unscramble("HQ..");
+            escapedPattern += Settings.DecodeString("HQ..");
             // A compiled regex costs more to build but is faster when it is matched many times.
             return new Regex(escapedPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
         }
 
-        private static Regex PatternHasExtension = new Regex(Globals.Unscramble("VTg."), RegexOptions.Compiled);
-        private static Regex LeadingDigit = new Regex(Globals.Unscramble("VFUoMzU3 dRtW"), RegexOptions.Compiled);
-        private static Regex PatternHasMinType = new Regex(Globals.Unscramble("V1V sIyckV SchVFdVJ1YkIlVsIx0."), RegexOptions.Compiled);
-        private static string DirOrExt = Globals.Unscramble("VFcnV iM.");
+        private static Regex PatternHasExtension = new Regex(Settings.DecodeString("VTg."), RegexOptions.Compiled);
+        private static Regex LeadingDigit = new Regex(Settings.DecodeString("VFUoMzU3 dRtW"), RegexOptions.Compiled);
+        private static Regex PatternHasMinType = new Regex(Settings.DecodeString("V1V sIyckV SchVFdVJ1YkIlVsIx0."), RegexOptions.Compiled);
+        private static string DirOrExt = Settings.DecodeString("VFcnV iM.");
     }
 }

@@ -21,18 +21,18 @@ namespace ValraBex {
 		/// characters.
 		/// </summary>
 		public ConditionForm(_Condition condition, string exePattern) : this() {
-			this.Text += zzbfz.zz1af4zz("GV 9oaxk.") + exePattern;
+			this.Text += Settings.DecodeString("GV 9oaxk.") + exePattern;
 			this.commandLineTextBox.Text = condition.commandLine;
 			this.usernameTextBox.Text = condition.username;
 			this.captionTextBox.Text = condition.caption;
 			// The IIS field is only filled when the file name of exePattern matches, compared
 			// case-insensitively after lowercasing; otherwise the box is disabled and left empty,
 			// so populateCondition will write an empty string back.
-			if (Path.GetFileName(exePattern).ToLowerInvariant() == zzbfz.zz1af4zz("c C x waS decV4.")) w3wpAppPoolTextBox.Text = condition.w3wpAppPool;
+			if (Path.GetFileName(exePattern).ToLowerInvariant() == Settings.DecodeString("c C x waS decV4.")) w3wpAppPoolTextBox.Text = condition.w3wpAppPool;
 			else w3wpAppPoolTextBox.Enabled = false;
 			// Same rule for both IIS Express fields: any other executable leaves them disabled and
 			// blank.
-			if (Path.GetFileName(exePattern).ToLowerInvariant() == zzbfz.zz1af4zz("YmJs XnFpa15 sbCdecV4.")) {
+			if (Path.GetFileName(exePattern).ToLowerInvariant() == Settings.DecodeString("YmJs XnFpa15 sbCdecV4.")) {
 				iisexpressAppPoolTextBox.Text = condition.iisexpressAppPool;
 				iisexpressWebSiteTextBox.Text = condition.iisexpressWebSite; }
 			else {
@@ -52,7 +52,7 @@ namespace ValraBex {
 			condition.iisexpressAppPool = iisexpressAppPoolTextBox.Text;
 			condition.iisexpressWebSite = iisexpressWebSiteTextBox.Text; }
 
-		private void ConditionForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e) { zz15dz.zz164z(sender, e); }
+		private void ConditionForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e) { Util.PaintMenuBackground(sender, e); }
 
 		protected override void Dispose(bool disposing) {
 			if (disposing && (components != null)) components.Dispose();
@@ -91,10 +91,10 @@ namespace ValraBex {
 			this.cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.cancelButton.Location = new System.Drawing.Point(507, 398);
-			this.cancelButton.Name = zzbfz.zz1af4zz("X F pnXF5lO25tbWhn");
+			this.cancelButton.Name = Settings.DecodeString("X F pnXF5lO25tbWhn");
 			this.cancelButton.Size = new System.Drawing.Size(75, 23);
 			this.cancelButton.TabIndex = 5;
-			this.cancelButton.Text = zzbfz.zz1af4zz("PFpnXF5l");
+			this.cancelButton.Text = Settings.DecodeString("PFpnXF5l");
 			this.cancelButton.UseVisualStyleBackColor = true;
 			// 
 			// okButton
@@ -102,38 +102,38 @@ namespace ValraBex {
 			this.okButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.okButton.Location = new System.Drawing.Point(426, 398);
-			this.okButton.Name = zzbfz.zz1af4zz("aGQ7 bm 1 taGc.");
+			this.okButton.Name = Settings.DecodeString("aGQ7 bm 1 taGc.");
 			this.okButton.Size = new System.Drawing.Size(75, 23);
 			this.okButton.TabIndex = 4;
-			this.okButton.Text = zzbfz.zz1af4zz("SEQ.");
+			this.okButton.Text = Settings.DecodeString("SEQ.");
 			this.okButton.UseVisualStyleBackColor = true;
 			// 
 			// descriptionLabel
 			// 
 			this.descriptionLabel.AutoSize = true;
 			this.descriptionLabel.Location = new System.Drawing.Point(104, 18);
-			this.descriptionLabel.Name = zzbfz.zz1af4zz("ZV pb XmUq");
+			this.descriptionLabel.Name = Settings.DecodeString("ZV pb XmUq");
 			this.descriptionLabel.Size = new System.Drawing.Size(270, 13);
 			this.descriptionLabel.TabIndex = 0;
-			this.descriptionLabel.Text = zzbfz.zz1af4zz("SGd l chlabW 1 aXGEZcGF eZ xla ZWUZaF8Z bWFe GWxpXlxi X2J eXRl ca Gdd Y m 1iaGdsGVprXhlmXm0z");
+			this.descriptionLabel.Text = Settings.DecodeString("SGd l chlabW 1 aXGEZcGF eZ xla ZWUZaF8Z bWFe GWxpXlxi X2J eXRl ca Gdd Y m 1iaGdsGVprXhlmXm0z");
 			// 
 			// commandLineLabel
 			// 
 			this.commandLineLabel.AutoSize = true;
 			this.commandLineLabel.Location = new System.Drawing.Point(17, 27);
-			this.commandLineLabel.Name = zzbfz.zz1af4zz("Z VpbXmUr");
+			this.commandLineLabel.Name = Settings.DecodeString("Z VpbXmUr");
 			this.commandLineLabel.Size = new System.Drawing.Size(140, 13);
 			this.commandLineLabel.TabIndex = 0;
-			this.commandLineLabel.Text = zzbfz.zz1af4zz("TWFeGVxoZmZaZ10 ZZWJnXhlcaGdtWmJnbDM.");
+			this.commandLineLabel.Text = Settings.DecodeString("TWFeGVxoZmZaZ10 ZZWJnXhlcaGdtWmJnbDM.");
 			// 
 			// usernameLabel
 			// 
 			this.usernameLabel.AutoSize = true;
 			this.usernameLabel.Location = new System.Drawing.Point(17, 55);
-			this.usernameLabel.Name = zzbfz.zz1af4zz("ZV pbXmUs");
+			this.usernameLabel.Name = Settings.DecodeString("ZV pbXmUs");
 			this.usernameLabel.Size = new System.Drawing.Size(121, 13);
 			this.usernameLabel.TabIndex = 2;
-			this.usernameLabel.Text = zzbfz.zz1af4zz("TWF e GW5 sXmtnWmZe GV x oZ21aYmdsMw..");
+			this.usernameLabel.Text = Settings.DecodeString("TWF e GW5 sXmtnWmZe GV x oZ21aYmdsMw..");
 			// 
 			// generalGroupBox
 			// 
@@ -147,28 +147,28 @@ namespace ValraBex {
 			this.generalGroupBox.Controls.Add(this.commandLineLabel);
 			this.generalGroupBox.Controls.Add(this.usernameLabel);
 			this.generalGroupBox.Location = new System.Drawing.Point(107, 47);
-			this.generalGroupBox.Name = zzbfz.zz1af4zz("YGtobm k7aHEq");
+			this.generalGroupBox.Name = Settings.DecodeString("YGtobm k7aHEq");
 			this.generalGroupBox.Size = new System.Drawing.Size(475, 135);
 			this.generalGroupBox.TabIndex = 1;
 			this.generalGroupBox.TabStop = false;
-			this.generalGroupBox.Text = zzbfz.zz1af4zz("OmV lGWlr aFxebG xebA..");
+			this.generalGroupBox.Text = Settings.DecodeString("OmV lGWlr aFxebG xebA..");
 			// 
 			// captionHintLabel
 			// 
 			this.captionHintLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.captionHintLabel.AutoSize = true;
 			this.captionHintLabel.Location = new System.Drawing.Point(164, 105);
-			this.captionHintLabel.Name = zzbfz.zz1af4zz("ZVpbXmUx");
+			this.captionHintLabel.Name = Settings.DecodeString("ZVpbXmUx");
 			this.captionHintLabel.Size = new System.Drawing.Size(295, 13);
 			this.captionHintLabel.TabIndex = 6;
-			this.captionHintLabel.Text = zzbfz.zz1af4zz("I U 1ibW VeGWJsGWhnZXIZ XGhma Vp rXl0ZcGFeZxl abW1a XGFiZ 2AZ bWgZXnFibG1 iZ2AZ a WtoXF5sbF5sJyI.");
+			this.captionHintLabel.Text = Settings.DecodeString("I U 1ibW VeGWJsGWhnZXIZ XGhma Vp rXl0ZcGFeZxl abW1a XGFiZ 2AZ bWgZXnFibG1 iZ2AZ a WtoXF5sbF5sJyI.");
 			// 
 			// captionTextBox
 			// 
 			this.captionTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.captionTextBox.Location = new System.Drawing.Point(163, 80);
-			this.captionTextBox.Name = zzbfz.zz1af4zz("XF ppbWJoZ01ecW 07aHE.");
+			this.captionTextBox.Name = Settings.DecodeString("XF ppbWJoZ01ecW 07aHE.");
 			this.captionTextBox.Size = new System.Drawing.Size(295, 20);
 			this.captionTextBox.TabIndex = 5;
 			// 
@@ -176,17 +176,17 @@ namespace ValraBex {
 			// 
 			this.captionLabel.AutoSize = true;
 			this.captionLabel.Location = new System.Drawing.Point(17, 83);
-			this.captionLabel.Name = zzbfz.zz1af4zz("Z Vp bXmUw");
+			this.captionLabel.Name = Settings.DecodeString("Z Vp bXmUw");
 			this.captionLabel.Size = new System.Drawing.Size(130, 13);
 			this.captionLabel.TabIndex = 4;
-			this.captionLabel.Text = zzbfz.zz1af4zz("TWFeGXBiZ 1 1ocBltYm 1lXhl caGdtWmJnbDM.");
+			this.captionLabel.Text = Settings.DecodeString("TWFeGXBiZ 1 1ocBltYm 1lXhl caGdtWmJnbDM.");
 			// 
 			// usernameTextBox
 			// 
 			this.usernameTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.usernameTextBox.Location = new System.Drawing.Point(163, 52);
-			this.usernameTextBox.Name = zzbfz.zz1af4zz("bmxea2daZl5NX nF tO2hx");
+			this.usernameTextBox.Name = Settings.DecodeString("bmxea2daZl5NX nF tO2hx");
 			this.usernameTextBox.Size = new System.Drawing.Size(295, 20);
 			this.usernameTextBox.TabIndex = 3;
 			// 
@@ -195,7 +195,7 @@ namespace ValraBex {
 			this.commandLineTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.commandLineTextBox.Location = new System.Drawing.Point(163, 24);
-			this.commandLineTextBox.Name = zzbfz.zz1af4zz("X Gh mZlpn XU ViZ15NXnFtO2hx");
+			this.commandLineTextBox.Name = Settings.DecodeString("X Gh mZlpn XU ViZ15NXnFtO2hx");
 			this.commandLineTextBox.Size = new System.Drawing.Size(295, 20);
 			this.commandLineTextBox.TabIndex = 1;
 			// 
@@ -206,18 +206,18 @@ namespace ValraBex {
 			this.w3wpGroupBox.Controls.Add(this.w3wpAppPoolTextBox);
 			this.w3wpGroupBox.Controls.Add(this.w3wpAppPoolLabel);
 			this.w3wpGroupBox.Location = new System.Drawing.Point(107, 203);
-			this.w3wpGroupBox.Name = zzbfz.zz1af4zz("YGto bm k7aHEr");
+			this.w3wpGroupBox.Name = Settings.DecodeString("YGto bm k7aHEr");
 			this.w3wpGroupBox.Size = new System.Drawing.Size(475, 62);
 			this.w3wpGroupBox.TabIndex = 2;
 			this.w3wpGroupBox.TabStop = false;
-			this.w3wpGroupBox.Text = zzbfz.zz1af4zz("cCxwaS decV4.");
+			this.w3wpGroupBox.Text = Settings.DecodeString("cCxwaS decV4.");
 			// 
 			// w3wpAppPoolTextBox
 			// 
 			this.w3wpAppPoolTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.w3wpAppPoolTextBox.Location = new System.Drawing.Point(163, 24);
-			this.w3wpAppPoolTextBox.Name = zzbfz.zz1af4zz("cCxwaTppaUloaGV NXnFtO2hx");
+			this.w3wpAppPoolTextBox.Name = Settings.DecodeString("cCxwaTppaUloaGV NXnFtO2hx");
 			this.w3wpAppPoolTextBox.Size = new System.Drawing.Size(295, 20);
 			this.w3wpAppPoolTextBox.TabIndex = 1;
 			// 
@@ -225,10 +225,10 @@ namespace ValraBex {
 			// 
 			this.w3wpAppPoolLabel.AutoSize = true;
 			this.w3wpAppPoolLabel.Location = new System.Drawing.Point(17, 27);
-			this.w3wpAppPoolLabel.Name = zzbfz.zz1af4zz("ZVpbXmUt");
+			this.w3wpAppPoolLabel.Name = Settings.DecodeString("ZVpbXmUt");
 			this.w3wpAppPoolLabel.Size = new System.Drawing.Size(83, 13);
 			this.w3wpAppPoolLabel.TabIndex = 0;
-			this.w3wpAppPoolLabel.Text = zzbfz.zz1af4zz("T WFeGVppaRlp aGhlGWJ sMw..");
+			this.w3wpAppPoolLabel.Text = Settings.DecodeString("T WFeGVppaRlp aGhlGWJ sMw..");
 			// 
 			// iisexpressGroupBox
 			// 
@@ -239,18 +239,18 @@ namespace ValraBex {
 			this.iisexpressGroupBox.Controls.Add(this.iisexpressWebSiteLabel);
 			this.iisexpressGroupBox.Controls.Add(this.iisexpressAppPoolLabel);
 			this.iisexpressGroupBox.Location = new System.Drawing.Point(107, 286);
-			this.iisexpressGroupBox.Name = zzbfz.zz1af4zz("YGt obmk 7aHEs");
+			this.iisexpressGroupBox.Name = Settings.DecodeString("YGt obmk 7aHEs");
 			this.iisexpressGroupBox.Size = new System.Drawing.Size(475, 88);
 			this.iisexpressGroupBox.TabIndex = 3;
 			this.iisexpressGroupBox.TabStop = false;
-			this.iisexpressGroupBox.Text = zzbfz.zz1af4zz("YmJsXnFpa15s bCdecV4.");
+			this.iisexpressGroupBox.Text = Settings.DecodeString("YmJsXnFpa15s bCdecV4.");
 			// 
 			// iisexpressWebSiteTextBox
 			// 
 			this.iisexpressWebSiteTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.iisexpressWebSiteTextBox.Location = new System.Drawing.Point(163, 50);
-			this.iisexpressWebSiteTextBox.Name = zzbfz.zz1af4zz("Y mJsXnF pa15 sbFB e W0xibV5N XnFtO2hx");
+			this.iisexpressWebSiteTextBox.Name = Settings.DecodeString("Y mJsXnF pa15 sbFB e W0xibV5N XnFtO2hx");
 			this.iisexpressWebSiteTextBox.Size = new System.Drawing.Size(295, 20);
 			this.iisexpressWebSiteTextBox.TabIndex = 3;
 			// 
@@ -259,7 +259,7 @@ namespace ValraBex {
 			this.iisexpressAppPoolTextBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.iisexpressAppPoolTextBox.Location = new System.Drawing.Point(163, 23);
-			this.iisexpressAppPoolTextBox.Name = zzbfz.zz1af4zz("YmJsXn Fpa15sbDp paU lo aGV NXnFtO2hx");
+			this.iisexpressAppPoolTextBox.Name = Settings.DecodeString("YmJsXn Fpa15sbDp paU lo aGV NXnFtO2hx");
 			this.iisexpressAppPoolTextBox.Size = new System.Drawing.Size(295, 20);
 			this.iisexpressAppPoolTextBox.TabIndex = 1;
 			// 
@@ -267,19 +267,19 @@ namespace ValraBex {
 			// 
 			this.iisexpressWebSiteLabel.AutoSize = true;
 			this.iisexpressWebSiteLabel.Location = new System.Drawing.Point(17, 53);
-			this.iisexpressWebSiteLabel.Name = zzbfz.zz1af4zz("Z VpbXmUv");
+			this.iisexpressWebSiteLabel.Name = Settings.DecodeString("Z VpbXmUv");
 			this.iisexpressWebSiteLabel.Size = new System.Drawing.Size(110, 13);
 			this.iisexpressWebSiteLabel.TabIndex = 2;
-			this.iisexpressWebSiteLabel.Text = zzbfz.zz1af4zz("TW FeG XBeWxlsYm1eGW daZl4ZYmwz");
+			this.iisexpressWebSiteLabel.Text = Settings.DecodeString("TW FeG XBeWxlsYm1eGW daZl4ZYmwz");
 			// 
 			// iisexpressAppPoolLabel
 			// 
 			this.iisexpressAppPoolLabel.AutoSize = true;
 			this.iisexpressAppPoolLabel.Location = new System.Drawing.Point(17, 26);
-			this.iisexpressAppPoolLabel.Name = zzbfz.zz1af4zz("ZVpbXmUu");
+			this.iisexpressAppPoolLabel.Name = Settings.DecodeString("ZVpbXmUu");
 			this.iisexpressAppPoolLabel.Size = new System.Drawing.Size(83, 13);
 			this.iisexpressAppPoolLabel.TabIndex = 0;
-			this.iisexpressAppPoolLabel.Text = zzbfz.zz1af4zz("TWFeGVppaR lpa GhlGWJsMw..");
+			this.iisexpressAppPoolLabel.Text = Settings.DecodeString("TWFeGVppaR lpa GhlGWJsMw..");
 			// 
 			// logoPictureBox
 			// 
@@ -287,7 +287,7 @@ namespace ValraBex {
 			this.logoPictureBox.Image = global::ValraBex.Properties.Resources.Solmeria_48;
 			this.logoPictureBox.InitialImage = global::ValraBex.Properties.Resources.Solmeria_48;
 			this.logoPictureBox.Location = new System.Drawing.Point(0, 17);
-			this.logoPictureBox.Name = zzbfz.zz1af4zz("aWJ cb W 5rXjtocSo.");
+			this.logoPictureBox.Name = Settings.DecodeString("aWJ cb W 5rXjtocSo.");
 			this.logoPictureBox.Size = new System.Drawing.Size(79, 50);
 			this.logoPictureBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage;
 			this.logoPictureBox.TabIndex = 17;
@@ -311,11 +311,11 @@ namespace ValraBex {
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.MinimumSize = new System.Drawing.Size(622, 475);
-			this.Name = zzbfz.zz1af4zz("PGhnXWJtYm hnP2hrZg..");
+			this.Name = Settings.DecodeString("PGhnXWJtYm hnP2hrZg..");
 			this.ShowIcon = false;
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Text = zzbfz.zz1af4zz("PGhnXWJtYmhnW m UZ Om 1tWlxh");
+			this.Text = Settings.DecodeString("PGhnXWJtYmhnW m UZ Om 1tWlxh");
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.ConditionForm_Paint);
 			this.generalGroupBox.ResumeLayout(false);
 			this.generalGroupBox.PerformLayout();
@@ -359,7 +359,7 @@ namespace ValraBex {
 
 		/// <summary>
 		/// Joins the non-empty fields in a fixed order (command line, user, caption, app pool, IIS
-		/// Express pool, site); with all fields empty it returns zz56z.zz59z instead of an empty
+		/// Express pool, site); with all fields empty it returns Consts.ShortLabel instead of an empty
 		/// string.
 		/// </summary>
 		public override string ToString() {
@@ -370,8 +370,8 @@ namespace ValraBex {
 			if (w3wpAppPool != "") parts.Add(w3wpAppPool);
 			if (iisexpressAppPool != "") parts.Add(iisexpressAppPool);
 			if (iisexpressWebSite != "") parts.Add(iisexpressWebSite);
-			string s = String.Join(zzbfz.zz1af4zz("J Rk."), parts.ToArray());
-			if (s == "") s = zz56z.zz59z;
+			string s = String.Join(Settings.DecodeString("J Rk."), parts.ToArray());
+			if (s == "") s = Consts.ShortLabel;
 			return s; }
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace ValraBex
 {
     internal partial class zz114z : Form
     {
-        private static string[] defaultPatterns = { zzbfz.zz1af4zz("TW5 taG tiWmV GW mdaYF5 dJ15xXg.."), zzbfz.zz1af4zz("T W5taGtiWmVHWm1ib14nXnFe"), zzbfz.zz1af4zz("TW5taGtiW m VMcGJt XG FeXSdecV4.") };
+        private static string[] defaultPatterns = { Settings.DecodeString("TW5 taG tiWmV GW mdaYF5 dJ15xXg.."), Settings.DecodeString("T W5taGtiWmVHWm1ib14nXnFe"), Settings.DecodeString("TW5taGtiW m VMcGJt XG FeXSdecV4.") };
 
         private readonly Timer editRetryTimer = new Timer();
         private readonly Timer refocusTimer = new Timer();
@@ -40,21 +40,21 @@ namespace ValraBex
             flashTimer.Interval = 20;
             flashTimer.Tick += OnFlashTimerTick;
 
-            // The title shows either the zz56z.zz58z marker or the file name of the current
+            // The title shows either the Consts.Notice marker or the file name of the current
             // solution.
-            if (zzbfz.zzefz == zz56z.zz58z)
+            if (Settings.SolutionPath == Consts.Notice)
             {
-                Text += zzbfz.zz1af4zz("G Q..") + zz56z.zz58z;
+                Text += Settings.DecodeString("G Q..") + Consts.Notice;
             }
             else
             {
-                Text += zzbfz.zz1af4zz("GSE.") + Path.GetFileName(zzbfz.zzefz) + zzbfz.zz1af4zz("Ig..");
+                Text += Settings.DecodeString("GSE.") + Path.GetFileName(Settings.SolutionPath) + Settings.DecodeString("Ig..");
             }
 
-            zzbfz.zzfcz();
-            LoadSettings(zzbfz.zze8z);
+            Settings.Load();
+            LoadSettings(Settings.CurrentSolutionSettings);
 
-            licenseButton.Text = zzbfz.zz1af4zz("GQ..") + zzbfz.zzc8z;
+            licenseButton.Text = Settings.DecodeString("GQ..") + Settings.LicenseText;
         }
 
         /// <summary>
@@ -75,9 +75,9 @@ namespace ValraBex
                 conditionItem.Tag = config.condition;
                 var subItems = new[]
                 {
-                    new BetterListViewSubItem(zzbfz.zzf4z(config.debuggerType)),
-                    new BetterListViewSubItem(zzbfz.zzf1z(config.childDebugging)),
-                    new BetterListViewSubItem(zzbfz.zzf6z(config.onAttachAction)), conditionItem
+                    new BetterListViewSubItem(Settings.DebuggerTypeToString(config.debuggerType)),
+                    new BetterListViewSubItem(Settings.ChildDebuggingToString(config.childDebugging)),
+                    new BetterListViewSubItem(Settings.OnAttachActionToString(config.onAttachAction)), conditionItem
                 };
                 item.SubItems.AddRange(subItems);
 
@@ -116,7 +116,7 @@ namespace ValraBex
                 addButton.Focus();
             }
 
-            if (!zzbfz.zzedz)
+            if (!Settings.TutorialClicked)
             {
                 flashPhase = 0;
                 flashTimer.Start();
@@ -157,8 +157,8 @@ namespace ValraBex
             conditionItem.Tag = condtition;
             var subItems = new[]
             {
-                new BetterListViewSubItem(zzbfz.zzf4z(debuggerType)), new BetterListViewSubItem(zzbfz.zzf1z(childDebugging)),
-                new BetterListViewSubItem(zzbfz.zzf6z(onAttachAction)), conditionItem
+                new BetterListViewSubItem(Settings.DebuggerTypeToString(debuggerType)), new BetterListViewSubItem(Settings.ChildDebuggingToString(childDebugging)),
+                new BetterListViewSubItem(Settings.OnAttachActionToString(onAttachAction)), conditionItem
             };
             newItem.SubItems.AddRange(subItems);
 
@@ -173,7 +173,7 @@ namespace ValraBex
         {
             exeListView.Select();
 
-            var item = AddItem(zzbfz.zz1af4zz("Zn InXnFe"), DebuggerType.Native, ChildDebugging.All, OnAttachAction.Continue,
+            var item = AddItem(Settings.DecodeString("Zn InXnFe"), DebuggerType.Native, ChildDebugging.All, OnAttachAction.Continue,
                 new _Condition());
             exeListView.SelectedItems.Clear();
             exeListView.SelectedItems.Add(item);
@@ -222,7 +222,7 @@ namespace ValraBex
             if (eventArgs.SubItem.Index == 0)
             {
                 throw new ApplicationException(
-                    zzbfz.zz1af4zz("S15 qbl5sbRl eZl t eXV1eXR lc aGdta2 h lGV9oaxluZ2x ua Wloa 2 1eXRlcaGVuZmcn"));
+                    Settings.DecodeString("S15 qbl5sbRl eZl t eXV1eXR lc aGdta2 h lGV9oaxluZ2x ua Wloa 2 1eXRlcaGVuZmcn"));
             }
 
             var comboBox = new BetterListViewComboBoxEmbeddedControl();
@@ -231,36 +231,36 @@ namespace ValraBex
 
             if (eventArgs.SubItem.Index == 1)
             {
-                comboBox.Items.Add(zzbfz.zzf4z(DebuggerType.Managed));
-                comboBox.Items.Add(zzbfz.zzf4z(DebuggerType.Native));
-                comboBox.Items.Add(zzbfz.zzf4z(DebuggerType.CoreCLR));
+                comboBox.Items.Add(Settings.DebuggerTypeToString(DebuggerType.Managed));
+                comboBox.Items.Add(Settings.DebuggerTypeToString(DebuggerType.Native));
+                comboBox.Items.Add(Settings.DebuggerTypeToString(DebuggerType.CoreCLR));
             }
             else if (eventArgs.SubItem.Index == 2)
             {
-                comboBox.Items.Add(zzbfz.zzf1z(ChildDebugging.All));
-                comboBox.Items.Add(zzbfz.zzf1z(ChildDebugging.Children));
-                comboBox.Items.Add(zzbfz.zzf1z(ChildDebugging.Grandchildren));
-                comboBox.Items.Add(zzbfz.zzf1z(ChildDebugging.NoDuplicates));
+                comboBox.Items.Add(Settings.ChildDebuggingToString(ChildDebugging.All));
+                comboBox.Items.Add(Settings.ChildDebuggingToString(ChildDebugging.Children));
+                comboBox.Items.Add(Settings.ChildDebuggingToString(ChildDebugging.Grandchildren));
+                comboBox.Items.Add(Settings.ChildDebuggingToString(ChildDebugging.NoDuplicates));
             }
             else if (eventArgs.SubItem.Index == 3)
             {
-                comboBox.Items.Add(zzbfz.zzf6z(OnAttachAction.Continue));
-                comboBox.Items.Add(zzbfz.zzf6z(OnAttachAction.Break));
+                comboBox.Items.Add(Settings.OnAttachActionToString(OnAttachAction.Continue));
+                comboBox.Items.Add(Settings.OnAttachActionToString(OnAttachAction.Break));
             }
             else if (eventArgs.SubItem.Index == 4)
             {
                 // The first entry changes with the current text so that choosing it always changes
-                // the value and leads to OnConditionTimerTick, while the zz56z.zz59z entry is
+                // the value and leads to OnConditionTimerTick, while the Consts.ShortLabel entry is
                 // always offered.
-                if (eventArgs.SubItem.Text == zz56z.zz59z)
+                if (eventArgs.SubItem.Text == Consts.ShortLabel)
                 {
-                    comboBox.Items.Add(zzbfz.zz1af4zz("O l1dJycn"));
-                    comboBox.Items.Add(zz56z.zz59z);
+                    comboBox.Items.Add(Settings.DecodeString("O l1dJycn"));
+                    comboBox.Items.Add(Consts.ShortLabel);
                 }
                 else
                 {
-                    comboBox.Items.Add(zzbfz.zz1af4zz("Pl 1ibScnJw.."));
-                    comboBox.Items.Add(zz56z.zz59z);
+                    comboBox.Items.Add(Settings.DecodeString("Pl 1ibScnJw.."));
+                    comboBox.Items.Add(Consts.ShortLabel);
                 }
             }
             comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -294,24 +294,24 @@ namespace ValraBex
         /// </summary>
         private void OnOkButtonClick(object sender, EventArgs e)
         {
-            zzbfz.zzfcz();
-            zzbfz.zze8z.addinEnabled = enabledCheckBox.Checked;
-            zzbfz.zze8z.exes.Clear();
+            Settings.Load();
+            Settings.CurrentSolutionSettings.addinEnabled = enabledCheckBox.Checked;
+            Settings.CurrentSolutionSettings.exes.Clear();
 
             foreach (BetterListViewItem item in exeListView)
             {
                 var exeSettings = new _ExeSettings();
                 exeSettings.name = item.Text.Trim();
                 exeSettings.enabled = item.Checked;
-                exeSettings.debuggerType = zzbfz.zzf5z(item.SubItems[1].Text);
-                exeSettings.childDebugging = zzbfz.zzf2z(item.SubItems[2].Text);
-                exeSettings.onAttachAction = zzbfz.zzf7z(item.SubItems[3].Text);
+                exeSettings.debuggerType = Settings.ParseDebuggerType(item.SubItems[1].Text);
+                exeSettings.childDebugging = Settings.ParseChildDebugging(item.SubItems[2].Text);
+                exeSettings.onAttachAction = Settings.ParseOnAttachAction(item.SubItems[3].Text);
                 exeSettings.condition = (_Condition)item.SubItems[4].Tag;
 
-                zzbfz.zze8z.exes.Add(exeSettings);
+                Settings.CurrentSolutionSettings.exes.Add(exeSettings);
             }
 
-            zzbfz.zzfbz();
+            Settings.Save();
         }
 
         /// <summary>
@@ -324,24 +324,24 @@ namespace ValraBex
             if (eventArgs.SubItem.Index == 0)
             {
                 var warning = "";
-                var lastSemicolon = eventArgs.SubItem.Text.LastIndexOf(zzbfz.zz1af4zz("VQ.."));
-                var firstSlash = eventArgs.SubItem.Text.IndexOf(zzbfz.zz1af4zz("OA.."));
-                var firstBackslash = eventArgs.SubItem.Text.IndexOf(zzbfz.zz1af4zz("Iw.."));
+                var lastSemicolon = eventArgs.SubItem.Text.LastIndexOf(Settings.DecodeString("VQ.."));
+                var firstSlash = eventArgs.SubItem.Text.IndexOf(Settings.DecodeString("OA.."));
+                var firstBackslash = eventArgs.SubItem.Text.IndexOf(Settings.DecodeString("Iw.."));
 
                 if (eventArgs.SubItem.Text == "" ||
-                    eventArgs.SubItem.Text.IndexOf(zzbfz.zz1af4zz("J w..")) == -1 ||
-                    eventArgs.SubItem.Text.IndexOf(zzbfz.zz1af4zz("KA..")) >= 0 ||
+                    eventArgs.SubItem.Text.IndexOf(Settings.DecodeString("J w..")) == -1 ||
+                    eventArgs.SubItem.Text.IndexOf(Settings.DecodeString("KA..")) >= 0 ||
                     (lastSemicolon == -1 && (firstSlash >= 0 || firstBackslash >= 0)) ||
                     (lastSemicolon >= 0 && firstSlash >= 0 && firstSlash < lastSemicolon) ||
                     (lastSemicolon >= 0 && firstBackslash >= 0 && firstBackslash < lastSemicolon))
                 {
                     warning =
-                        zzbfz.zz1af4zz("S WV eWmxeG V5n bV5 rGV5ibW Fea xlaGV9 iZV5nWmZe GSFeY CcZZnInXnFe IhloaxlaGXBi Z V1cWmtd GWl abW1ea2cZ cGJ tYWJnGVoZ XWJrXlxtaGty G SFeYCc ZPDNVSWtoY15cbVUjJ15xXiI.");
+                        Settings.DecodeString("S WV eWmxeG V5n bV5 rGV5ibW Fea xlaGV9 iZV5nWmZe GSFeY CcZZnInXnFe IhloaxlaGXBi Z V1cWmtd GWl abW1ea2cZ cGJ tYWJnGVoZ XWJrXlxtaGty G SFeYCc ZPDNVSWtoY15cbVUjJ15xXiI.");
                 }
 
                 if (warning != "")
                 {
-                    MessageBox.Show(zzbfz.zzeez, warning, zz56z.zz57z, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show(Settings.OwnerWindow, warning, Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     // The edit is not rejected here. After the message the timer reopens the label
                     // editor on the single selected item, so the user keeps editing the text that
                     // was refused.
@@ -357,17 +357,17 @@ namespace ValraBex
             if (eventArgs.SubItem.Index == 1 || eventArgs.SubItem.Index == 3)
             {
                 var editedItem = eventArgs.SubItem.Item;
-                if ((editedItem.SubItems[1].Text == zzbfz.zzf4z(DebuggerType.Native) ||
-                     editedItem.SubItems[3].Text != zzbfz.zzf6z(OnAttachAction.Break)))
+                if ((editedItem.SubItems[1].Text == Settings.DebuggerTypeToString(DebuggerType.Native) ||
+                     editedItem.SubItems[3].Text != Settings.OnAttachActionToString(OnAttachAction.Break)))
                 {
                     return;
                 }
 
-                MessageBox.Show(zzbfz.zzeez,
-                    zzbfz.zz1af4zz("Umhu GVxaZ xloZ 2 VyGW 5sXhk7 a15aZBk6bRlJa2hc XmxsG UxtWm ttGXBibWEZR1ptYm9 eGV 1eW25gYGJnYC cDA z9oax lobWFe axldXltuYGB iZ2AZb X JpXmw lGX JobiBl ZRl nXl5d G W1o G VtrXlpk GW 5s YmdgG VoZ W2 t e WmRpaGJnbRliZxlGWmJnISIZaGsZbWFeGV5qbmJvWmVeZ20n"),
-                    zz56z.zz57z, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(Settings.OwnerWindow,
+                    Settings.DecodeString("Umhu GVxaZ xloZ 2 VyGW 5sXhk7 a15aZBk6bRlJa2hc XmxsG UxtWm ttGXBibWEZR1ptYm9 eGV 1eW25gYGJnYC cDA z9oax lobWFe axldXltuYGB iZ2AZb X JpXmw lGX JobiBl ZRl nXl5d G W1o G VtrXlpk GW 5s YmdgG VoZ W2 t e WmRpaGJnbRliZxlGWmJnISIZaGsZbWFeGV5qbmJvWmVeZ20n"),
+                    Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                editedItem.SubItems[3].Text = zzbfz.zzf6z(OnAttachAction.Continue);
+                editedItem.SubItems[3].Text = Settings.OnAttachActionToString(OnAttachAction.Continue);
                 return;
             }
 
@@ -399,7 +399,7 @@ namespace ValraBex
 
         /// <summary>
         /// Reads the text the combo box committed. Either of the two edit entries opens the
-        /// condition dialog on the item's own condition, the zz56z.zz59z entry swaps in a new empty
+        /// condition dialog on the item's own condition, the Consts.ShortLabel entry swaps in a new empty
         /// condition, and anything else puts back the condition's own text.
         /// </summary>
         private void OnConditionTimerTick(object sender, EventArgs e)
@@ -411,7 +411,7 @@ namespace ValraBex
                 var conditionItem = conditionEditItem.SubItems[4];
                 var condition = (_Condition)conditionItem.Tag;
 
-                if (conditionItem.Text == zzbfz.zz1af4zz("Ol 1dJycn") || conditionItem.Text == zzbfz.zz1af4zz("Pl1 ibScnJw.."))
+                if (conditionItem.Text == Settings.DecodeString("Ol 1dJycn") || conditionItem.Text == Settings.DecodeString("Pl1 ibScnJw.."))
                 {
                     var form = new ConditionForm(condition, conditionEditItem.Text);
                     if (form.ShowDialog(this) == DialogResult.OK)
@@ -424,10 +424,10 @@ namespace ValraBex
 
                     conditionItem.Text = condition.ToString();
                 }
-                else if (conditionItem.Text == zz56z.zz59z)
+                else if (conditionItem.Text == Consts.ShortLabel)
                 {
                     conditionItem.Tag = new _Condition();
-                    conditionItem.Text = zz56z.zz59z;
+                    conditionItem.Text = Consts.ShortLabel;
                 }
                 else
                 {
@@ -460,38 +460,38 @@ namespace ValraBex
         private void OnResetButtonClick(object sender, EventArgs e)
         {
             var message =
-                zzbfz.zz1af4zz("PWgZcmhuGXBaZ20ZbW gZa 14 mXmda W2VeGVpnch lsbmlpa15sbF 5dGWZebGx aYF5sOA..");
-            var result = MessageBox.Show(zzbfz.zzeez, message, zz56z.zz57z, MessageBoxButtons.YesNo,
+                Settings.DecodeString("PWgZcmhuGXBaZ20ZbW gZa 14 mXmda W2VeGVpnch lsbmlpa15sbF 5dGWZebGx aYF5sOA..");
+            var result = MessageBox.Show(Settings.OwnerWindow, message, Consts.Title, MessageBoxButtons.YesNo,
                 MessageBoxIcon.Question);
             if (result == DialogResult.Yes)
             {
-                zzbfz.zzfcz();
-                zzbfz.zze9z = zzbfz.zzc3z;
-                zzbfz.zzebz = zzbfz.zzc4z;
-                zzbfz.zzeaz.Clear();
-                zzbfz.zzecz.Clear();
-                zzbfz.zzfbz();
+                Settings.Load();
+                Settings.SuppressAllAccessErrors = Settings.DefaultSuppressAllAccessErrors;
+                Settings.SuppressAllAttachErrors = Settings.DefaultSuppressAllAttachErrors;
+                Settings.SuppressedAccessErrors.Clear();
+                Settings.SuppressedAttachErrors.Clear();
+                Settings.Save();
             }
         }
 
         private void OnFormPaint(object sender, PaintEventArgs e)
         {
-            zz15dz.zz164z(sender, e);
+            Util.PaintMenuBackground(sender, e);
         }
 
         private void OnCopyFromButtonClick(object sender, EventArgs e)
         {
-            zzbfz.zzfcz();
+            Settings.Load();
 
             var menuItems = new List<MenuItem>();
 
             // A single entry can only be the current solution, so no menu is built from it.
             // Solutions with no rules are left out as well.
-            if (zzbfz.zze7z.Count > 1)
+            if (Settings.AllSolutionSettings.Count > 1)
             {
-                foreach (var solutionSettings in zzbfz.zze7z)
+                foreach (var solutionSettings in Settings.AllSolutionSettings)
                 {
-                    if (solutionSettings.Key != zzbfz.zzefz && solutionSettings.Value.exes.Count > 0)
+                    if (solutionSettings.Key != Settings.SolutionPath && solutionSettings.Value.exes.Count > 0)
                     {
                         menuItems.Add(new MenuItem(solutionSettings.Key, OnCopyFromMenuItemClick));
                     }
@@ -502,12 +502,12 @@ namespace ValraBex
             // empty. The last two entries have no handler and only close the menu.
             if (menuItems.Count == 0)
             {
-                var emptyMenuItem = new MenuItem(zzbfz.zz1af4zz("IVJobhlhWm9 eG WdoGWhtYV5 r G WVibG1sIg.."));
+                var emptyMenuItem = new MenuItem(Settings.DecodeString("IVJobhlhWm9 eG WdoGWhtYV5 r G WVibG1sIg.."));
                 emptyMenuItem.Enabled = false;
                 menuItems.Add(emptyMenuItem);
             }
-            menuItems.Add(new MenuItem(zzbfz.zz1af4zz("Jg..")));
-            menuItems.Add(new MenuItem(zzbfz.zz1af4zz("PFpnXF5l")));
+            menuItems.Add(new MenuItem(Settings.DecodeString("Jg..")));
+            menuItems.Add(new MenuItem(Settings.DecodeString("PFpnXF5l")));
 
             var menu = new ContextMenu(menuItems.ToArray());
             menu.Show(copyFromButton, new Point(1, copyFromButton.Height - 1));
@@ -518,16 +518,16 @@ namespace ValraBex
         /// </summary>
         private void OnLicenseButtonClick(object sender, EventArgs e)
         {
-            var logDialog = new zza6z();
+            var logDialog = new LicenceForm();
             logDialog.ShowDialog(this);
 
-            licenseButton.Text = zzbfz.zz1af4zz("GQ..") + zzbfz.zzc8z;
+            licenseButton.Text = Settings.DecodeString("GQ..") + Settings.LicenseText;
         }
 
         private void OnCopyFromMenuItemClick(object sender, EventArgs e)
         {
             var fileName = ((MenuItem)sender).Text;
-            LoadSettings(zzbfz.zze7z[fileName]);
+            LoadSettings(Settings.AllSolutionSettings[fileName]);
         }
 
         private void OnItemChecked(object sender, BetterListViewItemCheckedEventArgs eventArgs)
@@ -541,21 +541,21 @@ namespace ValraBex
         /// </summary>
         private void OnHelpButtonClick(object sender, EventArgs e)
         {
-            zzbfz.zzedz = true;
-            zzbfz.zzfbz();
+            Settings.TutorialClicked = true;
+            Settings.Save();
             flashPhase = 100*Math.PI;
 
             var menuItems = new List<MenuItem>
             {
-                new MenuItem(zzbfz.zz1af4zz("TG1aa20 Zb WFeGW1ubWhrYlplJycn"), OnOpenHelpFileClick),
-                new MenuItem(zzbfz.zz1af4zz("Ol1dGW1hXhl tbm1oa2Ja Z RlaaWlsG W1oGW1hXhllYmxtJRlaZ 10ZbF5tGVt rXlp kaWhiZ21s"), OnInstallDebuggerRulesClick),
+                new MenuItem(Settings.DecodeString("TG1aa20 Zb WFeGW1ubWhrYlplJycn"), OnOpenHelpFileClick),
+                new MenuItem(Settings.DecodeString("Ol1dGW1hXhl tbm1oa2Ja Z RlaaWlsG W1oGW1hXhllYmxtJRlaZ 10ZbF5tGVt rXlp kaWhiZ21s"), OnInstallDebuggerRulesClick),
                 new MenuItem(
-                    zzbfz.zz1af4zz("TG1aa20Z UGJnXWh wbB k,cW llaGte ax liZxltYV4ZbW 5 taGtiW mUZ WmlpbBlfaGVdXms."),
+                    Settings.DecodeString("TG1aa20Z UGJnXWh wbB k,cW llaGte ax liZxltYV4ZbW 5 taGtiW mUZ WmlpbBlfaGVdXms."),
                     OnOpenDebuggerFolderClick),
-                new MenuItem(zzbfz.zz1af4zz("J g..")),
-                new MenuItem(zzbfz.zz1af4zz("S1 5m aG 9eGW1h Xhl tbm1oa2 J aZR la aWl sGVpnXRltYV5 iaxl ba15aZGloYmdtbA.."), OnRemoveDebuggerRulesClick),
-                new MenuItem(zzbfz.zz1af4zz("Jg..")),
-                new MenuItem(zzbfz.zz1af4zz("PFpnXF5l"))
+                new MenuItem(Settings.DecodeString("J g..")),
+                new MenuItem(Settings.DecodeString("S1 5m aG 9eGW1h Xhl tbm1oa2 J aZR la aWl sGVpnXRltYV5 iaxl ba15aZGloYmdtbA.."), OnRemoveDebuggerRulesClick),
+                new MenuItem(Settings.DecodeString("Jg..")),
+                new MenuItem(Settings.DecodeString("PFpnXF5l"))
             };
 
             var menu = new ContextMenu(menuItems.ToArray());
@@ -565,14 +565,14 @@ namespace ValraBex
         private void OnOpenHelpFileClick(object sender, EventArgs e)
         {
             var assemblyLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var directoryPath = assemblyLocation + zzbfz.zz1af4zz("VW1ubW hrYlplJ2FtZmU.");
+            var directoryPath = assemblyLocation + Settings.DecodeString("VW1ubW hrYlplJ2FtZmU.");
             System.Diagnostics.Process.Start(directoryPath);
         }
 
         private void OnOpenDebuggerFolderClick(object sender, EventArgs e)
         {
             var assemblyLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var directoryPath = assemblyLocation + zzbfz.zz1af4zz("V U1ubWhrYlpl");
+            var directoryPath = assemblyLocation + Settings.DecodeString("V U1ubWhrYlpl");
             System.Diagnostics.Process.Start(directoryPath);
         }
 
@@ -597,13 +597,13 @@ namespace ValraBex
                 if (!set.ContainsKey(pattern))
                 {
                     var condition = new _Condition();
-                    if (pattern == zzbfz.zz1af4zz("TW 5 taGtiWmVMcGJtX GFeXSdecV4."))
+                    if (pattern == Settings.DecodeString("TW 5 taGtiWmVMcGJtX GFeXSdecV4."))
                     {
-                        condition.commandLine = zzbfz.zz1af4zz("KGx w Ym 1cYQ..");
+                        condition.commandLine = Settings.DecodeString("KGx w Ym 1cYQ..");
                     }
 
-                    AddItem(pattern, (pattern == zzbfz.zz1af4zz("TW 5taGtiWmVG W mdaYF 5dJ15xXg..")) ? DebuggerType.Managed : DebuggerType.Native,
-                        (pattern == zzbfz.zz1af4zz("TW5taG ti WmVHWm1ib1 4nXnFe")) ? ChildDebugging.Children : ChildDebugging.All,
+                    AddItem(pattern, (pattern == Settings.DecodeString("TW 5taGtiWmVG W mdaYF 5dJ15xXg..")) ? DebuggerType.Managed : DebuggerType.Native,
+                        (pattern == Settings.DecodeString("TW5taG ti WmVHWm1ib1 4nXnFe")) ? ChildDebugging.Children : ChildDebugging.All,
                         OnAttachAction.Continue, condition);
                 }
             }
@@ -611,15 +611,15 @@ namespace ValraBex
             //Add our default breakpoints
 
             var debuggerDirPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            debuggerDirPath += zzbfz.zz1af4zz("VU1ubWh rYlpl VQ..");
+            debuggerDirPath += Settings.DecodeString("VU1ubWh rYlpl VQ..");
 
-            var managedFilePath = debuggerDirPath + zzbfz.zz1af4zz("TW5t aGtiWm V GWmdaYF5dS Wto YGt aZidcbA..");
-            var nativeFilePath = debuggerDirPath + zzbfz.zz1af4zz("TW5ta GtiWm V HWm1ib14nXGlp");
-            var coreCLRFilePath = debuggerDirPath + zzbfz.zz1af4zz("TW5taGtiW m VMc GJtXGFeXSdcaWk.");
+            var managedFilePath = debuggerDirPath + Settings.DecodeString("TW5t aGtiWm V GWmdaYF5dS Wto YGt aZidcbA..");
+            var nativeFilePath = debuggerDirPath + Settings.DecodeString("TW5ta GtiWm V HWm1ib14nXGlp");
+            var coreCLRFilePath = debuggerDirPath + Settings.DecodeString("TW5taGtiW m VMc GJtXGFeXSdcaWk.");
 
-            zzbfz.zz3bz.ItemOperations.OpenFile(debuggerDirPath + zzbfz.zz1af4zz("TW5taG t iWmVHWm1 ib14nXGlp"), zzbfz.zz1af4zz("dDAvLi o6 MCksJikvP i4 mKio9KiY xPjs9Ji kpOi k8Mik-Ky8,OnY."));
-            zzbfz.zz3bz.ItemOperations.OpenFile(debuggerDirPath + zzbfz.zz1af4zz("TW5 taGt i Wm VMcGJtXGFe XSdcaWk."), zzbfz.zz1af4zz("dDAv L io 6MCks Ji k vPi4 mKio9KiYxP js9Jikp Oi k8Mik-Ky8,OnY."));
-            zzbfz.zz3bz.ItemOperations.OpenFile(debuggerDirPath + zzbfz.zz1af4zz("TW 5 t aGtiWmVGWm daYF5dS W to Y GtaZidcbA.."), zzbfz.zz1af4zz("dDAvLio6MCk sJikvPi4 mKio 9KiYxPjs9Jikp Oik8Mik-Ky8,OnY."));
+            Settings.Dte.ItemOperations.OpenFile(debuggerDirPath + Settings.DecodeString("TW5taG t iWmVHWm1 ib14nXGlp"), Settings.DecodeString("dDAvLi o6 MCksJikvP i4 mKio9KiY xPjs9Ji kpOi k8Mik-Ky8,OnY."));
+            Settings.Dte.ItemOperations.OpenFile(debuggerDirPath + Settings.DecodeString("TW5 taGt i Wm VMcGJtXGFe XSdcaWk."), Settings.DecodeString("dDAv L io 6MCks Ji k vPi4 mKio9KiYxP js9Jikp Oi k8Mik-Ky8,OnY."));
+            Settings.Dte.ItemOperations.OpenFile(debuggerDirPath + Settings.DecodeString("TW 5 t aGtiWmVGWm daYF5dS W to Y GtaZidcbA.."), Settings.DecodeString("dDAvLio6MCk sJikvPi4 mKio 9KiYxPjs9Jikp Oik8Mik-Ky8,OnY."));
 
             //Build the set of current breakpoints
             set = new Dictionary<string, bool>();
@@ -627,25 +627,25 @@ namespace ValraBex
             // Existing breakpoints are keyed as file plus separator plus line, so a helper
             // breakpoint already at its line is not added a second time. The keys below must use
             // the same line numbers as the Add calls.
-            foreach (Breakpoint breakpoint in zzbfz.zz3bz.Debugger.Breakpoints)
+            foreach (Breakpoint breakpoint in Settings.Dte.Debugger.Breakpoints)
             {
                 if (breakpoint.File != null)
                 {
-                    set[breakpoint.File + zzbfz.zz1af4zz("Mw..") + breakpoint.FileLine] = true;
+                    set[breakpoint.File + Settings.DecodeString("Mw..") + breakpoint.FileLine] = true;
                 }
             }
 
             //Then add any missing ones
-            if (!set.ContainsKey(managedFilePath + zzbfz.zz1af4zz("Myor")))
-                zzbfz.zz3bz.Debugger.Breakpoints.Add("", managedFilePath, 12, 1, "",
+            if (!set.ContainsKey(managedFilePath + Settings.DecodeString("Myor")))
+                Settings.Dte.Debugger.Breakpoints.Add("", managedFilePath, 12, 1, "",
                     dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue, "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
-            if (!set.ContainsKey(nativeFilePath + zzbfz.zz1af4zz("Myot")))
-                zzbfz.zz3bz.Debugger.Breakpoints.Add("", nativeFilePath, 14, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
+            if (!set.ContainsKey(nativeFilePath + Settings.DecodeString("Myot")))
+                Settings.Dte.Debugger.Breakpoints.Add("", nativeFilePath, 14, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
                     "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
-            if (!set.ContainsKey(coreCLRFilePath + zzbfz.zz1af4zz("Myoy")))
-                zzbfz.zz3bz.Debugger.Breakpoints.Add("", coreCLRFilePath, 19, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
+            if (!set.ContainsKey(coreCLRFilePath + Settings.DecodeString("Myoy")))
+                Settings.Dte.Debugger.Breakpoints.Add("", coreCLRFilePath, 19, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
                     "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
             //Write our rules to the solution
@@ -679,13 +679,13 @@ namespace ValraBex
 
             // find our effective debugger breakpoints (they have a special path)
             var debuggerDirPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            debuggerDirPath += zzbfz.zz1af4zz("VU1ubWhrYlpl");
+            debuggerDirPath += Settings.DecodeString("VU1ubWhrYlpl");
 
             var breakpointsToRemove = new List<Breakpoint>();
 
-            if (zzbfz.zz3bz.Debugger.Breakpoints != null)
+            if (Settings.Dte.Debugger.Breakpoints != null)
             {
-                foreach (Breakpoint breakpoint in zzbfz.zz3bz.Debugger.Breakpoints)
+                foreach (Breakpoint breakpoint in Settings.Dte.Debugger.Breakpoints)
                 {
                     if (breakpoint.File != null && breakpoint.File != "" &&
                         (Path.GetDirectoryName(breakpoint.File).ToLowerInvariant()
@@ -701,7 +701,7 @@ namespace ValraBex
                 }
             }
 
-            zzbfz.zzfbz();
+            Settings.Save();
         }
     }
 }
