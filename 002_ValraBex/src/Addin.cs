@@ -127,7 +127,7 @@ namespace ValraBex
                     }
                     catch (Exception ex)
                     {
-                        Util.Log_writeLog(Util.LogLevel.ERR, "{0}: {1}", process.Name, ex.Message);
+                        Util.Log_writeLog(Util.LogLevel.ERR, "%s: %s", process.Name, ex.Message);
                         if (!Settings.SuppressAllAttachErrors && !Settings.SuppressedAttachErrors.Contains(ex.Message))
                         {
                             MessageBox.Show(Settings.OwnerWindow, ex.Message, Consts.Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -182,7 +182,7 @@ namespace ValraBex
             }
             catch (Exception ex)
             {
-                Util.Log_writeLog(Util.LogLevel.ERR, "{0}: {1}", process.Name, ex.Message);
+                Util.Log_writeLog(Util.LogLevel.ERR, "%s: %s", process.Name, ex.Message);
                 return false;
             }
         }

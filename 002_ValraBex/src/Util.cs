@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Text.RegularExpressions;
 
 namespace ValraBex
 {
@@ -15,9 +16,21 @@ namespace ValraBex
         [DllImport("ValraBexNative.dll", EntryPoint = "Log_writeLog", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         static extern void Log_writeLine(LogLevel level, string line);
 
+        /// <summary>
+        /// The formats are printf-style: each %s, %d, %u or %x takes the next argument, and %% is a
+        /// plain percent sign.
+        /// </summary>
         public static void Log_writeLog(LogLevel level, string format, params object[] args)
         {
-            Log_writeLine(level, string.Format(format, args));
+            int next = 0;
+            string line = Regex.Replace(format, "%%|%[-+ 0-9.l]*[sdiux]", match =>
+            {
+                if (match.Value == "%%") return "%";
+                if (next >= args.Length) return match.Value;
+                object arg = args[next++];
+                return match.Value.EndsWith("x") && arg is IFormattable ? ((IFormattable)arg).ToString("x", null) : Convert.ToString(arg);
+            });
+            Log_writeLine(level, line);
         }
 
         /// <summary>
