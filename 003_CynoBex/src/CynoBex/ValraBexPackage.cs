@@ -112,9 +112,9 @@ namespace CynoBex
                     }
                     if (attachPath != null)
                     {
-                        // A folder value D becomes D\ValraBex_14.dll, so the stored folder
-                        // is expected without a trailing backslash.
-                        attachPath += "\\ValraBex_14.dll";
+                        // A folder value D becomes D\ValraBex_14.dll; Path.Combine uses the
+                        // system's separator, which Mono needs to find the add-in's .dll.config.
+                        attachPath = System.IO.Path.Combine(attachPath, "ValraBex_14.dll");
                     }
 #pragma warning restore CA1416
                 }

@@ -116,7 +116,7 @@ namespace VSIX2022
 
           if (valraBexDir != null)
           {
-            valraBexDir += "\\ValraBex_17.dll";
+            valraBexDir = System.IO.Path.Combine(valraBexDir, "ValraBex_17.dll");
           }
         }
       }
