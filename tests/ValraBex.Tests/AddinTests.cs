@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using EnvDTE;
+using IdeHost;
+using ValraBex;
+using Xunit;
+
+namespace ValraBex.Tests
+{
+    /// <summary>
+    /// The add-in as the packages call it: created, then reached through dynamic.
+    /// </summary>
+    public class AddinTests
+    {
+        static dynamic Connect(HostDte dte, string solution)
+        {
+            dte.HostSolution.Open(solution);
+            dynamic addin = new Addin();
+            Array custom = Array.CreateInstance(typeof(object), 1);
+            addin.OnConnection(dte, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            return addin;
+        }
+
+        static bool Latched(dynamic addin)
+        {
+            vsCommandStatus status = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+            object text = null;
+            addin.QueryStatus("Addin.EnableDisable", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
+            return (status & vsCommandStatus.vsCommandStatusLatched) != 0;
+        }
+
+        static void Exec(dynamic addin, string command)
+        {
+            object arguments = null;
+            bool handled = false;
+            addin.Exec(command, vsCommandExecOption.vsCommandExecOptionDoDefault, ref arguments, ref arguments, ref handled);
+            Assert.True(handled);
+        }
+
+        [Fact]
+        public void EnableDisableFlipsTheLatchAndTheStoredSetting()
+        {
+            dynamic addin = Connect(TestHost.NewDte(), "/solutions/" + Guid.NewGuid() + "/e.sln");
+            Assert.True(Latched(addin));
+            Exec(addin, "Addin.EnableDisable");
+            Assert.False(Latched(addin));
+            Settings.Load();
+            Assert.False(Settings.CurrentSolutionSettings.addinEnabled);
+            Exec(addin, "Addin.EnableDisable");
+            Assert.True(Latched(addin));
+        }
+
+        [Fact]
+        public void AttachNowAttachesToWhatAnEnabledRuleNames()
+        {
+            HostDte dte = TestHost.NewDte();
+            dynamic addin = Connect(dte, "/solutions/" + Guid.NewGuid() + "/n.sln");
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            List<System.Diagnostics.Process> started = new List<System.Diagnostics.Process>();
+            try
+            {
+                foreach (string name in new[] { "named.exe", "unnamed.exe", "disabled.exe" })
+                {
+                    File.Copy("/bin/sleep", Path.Combine(folder, name));
+                    started.Add(System.Diagnostics.Process.Start(Path.Combine(folder, name), "60"));
+                }
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = "named.exe;" + folder, debuggerType = DebuggerType.Managed });
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = "disabled.exe", enabled = false });
+
+                Exec(addin, "Addin.AttachNow");
+
+                string attach = Assert.Single(dte.HostDebugger.Attaches);
+                Assert.Equal(Path.Combine(folder, "named.exe") + "|" + started[0].Id + "|" + Settings.DebuggerTypeToEngine(DebuggerType.Managed), attach);
+            }
+            finally
+            {
+                foreach (System.Diagnostics.Process process in started) process.Kill();
+            }
+        }
+
+        [Fact]
+        public void SolutionEventsSelectTheSolutionUntilShutdown()
+        {
+            HostDte dte = TestHost.NewDte();
+            string first = "/solutions/" + Guid.NewGuid() + "/one.sln", renamed = first.Replace("one", "two");
+            dynamic addin = Connect(dte, first);
+            Assert.Equal(first, Settings.SolutionPath);
+            Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = "kept.exe" });
+            Settings.Save();
+
+            dte.HostSolution.SaveAs(renamed);
+            Assert.Equal(renamed, Settings.SolutionPath);
+            Assert.Equal("kept.exe", Assert.Single(Settings.CurrentSolutionSettings.exes).name);
+            dte.HostSolution.Close(false);
+            Assert.Equal(Consts.Notice, Settings.SolutionPath);
+
+            int from = TestHost.ServiceLineCount;
+            Array custom = Array.CreateInstance(typeof(object), 1);
+            addin.OnBeginShutdown(ref custom);
+            TestHost.WaitForService(from, "0 exe(s)");
+            dte.HostSolution.Open(first);
+            Assert.Equal(Consts.Notice, Settings.SolutionPath);
+        }
+    }
+}
