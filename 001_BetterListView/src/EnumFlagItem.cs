@@ -24,7 +24,7 @@ sealed class EnumFlagItem
 
 	public EnumFlagItem(String name, Int32 flag)
 	{
-		Guard.ar(name, ResourceStrings.a(29710));
+		Guard.ar(name, ResourceStrings.GetString(29710));
 
 		this.nameString = name;
 		this.flagInt32 = flag;
@@ -32,7 +32,7 @@ sealed class EnumFlagItem
 
 	public Boolean ContainsFlag(EnumFlagItem item)
 	{
-		Guard.e(Object.ReferenceEquals(this, item), ResourceStrings.a(29718));
+		Guard.RequiresNot(Object.ReferenceEquals(this, item), ResourceStrings.GetString(29718));
 
 		if (this.IsSingleFlag == false)
 			return false;

@@ -19,7 +19,7 @@ sealed class EnumFlagListBox : CheckedListBox
 		set
 		{
 			Enum e = value;
-			Guard.aw(e, ResourceStrings.a(13878));
+			Guard.NotNull(e, ResourceStrings.GetString(13878));
 
 			// The type is set first because PopulateList reads it. Enum values must fit in Int32,
 			// or the conversions throw.

@@ -88,6 +88,9 @@ namespace ValraBex
             handled = true;
             switch (commandName)
             {
+                case "Addin.Configure":
+                    using (zz114z dialog = new zz114z()) dialog.ShowDialog(Settings.OwnerWindow);
+                    break;
                 case "Addin.EnableDisable":
                     // The file is reloaded first so that changes saved by other instances survive.
                     Settings.Load();

@@ -638,14 +638,14 @@ namespace ValraBex
             //Then add any missing ones
             if (!set.ContainsKey(managedFilePath + Settings.DecodeString("Myor")))
                 Settings.Dte.Debugger.Breakpoints.Add("", managedFilePath, 12, 1, "",
-                    dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue, "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
+                    dbgBreakpointConditionType.dbgBreakpointConditionTypeWhenTrue, "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
             if (!set.ContainsKey(nativeFilePath + Settings.DecodeString("Myot")))
-                Settings.Dte.Debugger.Breakpoints.Add("", nativeFilePath, 14, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
+                Settings.Dte.Debugger.Breakpoints.Add("", nativeFilePath, 14, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionTypeWhenTrue,
                     "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
             if (!set.ContainsKey(coreCLRFilePath + Settings.DecodeString("Myoy")))
-                Settings.Dte.Debugger.Breakpoints.Add("", coreCLRFilePath, 19, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionWhenTrue,
+                Settings.Dte.Debugger.Breakpoints.Add("", coreCLRFilePath, 19, 1, "", dbgBreakpointConditionType.dbgBreakpointConditionTypeWhenTrue,
                     "", "", 1, "", 0, dbgHitCountType.dbgHitCountTypeNone);
 
             //Write our rules to the solution

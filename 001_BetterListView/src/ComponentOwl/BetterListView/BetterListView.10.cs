@@ -19,7 +19,7 @@ namespace ComponentOwl.BetterListView
       private void UpdateLayout(bool updateScrollBars, bool on)
       {
          Graphics graphics = CachedGraphics;
-         BetterListViewLayoutColumns layoutColumns = CurrentLayoutColumns;
+         BetterListViewLayoutColumns layoutColumns = LayoutColumns;
          BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
          BetterListViewLayoutGroups layoutGroups = CurrentLayoutGroups;
          ImageList imageListColumns = ImageListColumns;
@@ -39,7 +39,7 @@ namespace ComponentOwl.BetterListView
                   int maximumImageWidth = 0;
                   int maximumImageHeight = 0;
                   foreach (BetterListViewColumnHeader columnHeader in Columns) {
-                     Image image = BetterListViewImageUtil.GetImage(columnHeader, imageListColumns);
+                     Image image = BetterListViewImageUtil.GetElementImage(columnHeader, imageListColumns);
                      if (image != null) {
                         maximumImageWidth = Math.Max(maximumImageWidth, image.Width);
                         maximumImageHeight = Math.Max(maximumImageHeight, image.Height);
@@ -65,7 +65,7 @@ namespace ComponentOwl.BetterListView
                // sorted column is enough to clear it for every column.
                bool ignoreWidth = true;
                foreach (BetterListViewColumnHeader columnHeader in columnHeaders) {
-                  if (columnHeader.GetSortOrder(this) != BetterListViewSortOrder.None) {
+                  if (columnHeader.SortOrder != BetterListViewSortOrder.None) {
                      ignoreWidth = false;
                      break;
                   }
@@ -80,7 +80,7 @@ namespace ComponentOwl.BetterListView
                   }
                   // The column state covers the full index range 0 to Count - 1, read at the
                   // current scroll index.
-                  columnDisplayState = CurrentLayoutColumns.GetColumnState(columnHeaders, 0, columnHeaders.Count - 1, columnLayoutSettings.ScrollIndex);
+                  columnDisplayState = LayoutColumns.GetColumnState(columnHeaders, 0, columnHeaders.Count - 1, columnLayoutSettings.ScrollIndex);
                }
                else {
                   foreach (BetterListViewColumnHeader columnHeader in columnHeaders)
@@ -98,7 +98,7 @@ namespace ComponentOwl.BetterListView
                   int maximumImageWidth = 0;
                   int maximumImageHeight = 0;
                   foreach (BetterListViewGroup group in Groups) {
-                     Image image = BetterListViewImageUtil.GetImage(group, imageListGroups);
+                     Image image = BetterListViewImageUtil.GetElementImage(group, imageListGroups);
                      if (image != null) {
                         maximumImageWidth = Math.Max(maximumImageWidth, image.Width);
                         maximumImageHeight = Math.Max(maximumImageHeight, image.Height);
@@ -167,7 +167,7 @@ namespace ComponentOwl.BetterListView
                      maximumImageSubItemSizes[i] = Size.Empty;
                   foreach (BetterListViewItem item in this) {
                      for (int i = 0; i < Math.Min(item.SubItems.Count, sub_itemCount); i++) {
-                        Image image = BetterListViewImageUtil.GetImage(item.SubItems[i], imageListCurrent);
+                        Image image = BetterListViewImageUtil.GetElementImage(item.SubItems[i], imageListCurrent);
                         if (image != null) {
                            Size size = maximumImageSubItemSizes[i];
                            maximumImageSubItemSizes[i] = new Size(Math.Max(size.Width, image.Width), Math.Max(size.Height, image.Height));
@@ -212,9 +212,9 @@ namespace ComponentOwl.BetterListView
                   checkStates = layoutItemsResult;
                   // During a column resize, the index of the header being dragged is passed on. In
                   // every other state it is -1.
-                  int mouseTrackingColumnHeader = InteractionState.State == BetterListViewState.ColumnResize ? InteractionState.HitTest.ColumnHeader.Index : -1;
+                  int mouseTrackingColumnHeader = InteractionState.State == BetterListViewState.ColumnResize ? InteractionState.ColumnResizeInfo.ColumnHeader.Index : -1;
                   foreach (BetterListViewItem item in itemsToLayout) {
-                     bool checkBoxShown = item.CheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide;
+                     bool checkBoxShown = item.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide;
                      // The hidden-items flags need ShowHiddenItems. The expand flag also needs the
                      // item to be expanded and to have child items. The first check box flag
                      // reserves space for every item when CheckBoxesAlign is set, and otherwise
@@ -292,10 +292,10 @@ namespace ComponentOwl.BetterListView
       {
          // Validation runs before the None check, so an empty column list or a bad index is
          // rejected even when nothing would be resized.
-         Guard.Check( ( ( Columns.Count == 0 ) ? false : true ), "Columns is empty." );
+         Guard.Requires( ( ( Columns.Count == 0 ) ? false : true ), "Columns is empty." );
          const string error = "Specified columnIndex is out of range.";
          Guard.InRange( columnIndex, 0, Columns.Count - 1, error );
-         Guard.Check( ( ( extraPadding < 0 ) ? false : true ), "extraPadding is negative." );
+         Guard.Requires( ( ( extraPadding < 0 ) ? false : true ), "extraPadding is negative." );
          if ( columnHeaderAutoResizeStyle == BetterListViewColumnHeaderAutoResizeStyle.None )
             return;
          Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> columnsAutoResizeStyles = new Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>();
@@ -338,7 +338,7 @@ namespace ComponentOwl.BetterListView
       {
          // Unlike the single-column overload, an empty column list is not rejected. The style
          // dictionary is then empty.
-         Guard.Check( ( extraPadding >= 0 ), "extraPadding is negative." );
+         Guard.Requires( ( extraPadding >= 0 ), "extraPadding is negative." );
          if ( columnHeaderAutoResizeStyle == BetterListViewColumnHeaderAutoResizeStyle.None )
             return;
          Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> columnsAutoResizeStyles = new Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>();
@@ -421,12 +421,12 @@ namespace ComponentOwl.BetterListView
          // bounds, so points left or right of all headers fall through with null.
          if ( !ShowColumnHeaders || bounds.Height == 0 || location.Y < bounds.Top || location.Y >= bounds.Bottom )
             return;
-         // Headers are scanned from bottomColumnRange.Max down to 0. Once one header is hit, each
+         // Headers are scanned from bottomColumnRange.Last down to 0. Once one header is hit, each
          // later hit overwrites the result, and the first miss after that ends the scan. So within
          // a run of overlapping (border-widened) headers, the lowest index wins unless a
          // zero-width header stops the scan first.
          bool passed = false;
-         for ( int i = bottomColumnRange.Max; i >= 0; i-- ) {
+         for ( int i = bottomColumnRange.Last; i >= 0; i-- ) {
             BetterListViewColumnHeader columnHeader2 = columnHeaders[ i ];
             BetterListViewColumnHeaderBounds boundsState = (BetterListViewColumnHeaderBounds)( (IBetterListViewLayoutElementDisplayable)columnHeader2 ).LayoutBounds;
             // Headers that are not displayed are skipped without ending a run of hits, so a hidden
@@ -680,7 +680,7 @@ namespace ComponentOwl.BetterListView
          if (altItemStyle.IsEmpty)
             group2 = null;
          else
-            group2 = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), altItemStyle.Min, altItemStyle.Max, true);
+            group2 = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), altItemStyle.First, altItemStyle.Last, true);
          if (group2 != null) {
             group = group2;
             Point offset = ContentOrigin;
@@ -748,7 +748,7 @@ namespace ComponentOwl.BetterListView
       public Rectangle GetColumnHeaderRect( int indexColumn )
       {
          // The empty check comes first, so the range check never sees the range 0 to -1.
-         Guard.Check( ( Columns.Count == 0 ) ? false : true, "Columns is empty" );
+         Guard.Requires( ( Columns.Count == 0 ) ? false : true, "Columns is empty" );
          const string error = "Specified value is outside the range of valid Columns.";
          Guard.InRange( indexColumn, 0, Columns.Count - 1, error );
          // Any null from GetColumnHeaderBounds, for example during an update or with headers
@@ -798,7 +798,7 @@ namespace ComponentOwl.BetterListView
       /// <exception cref="ArgumentOutOfRangeException"><paramref name="indexGroup"/> is outside the range of valid groups since the BetterlistView does not contain any groups.</exception> 
       public Rectangle GetGroupRect( int indexGroup )
       {
-         Guard.Check( ( Groups.Count == 0 ) ? false : true, "Groups is empty" );
+         Guard.Requires( ( Groups.Count == 0 ) ? false : true, "Groups is empty" );
          const string error = "Specified value is outside the range of valid Groups.";
          Guard.InRange( indexGroup, 0, Groups.Count - 1, error );
          BetterListViewGroupBounds bounds = GetGroupBounds( Groups[ indexGroup ] );
@@ -849,7 +849,7 @@ namespace ComponentOwl.BetterListView
       /// <exception cref="ArgumentOutOfRangeException"><paramref name="indexItem"/> is outside the range of valid items since the BetterlistView does not contain any items.</exception> 
       public Rectangle GetItemRect( int indexItem )
       {
-         Guard.Check( ( Items.Count == 0 ) ? false : true, "Items is empty" );
+         Guard.Requires( ( Items.Count == 0 ) ? false : true, "Items is empty" );
          const string error = "Specified value is outside the range of valid Items.";
          Guard.InRange( indexItem, 0, Items.Count - 1, error );
          BetterListViewItemBounds bounds = GetItemBounds( Items[ indexItem ] );

@@ -60,7 +60,7 @@ namespace ComponentOwl.BetterListView {
                         if((hitInfo.Locations & BetterListViewHitTestLocations.SubItemCheckBox) == BetterListViewHitTestLocations.SubItemCheckBox) {
                             // Sub-item 0 takes its clickable flag from the item itself; other
                             // sub-items use their own flag.
-                            checkBoxHit = hitInfo.SubItem.Index == 0 ? hitInfo.ItemDisplay.CheckBoxClickable : hitInfo.SubItem.CheckBoxClickable;
+                            checkBoxHit = hitInfo.SubItem.Index == 0 ? hitInfo.ItemDisplay.IsCheckBoxEnabled : hitInfo.SubItem.IsCheckBoxEnabled;
                         } else {
                             checkBoxHit = false;
                         }
@@ -110,7 +110,7 @@ namespace ComponentOwl.BetterListView {
                             // The press point, scroll position and current selection are stored so
                             // that a later rubber band or drag can be measured from this starting
                             // point.
-                            state.DragSelectionInfo = new BetterListViewDragSelectionArgs(e.Location, ScrollPosition, new BetterListViewReadOnlyGroupSet(GetItemGroups(SelectionSnapshot.ItemStates.Keys)), new BetterListViewReadOnlyItemSet(SelectionSnapshot.ItemStates.Keys), (Control.ModifierKeys & Keys.Control) == Keys.Control, (Control.ModifierKeys & Keys.Shift) == Keys.Shift);
+                            state.DragSelectionInfo = new BetterListViewDragSelectionArgs(e.Location, ScrollPosition, new BetterListViewReadOnlyGroupSet(GetItemGroups(SelectionSnapshot.HitTestItemMap.Keys)), new BetterListViewReadOnlyItemSet(SelectionSnapshot.HitTestItemMap.Keys), (Control.ModifierKeys & Keys.Control) == Keys.Control, (Control.ModifierKeys & Keys.Shift) == Keys.Shift);
 
                             // Only the left button moves focus to the pressed item.
                             if(e.Button == MouseButtons.Left) {
@@ -128,7 +128,7 @@ namespace ComponentOwl.BetterListView {
                                 if(HasRows || ShowGroupHeaders) {
                                     if(MultiSelect) {
                                         state.State = BetterListViewState.ItemBeforeSelection;
-                                        state.DragSelectionInfo = new BetterListViewDragSelectionArgs(e.Location, ScrollPosition, new BetterListViewReadOnlyGroupSet(GetItemGroups(SelectionSnapshot.ItemStates.Keys)), new BetterListViewReadOnlyItemSet(SelectionSnapshot.ItemStates.Keys), (Control.ModifierKeys & Keys.Control) == Keys.Control, (Control.ModifierKeys & Keys.Shift) == Keys.Shift);
+                                        state.DragSelectionInfo = new BetterListViewDragSelectionArgs(e.Location, ScrollPosition, new BetterListViewReadOnlyGroupSet(GetItemGroups(SelectionSnapshot.HitTestItemMap.Keys)), new BetterListViewReadOnlyItemSet(SelectionSnapshot.HitTestItemMap.Keys), (Control.ModifierKeys & Keys.Control) == Keys.Control, (Control.ModifierKeys & Keys.Shift) == Keys.Shift);
 
                                         if(AllowAutoScroll) {
                                             AutoScrollStart(BetterListViewAutoScrollMode.Outside);
@@ -208,11 +208,11 @@ namespace ComponentOwl.BetterListView {
                         if(column != null && ClientRectangleInner.Contains(e.Location)) {
                             ApplyCursor(CursorKind.Drag);
 
-                            BetterListViewColumnHeaderBounds columnBounds = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)column).DisplayBounds;
+                            BetterListViewColumnHeaderBounds columnBounds = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)column).LayoutBounds;
 
                             // The sort glyph is drawn on the dragged image only for columns in the
                             // sort list.
-                            Bitmap columnImage = ListViewPainter.CreateColumnHeaderImage(ImageListColumns, column, columnBounds, sortList.Contains(column.Index) ? (BetterListViewSortOrder)column.SortOrder : BetterListViewSortOrder.None, HeaderLayoutLimits.MaximumTextLines, Columns.Count);
+                            Bitmap columnImage = ListViewPainter.CreateColumnHeaderImage(ImageListColumns, column, columnBounds, sortList.Contains(column.Index) ? (BetterListViewSortOrder)column.SortOrder : BetterListViewSortOrder.None, LayoutColumns.MaximumTextLines, Columns.Count);
 
                             state.State = BetterListViewState.ColumnReorder;
                             state.ColumnDragInfo = new ColumnDragState(e.Location, ScrollPositionHorizontal, column, columnImage);
@@ -229,7 +229,7 @@ namespace ComponentOwl.BetterListView {
                 if(state.State == BetterListViewState.ColumnReorder) {
                     // The header is redrawn on every move so the dragged column image follows the
                     // pointer.
-                    InvalidateArea(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, HeaderBounds);
+                    Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, HeaderBounds);
                 }
 
                 if(state.State == BetterListViewState.ColumnBeforeResize || state.State == BetterListViewState.ColumnResize) {
@@ -240,13 +240,13 @@ namespace ComponentOwl.BetterListView {
                     // 230 gives 130. The result is then clamped to the column's maximum and
                     // minimum; the minimum is applied last, so it wins if the two overlap.
                     int newWidth = resizeState.StartWidth + e.X - resizeState.StartLocation.X;
-                    newWidth = Math.Min(newWidth, resizeState.Column.MaximumWidth);
-                    newWidth = Math.Max(newWidth, resizeState.Column.MinimumWidth);
+                    newWidth = Math.Min(newWidth, resizeState.ColumnHeader.MaximumWidth);
+                    newWidth = Math.Max(newWidth, resizeState.ColumnHeader.MinimumWidth);
 
                     // The width-changing event fires only when the clamped width actually differs
                     // from the current width.
-                    if(newWidth != resizeState.Column.Width) {
-                        BetterListViewColumnWidthChangingEventArgs widthArgs = new BetterListViewColumnWidthChangingEventArgs(resizeState.Column, BetterListViewColumnWidthChangeSource.ResizeMouse, newWidth);
+                    if(newWidth != resizeState.ColumnHeader.Width) {
+                        BetterListViewColumnWidthChangingEventArgs widthArgs = new BetterListViewColumnWidthChangingEventArgs(resizeState.ColumnHeader, BetterListViewColumnWidthChangeSource.ResizeMouse, newWidth);
 
                         try {
                             BeginUpdate();
@@ -266,7 +266,7 @@ namespace ComponentOwl.BetterListView {
                             // otherwise only a redraw happens and the column's width is left
                             // unchanged here.
                             if(resizeState.SmoothResize) {
-                                resizeState.Column.SetWidth(newWidth, BetterListViewColumnWidthChangeSource.ResizeMouse, false);
+                                resizeState.ColumnHeader.UpdateWidth(newWidth, BetterListViewColumnWidthChangeSource.ResizeMouse, false);
 
                                 if(View == BetterListViewView.Details) {
                                     foreach(BetterListViewItem item in this) {
@@ -274,9 +274,9 @@ namespace ComponentOwl.BetterListView {
                                     }
                                 }
 
-                                InvalidateView(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+                                Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
                             } else {
-                                InvalidateView(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                             }
                         }
 
@@ -299,7 +299,7 @@ namespace ComponentOwl.BetterListView {
                             dragSelection.ScrollPosition = ScrollPosition;
                             // The initial items are taken when the band starts, not at the press,
                             // so changes made in between are included.
-                            dragSelection.InitialItems = new BetterListViewReadOnlyItemSet(SelectedItemKeys);
+                            dragSelection.SelectedItems = new BetterListViewReadOnlyItemSet(SelectedItemKeys);
                             state.DragSelectionInfo = dragSelection;
 
                             // A band started from bare content without Shift clears the focused
@@ -358,7 +358,7 @@ namespace ComponentOwl.BetterListView {
                                     ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
                                 }
 
-                                InvalidateView(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+                                Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
                             }
                         }
                     }

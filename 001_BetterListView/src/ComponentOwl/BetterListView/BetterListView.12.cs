@@ -71,9 +71,9 @@ namespace ComponentOwl.BetterListView
                 {
                     // A header click counts only if it is released over the header that was
                     // pressed. Otherwise the header is only redrawn.
-                    if (ReferenceEquals(hitTest.ColumnHeader, state.ColumnHeader.ColumnHeader))
+                    if (ReferenceEquals(hitTest.ColumnHeader, state.ColumnSelectionInfo.ColumnHeader))
                     {
-                        var columnHeaderCheckBoxStyle = hitTest.ColumnHeader.CheckBox(this);
+                        var columnHeaderCheckBoxStyle = hitTest.ColumnHeader.GetEffectiveStyle(this);
 
                         // The Clickable, Sortable and Unsortable styles run the header's default
                         // action; any other style only redraws.
@@ -81,16 +81,16 @@ namespace ComponentOwl.BetterListView
                             || columnHeaderCheckBoxStyle == BetterListViewColumnHeaderStyle.Sortable
                             || columnHeaderCheckBoxStyle == BetterListViewColumnHeaderStyle.Unsortable)
                         {
-                            DoDefaultAction(state.ColumnHeader.ColumnHeader);
+                            DoDefaultAction(state.ColumnSelectionInfo.ColumnHeader);
                         }
                         else
                         {
-                            _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                         }
                     }
                     else
                     {
-                        _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                     }
                 }
                 # endregion
@@ -105,14 +105,14 @@ namespace ComponentOwl.BetterListView
                     {
                         BeginUpdate();
 
-                        var columnResize = state.ColumnResize;
+                        var columnResize = state.ColumnResizeInfo;
 
                         // When the column was auto-resized, the dragged width is not applied, but
                         // the changed event below is still raised.
                         if (!columnResize.IsColumnHeaderAutoResized)
                         {
                             //source of the change: column resizing
-                            columnResize.ColumnHeader.SetWidth(columnResize.Width, BetterListViewColumnWidthChangeSource.ResizeMouse, false);
+                            columnResize.ColumnHeader.UpdateWidth(columnResize.CurrentWidth, BetterListViewColumnWidthChangeSource.ResizeMouse, false);
 
                             // In Details view every item's measured size depends on column widths,
                             // so all items are marked and measured again. Other views only redraw.
@@ -121,17 +121,17 @@ namespace ComponentOwl.BetterListView
                                 foreach (var item in this)
                                 {
                                     //invalidate item
-                                    ((IBetterListViewStateElement)item).Invalidate(ElementState2.Invalidated);
+                                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
                                 }
-                                _Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+                                Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
                             }
                             else
                             {
-                                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                             }
                         }
 
-                        OnColumnWidthChanged(new BetterListViewColumnWidthChangedEventArgs(state.ColumnResize.ColumnHeader, BetterListViewColumnWidthChangeSource.ResizeMouse));
+                        OnColumnWidthChanged(new BetterListViewColumnWidthChangedEventArgs(state.ColumnResizeInfo.ColumnHeader, BetterListViewColumnWidthChangeSource.ResizeMouse));
                     }
                     finally
                     {
@@ -143,11 +143,11 @@ namespace ComponentOwl.BetterListView
                 # region Column reorder
                 if (state.State == BetterListViewState.ColumnReorder)
                 {
-                    var columnReorder = state.ColumnReorder;
+                    var columnReorder = state.ColumnDragInfo;
 
                     var bounds = HeaderBounds;
                     var reorderedColumn = columnReorder.Column;
-                    var columnHeaderLayout = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)reorderedColumn).Layout;
+                    var columnHeaderLayout = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)reorderedColumn).LayoutBounds;
 
                     var location = ContentOffset;
 
@@ -155,7 +155,7 @@ namespace ComponentOwl.BetterListView
                     BetterListViewHitPart newLocationHitPart;
 
                     //Проверяет была ли колонка отпущена над хедером и запоминает хит-объекты
-                    GetColumnHeaderAt(new Point(Math.Min(Math.Max(e.X, bounds.Left), bounds.Left + columnDisplayState.ContentWidth - 1), columnHeaderLayout.BoundsOuter.Top + location.Y), out newLocationColumn, out newLocationHitPart);
+                    GetColumnHeaderAt(new Point(Math.Min(Math.Max(e.X, bounds.Left), bounds.Left + columnDisplayState.Width - 1), columnHeaderLayout.BoundsOuter.Top + location.Y), out newLocationColumn, out newLocationHitPart);
 
                     if (newLocationColumn != null)
                     {
@@ -202,8 +202,8 @@ namespace ComponentOwl.BetterListView
                     // The drag state is disposed and cleared whether or not the drop landed on a
                     // column.
                     columnReorder.Dispose();
-                    state.ColumnReorder = ColumnDragState.Empty;
-                    _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                    state.ColumnDragInfo = ColumnDragState.Empty;
+                    Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 }
                 # endregion
 
@@ -276,7 +276,7 @@ namespace ComponentOwl.BetterListView
                     // pressed, over a sub-item check box.
                     if (ReferenceEquals(hitTest.ItemDisplay, lastHitTest.ItemDisplay))
                     {
-                        var checkPress = state.ItemBeforeCheckMouse;
+                        var checkPress = state.CheckPressInfo;
 
                         if (e.Button == MouseButtons.Left)
                         {
@@ -309,7 +309,7 @@ namespace ComponentOwl.BetterListView
                                         EndUpdate(true);
                                     }
 
-                                    _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                                    Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                                 }
                             }
                         }
@@ -326,9 +326,9 @@ namespace ComponentOwl.BetterListView
                     // is set to Normal before the event, so the handler sees an idle control.
                     if (Activation == ItemActivation.OneClick && e.Button == MouseButtons.Left && e.Clicks == 1 && hitTest.ItemSelection != null)
                     {
-                        if (e.Location.X == state.ItemSelection.MouseDownLocation.X)
+                        if (e.Location.X == state.DragSelectionInfo.MouseDownLocation.X)
                         {
-                            if (e.Location.Y == state.ItemSelection.MouseDownLocation.Y)
+                            if (e.Location.Y == state.DragSelectionInfo.MouseDownLocation.Y)
                             {
                                 var args = new BetterListViewItemActivateEventArgs(hitTest.ItemSelection, BetterListViewItemActivationSource.Mouse);
 
@@ -377,7 +377,7 @@ namespace ComponentOwl.BetterListView
                                     //находим item с нужными координатами
                                     var item = selectableItems[index];
 
-                                    var itemBounds = ((IBetterListViewLayoutElementDisplayable)item).Layout.BoundsOuterExtended;
+                                    var itemBounds = ((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.BoundsOuterExtended;
                                     itemBounds.Offset(visibilityOffset);
 
                                     //if Intersects
@@ -422,15 +422,15 @@ namespace ComponentOwl.BetterListView
 
                                 // Label editing needs the left button, no modifier keys held, and
                                 // exactly one selected item.
-                                if (LabelEdit && subItem != null && e.Button == MouseButtons.Left && ModifierKeys == Keys.None && selection.SelectedStateColl.Count == 1)
+                                if (LabelEdit && subItem != null && e.Button == MouseButtons.Left && ModifierKeys == Keys.None && selection.HitTestItemMap.Count == 1)
                                 {
                                     // Without ClickThrough, a failed click-mouse-up recorded in
                                     // the interaction state blocks editing. With ClickThrough it
                                     // never does.
-                                    if (doNotDeselectOnClickThrough || !doNotDeselectOnClickThrough && !InteractionState.LabelEditAllowClickMouseUpFailed)
+                                    if (doNotDeselectOnClickThrough || !doNotDeselectOnClickThrough && !InteractionState.WasUnfocused)
                                     {
                                         //копия его layout
-                                        var layout = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)subItem.Item).Layout.Clone();
+                                        var layout = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds.Clone();
                                         // This moves the layout into client coordinates so it can
                                         // be compared with e.Location.
                                         layout.Offset(ContentOrigin);
@@ -446,8 +446,8 @@ namespace ComponentOwl.BetterListView
                                                 // selected one.
                                                 canEdit = layout.SubItemBounds[subItem.Index].BoundsCell.Contains(e.Location);
 
-                                                var selectedItems = new BetterListViewItem[selection.SelectedStateColl.Count];
-                                                selection.SelectedStateColl.Keys.CopyTo(selectedItems, 0);
+                                                var selectedItems = new BetterListViewItem[selection.HitTestItemMap.Count];
+                                                selection.HitTestItemMap.Keys.CopyTo(selectedItems, 0);
 
                                                 canEdit &= ReferenceEquals(subItem.Item, selectedItems[0]);
                                             }
@@ -462,8 +462,8 @@ namespace ComponentOwl.BetterListView
                                             {
                                                 canEdit = layout.SubItemBounds[0].BoundsCell.Contains(e.Location);
 
-                                                var selectedItems = new BetterListViewItem[selection.SelectedStateColl.Count];
-                                                selection.SelectedStateColl.Keys.CopyTo(selectedItems, 0);
+                                                var selectedItems = new BetterListViewItem[selection.HitTestItemMap.Count];
+                                                selection.HitTestItemMap.Keys.CopyTo(selectedItems, 0);
 
                                                 canEdit &= ReferenceEquals(hitTest.ItemSelection, selectedItems[0]);
                                             }
@@ -496,7 +496,7 @@ namespace ComponentOwl.BetterListView
                                     // click landed on an item that was already selected. So the
                                     // first click on an item selects it and a later click edits
                                     // it.
-                                    if (editOnSingleClick || InteractionState.ItemSelection.SelectedItems.EqualsContent(new Set<BetterListViewItem>(selection.SelectedStateColl.Keys)))
+                                    if (editOnSingleClick || InteractionState.DragSelectionInfo.SelectedItems.EqualsContent(new Set<BetterListViewItem>(selection.HitTestItemMap.Keys)))
                                     {
                                         //make edit
                                         StartSubItemEdit(subItem, (LabelEditActivation & BetterListViewLabelEditActivation.Immediate) == BetterListViewLabelEditActivation.Immediate);
@@ -586,7 +586,7 @@ namespace ComponentOwl.BetterListView
                     // A drag selection that ends on release reports the items it gathered.
                     if (state.State == BetterListViewState.ItemSelection)
                     {
-                        RaiseDragSelectionEnded(state.ItemSelection.SelectedItems);
+                        RaiseDragSelectionEnded(state.DragSelectionInfo.SelectedItems);
                     }
                 }
 
@@ -667,9 +667,9 @@ namespace ComponentOwl.BetterListView
                             // present and within SystemInformation.DoubleClickSize of the press,
                             // fits that column to both its header and its content. With a width of
                             // 4 and a press at X 100, releases from 96 to 104 qualify.
-                            if (Math.Abs(args.X - InteractionState.ColumnResize.MouseDownLocation.X) <= SystemInformation.DoubleClickSize.Width)
+                            if (Math.Abs(args.X - InteractionState.ColumnResizeInfo.StartLocation.X) <= SystemInformation.DoubleClickSize.Width)
                             {
-                                if (Math.Abs(args.Y - InteractionState.ColumnResize.MouseDownLocation.Y) <= SystemInformation.DoubleClickSize.Height)
+                                if (Math.Abs(args.Y - InteractionState.ColumnResizeInfo.StartLocation.Y) <= SystemInformation.DoubleClickSize.Height)
                                 {
                                     var columns = new Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>();
                                     columns.Add(hitTest.ColumnHeader, BetterListViewColumnHeaderAutoResizeStyle.HeaderSize | BetterListViewColumnHeaderAutoResizeStyle.ColumnContent);
@@ -690,9 +690,9 @@ namespace ComponentOwl.BetterListView
                     if (Activation == ItemActivation.Standard || Activation == ItemActivation.TwoClick)
                     {
                         //Проверяем координаты их выделения
-                        if (Math.Abs(args.X - InteractionState.ItemSelection.MouseDownLocation.X) <= SystemInformation.DoubleClickSize.Width)
+                        if (Math.Abs(args.X - InteractionState.DragSelectionInfo.MouseDownLocation.X) <= SystemInformation.DoubleClickSize.Width)
                         {
-                            if (Math.Abs(args.Y - InteractionState.ItemSelection.MouseDownLocation.Y) <= SystemInformation.DoubleClickSize.Height)
+                            if (Math.Abs(args.Y - InteractionState.DragSelectionInfo.MouseDownLocation.Y) <= SystemInformation.DoubleClickSize.Height)
                             {
                                 //activate
 
@@ -783,7 +783,7 @@ namespace ComponentOwl.BetterListView
 
             if (state.State == BetterListViewState.ItemSelection)
             {
-                RaiseDragSelectionEnded(InteractionState.ItemSelection.SelectedItems);
+                RaiseDragSelectionEnded(InteractionState.DragSelectionInfo.SelectedItems);
             }
 
             if (InteractionState.State != BetterListViewState.ItemDrag && InteractionState.State != BetterListViewState.LabelEditInit && InteractionState.State != BetterListViewState.LabelEdit)
@@ -899,7 +899,7 @@ namespace ComponentOwl.BetterListView
                     return;
                 }
                 textAlignment = value;
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 RefreshView();
             }
         }
@@ -919,7 +919,7 @@ namespace ComponentOwl.BetterListView
                     return;
                 }
                 base.BackgroundImageLayout = value;
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 RefreshView();
             }
         }
@@ -939,7 +939,7 @@ namespace ComponentOwl.BetterListView
                     return;
                 }
                 itemAlpha = value;
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 RefreshView();
             }
         }
@@ -966,9 +966,9 @@ namespace ComponentOwl.BetterListView
                 {
                     foreach (var item in Items)
                     {
-                        if (item.CheckStateInternal == CheckState.Indeterminate)
+                        if (item.CheckState == CheckState.Indeterminate)
                         {
-                            item.SetCheckState(CheckState.Unchecked, BetterListViewCheckStateChangeMode.UserCode, false);
+                            item.UpdateCheckState(CheckState.Unchecked, BetterListViewCheckStateChangeMode.UserCode, false);
                         }
                     }
                 }
@@ -976,10 +976,10 @@ namespace ComponentOwl.BetterListView
                 // The check box mode affects item measurement, so every item is measured again.
                 foreach (var item in this)
                 {
-                    ((IBetterListViewStateElement)item).Invalidate(ElementState2.Invalidated);
+                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
                 }
 
-                _Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
                 RefreshView();
             }
@@ -1004,10 +1004,10 @@ namespace ComponentOwl.BetterListView
 
                 foreach (var item in this)
                 {
-                    ((IBetterListViewStateElement)item).Invalidate(ElementState2.Invalidated);
+                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
                 }
 
-                _Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
                 RefreshView();
             }
@@ -1045,7 +1045,7 @@ namespace ComponentOwl.BetterListView
                 // An empty color falls back to DefaultForeColor.
                 itemForeColor = (value.IsEmpty ? DefaultForeColor : value);
 
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
                 RefreshView();
             }
@@ -1087,7 +1087,7 @@ namespace ComponentOwl.BetterListView
                 // An empty color falls back to DefaultHeaderBackColor.
                 selectionBackColor = (value.IsEmpty ? DefaultHeaderBackColor : value);
 
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
                 RefreshView();
             }
@@ -1110,7 +1110,7 @@ namespace ComponentOwl.BetterListView
                 // An empty color falls back to DefaultHeaderForeColor.
                 selectionForeColor = (value.IsEmpty ? DefaultHeaderForeColor : value);
 
-                _Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
                 RefreshView();
             }

@@ -145,7 +145,7 @@ namespace ComponentOwl.BetterListView {
                 // cleared so the next layout measures text with the new font.
                 foreach ( var item in this ) {
                     foreach ( var subitem in item.SubItems ) {
-                        subitem.ResetMeasurement();
+                        subitem.ResetCache();
                     }
                 }
             }
@@ -290,7 +290,7 @@ namespace ComponentOwl.BetterListView {
             set {
                 // Only values above zero pass; the check runs before the stored value is compared
                 // or changed.
-                Guard.Check( value > 0, ResourceStrings.Get( 11233 ) );
+                Guard.Requires( value > 0, ResourceStrings.GetString( 11233 ) );
 
                 if ( horizontalScrollHeight == value ) {
                     return;
@@ -310,7 +310,7 @@ namespace ComponentOwl.BetterListView {
 
             set {
                 // Accepts zero and above, plus -1; -2 and lower fail the check.
-                Guard.Check( value >= 0 || value == -1, ResourceStrings.Get( 32039 ) );
+                Guard.Requires( value >= 0 || value == -1, ResourceStrings.GetString( 32039 ) );
 
                 if ( anchorIndex == value ) {
                     return;
@@ -494,7 +494,7 @@ namespace ComponentOwl.BetterListView {
 
             set {
                 // Same positive-only rule as HScrollBarHeight, using the same message.
-                Guard.Check( value > 0, ResourceStrings.Get( 11233 ) );
+                Guard.Requires( value > 0, ResourceStrings.GetString( 11233 ) );
 
                 if ( verticalScrollWidth == value ) {
                     return;
@@ -847,7 +847,7 @@ namespace ComponentOwl.BetterListView {
             }
             set {
                 // Zero is accepted; negative delays fail the check. The value is in milliseconds.
-                Guard.Check( value >= 0, ResourceStrings.Get( 11156 ) );
+                Guard.Requires( value >= 0, ResourceStrings.GetString( 11156 ) );
                 hoverDelay = value;
             }
         }

@@ -20,7 +20,7 @@ namespace ComponentOwl.BetterListView {
 				if (ShowColumnHeaders)
 				{
 					// Only a redraw is requested; nothing is remeasured.
-					l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+					Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 					RefreshView();
 				}
 			}
@@ -37,7 +37,7 @@ namespace ComponentOwl.BetterListView {
 				groupImageList = value;
 				if (ShowGroupHeaders)
 				{
-					l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+					Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 					RefreshView();
 				}
 			}
@@ -61,7 +61,7 @@ namespace ComponentOwl.BetterListView {
 				// Any insertion mark left from the previous display mode is discarded before the
 				// redraw.
 				insertionMark = BetterListViewInsertionMark.Empty;
-				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -81,7 +81,7 @@ namespace ComponentOwl.BetterListView {
 				
 				dragInsertDisplay = _gu;
 				insertionMark = BetterListViewInsertionMark.Empty;
-				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -166,7 +166,7 @@ namespace ComponentOwl.BetterListView {
 			get { return maxTextLength; }
 			set {
 				// Zero is accepted; negative widths are rejected.
-				Guard.g(value >= 0, ResourceStrings.a(11156));
+				Guard.Requires(value >= 0, ResourceStrings.GetString(11156));
 				maxTextLength = value;
 			}
 		}
@@ -175,10 +175,10 @@ namespace ComponentOwl.BetterListView {
 		public float MouseWheelScrollExtent {
 			get { return mouseWheelScrollExtent; }
 			set {
-				Guard.bj(value, ResourceStrings.a(13878));
+				Guard.bj(value, ResourceStrings.GetString(13878));
 				// Zero is rejected, so each wheel detent scrolls some amount. Fractions such as
 				// 0.5 are allowed.
-				Guard.g(value > 0f, ResourceStrings.a(32010));
+				Guard.Requires(value > 0f, ResourceStrings.GetString(32010));
 				mouseWheelScrollExtent = value;
 			}
 		}
@@ -209,7 +209,7 @@ namespace ComponentOwl.BetterListView {
 			set {
 				if (isFullRowSelect == value) return;
 				isFullRowSelect = value;
-				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -224,7 +224,7 @@ namespace ComponentOwl.BetterListView {
 			get { return searchTimeout; }
 			set {
 				// Zero is accepted; negative delays are rejected.
-				Guard.g(value >= 0, ResourceStrings.a(11156));
+				Guard.Requires(value >= 0, ResourceStrings.GetString(11156));
 				searchTimeout = value;
 			}
 		}
@@ -242,15 +242,15 @@ namespace ComponentOwl.BetterListView {
 				{
 					// Focus on the default group is cleared when its header is hidden, so focus
 					// does not stay on a header that is no longer drawn.
-					if (object.ReferenceEquals(NavigationState.a, defaultGroup)) SetFocusedElement(BetterListViewNavigationState.ot, BetterListViewSelectionChangeMode.UserCode);
+					if (object.ReferenceEquals(NavigationState.Element, defaultGroup)) SetFocusedElement(BetterListViewNavigationState.Empty, BetterListViewSelectionChangeMode.UserCode);
 				}
-				((IBetterListViewStateElement)defaultGroup).l(ElementState2.b);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.b);
 
 				// The default group and every group in Groups get the same state reset, followed
 				// by a remeasure and reposition.
-				foreach (BetterListViewGroup igp in Groups) ((IBetterListViewStateElement)igp).l(ElementState2.b);
+				foreach (BetterListViewGroup igp in Groups) ((IBetterListViewStateElement)igp).ChangeState(ElementState2.b);
 				
-				l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -263,7 +263,7 @@ namespace ComponentOwl.BetterListView {
 				allowColumnHide = value;
 				// Uses the Setup level, like ShowGroups, rather than the MeasureElements level
 				// used by the header settings.
-				l(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -275,7 +275,7 @@ namespace ComponentOwl.BetterListView {
 			set {
 				if (enableTooltips == value) return;
 				enableTooltips = value;
-				l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -290,9 +290,9 @@ namespace ComponentOwl.BetterListView {
 
 				// Every item enumerated by this control gets its state reset before the layout is
 				// rebuilt at the Setup level.
-				foreach (BetterListViewItem _Item in this) ((IBetterListViewStateElement)_Item).l(ElementState2.b);
+				foreach (BetterListViewItem _Item in this) ((IBetterListViewStateElement)_Item).ChangeState(ElementState2.b);
 
-				l(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -350,10 +350,10 @@ namespace ComponentOwl.BetterListView {
 				subItemFocusBehavior = value;
 				
 
-				// Focus is only re-checked when NavigationState.b is positive. None always resets
+				// Focus is only re-checked when NavigationState.ColumnIndex is positive. None always resets
 				// the column, All never does, and Auto resets it when the item's am_ flag is
 				// false.
-				if (NavigationState.b > 0)
+				if (NavigationState.ColumnIndex > 0)
 				{
 					bool _focusedItem;
 					
@@ -368,19 +368,19 @@ namespace ComponentOwl.BetterListView {
 							break;
 							
 						case BetterListViewSubItemFocusBehavior.Auto:
-							_focusedItem = !((BetterListViewItem)NavigationState.a).am_;
+							_focusedItem = !((BetterListViewItem)NavigationState.Element).am_;
 							break;
 							
 						default:
 							// An enum value outside the three named members, such as a cast
 							// integer, throws here after the field has already been stored.
-							throw new ApplicationException(string.Format(ResourceStrings.a(31901), SubItemFocusBehavior));
+							throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), SubItemFocusBehavior));
 					}
 					if (_focusedItem)
 					{
 						// Moves focus back to column 0 of the same item. RefreshView runs only in
 						// this case.
-						SetFocusedElement(new BetterListViewNavigationState((BetterListViewItem)NavigationState.a, 0), BetterListViewSelectionChangeMode.PropertyChanged);
+						SetFocusedElement(new BetterListViewNavigationState((BetterListViewItem)NavigationState.Element, 0), BetterListViewSelectionChangeMode.PropertyChanged);
 						RefreshView();
 					}
 				}
@@ -446,12 +446,12 @@ namespace ComponentOwl.BetterListView {
 		[Browsable(false)]
 		public BetterListViewColumnHeader BottomColumn {
 			get {
-				if (bottomColumnRange.d) //ColumnHeader list is empty
+				if (bottomColumnRange.IsEmpty) //ColumnHeader list is empty
 				{
 					return null;
 				}
 				
-				return columnHeaders[bottomColumnRange.b];
+				return columnHeaders[bottomColumnRange.Last];
 			}
 		}
 		[Browsable(false)]
@@ -472,12 +472,12 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewGroup BottomGroup {
 			get {
-				if (altItemStyle.d) //Group list is empty
+				if (altItemStyle.IsEmpty) //Group list is empty
 				{
 					return null;
 				}
 				
-				BetterListViewGroup b = visibleGroups[altItemStyle.b];
+				BetterListViewGroup b = visibleGroups[altItemStyle.Last];
 				
 				// The default group is never reported as the bottom group, so this returns null
 				// even when groups are visible.
@@ -508,12 +508,12 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewItem BottomItem {
 			get {
-				if (bottomItemRange.d) //Items list is empty
+				if (bottomItemRange.IsEmpty) //Items list is empty
 				{
 					return null;
 				}
 				
-				return visibleItems[bottomItemRange.b];
+				return visibleItems[bottomItemRange.Last];
 			}
 		}
 		[Browsable(false)]
@@ -578,13 +578,13 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewGroup FocusedGroup {
 			get {
-				// Returns null whenever NavigationState.c is set, even if an element is stored.
-				if (NavigationState.c)
+				// Returns null whenever NavigationState.IsEmpty is set, even if an element is stored.
+				if (NavigationState.IsEmpty)
 				{
 					return null;
 				}
 				
-				return NavigationState.a as BetterListViewGroup;
+				return NavigationState.Element as BetterListViewGroup;
 			}
 			set {
 				EndLabelEdit(true);
@@ -594,7 +594,7 @@ namespace ComponentOwl.BetterListView {
 					return;
 				}
 				
-				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.ot;
+				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.Empty;
 				
 				// A null group, or one owned by another control or by no collection, clears the
 				// focus instead of throwing.
@@ -617,12 +617,12 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewItem FocusedItem {
 			get {
-				if (NavigationState.c)
+				if (NavigationState.IsEmpty)
 				{
 					return null;
 				}
 				
-				return NavigationState.a as BetterListViewItem;
+				return NavigationState.Element as BetterListViewItem;
 			}
 			set {
 				EndLabelEdit(true);
@@ -632,11 +632,11 @@ namespace ComponentOwl.BetterListView {
 					return;
 				}
 				
-				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.ot;
+				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.Empty;
 				
 				// The item also needs its s flag set. Otherwise, or when it belongs to another
 				// control, focus is cleared. A new focus always starts at column 0.
-				if (value != null && value.OwnerCollection != null && value.s)
+				if (value != null && value.OwnerCollection != null && value.IsSelectable)
 				{
 					BetterListViewBase _collOwner = value.OwnerCollection.OwnerControl;
 					

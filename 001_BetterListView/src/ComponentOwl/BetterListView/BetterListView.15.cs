@@ -24,14 +24,14 @@ namespace ComponentOwl.BetterListView
 			get
 			{
 				var navigationState = NavigationState;
-				if (navigationState.c)
+				if (navigationState.IsEmpty)
 					return null;
 				// When the focused element is not a BetterListViewItem, the cast yields null and
 				// so does the property.
-				var focusedElementOwner = NavigationState.a as BetterListViewItem;
+				var focusedElementOwner = NavigationState.Element as BetterListViewItem;
 				if (focusedElementOwner == null)
 					return null;
-				return focusedElementOwner.SubItems[NavigationState.b];
+				return focusedElementOwner.SubItems[NavigationState.ColumnIndex];
 			}
 
 			set
@@ -50,7 +50,7 @@ namespace ComponentOwl.BetterListView
 				if (value != null && value.OwnerCollection != null && value.OwnerCollection.OwnerControl != null && ReferenceEquals(value.OwnerCollection.OwnerControl, this))
 					requested = new BetterListViewNavigationState(value.Item, value.Index);
 				else
-					requested = BetterListViewNavigationState.ot;
+					requested = BetterListViewNavigationState.Empty;
 				SetFocusedElement(requested, BetterListViewSelectionChangeMode.UserCode);
 
 				RefreshView();
@@ -107,7 +107,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return SelectionSnapshot.q_.Count > 0;
+				return SelectionSnapshot.HitTestItemMap.Count > 0;
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return zb;
+				return layoutsDetailsColumns;
 			}
 		}
 
@@ -360,9 +360,9 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (bottomColumnRange.d)
+				if (bottomColumnRange.IsEmpty)
 					return null;
-				return columnHeaders[bottomColumnRange.a];
+				return columnHeaders[bottomColumnRange.First];
 			}
 		}
 
@@ -391,10 +391,10 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (altItemStyle.d)
+				if (altItemStyle.IsEmpty)
 					return null;
 
-				var grp = visibleGroups[altItemStyle.a];
+				var grp = visibleGroups[altItemStyle.First];
 				// The default group is reported as no group, so TopGroupIndex is -1 even when the
 				// default group is at the top.
 				if (ReferenceEquals(grp, defaultGroup))
@@ -428,9 +428,9 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (bottomItemRange.d)
+				if (bottomItemRange.IsEmpty)
 					return null;
-				return visibleItems[bottomItemRange.a];
+				return visibleItems[bottomItemRange.First];
 			}
 		}
 
@@ -463,20 +463,20 @@ namespace ComponentOwl.BetterListView
 				// cachedColumns is cleared.
 				if (cachedColumns != null)
 					return cachedColumns;
-				if (e.d)
+				if (e.IsEmpty)
 				{
 					return cachedColumns = new ReadOnlyCollection<BetterListViewColumnHeader>(new BetterListViewColumnHeader[] { });
 				}
 
 				// The range is inclusive: a = 2 and b = 5 give room for 4 columns.
-				var result = new List<BetterListViewColumnHeader>(e.b - e.a + 1);
+				var result = new List<BetterListViewColumnHeader>(e.Last - e.First + 1);
 
-				for (int i = e.a; i <= e.b; i++)
+				for (int i = e.First; i <= e.Last; i++)
 				{
 					var column = columnHeaders[i];
 					// Columns with s_ unset are skipped, so the result can be shorter than the
 					// range. Groups and items below take every element in their range.
-					if (!column.s_)
+					if (!column.IsDisplayed)
 						continue;
 					result.Add(column);
 				}
@@ -499,14 +499,14 @@ namespace ComponentOwl.BetterListView
 				// cachedGroups is cleared.
 				if (cachedGroups != null)
 					return cachedGroups;
-				if (e.d)
+				if (e.IsEmpty)
 				{
 					return cachedGroups = new ReadOnlyCollection<BetterListViewGroup>(new BetterListViewGroup[] { });
 				}
 
-				var result = new List<BetterListViewGroup>(e.b - e.a + 1);
+				var result = new List<BetterListViewGroup>(e.Last - e.First + 1);
 
-				for (int i = e.a; i <= e.b; i++)
+				for (int i = e.First; i <= e.Last; i++)
 				{
 					var group = visibleGroups[i];
 					result.Add(group);
@@ -530,14 +530,14 @@ namespace ComponentOwl.BetterListView
 				// cachedItems is cleared.
 				if (cachedItems != null)
 					return cachedItems;
-				if (e.d)
+				if (e.IsEmpty)
 				{
 					return cachedItems = new ReadOnlyCollection<BetterListViewItem>(new BetterListViewItem[] { });
 				}
 
-				var result = new List<BetterListViewItem>(e.b - e.a + 1);
+				var result = new List<BetterListViewItem>(e.Last - e.First + 1);
 
-				for (int i = e.a; i <= e.b; i++)
+				for (int i = e.First; i <= e.Last; i++)
 				{
 					var item = visibleItems[i];
 					result.Add(item);
@@ -551,14 +551,14 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return SelectionSnapshot.q_.Keys;
+				return SelectionSnapshot.HitTestItemMap.Keys;
 			}
 
 			set
 			{
-				Guard.aw(value, ResourceStrings.a(13878));
+				Guard.NotNull(value, ResourceStrings.GetString(13878));
 				// The snapshot is filled first and then applied, and the view is refreshed last.
-				SelectionSnapshot.a(GetItemGroups(value), value);
+				SelectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(value), value);
 				ApplySelectionSnapshot(SelectionSnapshot, BetterListViewSelectionChangeMode.UserCode);
 				RefreshView();
 			}
@@ -602,7 +602,7 @@ namespace ComponentOwl.BetterListView
 						return BetterListViewViewInternal.Tile;
 					default:
 						// Any value outside the five handled views throws.
-						throw new ApplicationException(string.Format(ResourceStrings.a(32021), currentView));
+						throw new ApplicationException(string.Format(ResourceStrings.GetString(32021), currentView));
 				}
 			}
 		}
@@ -689,7 +689,7 @@ namespace ComponentOwl.BetterListView
 				// The type is checked only for non-null values. Null is allowed and unbinds the
 				// control.
 				if (value != null)
-					Guard.ba(value, new[] { typeof(IList), typeof(IListSource) }, ResourceStrings.a(13878));
+					Guard.ba(value, new[] { typeof(IList), typeof(IListSource) }, ResourceStrings.GetString(13878));
 
 				// Assigning the same reference again does not rebind.
 				if (ReferenceEquals(dataSource, value))
@@ -773,11 +773,11 @@ namespace ComponentOwl.BetterListView
 
 				autoSizeItems = value;
 				foreach (var item in this)
-					((IBetterListViewStateElement)item).l(ElementState2.b);
+					((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 
 				// Changing item width needs measuring again, not just a redraw, so layout is
 				// invalidated at MeasureElements level.
-				l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
 		}
@@ -805,7 +805,7 @@ namespace ComponentOwl.BetterListView
 					return;
 
 				foreach (var item in this)
-					item.a();
+					item.ResetCache();
 			}
 		}
 
@@ -829,7 +829,7 @@ namespace ComponentOwl.BetterListView
 				hotTracking = value;
 
 				// Hot tracking affects drawing only, so nothing is measured again.
-				m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, Rectangle.Empty);
+				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, Rectangle.Empty);
 				RefreshView();
 			}
 		}
@@ -850,7 +850,7 @@ namespace ComponentOwl.BetterListView
 			set
 			{
 				// Values of 1 or less are rejected, so the smallest allowed length is 2.
-				Guard.g((value > 1), ResourceStrings.a(32104));
+				Guard.Requires((value > 1), ResourceStrings.GetString(32104));
 				pendingIndex = value;
 			}
 		}
@@ -1021,20 +1021,20 @@ namespace ComponentOwl.BetterListView
 
 			#region Validate parameters
 
-			Guard.aw(queryString, ResourceStrings.a(32118));
+			Guard.NotNull(queryString, ResourceStrings.GetString(32118));
 
 			// With an empty list, the range 0 to Count - 1 would be 0 to -1, so startIndex is
 			// checked against 0 alone.
 			if (allItems.Count == 0)
-				Guard.q<int>(startIndex, 0, ResourceStrings.a(8364), ResourceStrings.a(13666));
+				Guard.AtLeast<int>(startIndex, 0, ResourceStrings.GetString(8364), ResourceStrings.GetString(13666));
 			else
-				Guard.bc<int>(startIndex, 0, allItems.Count - 1, ResourceStrings.a(8364));
+				Guard.InRange<int>(startIndex, 0, allItems.Count - 1, ResourceStrings.GetString(8364));
 
 			#endregion
 
 			// startIndex moves forward past items whose y flag is unset. If this runs off the end,
 			// the result is empty.
-			while ((startIndex < allItems.Count) && !((IBetterListViewStateElement)allItems[startIndex]).y)
+			while ((startIndex < allItems.Count) && !((IBetterListViewStateElement)allItems[startIndex]).IsActive)
 				++startIndex;
 
 			BetterListViewItemCollection result;

@@ -132,7 +132,7 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					BetterListViewItem focusedItem = FocusedItem;
-					int startIndex = focusedItem != null && ((IBetterListViewStateElement)focusedItem).y ? ((IBetterListViewLayoutElementDisplayable)focusedItem).w : 0;
+					int startIndex = focusedItem != null && ((IBetterListViewStateElement)focusedItem).IsActive ? ((IBetterListViewLayoutElementDisplayable)focusedItem).DisplayIndex : 0;
 					BetterListViewSearchOptions options = searchSettings.Options;
 					options |= BetterListViewSearchOptions.SelectableItemsOnly;
 					BetterListViewItemCollection results;
@@ -332,7 +332,7 @@ namespace ComponentOwl.BetterListView {
 		}
 
 		public void EnsureVisible(IEnumerable<int> indices) {
-			Guard.aw(indices, ResourceStrings.a(13852));
+			Guard.NotNull(indices, ResourceStrings.GetString(13852));
 			Rectangle bounds = this.BoundsContent;
 			// Nothing is scrolled while the content area has no size.
 			if (bounds.Width <= 0 || bounds.Height <= 0) {
@@ -378,36 +378,36 @@ namespace ComponentOwl.BetterListView {
 		}
 
 		public BetterListViewItem FindNearestItem(BetterListViewItem item, SearchDirectionHint searchDirection) {
-			Guard.aw(item, ResourceStrings.a(14066));
-			Guard.ax(item.ListView, ResourceStrings.a(32066), ResourceStrings.a(7023));
+			Guard.NotNull(item, ResourceStrings.GetString(14066));
+			Guard.ax(item.ListView, ResourceStrings.GetString(32066), ResourceStrings.GetString(7023));
 			// An item owned by another list view is resolved by that list view.
 			if (!(object.ReferenceEquals(item.ListView, this))) {
 				return item.ListView.FindNearestItem(item, searchDirection);
 			}
-			if (!((IBetterListViewStateElement)item).y) {
+			if (!((IBetterListViewStateElement)item).IsActive) {
 				return null;
 			}
 			bool vertical = CurrentLayoutItems.OrientationVertical;
 			bool horizontal = !vertical;
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
-			int layoutIndex = ((IBetterListViewLayoutElementDisplayable)item).w;
+			int layoutIndex = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
 			// These checks return null when a move in the given direction would leave the item's
-			// group. They compare the layout index, shifted by group.aa_.a or tested modulo it,
+			// group. They compare the layout index, shifted by group.BoundsCache.a or tested modulo it,
 			// against the group's limits.
 			if (vertical && searchDirection == SearchDirectionHint.Up) {
-				if (layoutIndex - group.aa_.a < group.w_) {
+				if (layoutIndex - group.BoundsCache.a < group.w_) {
 					return null;
 				}
 			} else if (vertical && searchDirection == SearchDirectionHint.Down) {
-				if (layoutIndex + group.aa_.a > group.x_) {
+				if (layoutIndex + group.BoundsCache.a > group.x_) {
 					return null;
 				}
 			} else if ((vertical && searchDirection == SearchDirectionHint.Left) || (horizontal && searchDirection == SearchDirectionHint.Up)) {
-				if (layoutIndex % group.aa_.a == 0) {
+				if (layoutIndex % group.BoundsCache.a == 0) {
 					return null;
 				}
 			} else if ((vertical && searchDirection == SearchDirectionHint.Right) || (horizontal && searchDirection == SearchDirectionHint.Down)) {
-				if ((layoutIndex + 1) % group.aa_.a == 0) {
+				if ((layoutIndex + 1) % group.BoundsCache.a == 0) {
 					return null;
 				}
 			}
@@ -426,15 +426,15 @@ namespace ComponentOwl.BetterListView {
 				targetElement = BetterListViewTargetElement.Right;
 				break;
 			default:
-				throw new ApplicationException(string.Format(ResourceStrings.a(32076), searchDirection));
+				throw new ApplicationException(string.Format(ResourceStrings.GetString(32076), searchDirection));
 			}
 			BetterListViewNavigationState target = this.FindNavigationTarget(new BetterListViewNavigationState(item, 0), targetElement);
 			// Null is returned when navigation stays on the same item.
-			return (!object.ReferenceEquals(item, target.a)) ? target.a as BetterListViewItem : null;
+			return (!object.ReferenceEquals(item, target.Element)) ? target.Element as BetterListViewItem : null;
 		}
 
 		internal void SelectElement(BetterListViewElementBase element, SelectionOptions options, BetterListViewSelectionChangeMode mode) {
-			Guard.aw(element, ResourceStrings.a(32435));
+			Guard.NotNull(element, ResourceStrings.GetString(32435));
 			BetterListViewNavigationState navigation = NavigationState;
 			SelectionSnapshot snapshot = SelectionSnapshot;
 			this.BuildSelectionState(element, options, mode, ref snapshot, ref navigation);
@@ -449,13 +449,13 @@ namespace ComponentOwl.BetterListView {
 			// selected.
 			if (element == null) {
 				isSelected = false;
-				hasSelection = snapshot.q_.Count != 0;
+				hasSelection = snapshot.HitTestItemMap.Count != 0;
 				return;
 			}
 			BetterListViewItem item = element as BetterListViewItem;
 			if (item != null) {
-				isSelected = snapshot.q_.Keys.Contains(item);
-				hasSelection = snapshot.q_.Count != 0;
+				isSelected = snapshot.HitTestItemMap.Keys.Contains(item);
+				hasSelection = snapshot.HitTestItemMap.Count != 0;
 				return;
 			}
 			BetterListViewGroup group = element as BetterListViewGroup;
@@ -465,11 +465,11 @@ namespace ComponentOwl.BetterListView {
 				return;
 			}
 			// Only items and groups can be tested. Any other element type throws.
-			throw new ApplicationException(string.Format(ResourceStrings.a(32444), element.GetType().FullName));
+			throw new ApplicationException(string.Format(ResourceStrings.GetString(32444), element.GetType().FullName));
 		}
 
 		private Rectangle GetSelectionRectangle(Point point) {
-			BetterListViewDragSelectionArgs dragSelection = InteractionState.h;
+			BetterListViewDragSelectionArgs dragSelection = InteractionState.DragSelectionInfo;
 			Rectangle bounds = this.BoundsContent;
 			Point scrollPoint = ScrollPoint;
 			// The current point is clamped inside the content bounds. Right and Bottom are
@@ -478,8 +478,8 @@ namespace ComponentOwl.BetterListView {
 			int currentY = Math.Min(Math.Max(point.Y, bounds.Top), bounds.Bottom - 1);
 			// The drag start is shifted by how far the view has scrolled since the drag began, so
 			// it stays on the same content.
-			int startX = dragSelection.a.X + (dragSelection.b.X - scrollPoint.X);
-			int startY = dragSelection.a.Y + (dragSelection.b.Y - scrollPoint.Y);
+			int startX = dragSelection.MouseDownLocation.X + (dragSelection.ScrollPosition.X - scrollPoint.X);
+			int startY = dragSelection.MouseDownLocation.Y + (dragSelection.ScrollPosition.Y - scrollPoint.Y);
 			// The +1 makes both ends inclusive. A start at x 10 and a current x of 14 give a width
 			// of 5.
 			return new Rectangle(Math.Min(currentX, startX), Math.Min(currentY, startY), Math.Abs(currentX - startX) + 1, Math.Abs(currentY - startY) + 1);
@@ -496,7 +496,7 @@ namespace ComponentOwl.BetterListView {
 					// Ctrl+Shift applies the range as an addition when the anchor is selected and
 					// as a removal when it is not. In single-select mode with an existing
 					// selection it selects instead.
-					GetSelectionState(snapshot, snapshot.c, out anchorSelected, out hasSelection);
+					GetSelectionState(snapshot, snapshot.Anchor, out anchorSelected, out hasSelection);
 					if (anchorSelected) {
 						options |= SelectionOptions.Add;
 					} else if (!MultiSelect && hasSelection) {
@@ -534,23 +534,23 @@ namespace ComponentOwl.BetterListView {
 			bool anchorFlag = (options & SelectionOptions.Anchor) == SelectionOptions.Anchor;
 			bool clearSearchFlag = (options & SelectionOptions.ClearSearch) == SelectionOptions.ClearSearch;
 			// Add, Remove and Select are mutually exclusive. Any pair of them throws.
-			Guard.e(addFlag & removeFlag, ResourceStrings.a(32412));
-			Guard.e(addFlag & selectFlag, ResourceStrings.a(32463));
-			Guard.e(removeFlag & selectFlag, ResourceStrings.a(32308));
+			Guard.RequiresNot(addFlag & removeFlag, ResourceStrings.GetString(32412));
+			Guard.RequiresNot(addFlag & selectFlag, ResourceStrings.GetString(32463));
+			Guard.RequiresNot(removeFlag & selectFlag, ResourceStrings.GetString(32308));
 			BetterListViewItemSet itemSet = new BetterListViewItemSet();
-			BetterListViewElementBase anchor = snapshot.c;
+			BetterListViewElementBase anchor = snapshot.Anchor;
 			// Without an anchor, the range starts at the first visible group or the first
-			// selectable item when navigation.c is set. Otherwise it starts at the focused
+			// selectable item when navigation.IsEmpty is set. Otherwise it starts at the focused
 			// element.
 			if (anchor == null) {
-				if (navigation.c) {
+				if (navigation.IsEmpty) {
 					if (ShowGroups && visibleGroups.Count != 0) {
 						anchor = visibleGroups[0];
 					} else {
 						anchor = selectableItems[0];
 					}
 				} else {
-					anchor = navigation.a;
+					anchor = navigation.Element;
 				}
 			}
 			// The item set is rebuilt from scratch: Select replaces the selection, Add starts from
@@ -574,10 +574,10 @@ namespace ComponentOwl.BetterListView {
 					if (MultiSelect) {
 						ReadOnlyCollection<BetterListViewItem> rangeItems = this.GetItemsBetween(anchor, element);
 						if (addFlag) {
-							itemSet.AddRange(snapshot.q_.Keys);
+							itemSet.AddRange(snapshot.HitTestItemMap.Keys);
 							itemSet.AddRange(rangeItems);
 						} else if (removeFlag) {
-							itemSet.AddRange(snapshot.q_.Keys);
+							itemSet.AddRange(snapshot.HitTestItemMap.Keys);
 							itemSet.RemoveRange(rangeItems);
 						} else {
 							itemSet.AddRange(rangeItems);
@@ -599,12 +599,12 @@ namespace ComponentOwl.BetterListView {
 					if (MultiSelect) {
 						BetterListViewGroup group = element as BetterListViewGroup;
 						if (group != null) {
-							itemSet.AddRange(group.d(this));
+							itemSet.AddRange(group.GetItemsInOrder(this));
 						}
 					}
 				} else {
 					if (addFlag) {
-						itemSet.AddRange(snapshot.q_.Keys);
+						itemSet.AddRange(snapshot.HitTestItemMap.Keys);
 						BetterListViewItem item = element as BetterListViewItem;
 						if (item != null) {
 							itemSet.Add(item);
@@ -612,12 +612,12 @@ namespace ComponentOwl.BetterListView {
 						if (MultiSelect) {
 							BetterListViewGroup group = element as BetterListViewGroup;
 							if (group != null) {
-								itemSet.AddRange(group.d(this));
+								itemSet.AddRange(group.GetItemsInOrder(this));
 							}
 						}
 					} else {
 						if (removeFlag) {
-							itemSet.AddRange(snapshot.q_.Keys);
+							itemSet.AddRange(snapshot.HitTestItemMap.Keys);
 							BetterListViewItem item = element as BetterListViewItem;
 							if (item != null) {
 								itemSet.Remove(item);
@@ -625,7 +625,7 @@ namespace ComponentOwl.BetterListView {
 							if (MultiSelect) {
 								BetterListViewGroup group = element as BetterListViewGroup;
 								if (group != null) {
-									itemSet.RemoveRange(group.d(this));
+									itemSet.RemoveRange(group.GetItemsInOrder(this));
 								}
 							}
 						}
@@ -637,7 +637,7 @@ namespace ComponentOwl.BetterListView {
 				anchor = element;
 			}
 			if (focusFlag) {
-				if (!(object.ReferenceEquals(element, navigation.a))) {
+				if (!(object.ReferenceEquals(element, navigation.Element))) {
 					if (element is BetterListViewItem) {
 						navigation = new BetterListViewNavigationState((BetterListViewItem)element, 0);
 					} else {
@@ -653,7 +653,7 @@ namespace ComponentOwl.BetterListView {
 			}
 			// A keyboard change to the selected items shows the focus rectangle even when focus
 			// did not move.
-			if (!(itemSet.EqualsContent(new ComponentOwl.BetterListView.Collections.Set<BetterListViewItem>(snapshot.q_.Keys)))) {
+			if (!(itemSet.EqualsContent(new ComponentOwl.BetterListView.Collections.Set<BetterListViewItem>(snapshot.HitTestItemMap.Keys)))) {
 				if (mode == BetterListViewSelectionChangeMode.Keyboard) {
 					FocusRectangleDisplayed = true;
 				}

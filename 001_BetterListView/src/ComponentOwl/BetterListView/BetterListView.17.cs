@@ -23,23 +23,23 @@ namespace ComponentOwl.BetterListView {
 					BetterListViewSubItem subItem = request.a as BetterListViewSubItem;
 
 					if (item == null && group == null && subItem == null) {
-						throw new ArgumentException(string.Format(ResourceStrings.a(32358), request.a.GetType().FullName));
+						throw new ArgumentException(string.Format(ResourceStrings.GetString(32358), request.a.GetType().FullName));
 					}
 					// Elements that belong to another list are ignored rather than rejected.
 					if ((item != null && !ReferenceEquals(item.ListView, this)) || (group != null && !ReferenceEquals(group.ListView, this)) || (subItem != null && !ReferenceEquals(subItem.ListView, this))) {
 						return;
 					}
 					if (item != null) {
-						Rectangle itemBounds = ((IBetterListViewLayoutElementDisplayable)item).v.BoundsOuterExtended;
+						Rectangle itemBounds = ((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.BoundsOuterExtended;
 						BetterListViewItem rootItem = item;
-						while (rootItem.q != null) {
-							rootItem = rootItem.q;
+						while (rootItem.Parent != null) {
+							rootItem = rootItem.Parent;
 						}
 						if (ReferenceEquals(item, rootItem)) {
-							targetBounds = ((IBetterListViewLayoutElementDisplayable)item).v.BoundsOuterExtended;
+							targetBounds = ((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.BoundsOuterExtended;
 						}
 						else {
-							Rectangle rootBounds = ((IBetterListViewLayoutElementDisplayable)rootItem).v.BoundsOuterExtended;
+							Rectangle rootBounds = ((IBetterListViewLayoutElementDisplayable)rootItem).LayoutBounds.BoundsOuterExtended;
 							// The target spans from the leftmost to the rightmost edge of the item
 							// and the end of its q chain, at the item's own height.
 							int left = Math.Min(rootBounds.Left, itemBounds.Left), right = Math.Max(rootBounds.Right, itemBounds.Right);
@@ -47,14 +47,14 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					else if (group != null) {
-						targetBounds = ((BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).v).BoundsSelection;
+						targetBounds = ((BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds).BoundsSelection;
 					}
 					else {
 						BetterListViewItem ownerItem = subItem.Item;
 						if (ownerItem == null) {
 							return;
 						}
-						BetterListViewItemBounds ownerBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)ownerItem).v;
+						BetterListViewItemBounds ownerBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)ownerItem).LayoutBounds;
 						// A sub-item with no laid-out bounds cannot be scrolled to.
 						if (subItem.Index >= ownerBounds.SubItemBounds.Count) {
 							return;
@@ -75,9 +75,9 @@ namespace ComponentOwl.BetterListView {
 					int firstIndex = int.MaxValue, lastIndex = int.MinValue;
 					foreach (BetterListViewItem requestedItem in request.b) {
 						if (requestedItem != null) {
-							int layoutIndex = ((IBetterListViewLayoutElementDisplayable)requestedItem).w;
+							int layoutIndex = ((IBetterListViewLayoutElementDisplayable)requestedItem).DisplayIndex;
 							// Only items whose y flag is set count toward the index range.
-							if (((IBetterListViewStateElement)requestedItem).y) {
+							if (((IBetterListViewStateElement)requestedItem).IsActive) {
 								if (layoutIndex < firstIndex) {
 									firstIndex = layoutIndex;
 								}
@@ -98,7 +98,7 @@ namespace ComponentOwl.BetterListView {
 						lastIndex = firstIndex;
 					}
 					Point origin = ContentOrigin;
-					BetterListViewItemBounds firstBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)visibleItems[firstIndex]).v;
+					BetterListViewItemBounds firstBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)visibleItems[firstIndex]).LayoutBounds;
 					Rectangle firstRectangle = new Rectangle(firstBounds.BoundsOuterExtended.X + origin.X, firstBounds.BoundsOuterExtended.Y + origin.Y, firstBounds.BoundsOuterExtended.Width, firstBounds.BoundsOuterExtended.Height);
 					int firstDeltaX = GetScrollDelta(firstRectangle.Left, firstRectangle.Right, contentBounds.Left, contentBounds.Right - 1), firstDeltaY = GetScrollDelta(firstRectangle.Top, firstRectangle.Bottom, contentBounds.Top, contentBounds.Bottom - 1);
 					int deltaX, deltaY;
@@ -107,7 +107,7 @@ namespace ComponentOwl.BetterListView {
 						deltaY = firstDeltaY;
 					}
 					else {
-						BetterListViewItemBounds lastBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)visibleItems[lastIndex]).v;
+						BetterListViewItemBounds lastBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)visibleItems[lastIndex]).LayoutBounds;
 						Rectangle lastRectangle = new Rectangle(lastBounds.BoundsOuterExtended.Left + origin.X, lastBounds.BoundsOuterExtended.Top + origin.Y, lastBounds.BoundsOuterExtended.Width, lastBounds.BoundsOuterExtended.Height);
 						if (firstDeltaX <= 0) {
 							int lastDeltaX = GetScrollDelta(lastRectangle.Left, lastRectangle.Right, contentBounds.Left, contentBounds.Right - 1);
@@ -136,10 +136,10 @@ namespace ComponentOwl.BetterListView {
 						ScrollPositionVertical = Math.Min(Math.Max(ScrollPositionVertical - deltaY, VScrollBar.Minimum), VScrollBar.Maximum);
 					}
 					if (deltaX != 0 || deltaY != 0) {
-						l(BetterListViewInvalidationLevel.Scroll, BetterListViewInvalidationFlags.Draw);
+						Invalidate(BetterListViewInvalidationLevel.Scroll, BetterListViewInvalidationFlags.Draw);
 					}
 					else {
-						l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+						Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 					}
 				}
 				else {
@@ -162,7 +162,7 @@ namespace ComponentOwl.BetterListView {
 					ScrollPositionVertical = Math.Min(Math.Max(ScrollPositionVertical - offsetY, VScrollBar.Minimum), VScrollBar.Maximum);
 				}
 				if (scrollHorizontal || scrollVertical) {
-					l(BetterListViewInvalidationLevel.Scroll, BetterListViewInvalidationFlags.Draw);
+					Invalidate(BetterListViewInvalidationLevel.Scroll, BetterListViewInvalidationFlags.Draw);
 				}
 			}
 			finally {
@@ -229,7 +229,7 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				else {
-					toItems = toGroup.d(this);
+					toItems = toGroup.GetItemsInOrder(this);
 					if (((IBetterListViewLayoutElementSelectable)toGroup).x > ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(fromItem, false)).x) {
 						firstItem = fromItem;
 						lastItem = toItems[toItems.Count - 1];
@@ -241,7 +241,7 @@ namespace ComponentOwl.BetterListView {
 				}
 			}
 			else if (toIsItem) {
-				fromItems = fromGroup.d(this);
+				fromItems = fromGroup.GetItemsInOrder(this);
 				// On a tie, when the item lies in the group, the range runs from the group's first
 				// item to the item.
 				if (((IBetterListViewLayoutElementSelectable)ResolveItemGroup(toItem, false)).x >= ((IBetterListViewLayoutElementSelectable)fromGroup).x) {
@@ -254,8 +254,8 @@ namespace ComponentOwl.BetterListView {
 				}
 			}
 			else {
-				toGroupItems = toGroup.d(this);
-				fromGroupItems = fromGroup.d(this);
+				toGroupItems = toGroup.GetItemsInOrder(this);
+				fromGroupItems = fromGroup.GetItemsInOrder(this);
 				if (((IBetterListViewLayoutElementSelectable)toGroup).x >= ((IBetterListViewLayoutElementSelectable)fromGroup).x) {
 					firstItem = fromGroupItems[0];
 					lastItem = toGroupItems[toGroupItems.Count - 1];
@@ -273,7 +273,7 @@ namespace ComponentOwl.BetterListView {
 					// A collapsed group, or one with y_ of -1, adds every item d returns, not an
 					// index range from selectableItems.
 					if (allowsExpandableGroups && (!group.IsExpanded || group.y_ == -1)) {
-						items.AddRange(group.d(this));
+						items.AddRange(group.GetItemsInOrder(this));
 					}
 					else {
 						int startIndex, endIndex;
@@ -347,11 +347,11 @@ namespace ComponentOwl.BetterListView {
 				if (hasRows) {
 					for (int itemIndex = firstItemIndex; itemIndex <= lastItemIndex; itemIndex++) {
 						BetterListViewItem item = selectableItems[itemIndex];
-						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).v).BoundsSelection;
+						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).BoundsSelection;
 						bounds.Offset(originX, originY);
 						// The XOR toggles: an item inside the rectangle flips its membership in
-						// args.d, and one outside keeps it.
-						if (selection.IntersectsWith(bounds) ^ args.d.Contains(item)) {
+						// args.SelectedItems, and one outside keeps it.
+						if (selection.IntersectsWith(bounds) ^ args.SelectedItems.Contains(item)) {
 							if (firstHitItem == null) {
 								firstHitItem = item;
 							}
@@ -359,9 +359,9 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 				}
-				// Items from args.d whose state is not ElementState.g are added whatever the
+				// Items from args.SelectedItems whose state is not ElementState.g are added whatever the
 				// rectangle covers, so invert mode cannot drop them.
-				foreach (BetterListViewItem selectedItem in args.d) {
+				foreach (BetterListViewItem selectedItem in args.SelectedItems) {
 					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.g) {
 						items.Add(selectedItem);
 					}
@@ -372,10 +372,10 @@ namespace ComponentOwl.BetterListView {
 						// Only collapsed groups are tested, and hitting one adds all the items d
 						// returns.
 						if (!group.IsExpanded) {
-							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).v.BoundsOuter;
+							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
 							bounds.Offset(originX, originY);
 							if (selection.IntersectsWith(bounds)) {
-								items.AddRange(group.d(this));
+								items.AddRange(group.GetItemsInOrder(this));
 							}
 						}
 					}
@@ -385,9 +385,9 @@ namespace ComponentOwl.BetterListView {
 				if (hasRows) {
 					for (int itemIndex = firstItemIndex; itemIndex <= lastItemIndex; itemIndex++) {
 						BetterListViewItem item = selectableItems[itemIndex];
-						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).v).BoundsSelection;
+						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).BoundsSelection;
 						bounds.Offset(originX, originY);
-						if (selection.IntersectsWith(bounds) || args.d.Contains(item)) {
+						if (selection.IntersectsWith(bounds) || args.SelectedItems.Contains(item)) {
 							if (firstHitItem == null) {
 								firstHitItem = item;
 							}
@@ -395,7 +395,7 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 				}
-				foreach (BetterListViewItem selectedItem in args.d) {
+				foreach (BetterListViewItem selectedItem in args.SelectedItems) {
 					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.g) {
 						items.Add(selectedItem);
 					}
@@ -404,10 +404,10 @@ namespace ComponentOwl.BetterListView {
 					for (int groupIndex = firstGroupIndex; groupIndex <= lastGroupIndex; groupIndex++) {
 						BetterListViewGroup group = visibleGroups[groupIndex];
 						if (!group.IsExpanded) {
-							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).v.BoundsOuter;
+							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
 							bounds.Offset(originX, originY);
 							if (selection.IntersectsWith(bounds)) {
-								items.AddRange(group.d(this));
+								items.AddRange(group.GetItemsInOrder(this));
 							}
 						}
 					}
@@ -417,7 +417,7 @@ namespace ComponentOwl.BetterListView {
 				if (hasRows) {
 					for (int itemIndex = firstItemIndex; itemIndex <= lastItemIndex; itemIndex++) {
 						BetterListViewItem item = selectableItems[itemIndex];
-						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).v).BoundsSelection;
+						Rectangle bounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).BoundsSelection;
 						bounds.Offset(originX, originY);
 						if (selection.IntersectsWith(bounds)) {
 							if (firstHitItem == null) {
@@ -431,10 +431,10 @@ namespace ComponentOwl.BetterListView {
 					for (int groupIndex = firstGroupIndex; groupIndex <= lastGroupIndex; groupIndex++) {
 						BetterListViewGroup group = visibleGroups[groupIndex];
 						if (!group.IsExpanded) {
-							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).v.BoundsOuter;
+							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
 							bounds.Offset(originX, originY);
 							if (selection.IntersectsWith(bounds)) {
-								items.AddRange(group.d(this));
+								items.AddRange(group.GetItemsInOrder(this));
 							}
 						}
 					}
@@ -442,10 +442,10 @@ namespace ComponentOwl.BetterListView {
 			}
 			// c changes only when an item was hit, and then holds the first hit in index order.
 			if (firstHitItem != null) {
-				snapshot.c = firstHitItem;
+				snapshot.Anchor = firstHitItem;
 			}
-			snapshot.a(GetItemGroups(items), items);
-			l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			snapshot.f_RemoveFromHitTestMap(GetItemGroups(items), items);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 		}
 		private void RaiseDragSelectionEnded(BetterListViewReadOnlyItemSet dragItems) {
 			BetterListViewReadOnlyItemSet selectedItems = new BetterListViewReadOnlyItemSet(SelectedItemKeys);
@@ -462,8 +462,8 @@ namespace ComponentOwl.BetterListView {
 				BetterListViewItemCollection dragCollection = new BetterListViewItemCollection(dragItems);
 				BetterListViewItemCollection selectedCollection = new BetterListViewItemCollection(selectedItems);
 				// Both sets are sorted with the same comparer as the other selection events.
-				dragCollection.Sort(BetterListViewItemComparer2.o_);
-				selectedCollection.Sort(BetterListViewItemComparer2.o_);
+				dragCollection.Sort(BetterListViewItemComparer2.Instance);
+				selectedCollection.Sort(BetterListViewItemComparer2.Instance);
 				OnSelectedItemsChanged(new BetterListViewSelectedItemsChangedEventArgs(BetterListViewSelectionChangeMode.MouseDragSelectionEnd, dragCollection, selectedCollection));
 			}
 			finally {
@@ -513,8 +513,8 @@ namespace ComponentOwl.BetterListView {
 			interactionState = state;
 			// Leaving ItemSelection for Normal only requests a redraw. Other changes invalidate
 			// the bounds of both the old and the new state.
-			if (previous.a == BetterListViewState.ItemSelection && state.a == BetterListViewState.Normal) {
-				l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			if (previous.State == BetterListViewState.ItemSelection && state.State == BetterListViewState.Normal) {
+				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				return;
 			}
 			GetInvalidatedBounds(previous);
@@ -527,26 +527,26 @@ namespace ComponentOwl.BetterListView {
 				return;
 			}
 			BetterListViewSelectedIndexCollection indexCollection = selectedIndexCollection;
-			indexCollection.a();
+			indexCollection.ResetCache();
 			BetterListViewSelectedItemCollection itemCollection = selectedItemCollection;
-			itemCollection.a();
+			itemCollection.ResetCache();
 			insertionMarkRenderer = snapshot;
 			// The new snapshot is stored even when events are suspended. Events are raised only
-			// when the q_ contents differ.
-			if (!snapshot.q_.EqualsContent(previous.q_) && !IsSelectionChangedSuspended) {
+			// when the HitTestItemMap contents differ.
+			if (!snapshot.HitTestItemMap.EqualsContent(previous.HitTestItemMap) && !IsSelectionChangedSuspended) {
 				List<KeyValuePair<BetterListViewItem, BetterListViewAddress>> deselected = new List<KeyValuePair<BetterListViewItem, BetterListViewAddress>>();
-				foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in previous.q_) {
+				foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in previous.HitTestItemMap) {
 					BetterListViewItem item = entry.Key;
 					// Items that no longer belong to this list get no per-item event, so
 					// changeCount can be 0 while the aggregate events below still fire.
-					if (ReferenceEquals(item.ListView, this) && !snapshot.q_.ContainsKey(item)) {
+					if (ReferenceEquals(item.ListView, this) && !snapshot.HitTestItemMap.ContainsKey(item)) {
 						deselected.Add(entry);
 					}
 				}
 				List<KeyValuePair<BetterListViewItem, BetterListViewAddress>> selected = new List<KeyValuePair<BetterListViewItem, BetterListViewAddress>>();
-				foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in snapshot.q_) {
+				foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in snapshot.HitTestItemMap) {
 					BetterListViewItem item = entry.Key;
-					if (ReferenceEquals(item.ListView, this) && !previous.q_.ContainsKey(item)) {
+					if (ReferenceEquals(item.ListView, this) && !previous.HitTestItemMap.ContainsKey(item)) {
 						selected.Add(entry);
 					}
 				}
@@ -568,7 +568,7 @@ namespace ComponentOwl.BetterListView {
 					}
 					// Both arrays are sorted together, so per-item events fire in comparer order
 					// with deselections and selections mixed.
-					Array.Sort<BetterListViewItem, KeyValuePair<BetterListViewAddress, bool>>(changedItems, changes, BetterListViewItemComparer2.o_);
+					Array.Sort<BetterListViewItem, KeyValuePair<BetterListViewAddress, bool>>(changedItems, changes, BetterListViewItemComparer2.Instance);
 					index = 0;
 					while (index < changeCount) {
 						BetterListViewItem changedItem = changedItems[index];
@@ -578,17 +578,17 @@ namespace ComponentOwl.BetterListView {
 						index++;
 					}
 				}
-				BetterListViewItemCollection currentItems = new BetterListViewItemCollection(snapshot.q_.Keys);
-				BetterListViewItemCollection previousItems = new BetterListViewItemCollection(previous.q_.Keys);
-				currentItems.Sort(BetterListViewItemComparer2.o_);
-				previousItems.Sort(BetterListViewItemComparer2.o_);
+				BetterListViewItemCollection currentItems = new BetterListViewItemCollection(snapshot.HitTestItemMap.Keys);
+				BetterListViewItemCollection previousItems = new BetterListViewItemCollection(previous.HitTestItemMap.Keys);
+				currentItems.Sort(BetterListViewItemComparer2.Instance);
+				previousItems.Sort(BetterListViewItemComparer2.Instance);
 				OnSelectedItemsChanged(new BetterListViewSelectedItemsChangedEventArgs(mode, currentItems, previousItems));
 				OnSelectedIndexChanged(this, EventArgs.Empty);
 				if (changedItems != null) {
 					Point origin = ContentOrigin;
 					int top = int.MaxValue, bottom = int.MinValue, left = int.MaxValue, right = int.MinValue;
 					foreach (BetterListViewItem changedItem in changedItems) {
-						Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)changedItem).v.BoundsOuterExtended;
+						Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)changedItem).LayoutBounds.BoundsOuterExtended;
 						top = Math.Min(top, bounds.Top);
 						bottom = Math.Max(bottom, bounds.Bottom);
 						left = Math.Min(left, bounds.Left);
@@ -602,7 +602,7 @@ namespace ComponentOwl.BetterListView {
 						// Example: top 10, height 21 becomes top 9, height 23.
 						invalidBounds = new Rectangle(invalidBounds.Left, invalidBounds.Top - 1, invalidBounds.Width, invalidBounds.Height + 2);
 					}
-					m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, invalidBounds);
+					Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, invalidBounds);
 				}
 				// A single selected item raises Selection, and exactly one addition or removal
 				// raises SelectionAdd or SelectionRemove. Anything else raises SelectionWithin. An

@@ -20,14 +20,14 @@ namespace ComponentOwl.BetterListView
             {
                 FocusRectangleDisplayed = true;
             }
-            BetterListViewGroup from = focusedElement.a as BetterListViewGroup;
-            BetterListViewGroup oldObject = address.a as BetterListViewGroup;
-            BetterListViewItem from2 = focusedElement.a as BetterListViewItem;
-            BetterListViewItem oldObject2 = address.a as BetterListViewItem;
+            BetterListViewGroup from = focusedElement.Element as BetterListViewGroup;
+            BetterListViewGroup oldObject = address.Element as BetterListViewGroup;
+            BetterListViewItem from2 = focusedElement.Element as BetterListViewItem;
+            BetterListViewItem oldObject2 = address.Element as BetterListViewItem;
             // The value paired with the element is kept only when the element is an item. For
             // groups or for no element, -1 is passed.
-            int num = (from2 != null) ? focusedElement.b : -1;
-            int num2 = (oldObject2 != null) ? address.b : -1;
+            int num = (from2 != null) ? focusedElement.ColumnIndex : -1;
+            int num2 = (oldObject2 != null) ? address.ColumnIndex : -1;
             BetterListViewFocusedItemChangedEventArgs e = new BetterListViewFocusedItemChangedEventArgs(from, from2, num, oldObject, oldObject2, num2);
             // The new focus is stored before the redraw areas are queued and before the event is
             // raised, so handlers already see the new focused element.
@@ -37,19 +37,19 @@ namespace ComponentOwl.BetterListView
             // element that was removed has no valid bounds here.
             if (from != null && object.ReferenceEquals(from.ListView, this))
             {
-                Rectangle boundsOuterExtended = ((IBetterListViewLayoutElementDisplayable)from).v.BoundsOuterExtended;
+                Rectangle boundsOuterExtended = ((IBetterListViewLayoutElementDisplayable)from).LayoutBounds.BoundsOuterExtended;
                 boundsOuterExtended.Offset(ContentOrigin);
-                m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended);
             }
             if (oldObject != null)
             {
-                Rectangle boundsOuterExtended2 = ((IBetterListViewLayoutElementDisplayable)oldObject).v.BoundsOuterExtended;
+                Rectangle boundsOuterExtended2 = ((IBetterListViewLayoutElementDisplayable)oldObject).LayoutBounds.BoundsOuterExtended;
                 boundsOuterExtended2.Offset(ContentOrigin);
-                m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended2);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended2);
             }
             if (from2 != null && object.ReferenceEquals(from2.ListView, this))
             {
-                Rectangle rectangle = ((IBetterListViewLayoutElementDisplayable)from2).v.BoundsOuterExtended;
+                Rectangle rectangle = ((IBetterListViewLayoutElementDisplayable)from2).LayoutBounds.BoundsOuterExtended;
                 rectangle.Offset(ContentOrigin);
                 // With single-boundary layout, adjacent items share their border lines. The area
                 // is therefore grown by one pixel above and below. For example, bounds (0, 20,
@@ -58,17 +58,17 @@ namespace ComponentOwl.BetterListView
                 {
                     rectangle = new Rectangle(rectangle.Left, rectangle.Top - 1, rectangle.Width, rectangle.Height + 2);
                 }
-                m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
             }
             if (oldObject2 != null)
             {
-                Rectangle rectangle2 = ((IBetterListViewLayoutElementDisplayable)oldObject2).v.BoundsOuterExtended;
+                Rectangle rectangle2 = ((IBetterListViewLayoutElementDisplayable)oldObject2).LayoutBounds.BoundsOuterExtended;
                 rectangle2.Offset(ContentOrigin);
                 if (singleBoundary)
                 {
                     rectangle2 = new Rectangle(rectangle2.Left, rectangle2.Top - 1, rectangle2.Width, rectangle2.Height + 2);
                 }
-                m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
             }
             OnFocusedItemChanged(e);
             // Accessibility clients are told only about a newly focused item that is still in a
@@ -136,7 +136,7 @@ namespace ComponentOwl.BetterListView
                     Rectangle rectangle;
                     if (columnHeader != null)
                     {
-                        rectangle = ((IBetterListViewLayoutElementDisplayable)columnHeader).v.BoundsOuter;
+                        rectangle = ((IBetterListViewLayoutElementDisplayable)columnHeader).LayoutBounds.BoundsOuter;
                         // Header bounds are shifted by ContentOffset, while item and group bounds
                         // below use ContentOrigin. Each kind of element must keep its own origin
                         // or the redrawn area will not line up with what is painted.
@@ -149,7 +149,7 @@ namespace ComponentOwl.BetterListView
                     Rectangle rectangle2;
                     if (columnHeader2 != null)
                     {
-                        rectangle2 = ((IBetterListViewLayoutElementDisplayable)columnHeader2).v.BoundsOuter;
+                        rectangle2 = ((IBetterListViewLayoutElementDisplayable)columnHeader2).LayoutBounds.BoundsOuter;
                         rectangle2.Offset(point);
                     }
                     else
@@ -162,16 +162,16 @@ namespace ComponentOwl.BetterListView
                     {
                         if (columnHeader != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
                         }
                         if (columnHeader2 != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
                         }
                     }
                     else if (columnHeader != null)
                     {
-                        m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
                     }
                 }
                 // ItemSelection takes priority and ItemDisplay is the fallback, so the same rule
@@ -227,16 +227,16 @@ namespace ComponentOwl.BetterListView
                     {
                         if (betterListViewItem != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
                         }
                         if (betterListViewItem2 != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle4);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle4);
                         }
                     }
                     else if (betterListViewItem != null)
                     {
-                        m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
                     }
                 }
                 BetterListViewGroup group = oldValue.Group;
@@ -270,7 +270,7 @@ namespace ComponentOwl.BetterListView
                     {
                         // Groups use their selection bounds, not their outer bounds, so only that
                         // part of the group is redrawn.
-                        rectangle5 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group).v).BoundsSelection;
+                        rectangle5 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds).BoundsSelection;
                         rectangle5.Offset(pt);
                     }
                     else
@@ -280,7 +280,7 @@ namespace ComponentOwl.BetterListView
                     Rectangle rectangle6;
                     if (group2 != null)
                     {
-                        rectangle6 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group2).v).BoundsSelection;
+                        rectangle6 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group2).LayoutBounds).BoundsSelection;
                         rectangle6.Offset(pt);
                     }
                     else
@@ -291,16 +291,16 @@ namespace ComponentOwl.BetterListView
                     {
                         if (group != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
                         }
                         if (group2 != null)
                         {
-                            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle6);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle6);
                         }
                     }
                     else if (group != null)
                     {
-                        m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
                     }
                 }
             }
@@ -308,7 +308,7 @@ namespace ComponentOwl.BetterListView
             {
                 // Without optimized invalidation, every hit-test change falls back to one
                 // whole-control Draw request with no rectangle.
-                l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
             }
             // The new result is stored only after the old one has been used for invalidation. The
             // event receives both values.
@@ -340,13 +340,13 @@ namespace ComponentOwl.BetterListView
             {
                 RebuildLayout();
             }
-            IBetterListViewStateElement focusedStateElement = NavigationState.a as IBetterListViewStateElement;
+            IBetterListViewStateElement focusedStateElement = NavigationState.Element as IBetterListViewStateElement;
             // A focused element that fails the y check is replaced through SetFocusedElement. This
             // happens before layout, so the later steps never work with that element still
             // focused.
-            if (focusedStateElement != null && !focusedStateElement.y)
+            if (focusedStateElement != null && !focusedStateElement.IsActive)
             {
-                SetFocusedElement(BetterListViewNavigationState.ot, BetterListViewSelectionChangeMode.UserCode);
+                SetFocusedElement(BetterListViewNavigationState.Empty, BetterListViewSelectionChangeMode.UserCode);
             }
             // This loop repeats as long as a postponed column auto-resize actually ran. It ends
             // because TryExecutePostponedCall removes the entry before invoking it, so a further
@@ -485,28 +485,28 @@ namespace ComponentOwl.BetterListView
             Rectangle region = Rectangle.Empty;
             // Each interaction state contributes the area its visual feedback covers. Normal
             // contributes nothing. Any other unlisted state marks the whole inner client area.
-            if (state.a == BetterListViewState.ColumnSelection)
+            if (state.State == BetterListViewState.ColumnSelection)
             {
-                region = ((IBetterListViewLayoutElementDisplayable)state.c.b).v.BoundsOuter;
+                region = ((IBetterListViewLayoutElementDisplayable)state.ColumnSelectionInfo.ColumnHeader).LayoutBounds.BoundsOuter;
             }
-            else if (state.a == BetterListViewState.ColumnBeforeResize)
+            else if (state.State == BetterListViewState.ColumnBeforeResize)
             {
-                region = ((IBetterListViewLayoutElementDisplayable)state.d.b).v.BoundsOuter;
+                region = ((IBetterListViewLayoutElementDisplayable)state.ColumnResizeInfo.ColumnHeader).LayoutBounds.BoundsOuter;
             }
-            else if (state.a == BetterListViewState.ColumnReorder)
+            else if (state.State == BetterListViewState.ColumnReorder)
             {
                 region = HeaderBounds;
             }
-            else if (state.a == BetterListViewState.ItemBeforeCheckKeyboard || state.a == BetterListViewState.ItemBeforeCheckMouse)
+            else if (state.State == BetterListViewState.ItemBeforeCheckKeyboard || state.State == BetterListViewState.ItemBeforeCheckMouse)
             {
-                region = de(state.f.a.Item);
+                region = de(state.CheckPressInfo.SubItem.Item);
             }
-            else if (state.a == BetterListViewState.ItemBeforeDrag || state.a == BetterListViewState.ItemDrag)
+            else if (state.State == BetterListViewState.ItemBeforeDrag || state.State == BetterListViewState.ItemDrag)
             {
-                foreach (BetterListViewItem item in state.g.b)
+                foreach (BetterListViewItem item in state.dragInfo.Items)
                 {
                     // Only elements that pass the y check are added to the union.
-                    if (((IBetterListViewStateElement)item).y)
+                    if (((IBetterListViewStateElement)item).IsActive)
                     {
                         Rectangle itemBounds = de(item);
                         // The union of separate rectangles also covers the gaps between them. For
@@ -515,26 +515,26 @@ namespace ComponentOwl.BetterListView
                     }
                 }
             }
-            else if (state.a == BetterListViewState.ItemBeforeSelection || state.a == BetterListViewState.ItemSelection)
+            else if (state.State == BetterListViewState.ItemBeforeSelection || state.State == BetterListViewState.ItemSelection)
             {
-                foreach (object element in state.h.c)
+                foreach (object element in state.DragSelectionInfo.c)
                 {
-                    if (((IBetterListViewStateElement)element).y)
+                    if (((IBetterListViewStateElement)element).IsActive)
                     {
-                        Rectangle elementBounds = ((IBetterListViewLayoutElementDisplayable)element).v.BoundsOuterExtended;
+                        Rectangle elementBounds = ((IBetterListViewLayoutElementDisplayable)element).LayoutBounds.BoundsOuterExtended;
                         region = region.IsEmpty ? elementBounds : Rectangle.Union(region, elementBounds);
                     }
                 }
-                foreach (BetterListViewItem item in state.h.d)
+                foreach (BetterListViewItem item in state.DragSelectionInfo.SelectedItems)
                 {
-                    if (((IBetterListViewStateElement)item).y)
+                    if (((IBetterListViewStateElement)item).IsActive)
                     {
                         Rectangle itemBounds = de(item);
                         region = region.IsEmpty ? itemBounds : Rectangle.Union(region, itemBounds);
                     }
                 }
             }
-            else if (state.a != BetterListViewState.Normal)
+            else if (state.State != BetterListViewState.Normal)
             {
                 region = ClientRectangleInner;
             }
@@ -544,134 +544,134 @@ namespace ComponentOwl.BetterListView
                 return;
             }
             region.Offset(ContentOrigin);
-            m(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, region);
+            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, region);
         }
 
         private void AppendDiagnostics(ref StringBuilder stringBuilder)
         {
-            stringBuilder.AppendLine(ResourceStrings.a(32325));
-            stringBuilder.AppendLine(ResourceStrings.a(32332));
-            stringBuilder.AppendLine(ResourceStrings.a(32325));
+            stringBuilder.AppendLine(ResourceStrings.GetString(32325));
+            stringBuilder.AppendLine(ResourceStrings.GetString(32332));
+            stringBuilder.AppendLine(ResourceStrings.GetString(32325));
             Form form = FindForm();
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32347), (form != null) ? form.Bounds.ToString() : ResourceStrings.a(14198)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32682), Control.MousePosition));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32703), Control.MouseButtons));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32703), Control.MouseButtons));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32653), Control.ModifierKeys));
-            stringBuilder.AppendLine(ResourceStrings.a(32739));
-            stringBuilder.AppendLine(ResourceStrings.a(8234));
-            stringBuilder.AppendLine(ResourceStrings.a(32739));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32748), IsUpdating));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32764), pendingUpdateCount));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32546), pendingLayoutCount));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32564), VScrollBarVisible));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32525), HScrollBarVisible));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32614), bottomColumnRange.d ? ResourceStrings.a(14198) : string.Format(ResourceStrings.a(32637), bottomColumnRange.a, bottomColumnRange.b)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32581), altItemStyle.d ? ResourceStrings.a(14198) : string.Format(ResourceStrings.a(32637), altItemStyle.a, altItemStyle.b)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(32605), bottomItemRange.d ? ResourceStrings.a(14198) : string.Format(ResourceStrings.a(32637), bottomItemRange.a, bottomItemRange.b)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(30911), focusedItemStyle.d ? ResourceStrings.a(14198) : string.Format(ResourceStrings.a(32637), focusedItemStyle.a, focusedItemStyle.b)));
-            stringBuilder.AppendLine(ResourceStrings.a(30879));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32347), (form != null) ? form.Bounds.ToString() : ResourceStrings.GetString(14198)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32682), Control.MousePosition));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32703), Control.MouseButtons));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32703), Control.MouseButtons));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32653), Control.ModifierKeys));
+            stringBuilder.AppendLine(ResourceStrings.GetString(32739));
+            stringBuilder.AppendLine(ResourceStrings.GetString(8234));
+            stringBuilder.AppendLine(ResourceStrings.GetString(32739));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32748), IsUpdating));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32764), pendingUpdateCount));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32546), pendingLayoutCount));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32564), VScrollBarVisible));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32525), HScrollBarVisible));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32614), bottomColumnRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), bottomColumnRange.First, bottomColumnRange.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32581), altItemStyle.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), altItemStyle.First, altItemStyle.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32605), bottomItemRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), bottomItemRange.First, bottomItemRange.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30911), focusedItemStyle.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), focusedItemStyle.First, focusedItemStyle.Last)));
+            stringBuilder.AppendLine(ResourceStrings.GetString(30879));
             foreach (BetterListViewItem current in visibleItems)
             {
                 stringBuilder.AppendLine(current.ToString());
             }
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(30971), Environment.NewLine, Columns.ToString(true)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(30916), Environment.NewLine, Items.ToString(true)));
-            stringBuilder.AppendLine(ResourceStrings.a(30935));
-            stringBuilder.AppendLine(ResourceStrings.a(30941));
-            stringBuilder.AppendLine(ResourceStrings.a(30935));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(30763), InteractionState.a));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(30768), InteractionState.b));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30971), Environment.NewLine, Columns.ToString(true)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30916), Environment.NewLine, Items.ToString(true)));
+            stringBuilder.AppendLine(ResourceStrings.GetString(30935));
+            stringBuilder.AppendLine(ResourceStrings.GetString(30941));
+            stringBuilder.AppendLine(ResourceStrings.GetString(30935));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30763), InteractionState.State));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30768), InteractionState.WasUnfocused));
             // Each section of the report is written only when its flag is false, so inactive parts
             // of the interaction state are left out.
-            if (!InteractionState.c.c)
+            if (!InteractionState.ColumnSelectionInfo.c)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(30728));
-                stringBuilder.AppendLine(ResourceStrings.a(30823));
-                stringBuilder.AppendLine(ResourceStrings.a(30728));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30846), InteractionState.c.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30798), InteractionState.e.d));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30728));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30823));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30728));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnSelectionInfo.StartLocation));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnDragInfo.Column));
             }
-            if (!InteractionState.d.f)
+            if (!InteractionState.ColumnResizeInfo.f)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(30810));
-                stringBuilder.AppendLine(ResourceStrings.a(31148));
-                stringBuilder.AppendLine(ResourceStrings.a(30810));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30846), InteractionState.d.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30798), InteractionState.d.b));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31110), InteractionState.d.c));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31133), InteractionState.d.d));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31217), InteractionState.d.e));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30810));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31148));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30810));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnResizeInfo.StartLocation));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnResizeInfo.ColumnHeader));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31110), InteractionState.ColumnResizeInfo.StartWidth));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31133), InteractionState.ColumnResizeInfo.CurrentWidth));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31217), InteractionState.ColumnResizeInfo.SmoothResize));
             }
-            if (!InteractionState.e.a)
+            if (!InteractionState.ColumnDragInfo.a)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(31171));
-                stringBuilder.AppendLine(ResourceStrings.a(31188));
-                stringBuilder.AppendLine(ResourceStrings.a(31171));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30846), InteractionState.e.b));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31021), InteractionState.e.c));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30798), InteractionState.e.d));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30991), InteractionState.e.e));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31171));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31188));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31171));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnDragInfo.b));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31021), InteractionState.ColumnDragInfo.c));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnDragInfo.Column));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30991), InteractionState.ColumnDragInfo.e));
             }
-            if (!InteractionState.f.c)
+            if (!InteractionState.CheckPressInfo.c)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(30728));
-                stringBuilder.AppendLine(ResourceStrings.a(31005));
-                stringBuilder.AppendLine(ResourceStrings.a(30728));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31092), InteractionState.f.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30916), Environment.NewLine, InteractionState.f.b.ToString(true)));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30728));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31005));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30728));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31092), InteractionState.CheckPressInfo.SubItem));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30916), Environment.NewLine, InteractionState.CheckPressInfo.Items.ToString(true)));
             }
-            if (!InteractionState.g.d)
+            if (!InteractionState.dragInfo.d)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(31047));
-                stringBuilder.AppendLine(ResourceStrings.a(31061));
-                stringBuilder.AppendLine(ResourceStrings.a(31047));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31403), InteractionState.g.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31417), Environment.NewLine, InteractionState.g.b.ToString(true)));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31374), InteractionState.g.c));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31047));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31061));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31047));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31403), InteractionState.dragInfo.Direction));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31417), Environment.NewLine, InteractionState.dragInfo.Items.ToString(true)));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31374), InteractionState.dragInfo.DragOverElement));
             }
-            if (!InteractionState.h.g)
+            if (!InteractionState.DragSelectionInfo.g)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(31171));
-                stringBuilder.AppendLine(ResourceStrings.a(31456));
-                stringBuilder.AppendLine(ResourceStrings.a(31171));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(30846), InteractionState.h.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31481), InteractionState.h.b));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31437), Environment.NewLine, InteractionState.h.c.ToString(true)));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31271), Environment.NewLine, InteractionState.h.d.ToString(true)));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31290), InteractionState.h.e));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31245), InteractionState.h.f));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31171));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31456));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31171));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.DragSelectionInfo.MouseDownLocation));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31481), InteractionState.DragSelectionInfo.ScrollPosition));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, InteractionState.DragSelectionInfo.c.ToString(true)));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31271), Environment.NewLine, InteractionState.DragSelectionInfo.SelectedItems.ToString(true)));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31290), InteractionState.DragSelectionInfo.e));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31245), InteractionState.DragSelectionInfo.f));
             }
-            if (!InteractionState.i.c)
+            if (!InteractionState.LabelEditInfo.c)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(31330));
-                stringBuilder.AppendLine(ResourceStrings.a(31351));
-                stringBuilder.AppendLine(ResourceStrings.a(31330));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31092), InteractionState.i.a));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31300), InteractionState.i.b));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31330));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31351));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31330));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31092), InteractionState.LabelEditInfo.Target));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31300), InteractionState.LabelEditInfo.b));
             }
             if (!SelectionSnapshot.d)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(31319));
-                stringBuilder.AppendLine(ResourceStrings.a(31649));
-                stringBuilder.AppendLine(ResourceStrings.a(31319));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31437), Environment.NewLine, SelectionSnapshot.p_.ToString(true)));
-                stringBuilder.AppendLine(ResourceStrings.a(31667));
-                foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> keyValuePair in SelectionSnapshot.q_)
+                stringBuilder.AppendLine(ResourceStrings.GetString(31319));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31649));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31319));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, SelectionSnapshot.p_.ToString(true)));
+                stringBuilder.AppendLine(ResourceStrings.GetString(31667));
+                foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> keyValuePair in SelectionSnapshot.HitTestItemMap)
                 {
                     BetterListViewItem key = keyValuePair.Key;
                     BetterListViewAddress value = keyValuePair.Value;
-                    stringBuilder.AppendLine(string.Format(ResourceStrings.a(31676), key, value));
+                    stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31676), key, value));
                 }
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(31626), SelectionSnapshot.c));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31626), SelectionSnapshot.Anchor));
             }
             // An empty hit test ends the report here, which also skips the state blocks for column
             // headers, items and groups below.
@@ -680,35 +680,35 @@ namespace ComponentOwl.BetterListView
                 return;
             }
             stringBuilder.AppendLine();
-            stringBuilder.AppendLine(ResourceStrings.a(31713));
-            stringBuilder.AppendLine(ResourceStrings.a(31725));
-            stringBuilder.AppendLine(ResourceStrings.a(31713));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31737), HitTestResult.Locations));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31690), HitTestResult.ColumnHeader));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31704), HitTestResult.ColumnHeaderPart));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31538), HitTestResult.ItemDisplay));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31489), HitTestResult.ItemPartDisplay));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31508), HitTestResult.ItemSelection));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31593), HitTestResult.ItemPartSelection));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31092), HitTestResult.SubItem));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31554), HitTestResult.SubItemPart));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31569), HitTestResult.Group));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(31582), HitTestResult.GroupPart));
+            stringBuilder.AppendLine(ResourceStrings.GetString(31713));
+            stringBuilder.AppendLine(ResourceStrings.GetString(31725));
+            stringBuilder.AppendLine(ResourceStrings.GetString(31713));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31737), HitTestResult.Locations));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31690), HitTestResult.ColumnHeader));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31704), HitTestResult.ColumnHeaderPart));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31538), HitTestResult.ItemDisplay));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31489), HitTestResult.ItemPartDisplay));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31508), HitTestResult.ItemSelection));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31593), HitTestResult.ItemPartSelection));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31092), HitTestResult.SubItem));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31554), HitTestResult.SubItemPart));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31569), HitTestResult.Group));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31582), HitTestResult.GroupPart));
             if (!HitTestResult.ColumnHeaderStateInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(30810));
-                stringBuilder.AppendLine(ResourceStrings.a(29871));
-                stringBuilder.AppendLine(ResourceStrings.a(30810));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(29825), HitTestResult.ColumnHeaderStateInfo.ColumnHeaderState));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.a(29850), HitTestResult.ColumnHeaderStateInfo.SortOrder));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30810));
+                stringBuilder.AppendLine(ResourceStrings.GetString(29871));
+                stringBuilder.AppendLine(ResourceStrings.GetString(30810));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(29825), HitTestResult.ColumnHeaderStateInfo.ColumnHeaderState));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(29850), HitTestResult.ColumnHeaderStateInfo.SortOrder));
             }
             if (!HitTestResult.ItemStateInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ResourceStrings.a(29931));
-                stringBuilder.AppendLine(ResourceStrings.a(29941));
-                stringBuilder.AppendLine(ResourceStrings.a(29931));
+                stringBuilder.AppendLine(ResourceStrings.GetString(29931));
+                stringBuilder.AppendLine(ResourceStrings.GetString(29941));
+                stringBuilder.AppendLine(ResourceStrings.GetString(29931));
                 stringBuilder.AppendLine(HitTestResult.ItemStateInfo.ItemState.ToString());
             }
             // The group state block comes last, so an empty group state simply ends the report.
@@ -717,11 +717,11 @@ namespace ComponentOwl.BetterListView
                 return;
             }
             stringBuilder.AppendLine();
-            stringBuilder.AppendLine(ResourceStrings.a(29895));
-            stringBuilder.AppendLine(ResourceStrings.a(29904));
-            stringBuilder.AppendLine(ResourceStrings.a(29895));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(29729), HitTestResult.GroupStateInfo.GroupState));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.a(29745), HitTestResult.GroupStateInfo.ExpandButtonState));
+            stringBuilder.AppendLine(ResourceStrings.GetString(29895));
+            stringBuilder.AppendLine(ResourceStrings.GetString(29904));
+            stringBuilder.AppendLine(ResourceStrings.GetString(29895));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(29729), HitTestResult.GroupStateInfo.GroupState));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(29745), HitTestResult.GroupStateInfo.ExpandButtonState));
         }
     }
 }

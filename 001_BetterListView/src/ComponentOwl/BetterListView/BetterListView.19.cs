@@ -36,11 +36,11 @@ namespace ComponentOwl.BetterListView
             {
                 state = (isClickable && isHotTracked) ? BetterListViewColumnHeaderState.Hot : normalState;
             }
-            else if ((currentState == BetterListViewState.ColumnHeaderBeforePress) && object.ReferenceEquals(column, this.InteractionState.ColumnPress.Column))
+            else if ((currentState == BetterListViewState.ColumnHeaderBeforePress) && object.ReferenceEquals(column, this.InteractionState.ColumnSelectionInfo.ColumnHeader))
             {
                 state = isClickable ? BetterListViewColumnHeaderState.Pressed : normalState;
             }
-            else if ((currentState == BetterListViewState.ColumnBeforeResize) && object.ReferenceEquals(column, this.InteractionState.ColumnResize.Column))
+            else if ((currentState == BetterListViewState.ColumnBeforeResize) && object.ReferenceEquals(column, this.InteractionState.ColumnResizeInfo.ColumnHeader))
             {
                 state = (isClickable && isHotTracked) ? BetterListViewColumnHeaderState.Hot : normalState;
             }
@@ -89,7 +89,7 @@ namespace ComponentOwl.BetterListView
             }
             // Selected is read from SelectionItem, not from the item itself. It is applied even
             // when the control is read-only.
-            BetterListViewItem selectionItem = item.SelectionItem;
+            BetterListViewItem selectionItem = item.SelectableItem;
             if ((selectionItem != null) && selectionItem.Selected)
             {
                 state |= BetterListViewItemState.Selected;
@@ -105,16 +105,16 @@ namespace ComponentOwl.BetterListView
                 BetterListViewSubItem subItem = item.SubItems[index];
                 // Index 0 takes its check state and enabled flag from the item itself; other
                 // indices use the sub-item's own values.
-                CheckState checkState = (index == 0) ? item.CheckStateInternal : subItem.CheckStateInternal;
-                if ((index == 0) ? item.CheckBoxEnabledInternal : item.SubItems[index].CheckBoxEnabledInternal)
+                CheckState checkState = (index == 0) ? item.CheckState : subItem.CheckState;
+                if ((index == 0) ? item.IsCheckBoxEnabled : item.SubItems[index].IsCheckBoxEnabled)
                 {
                     // With no sub-item under the mouse, the sub-item held in
-                    // InteractionState.CheckBox is used. A check started by keyboard or mouse
+                    // InteractionState.CheckPressInfo is used. A check started by keyboard or mouse
                     // keeps its pressed look even when the pointer is elsewhere.
                     BetterListViewSubItem hotSubItem = mouseSubItem;
                     if (mouseSubItem == null)
                     {
-                        hotSubItem = this.InteractionState.CheckBox.SubItem;
+                        hotSubItem = this.InteractionState.CheckPressInfo.SubItem;
                     }
                     bool isHot = false;
                     bool isPressed = false;
@@ -125,14 +125,14 @@ namespace ComponentOwl.BetterListView
                         {
                             // A keyboard check shows pressed and hot whenever the check box
                             // interaction belongs to this item, regardless of pointer position.
-                            isHot = isPressed = object.ReferenceEquals(this.InteractionState.CheckBox.SubItem.Item, item);
+                            isHot = isPressed = object.ReferenceEquals(this.InteractionState.CheckPressInfo.SubItem.Item, item);
                         }
                         else if (currentState == BetterListViewState.ItemBeforeCheckMouse)
                         {
                             // A mouse check shows pressed only while the pointer is still over a
                             // check box. Dragging off it shows the normal look until the pointer
                             // returns.
-                            isHot = isPressed = object.ReferenceEquals(this.InteractionState.CheckBox.SubItem.Item, item) & ((hitTest & BetterListViewHitTestLocations.SubItemCheckBox) == BetterListViewHitTestLocations.SubItemCheckBox);
+                            isHot = isPressed = object.ReferenceEquals(this.InteractionState.CheckPressInfo.SubItem.Item, item) & ((hitTest & BetterListViewHitTestLocations.SubItemCheckBox) == BetterListViewHitTestLocations.SubItemCheckBox);
                         }
                         else if (currentState == BetterListViewState.Normal)
                         {
@@ -317,7 +317,7 @@ namespace ComponentOwl.BetterListView
             // is. This keeps header state steady when the pointer leaves the column's bounds.
             if ((this.InteractionState.State == BetterListViewState.ColumnBeforeResize) || (this.InteractionState.State == BetterListViewState.ColumnResize))
             {
-                column = this.InteractionState.ColumnResize.Column;
+                column = this.InteractionState.ColumnResizeInfo.ColumnHeader;
                 columnPart = BetterListViewHitPart.Right;
             }
             else
@@ -423,8 +423,8 @@ namespace ComponentOwl.BetterListView
                 custom |= BetterListViewHitTestLocations.SubItem;
                 BetterListViewSubItemBounds bounds4 = (BetterListViewSubItemBounds) ((BetterListViewItemBounds) ((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
                 bounds4.Offset(point2);
-                BetterListViewCheckBoxAppearance appearance = (subItem.Index == 0) ? item.CheckBoxAppearanceInternal : subItem.CheckBoxAppearanceInternal;
-                if (appearance != BetterListViewCheckBoxAppearance.Off)
+                BetterListViewCheckBoxAppearance appearance = (subItem.Index == 0) ? item.EffectiveCheckBoxAppearance : subItem.EffectiveCheckBoxAppearance;
+                if (appearance != BetterListViewCheckBoxAppearance.Hide)
                 {
                     if (!bounds4.BoundsCheckBox.Size.IsEmpty && bounds4.BoundsCheckBox.Contains(ptMouse))
                     {

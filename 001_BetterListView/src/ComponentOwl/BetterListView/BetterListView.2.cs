@@ -56,10 +56,10 @@ namespace ComponentOwl.BetterListView
 
           foreach (BetterListViewItem listviewItem in this)
           {
-            ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
           }
 
-          m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+          Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
         }
         #endregion
 
@@ -76,7 +76,7 @@ namespace ComponentOwl.BetterListView
             foreach (KeyValuePair<BetterListViewElementBase, int> element in changeInfo.Elements)
             {
               BetterListViewGroup group = (BetterListViewGroup)element.Key;
-              itemsAboutToBeRemoved.RemoveRange(group.f_GetElements(this));
+              itemsAboutToBeRemoved.RemoveRange(group.GetItemsInOrder(this));
             }
             selectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
           }
@@ -87,7 +87,7 @@ namespace ComponentOwl.BetterListView
           checkedItems.ResetCache();
           selectionSnapshot.hitTestItemMap = null;
 
-          m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+          Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
         }
         #endregion BetterListViewGroup
 
@@ -150,7 +150,7 @@ namespace ComponentOwl.BetterListView
             bool hasSubItems = false;
             foreach (BetterListViewItem listviewItem in elementsToRead)
             {
-              if (listviewItem.NestedItems.Count != 0)
+              if (listviewItem.ChildItems.Count != 0)
               {
                 hasSubItems = true;
                 break;
@@ -160,7 +160,7 @@ namespace ComponentOwl.BetterListView
             {
               foreach (BetterListViewItem listviewItem in this)
               {
-                ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Undefined);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
               }
             }
           }
@@ -169,7 +169,7 @@ namespace ComponentOwl.BetterListView
             bool hasSubItems = false;
             foreach (BetterListViewItem listviewItem in elementsToUnRead)
             {
-              if (listviewItem.NestedItems.Count != 0)
+              if (listviewItem.ChildItems.Count != 0)
               {
                 hasSubItems = true;
                 break;
@@ -179,7 +179,7 @@ namespace ComponentOwl.BetterListView
             {
               foreach (BetterListViewItem listviewItem in this)
               {
-                ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Undefined);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
               }
             }
           }
@@ -197,7 +197,7 @@ namespace ComponentOwl.BetterListView
           }
           selectionSnapshot.hitTestItemMap = null;
 
-          m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+          Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
           // Only changes that are not internal, and that come from the top-level Items collection
           // (not a group's item list), are applied to the bound data source.
@@ -224,13 +224,13 @@ namespace ComponentOwl.BetterListView
             }
           }
 
-          ((IBetterListViewStateElement)subItems.OwnerItem).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItems.OwnerItem).ChangeState(ElementState2.Undefined);
           if (elementsInSortedColumn && SortOnCollectionChange && !IsSortSuspended)
           {
             ApplySort(false, false);
           }
 
-          m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+          Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
           // Write-back is limited to top-level items and is skipped while isDataUpdating is set or
           // when nothing is bound. Only sub-items that have a column are written. For example, 5
@@ -252,12 +252,12 @@ namespace ComponentOwl.BetterListView
           {
             if (listviewItems.OwnerGroup != null)
             {
-              ((IBetterListViewStateElement)listviewItems.OwnerGroup).f_Invalidate(ElementState2.Undefined);
+              ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementState2.Undefined);
             }
 
             foreach (BetterListViewItem listviewItem in changeInfo.Elements.Keys)
             {
-              ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Measure);
+              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Measure);
               listviewItem.ResetCache();
             }
           }
@@ -272,7 +272,7 @@ namespace ComponentOwl.BetterListView
           {
             foreach (BetterListViewElement element in changeInfo.Elements.Keys)
             {
-              ((IBetterListViewStateElement)element).f_Invalidate(ElementState2.Measure);
+              ((IBetterListViewStateElement)element).ChangeState(ElementState2.Measure);
             }
           }
         }
@@ -280,7 +280,7 @@ namespace ComponentOwl.BetterListView
         {
           if (listviewItems != null && listviewItems.OwnerGroup != null)
           {
-             ((IBetterListViewStateElement)listviewItems.OwnerGroup).f_Invalidate(ElementState2.Undefined);
+             ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementState2.Undefined);
           }
         }
         else if (changeInfo.ChangeType == BetterListViewElementCollectionChangeType.Set)
@@ -293,7 +293,7 @@ namespace ComponentOwl.BetterListView
               // owned by this control are re-measured.
               if (object.ReferenceEquals(listviewItem.ListView, this))
               {
-                ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Measure);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Measure);
               }
             }
           }
@@ -305,7 +305,7 @@ namespace ComponentOwl.BetterListView
               // this control is skipped.
               if (object.ReferenceEquals(element.OwnerCollection.OwnerControl, this))
               {
-                ((IBetterListViewStateElement)element).f_Invalidate(ElementState2.Measure);
+                ((IBetterListViewStateElement)element).ChangeState(ElementState2.Measure);
               }
             }
           }
@@ -406,7 +406,7 @@ namespace ComponentOwl.BetterListView
         }
         else
         {
-          m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+          Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
         }
       }
 
@@ -433,7 +433,7 @@ namespace ComponentOwl.BetterListView
         BetterListViewItem currentItem = !navigationState.IsEmpty ? navigationState.Element as BetterListViewItem : null;
         if (item != null)
         {
-          ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
         }
         else if (group != null && currentItem != null)
         {
@@ -448,7 +448,7 @@ namespace ComponentOwl.BetterListView
         }
 
         selectionChangeMode = BetterListViewSelectionChangeMode.Collapse;
-        m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.SortingChanging || elementPropertyType == ElementPropertyKind.SortModeChanging)
       {
@@ -467,13 +467,13 @@ namespace ComponentOwl.BetterListView
           {
             subItemIndex = 0;
             itemLevel = item.NestingLevel;
-            ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
           }
           else if (subItem != null)
           {
             subItemIndex = subItem.Index;
             itemLevel = subItem.Item.NestingLevel;
-            ((IBetterListViewStateElement)subItem.Item).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
           }
           else
           {
@@ -488,7 +488,7 @@ namespace ComponentOwl.BetterListView
           }
           else
           {
-            m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+            Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
           }
         }
 
@@ -503,44 +503,44 @@ namespace ComponentOwl.BetterListView
       else if (elementPropertyType == ElementPropertyKind.GroupChanging)
       {
         defaultGroup.ResetItemCache();
-        m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.ItemLayoutChanging)
       {
-        ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
-        m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+        Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.FontOrColorChanged)
       {
-        m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.FontOrColorChanging)
       {
         if (column != null)
         {
-          ((IBetterListViewStateElement)column).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)column).ChangeState(ElementState2.Undefined);
           // In Details view a column font or colour change also resets every item's state.
           if (View == BetterListViewView.Details)
           {
             foreach (BetterListViewItem listviewItem in this)
             {
-              ((IBetterListViewStateElement)listviewItem).f_Invalidate(ElementState2.Undefined);
+              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
             }
           }
         }
         else if (item != null)
         {
-          ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
         }
         else if (subItem != null)
         {
-          ((IBetterListViewStateElement)subItem.Item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
         }
         else if (group != null)
         {
-          ((IBetterListViewStateElement)group).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
         }
-        m_Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
 
       else if (elementPropertyType == ElementPropertyKind.Image)
@@ -658,17 +658,17 @@ namespace ComponentOwl.BetterListView
           if (element2.State == ElementState.Normal)
           {
             Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
-            // Bounds are shifted by ContentOrigin before being passed to m_Invalidate.
+            // Bounds are shifted by ContentOrigin before being passed to Invalidate.
             boundsInvalidation.Offset(ContentOrigin);
-            m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
+            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
           }
         }
         else
         {
           if (autoSizeImages == true || imageSize.IsFixed == false || emptyBoundsImage == true)
           {
-            element2.f_Invalidate(ElementState2.Undefined);
-            m_Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+            element2.ChangeState(ElementState2.Undefined);
+            Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
           }
           else
           {
@@ -702,7 +702,7 @@ namespace ComponentOwl.BetterListView
               {
                 Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
                 boundsInvalidation.Offset(ContentOrigin);
-                m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
               }
             }
           }
@@ -712,38 +712,38 @@ namespace ComponentOwl.BetterListView
       {
         if (column != null)
         {
-          ((IBetterListViewStateElement)column).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)column).ChangeState(ElementState2.Undefined);
         }
         else if (item != null)
         {
-          ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
         }
         else if (subItem != null)
         {
-          ((IBetterListViewStateElement)subItem.Item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
         }
         else if (group != null)
         {
-          ((IBetterListViewStateElement)group).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
         }
         else
         {
           throw new ApplicationException(string.Format("Cannot process changed image for element '{0}'", element.GetType().FullName));
         }
-        m_Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
 
       else if (elementPropertyType == ElementPropertyKind.TextChanging)
       {
-        this.m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        this.Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.ToolTipChanging)
       {
         if (item != null)
         {
-          ((IBetterListViewStateElement)item).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
         }
-        this.m_Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+        this.Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else
       {
@@ -809,7 +809,7 @@ namespace ComponentOwl.BetterListView
         {
           foreach (BetterListViewColumnHeader element in this.Columns)
           {
-            ((IBetterListViewStateElement)element).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
             element.ResetCache();
           }
         }
@@ -817,18 +817,18 @@ namespace ComponentOwl.BetterListView
         {
           foreach (BetterListViewItem element in this)
           {
-            ((IBetterListViewStateElement)element).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
             element.ResetCache();
           }
         }
         else if(layoutGroups != null)
         {
-          ((IBetterListViewStateElement)defaultGroup).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.Undefined);
           defaultGroup.ResetCache();
 
           foreach (BetterListViewGroup group in this.Groups)
           {
-            ((IBetterListViewStateElement)group).f_Invalidate(ElementState2.Undefined);
+            ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
             group.ResetCache();
           }
         }
@@ -838,12 +838,12 @@ namespace ComponentOwl.BetterListView
       {
         foreach (BetterListViewGroup group in this.Groups)
         {
-          ((IBetterListViewStateElement)group).f_Invalidate(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
         }
       }
       foreach (BetterListViewItem element in this)
       {
-        ((IBetterListViewStateElement)element).f_Invalidate(ElementState2.Undefined);
+        ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
       }
       #endregion
 
@@ -882,7 +882,7 @@ namespace ComponentOwl.BetterListView
     {
       // The base handler runs before the repaint.
       base.OnGotFocus(e);
-      m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+      Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
       this.RefreshView();
     }
 
@@ -899,13 +899,13 @@ namespace ComponentOwl.BetterListView
       }
       if (interactionState.State == BetterListViewState.ItemSelection)
       {
-        this.RaiseDragSelectionEnded(interactionState.DragSelection.SelectedItems);
+        this.RaiseDragSelectionEnded(interactionState.DragSelectionInfo.SelectedItems);
       }
 
       interactionState.State = BetterListViewState.Normal;
       SetInteractionState(interactionState);
 
-      m_Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+      Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
       this.RefreshView();
       base.OnLostFocus(e);
     }

@@ -58,11 +58,11 @@ namespace ComponentOwl.BetterListView
 			if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeader) == BetterListViewHitTestLocations.ColumnHeader && ShowToolTipsColumns)
 			{
 				hot = this.HitTestResult.ColumnHeader;
-				hoc = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)hot).v.Clone();
+				hoc = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)hot).LayoutBounds.Clone();
 				// Column headers are shifted by ContentOffset. The other elements below are
 				// shifted by ContentOrigin.
 				hoc.Offset(this.ContentOffset);
-				lst = (BetterListViewToolTipInfoCollection)hot.t_.Clone();
+				lst = (BetterListViewToolTipInfoCollection)hot.ToolTips.Clone();
 				if (this.SupportsDragImage == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
 					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(hot.Text), true));
 				// Client entries with their own bounds are placed relative to the element's inner
@@ -110,9 +110,9 @@ namespace ComponentOwl.BetterListView
 			{
 				sub = this.HitTestResult.SubItem;
 				dis = sub.Item;
-				sui = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).v).SubItemBounds[sub.Index].Clone();
+				sui = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds).SubItemBounds[sub.Index].Clone();
 				sui.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)sub.au_.Clone();
+				lst = (BetterListViewToolTipInfoCollection)sub.ToolTips.Clone();
 				if (this.SupportsGroupHeaders == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
 					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(sub.Text), true));
 				foreach (BetterListViewToolTipInfo item in lst)
@@ -151,9 +151,9 @@ namespace ComponentOwl.BetterListView
 			{
 				dis = this.HitTestResult.ItemDisplay;
 				sub = this.HitTestResult.SubItem;
-				ibd = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).v.Clone();
+				ibd = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds.Clone();
 				ibd.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)dis.aj_.Clone();
+				lst = (BetterListViewToolTipInfoCollection)dis.ToolTips.Clone();
 				if (this.AllowAutoToolTips == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
 					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(dis.Text), true));
 				foreach (BetterListViewToolTipInfo item in lst)
@@ -195,9 +195,9 @@ namespace ComponentOwl.BetterListView
 			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.Group) == BetterListViewHitTestLocations.Group && this.ShowToolTipsGroups == true)
 			{
 				grp = this.HitTestResult.Group;
-				gd = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)grp).v.Clone();
+				gd = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)grp).LayoutBounds.Clone();
 				gd.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)grp.ab_.Clone();
+				lst = (BetterListViewToolTipInfoCollection)grp.ToolTips.Clone();
 				if (this.SupportsLargeIcons == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
 					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(grp.Header), true));
 				foreach (BetterListViewToolTipInfo item in lst)
@@ -309,7 +309,7 @@ namespace ComponentOwl.BetterListView
 		{
 			this.toolTip.RemoveAll();
 			// This keeps Tag a ToolTipKey, because UpdateToolTip casts it back.
-			this.toolTip.Tag = ToolTipKey.pf;
+			this.toolTip.Tag = ToolTipKey.Default;
 		}
 		private void DisposeToolTip()
 		{
@@ -339,7 +339,7 @@ namespace ComponentOwl.BetterListView
 		{
 			if (text.Length < this.MaximumToolTipTextLength)
 				return text;
-			return text.Substring(0, this.MaximumToolTipTextLength - 1) + ResourceStrings.a(29706);
+			return text.Substring(0, this.MaximumToolTipTextLength - 1) + ResourceStrings.GetString(29706);
 		}
 		#endregion
 

@@ -17,7 +17,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// Column 0 may be addressed even with no columns, because bindingMembers always holds
 			// at least one entry.
-			Guard.IsTrue(Items.Count != 0, "Cannot update column data when virtual list size equals zero.");
+			Guard.Requires(Items.Count != 0, "Cannot update column data when virtual list size equals zero.");
 
 			Guard.InRange(item, 0, Items.Count - 1, "item");
 
@@ -725,7 +725,7 @@ namespace ComponentOwl.BetterListView
 								// Level -1 means no climb; otherwise the target walks up to the
 								// parent at the requested level.
 								if (insertionLocation.Level != -1)
-								while (insertionLocation.Level < newInsertionItem.level)
+								while (insertionLocation.Level < newInsertionItem.NestingLevel)
 								{
 									newInsertionItem = newInsertionItem.Parent;
 								}
@@ -804,9 +804,9 @@ namespace ComponentOwl.BetterListView
 			while (additionalIndices.Count > 0)
 			{
 				index = additionalIndices.Pop();
-				if (index < 0 || index >= item.itemsBelow.Count)
+				if (index < 0 || index >= item.ChildItems.Count)
 					return null;
-				item = item.itemsBelow[index];
+				item = item.ChildItems[index];
 			}
 			return item;
 		}
@@ -870,7 +870,7 @@ namespace ComponentOwl.BetterListView
 							(hitLocationPart & BetterListViewHitPart.Bottom) == BetterListViewHitPart.Bottom)
 						{
 							// move up the tree to position supeior to deepest last item
-							int newLevel = itemAt.level;
+							int newLevel = itemAt.NestingLevel;
 							BetterListViewItem parentItem = itemAt;
 							
 							BetterListViewItemBounds parentItemBounds;
@@ -897,7 +897,7 @@ namespace ComponentOwl.BetterListView
 					return new BetterListViewInsertionLocation(
 						itemAt.Address,
 						GetDropPart(directionVertical, hitLocationPart),
-						itemAt.level);
+						itemAt.NestingLevel);
 				}
 			}
 			else
@@ -911,7 +911,7 @@ namespace ComponentOwl.BetterListView
 				return new BetterListViewInsertionLocation(
 					itemAt.Address,
 					BetterListViewDropPart.On,
-					itemAt.level);
+					itemAt.NestingLevel);
 			}
 
 			return BetterListViewInsertionLocation.Empty;
@@ -930,7 +930,7 @@ namespace ComponentOwl.BetterListView
 			try
 			{
 				InteractionState operationInfo = this.InteractionState;
-				operationInfo.state = BetterListViewState.ItemDrag;
+				operationInfo.State = BetterListViewState.ItemDrag;
 				BetterListViewItemDragData itemDragData;
 				// Only a DataObject carrying item drag data counts; any other payload is treated
 				// as external with an empty item collection.

@@ -57,21 +57,21 @@ namespace ComponentOwl.BetterListView
 					if ( this.GetDropDisplay( dropItem ) == BetterListViewDragDropDisplay.InsertionMark )
 					{
 						insertionMark = BetterListViewInsertionMark.Empty;
-						this.l( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
+						this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 					}
 
 					// The drag state ends only after OnItemDrop, so drop handlers still see
 					// ItemDrag.
 					InteractionState newControlState = InteractionState;
-					newControlState.a = BetterListViewState.Normal;
+					newControlState.State = BetterListViewState.Normal;
 
 					BetterListViewItem firstReorderedItem = null;
 
-					// The first key enumerated from dragInfo.q_ becomes the focused item. With an
-					// empty snapshot, focus uses BetterListViewNavigationState.ot.
-					if ( dragInfo.q_.Count != 0 )
+					// The first key enumerated from dragInfo.HitTestItemMap becomes the focused item. With an
+					// empty snapshot, focus uses BetterListViewNavigationState.Empty.
+					if ( dragInfo.HitTestItemMap.Count != 0 )
 					{
-						foreach ( BetterListViewItem item in dragInfo.q_.Keys )
+						foreach ( BetterListViewItem item in dragInfo.HitTestItemMap.Keys )
 						{
 							firstReorderedItem = item;
 							break;
@@ -80,7 +80,7 @@ namespace ComponentOwl.BetterListView
 
 					BetterListViewNavigationState newAnchor = firstReorderedItem != null
 						? new BetterListViewNavigationState( firstReorderedItem, 0 )
-						: BetterListViewNavigationState.ot;
+						: BetterListViewNavigationState.Empty;
 
 					// State, then focus, then the snapshot are applied, with focus and snapshot
 					// both using the DragDrop change mode.
@@ -131,13 +131,13 @@ namespace ComponentOwl.BetterListView
 				if ( this.GetDefaultDropDisplay() == BetterListViewDragDropDisplay.InsertionMark )
 				{
 					insertionMark = BetterListViewInsertionMark.Empty;
-					this.l( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
+					this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 				}
 
 				InteractionState newControlState = InteractionState;
 				BetterListViewHitTestInfo newHoveredObjectInfo = HitTestResult;
 
-				newControlState.a = BetterListViewState.Normal;
+				newControlState.State = BetterListViewState.Normal;
 				// Hover info is cleared so no element stays hot after the pointer leaves.
 				newHoveredObjectInfo = BetterListViewHitTestInfo.Empty;
 
@@ -177,7 +177,7 @@ namespace ComponentOwl.BetterListView
 					if ( qcdevent.EscapePressed || MouseButtons != MouseButtons.Left )
 					{
 						InteractionState newControlState = InteractionState;
-						newControlState.a = BetterListViewState.Normal;
+						newControlState.State = BetterListViewState.Normal;
 
 						this.SetInteractionState( newControlState );
 						RefreshView();
@@ -198,7 +198,7 @@ namespace ComponentOwl.BetterListView
 
 		private static void InsertionMarkPainter( Exception ex )
 		{
-			MessageBox.Show( ex.ToString(), ResourceStrings.a( 804 ), MessageBoxButtons.OK, MessageBoxIcon.Error );
+			MessageBox.Show( ex.ToString(), ResourceStrings.GetString( 804 ), MessageBoxButtons.OK, MessageBoxIcon.Error );
 		}
 
 		/// <summary>
@@ -226,7 +226,7 @@ namespace ComponentOwl.BetterListView
 					recordIndex++;
 
 					BetterListViewItem sourceItem = targetCollection[ i ];
-					BetterListViewItemCollection sourceSubitemCollection = sourceItem.t;
+					BetterListViewItemCollection sourceSubitemCollection = sourceItem.ChildItems;
 					int sourceSubitemCollectionCount = sourceSubitemCollection.Count;
 
 					if ( sourceSubitemCollectionCount != 0 )
@@ -257,7 +257,7 @@ namespace ComponentOwl.BetterListView
 				map.Add( sourceItemAddress, targetItemAddress );
 
 				BetterListViewItem sourceItem = targetCollection[ i ];
-				BetterListViewItemCollection sourceSubitemCollection = sourceItem.t;
+				BetterListViewItemCollection sourceSubitemCollection = sourceItem.ChildItems;
 				int sourceSubitemCollectionCount = sourceSubitemCollection.Count;
 
 				if ( sourceSubitemCollectionCount != 0 )
@@ -293,27 +293,27 @@ namespace ComponentOwl.BetterListView
 		{
 			InteractionState currentControlState = InteractionState;
 
-			switch ( currentControlState.a )
+			switch ( currentControlState.State )
 			{
 			case BetterListViewState.ItemDrag:
 			{
-				BetterListViewDragSource dragInfo = InteractionState.g;
+				BetterListViewDragSource dragInfo = InteractionState.dragInfo;
 
-				switch ( dragInfo.a )
+				switch ( dragInfo.Direction )
 				{
-				case BetterListViewDragMode.a:
+				case BetterListViewDragMode.External:
 					return dropItem == null || dropItem.CustomDropDisplayExternal == BetterListViewDragDropDisplay.Default
 						? ItemDropDisplayExternal
 						: dropItem.CustomDropDisplayExternal;
 
-				case BetterListViewDragMode.b:
-				case BetterListViewDragMode.c:
+				case BetterListViewDragMode.Internal:
+				case BetterListViewDragMode.Reorder:
 					return dropItem == null || dropItem.CustomDropDisplayInternal == BetterListViewDragDropDisplay.Default
 						? ItemDropDisplayInternal
 						: dropItem.CustomDropDisplayInternal;
 
 				default:
-					throw new ApplicationException( string.Format( ResourceStrings.a( 788 ), InteractionState.g.a ) );
+					throw new ApplicationException( string.Format( ResourceStrings.GetString( 788 ), InteractionState.dragInfo.Direction ) );
 				}
 			}
 
@@ -329,7 +329,7 @@ namespace ComponentOwl.BetterListView
 				return false;
 
 			insertionMark = newInsertionMark;
-			this.l( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
+			this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 
 			return true;
 		}
@@ -340,7 +340,7 @@ namespace ComponentOwl.BetterListView
 
 			// Only drag mode c falls back to Move, and only when the handler leaves the effect at
 			// None and item reordering is enabled.
-			bool allowCopyModifier = ( currentControlState.g.a == BetterListViewDragMode.c );
+			bool allowCopyModifier = ( currentControlState.dragInfo.Direction == BetterListViewDragMode.Reorder );
 			BetterListViewDragDropEffectSettingEventArgs e2 = new BetterListViewDragDropEffectSettingEventArgs( e.Data, e.KeyState, e.X, e.Y, e.AllowedEffect, e.Effect, allowCopyModifier, true );
 
 			OnDragDropEffectSetting( e2 );
@@ -434,15 +434,15 @@ namespace ComponentOwl.BetterListView
 			InteractionState currentControlState = InteractionState;
 
 			// A tick after the drag has ended expands nothing.
-			if ( currentControlState.a != BetterListViewState.ItemDrag )
+			if ( currentControlState.State != BetterListViewState.ItemDrag )
 				return;
 
 			Point mousePosition = PointToClient( MousePosition );
 			BetterListViewGroup group = GetGroupAt( mousePosition );
 
 			// Expands only when the group under the pointer is the same instance held in
-			// InteractionState.g.c.
-			if ( group != null && ReferenceEquals( group, InteractionState.g.c ) )
+			// InteractionState.dragInfo.DragOverElement.
+			if ( group != null && ReferenceEquals( group, InteractionState.dragInfo.DragOverElement ) )
 				group.IsExpanded = true;
 		}
 
@@ -471,14 +471,14 @@ namespace ComponentOwl.BetterListView
 		private void RaiseDrawColumnHeaderBackground( Graphics graphics, BetterListViewColumnHeader element, BetterListViewColumnHeaderBounds bounds )
 		{
 			BetterListViewHitTestLocations hitTestLocations = ReferenceEquals( HitTestResult.ColumnHeader, element ) ? HitTestResult.Locations : BetterListViewHitTestLocations.None;
-			BetterListViewColumnHeaderStateInfo stateInfo = this.dg( element, hitTestLocations );
+			BetterListViewColumnHeaderStateInfo stateInfo = this.GetColumnHeaderState( element, hitTestLocations );
 			OnDrawColumnHeaderBackground( new BetterListViewDrawColumnHeaderBackgroundEventArgs( graphics, element, bounds, stateInfo ) );
 		}
 
 		private void RaiseDrawColumnHeader( Graphics graphics, BetterListViewColumnHeader element, BetterListViewColumnHeaderBounds bounds )
 		{
 			BetterListViewHitTestLocations hitTestLocations = ReferenceEquals( HitTestResult.ColumnHeader, element ) ? HitTestResult.Locations : BetterListViewHitTestLocations.None;
-			BetterListViewColumnHeaderStateInfo stateInfo = this.dg( element, hitTestLocations );
+			BetterListViewColumnHeaderStateInfo stateInfo = this.GetColumnHeaderState( element, hitTestLocations );
 			OnDrawColumnHeader( new BetterListViewDrawColumnHeaderEventArgs( graphics, element, bounds, stateInfo ) );
 		}
 
@@ -622,7 +622,7 @@ namespace ComponentOwl.BetterListView
 					BetterListViewColumnHeader sortedColumn = Columns[ sortList[ 0 ].ColumnIndex ];
 
 					if ( sortedColumn != null )
-						sortedColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) sortedColumn ).v;
+						sortedColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) sortedColumn ).LayoutBounds;
 				}
 
 				break;
@@ -635,7 +635,7 @@ namespace ComponentOwl.BetterListView
 					BetterListViewColumnHeader sortedColumn = Columns[ sortList[ 0 ].ColumnIndex ];
 
 					if ( sortedColumn != null )
-						sortedColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) sortedColumn ).v;
+						sortedColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) sortedColumn ).LayoutBounds;
 				}
 
 				break;
@@ -671,13 +671,13 @@ namespace ComponentOwl.BetterListView
 			// group loops cannot be merged.
 			if ( ShowGroupHeaders && Enabled )
 			{
-				for ( int groupIndex = altItemStyle.a; groupIndex <= altItemStyle.b; groupIndex++ )
+				for ( int groupIndex = altItemStyle.First; groupIndex <= altItemStyle.Last; groupIndex++ )
 				{
 					BetterListViewGroup group = visibleGroups[ groupIndex ];
 
 					if ( !ReferenceEquals( group, defaultGroup ) || ShowDefaultGroupHeader )
 					{
-						BetterListViewGroupBounds groupBounds = ( BetterListViewGroupBounds ) ( ( IBetterListViewLayoutElementDisplayable ) group ).v.Clone();
+						BetterListViewGroupBounds groupBounds = ( BetterListViewGroupBounds ) ( ( IBetterListViewLayoutElementDisplayable ) group ).LayoutBounds.Clone();
 						groupBounds.Offset( contentOrigin );
 
 						if ( redrawRectangle.IntersectsWith( groupBounds.BoundsSpacing ) )
@@ -690,10 +690,10 @@ namespace ComponentOwl.BetterListView
 			{
 				if ( Enabled )
 				{
-					for ( int itemIndex = bottomItemRange.a; itemIndex <= bottomItemRange.b; itemIndex++ )
+					for ( int itemIndex = bottomItemRange.First; itemIndex <= bottomItemRange.Last; itemIndex++ )
 					{
 						BetterListViewItem item = visibleItems[ itemIndex ];
-						BetterListViewItemBounds itemBounds = ( BetterListViewItemBounds ) ( ( IBetterListViewLayoutElementDisplayable ) item ).v.Clone();
+						BetterListViewItemBounds itemBounds = ( BetterListViewItemBounds ) ( ( IBetterListViewLayoutElementDisplayable ) item ).LayoutBounds.Clone();
 						itemBounds.Offset( contentOrigin );
 
 						if ( redrawRectangle.IntersectsWith( itemBounds.BoundsOuterExtended ) )
@@ -704,14 +704,14 @@ namespace ComponentOwl.BetterListView
 				if ( GridLines != BetterListViewGridLines.None && View == BetterListViewView.Details && contentBounds.Width > 0 && contentBounds.Height > 0 )
 					ListViewPainter.ab( graphics, GridLines, columnHeaders, bottomColumnRange, selectableItems, focusedItemStyle, contentBounds, ContentOrigin, ColorGridLines );
 
-				for ( int itemIndex = bottomItemRange.a; itemIndex <= bottomItemRange.b; itemIndex++ )
+				for ( int itemIndex = bottomItemRange.First; itemIndex <= bottomItemRange.Last; itemIndex++ )
 				{
 					BetterListViewItem item = visibleItems[ itemIndex ];
 
 					// Items whose ListView is another control are not painted.
 					if ( ReferenceEquals( item.ListView, this ) )
 					{
-						BetterListViewItemBounds itemBounds = ( BetterListViewItemBounds ) ( ( IBetterListViewLayoutElementDisplayable ) item ).v.Clone();
+						BetterListViewItemBounds itemBounds = ( BetterListViewItemBounds ) ( ( IBetterListViewLayoutElementDisplayable ) item ).LayoutBounds.Clone();
 						itemBounds.Offset( contentOrigin );
 
 						if ( redrawRectangle.IntersectsWith( itemBounds.BoundsOuterExtended ) )
@@ -722,13 +722,13 @@ namespace ComponentOwl.BetterListView
 
 			if ( ShowGroupHeaders )
 			{
-				for ( int groupIndex = altItemStyle.a; groupIndex <= altItemStyle.b; groupIndex++ )
+				for ( int groupIndex = altItemStyle.First; groupIndex <= altItemStyle.Last; groupIndex++ )
 				{
 					BetterListViewGroup group = visibleGroups[ groupIndex ];
 
 					if ( !ReferenceEquals( group, defaultGroup ) || ShowDefaultGroupHeader )
 					{
-						BetterListViewGroupBounds groupBounds = ( BetterListViewGroupBounds ) ( ( IBetterListViewLayoutElementDisplayable ) group ).v.Clone();
+						BetterListViewGroupBounds groupBounds = ( BetterListViewGroupBounds ) ( ( IBetterListViewLayoutElementDisplayable ) group ).LayoutBounds.Clone();
 						groupBounds.Offset( contentOrigin );
 
 						this.PaintGroup( graphics, group, groupBounds );
@@ -741,7 +741,7 @@ namespace ComponentOwl.BetterListView
 			if ( ShowItems || ShowGroupHeaders )
 				this.PaintInsertionMark( graphics, InsertionMark );
 
-			if ( InteractionState.a == BetterListViewState.ItemSelection )
+			if ( InteractionState.State == BetterListViewState.ItemSelection )
 				OnDrawDragSelection( new BetterListViewDrawDragSelectionEventArgs( graphics, this.GetSelectionRectangle( PointToClient( MousePosition ) ) ) );
 
 			// Headers get their own clip so the content never paints into the header strip.
@@ -754,10 +754,10 @@ namespace ComponentOwl.BetterListView
 				graphics.FillRectangle( backgroundBrush, headerBounds );
 				backgroundBrush.Dispose();
 
-				for ( int columnIndex = bottomColumnRange.a; columnIndex <= bottomColumnRange.b; columnIndex++ )
+				for ( int columnIndex = bottomColumnRange.First; columnIndex <= bottomColumnRange.Last; columnIndex++ )
 				{
 					BetterListViewColumnHeader column = columnHeaders[ columnIndex ];
-					BetterListViewColumnHeaderBounds columnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) column ).v.Clone();
+					BetterListViewColumnHeaderBounds columnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) column ).LayoutBounds.Clone();
 					columnBounds.Offset( contentOffset );
 
 					if ( redrawRectangle.IntersectsWith( columnBounds.BoundsOuter ) )
@@ -769,7 +769,7 @@ namespace ComponentOwl.BetterListView
 
 				// When the column range is flagged d, the filler starts at 0. The filler covers
 				// the header right of the last column, widened by 2 pixels.
-				int columnsRight = bottomColumnRange.d ? 0 : ( ( IBetterListViewLayoutElementDisplayable ) columnHeaders[ bottomColumnRange.b ] ).v.BoundsOuter.Right;
+				int columnsRight = bottomColumnRange.IsEmpty ? 0 : ( ( IBetterListViewLayoutElementDisplayable ) columnHeaders[ bottomColumnRange.Last ] ).LayoutBounds.BoundsOuter.Right;
 				columnsRight += contentOffset.X;
 
 				if ( columnsRight < headerBounds.Right )
@@ -777,14 +777,14 @@ namespace ComponentOwl.BetterListView
 					Rectangle remainingBounds = new Rectangle( columnsRight, headerBounds.Top, headerBounds.Width - columnsRight + 2, headerBounds.Height );
 
 					if ( redrawRectangle.IntersectsWith( remainingBounds ) )
-						ListViewPainter.c( graphics, remainingBounds, ColumnHeaderImage2.e );
+						ListViewPainter.DrawColumnHeaderBackground( graphics, remainingBounds, ColumnHeaderImage2.e );
 				}
 			}
 
-			if ( InteractionState.a == BetterListViewState.ColumnReorder )
+			if ( InteractionState.State == BetterListViewState.ColumnReorder )
 			{
-				ColumnDragState columnDragState = InteractionState.e;
-				BetterListViewColumnHeaderBounds dragColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) columnDragState.d ).v.Clone();
+				ColumnDragState columnDragState = InteractionState.ColumnDragInfo;
+				BetterListViewColumnHeaderBounds dragColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) columnDragState.Column ).LayoutBounds.Clone();
 				dragColumnBounds.Offset( contentOffset );
 
 				// The drag image follows the pointer and ignores scrolling. Its left edge is the
@@ -797,16 +797,16 @@ namespace ComponentOwl.BetterListView
 					dragColumnBounds.BoundsOuter.Width,
 					dragColumnBounds.BoundsOuter.Height );
 
-				Bitmap dragImage = InteractionState.e.e;
+				Bitmap dragImage = InteractionState.ColumnDragInfo.e;
 				graphics.DrawImage( dragImage, dragImageBounds, 0, 0, dragImage.Width, dragImage.Height, GraphicsUnit.Pixel );
 
 				BetterListViewColumnHeader targetColumn;
 				BetterListViewHitPart targetHitPart;
 
 				// The probe point is clamped into the header, from its left edge to Left +
-				// columnDisplayState.b - 1, and kept on its top row, so a pointer outside the
+				// columnDisplayState.Width - 1, and kept on its top row, so a pointer outside the
 				// header still finds a column.
-				GetColumnHeaderAt( new Point( Math.Min( Math.Max( mousePosition.X, headerBounds.Left ), headerBounds.Left + columnDisplayState.b - 1 ), headerBounds.Top ), out targetColumn, out targetHitPart );
+				GetColumnHeaderAt( new Point( Math.Min( Math.Max( mousePosition.X, headerBounds.Left ), headerBounds.Left + columnDisplayState.Width - 1 ), headerBounds.Top ), out targetColumn, out targetHitPart );
 
 				// When no column is under the probe point, the drop is treated as past the right
 				// side of the last column.
@@ -816,7 +816,7 @@ namespace ComponentOwl.BetterListView
 					targetHitPart = BetterListViewHitPart.Right;
 				}
 
-				dragColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) targetColumn ).v.Clone();
+				dragColumnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) targetColumn ).LayoutBounds.Clone();
 
 				// A value of -1 means no mark is drawn. It stays -1 when the pointer is on the
 				// right part of a column whose next column fails the y check.
@@ -830,34 +830,34 @@ namespace ComponentOwl.BetterListView
 				{
 					markPosition = dragColumnBounds.BoundsOuter.Left + contentOffset.X;
 				}
-				else if ( targetColumn.Index < Columns.Count - 1 && ( ( IBetterListViewStateElement ) Columns[ targetColumn.Index + 1 ] ).y )
+				else if ( targetColumn.Index < Columns.Count - 1 && ( ( IBetterListViewStateElement ) Columns[ targetColumn.Index + 1 ] ).IsActive )
 				{
-					markPosition = ( ( IBetterListViewLayoutElementDisplayable ) Columns[ targetColumn.Index + 1 ] ).v.BoundsOuter.Left + contentOffset.X;
+					markPosition = ( ( IBetterListViewLayoutElementDisplayable ) Columns[ targetColumn.Index + 1 ] ).LayoutBounds.BoundsOuter.Left + contentOffset.X;
 				}
 
 				if ( markPosition != -1 )
-					BetterListViewImageUtil.o( graphics, new Point( markPosition, dragColumnBounds.BoundsOuter.Top ), dragColumnBounds.BoundsOuter.Height + contentOffset.Y, false, ColorInsertionMark.IsEmpty ? ForeColor : ColorInsertionMark, true );
+					BetterListViewImageUtil.DrawInsertionMark( graphics, new Point( markPosition, dragColumnBounds.BoundsOuter.Top ), dragColumnBounds.BoundsOuter.Height + contentOffset.Y, false, ColorInsertionMark.IsEmpty ? ForeColor : ColorInsertionMark, true );
 			}
 
 			// The resize line spans the header and the content, so the clip widens to the whole
 			// client area.
 			graphics.SetClip( clientRectangle );
 
-			if ( InteractionState.a == BetterListViewState.ColumnResize )
+			if ( InteractionState.State == BetterListViewState.ColumnResize )
 			{
-				ColumnResizeState columnResizeState = InteractionState.d;
+				ColumnResizeState columnResizeState = InteractionState.ColumnResizeInfo;
 
-				if ( !columnResizeState.e )
+				if ( !columnResizeState.SmoothResize )
 				{
-					// The line sits one pixel inside the width columnResizeState.d, measured from
+					// The line sits one pixel inside the width columnResizeState.CurrentWidth, measured from
 					// the column's left edge.
-					int linePosition = ( ( IBetterListViewLayoutElementDisplayable ) columnResizeState.b ).v.BoundsOuter.Left + contentOffset.X + columnResizeState.d - 1;
+					int linePosition = ( ( IBetterListViewLayoutElementDisplayable ) columnResizeState.ColumnHeader ).LayoutBounds.BoundsOuter.Left + contentOffset.X + columnResizeState.CurrentWidth - 1;
 					Pen linePen = new Pen( ColorColumnResizeLine );
 
 					if ( View == BetterListViewView.Details )
 						graphics.DrawLine( linePen, linePosition, clientRectangle.Top, linePosition, contentBounds.Bottom - 1 );
 					else
-						graphics.DrawLine( linePen, linePosition, clientRectangle.Top, linePosition, ( ( IBetterListViewLayoutElementDisplayable ) columnResizeState.b ).v.BoundsOuter.Bottom - 1 );
+						graphics.DrawLine( linePen, linePosition, clientRectangle.Top, linePosition, ( ( IBetterListViewLayoutElementDisplayable ) columnResizeState.ColumnHeader ).LayoutBounds.BoundsOuter.Bottom - 1 );
 
 					linePen.Dispose();
 				}
@@ -886,7 +886,7 @@ namespace ComponentOwl.BetterListView
 			if ( itemCount == 0 && Groups.Count == 0 )
 				return;
 
-			this.l( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
+			this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 
 			RefreshView();
 		}
@@ -910,7 +910,7 @@ namespace ComponentOwl.BetterListView
 				if ( focusRectangleDisplayed != value )
 				{
 					focusRectangleDisplayed = value;
-					this.l( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
+					this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 				}
 			}
 		}
@@ -919,17 +919,17 @@ namespace ComponentOwl.BetterListView
 		{
 			// False with no columns or when the column range is flagged d. HasRows and ShowItems
 			// follow the same rule.
-			get { return columnHeaders.Count != 0 && !bottomColumnRange.d; }
+			get { return columnHeaders.Count != 0 && !bottomColumnRange.IsEmpty; }
 		}
 
 		private bool HasRows
 		{
-			get { return selectableItems.Count != 0 && !focusedItemStyle.d; }
+			get { return selectableItems.Count != 0 && !focusedItemStyle.IsEmpty; }
 		}
 
 		private bool ShowItems
 		{
-			get { return visibleItems.Count != 0 && !bottomItemRange.d; }
+			get { return visibleItems.Count != 0 && !bottomItemRange.IsEmpty; }
 		}
 
 		private bool ShowGroupHeaders
@@ -941,7 +941,7 @@ namespace ComponentOwl.BetterListView
 				if ( numItems == 0 )
 					return false;
 
-				if ( altItemStyle.d )
+				if ( altItemStyle.IsEmpty )
 					return false;
 
 				// Even with visible groups, headers show only when ShowGroups is on.

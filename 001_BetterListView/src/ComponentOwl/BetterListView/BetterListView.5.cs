@@ -35,12 +35,12 @@ namespace ComponentOwl.BetterListView
 								continue;
 							if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
 								continue;
-							item.a();
-							((IBetterListViewStateElement)item).l(ElementState2.b);
+							item.ResetCache();
+							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 						}
 						// Item sizes can change with the list, so the layout is remeasured, not
 						// just redrawn.
-						InvalidateElements(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+						Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						RefreshView();
 					}
 				}
@@ -58,10 +58,10 @@ namespace ComponentOwl.BetterListView
 								continue;
 							if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
 								continue;
-							item.a();
-							((IBetterListViewStateElement)item).l(ElementState2.b);
+							item.ResetCache();
+							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 						}
-						InvalidateElements(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+						Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						RefreshView();
 					}
 				}
@@ -77,10 +77,10 @@ namespace ComponentOwl.BetterListView
 							continue;
 						if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
 							continue;
-						item.a();
-						((IBetterListViewStateElement)item).l(ElementState2.b);
+						item.ResetCache();
+						((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 					}
-					InvalidateElements(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+					Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 					RefreshView();
 				}
 			}
@@ -396,7 +396,7 @@ namespace ComponentOwl.BetterListView
 		{
 			base.OnBackColorChanged(e);
 			// A color change only affects drawing, so nothing is remeasured.
-			InvalidateElements(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 			RefreshView();
 		}
 
@@ -404,7 +404,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// Label editing ends and the view redraws before base raises EnabledChanged.
 			EndLabelEdit(true);
-			InvalidateElements(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 			RefreshView();
 
 			base.OnEnabledChanged(e);
@@ -417,24 +417,24 @@ namespace ComponentOwl.BetterListView
 			// Columns, items, groups and sub-items are all reset before the layout is remeasured
 			// with the new font.
 			foreach (BetterListViewColumnHeader info in Columns)
-				info.a();
+				info.ResetCache();
 
 			foreach (BetterListViewItem item in this)
-				item.a();
-			defaultGroup.a();
+				item.ResetCache();
+			defaultGroup.ResetCache();
 
 			foreach (BetterListViewGroup item in Groups)
-				item.a();
+				item.ResetCache();
 
 			foreach (BetterListViewItem item in this)
 			{
 				foreach (BetterListViewSubItem subItem in item.SubItems)
-					subItem.l();
+					subItem.ResetCache();
 			}
 
 			foreach (BetterListViewItem item in this)
-				((IBetterListViewStateElement)item).l(ElementState2.b);
-			InvalidateElements(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+				((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+			Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
 			RefreshView();
 		}
@@ -442,7 +442,7 @@ namespace ComponentOwl.BetterListView
 		protected override void OnForeColorChanged(EventArgs e)
 		{
 			base.OnForeColorChanged(e);
-			InvalidateElements(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 			RefreshView();
 		}
 
@@ -454,8 +454,8 @@ namespace ComponentOwl.BetterListView
 			{
 				// invalidate whole control
 				foreach (BetterListViewItem i in this)
-					((IBetterListViewStateElement)i).l(ElementState2.b);
-				InvalidateElements(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+					((IBetterListViewStateElement)i).ChangeState(ElementState2.b);
+				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 				return;
 			}
@@ -478,7 +478,7 @@ namespace ComponentOwl.BetterListView
 		private void PaintGroup(Graphics dc, BetterListViewGroup group, BetterListViewGroupBounds bounds)
 		{
 			// Hit locations go only to the group under the hit test; other groups get None.
-			BetterListViewGroupStateInfo stateData = GetGroupStateImpl(group, ReferenceEquals(HitTestResult.Group, group) ? HitTestResult.Locations : BetterListViewHitTestLocations.None);
+			BetterListViewGroupStateInfo stateData = GetGroupState(group, ReferenceEquals(HitTestResult.Group, group) ? HitTestResult.Locations : BetterListViewHitTestLocations.None);
 
 			OnDrawGroup(new BetterListViewDrawGroupEventArgs(dc, group, bounds, stateData));
 		}
@@ -591,7 +591,7 @@ namespace ComponentOwl.BetterListView
 					break;
 				// Any new ExpandButtonState value needs a case here, otherwise painting throws.
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.a(894), itemState.ExpandButtonState));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(894), itemState.ExpandButtonState));
 			}
 		}
 
@@ -619,7 +619,7 @@ namespace ComponentOwl.BetterListView
 
 				// The bounds are cloned so the scroll and padding offsets below do not move the
 				// stored layout bounds.
-				BetterListViewGroupBounds groupBounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).v.Clone();
+				BetterListViewGroupBounds groupBounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.Clone();
 				groupBounds.Offset(ContentOrigin);
 				int offset = CurrentLayoutGroups.HorizontalPadding(group);
 				groupBounds.Offset(new Point(offset, 0));
@@ -639,7 +639,7 @@ namespace ComponentOwl.BetterListView
 					return;
 
 				Point scrollPosition = ContentOrigin;
-				BetterListViewItemBounds itemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).v.Clone();
+				BetterListViewItemBounds itemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.Clone();
 				itemBounds.Offset(scrollPosition);
 
 				bool detailsView = View == BetterListViewView.Details;
@@ -654,7 +654,7 @@ namespace ComponentOwl.BetterListView
 						while (extendedItem.Parent != null && insertionMark.InsertionLocation.Level < extendedItem.NestingLevel)
 							extendedItem = extendedItem.Parent;
 
-					BetterListViewItemBounds extendedItemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)extendedItem).v.Clone();
+					BetterListViewItemBounds extendedItemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)extendedItem).LayoutBounds.Clone();
 					extendedItemBounds.Offset(scrollPosition);
 
 					xy = new Point(extendedItemBounds.BoundsOuterExtended.Left, insertionMark.ShowAfterItem ? itemBounds.BoundsSpacing.Bottom : itemBounds.BoundsOuterExtended.Top);
@@ -725,7 +725,7 @@ namespace ComponentOwl.BetterListView
 			{
 				if (HitTestResult.ItemSelection != null)
 				{
-					if (ReferenceEquals(HitTestResult.ItemSelection, item.r))
+					if (ReferenceEquals(HitTestResult.ItemSelection, item.SelectableItem))
 					{
 						if ((HitTestResult.Locations & BetterListViewHitTestLocations.ItemSelection) == BetterListViewHitTestLocations.ItemSelection)
 						{
@@ -756,7 +756,7 @@ namespace ComponentOwl.BetterListView
 				locations = HitTestResult.Locations;
 			}
 
-			BetterListViewItemStateInfo stateData = GetItemStateImpl(item, subItem, locations);
+			BetterListViewItemStateInfo stateData = GetItemState(item, subItem, locations);
 
 			OnDrawItem(new BetterListViewDrawItemEventArgs(graphics, Enabled, Focused, item, itemBounds, stateData));
 		}
@@ -770,7 +770,7 @@ namespace ComponentOwl.BetterListView
 				state &= ~(BetterListViewItemState.Selected | BetterListViewItemState.Focused);
 			// While items are dragged, the drop highlight is kept only on items whose drop display
 			// is Highlight.
-			if (InteractionState.a == BetterListViewState.ItemDrag)
+			if (InteractionState.State == BetterListViewState.ItemDrag)
 			{
 				if (GetDropDisplay(item) != BetterListViewDragDropDisplay.Highlight)
 					state &= ~(BetterListViewItemState.DropHighlight);
@@ -781,7 +781,7 @@ namespace ComponentOwl.BetterListView
 			bool selected = (state & BetterListViewItemState.Selected) == BetterListViewItemState.Selected;
 			bool hot = (state & BetterListViewItemState.Hot) == BetterListViewItemState.Hot;
 			bool focused = (state & BetterListViewItemState.Focused) == BetterListViewItemState.Focused;
-			bool inserted = InteractionState.a == BetterListViewState.ItemDrag && (state & BetterListViewItemState.DropHighlight) == BetterListViewItemState.DropHighlight;
+			bool inserted = InteractionState.State == BetterListViewState.ItemDrag && (state & BetterListViewItemState.DropHighlight) == BetterListViewItemState.DropHighlight;
 
 			if (activeState)
 			{

@@ -190,7 +190,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// Hit-test locations are passed only when the current hit test is on this same group
 			// by reference; every other group gets None and is drawn without hover state.
-			BetterListViewGroupStateInfo stateInfo = GetGroupStateInfo( eventArgs.Group, object.ReferenceEquals( HitTestResult.Group, eventArgs.Group ) ? HitTestResult.Locations : BetterListViewHitTestLocations.None );
+			BetterListViewGroupStateInfo stateInfo = GetGroupState( eventArgs.Group, object.ReferenceEquals( HitTestResult.Group, eventArgs.Group ) ? HitTestResult.Locations : BetterListViewHitTestLocations.None );
 
 			GetGroupVisualStates( eventArgs.Group, stateInfo, out GroupBackgroundStyle backgroundStyle, out GroupExpandButtonImage expandButtonImage );
 			ListViewPainter.DrawGroupBackground( eventArgs.Graphics, eventArgs.Group, eventArgs.GroupBounds );
@@ -259,7 +259,7 @@ namespace ComponentOwl.BetterListView
 					// input focus, keyboard navigation is not suspended and the navigated item is
 					// this item by reference.
 					int focusedArea = -1;
-					if( this.Focused && NavigationState.IsSuspended == false && object.ReferenceEquals( NavigationState.Item, eventArgs.Item ) )
+					if( this.Focused && NavigationState.IsEmpty == false && object.ReferenceEquals( NavigationState.Element, eventArgs.Item ) )
 						focusedArea = NavigationState.ColumnIndex;
 
 					ListViewPainter.DrawItemSelection( eventArgs.Graphics, eventArgs.ItemBounds, drawState, this.BackColor, itemMode, focusedArea );

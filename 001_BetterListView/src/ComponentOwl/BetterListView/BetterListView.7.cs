@@ -80,7 +80,7 @@ namespace ComponentOwl.BetterListView
 
 		public void Sort(int columnIndex)
 		{
-			Guard.IsTrue(Columns.Count != 0, ResourceStrings.GetString(31906));
+			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(31906));
 			Guard.InRange<int>(columnIndex, 0, Columns.Count - 1, ResourceStrings.GetString(8352));
 			// Unlike SortByColumn, this keeps the column's current direction: ascending unless the
 			// column is already descending.
@@ -92,7 +92,7 @@ namespace ComponentOwl.BetterListView
 
 		public void Sort(int columnIndex, bool ascendingOrder)
 		{
-			Guard.IsTrue(Columns.Count != 0, ResourceStrings.GetString(31906));
+			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(31906));
 			Guard.InRange<int>(columnIndex, 0, Columns.Count - 1, ResourceStrings.GetString(8352));
 			UpdateSortList(columnIndex, BetterListViewSortOptions.None, ascendingOrder);
 
@@ -103,7 +103,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// Only the sort criteria are cleared; items are not reordered here.
 			sortList.Clear();
-			InvalidateItems(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
 			RefreshView();
 		}
@@ -113,7 +113,7 @@ namespace ComponentOwl.BetterListView
 			Guard.NotNull(item, ResourceStrings.GetString(14066));
 			// The item must belong to this list; the activation is reported as coming from
 			// accessibility.
-			Guard.IsTrue(ReferenceEquals(item.ListView, this), ResourceStrings.GetString(31930));
+			Guard.Requires(ReferenceEquals(item.ListView, this), ResourceStrings.GetString(31930));
 
 			OnItemActivate(new BetterListViewItemActivateEventArgs(item, BetterListViewItemActivationSource.Accessibility));
 		}
@@ -163,9 +163,9 @@ namespace ComponentOwl.BetterListView
 			/* determine reference check state */
 			CheckState refState;
 			if (subItemCheck) {
-				refState = modifiedSubItem.ModifiedCheckState;
+				refState = modifiedSubItem.CheckState;
 			} else {
-				refState = item.ModifiedCheckState;
+				refState = item.CheckState;
 			}
 
 			// Keyboard and mouse toggles never produce Indeterminate: a checked box becomes
@@ -176,7 +176,7 @@ namespace ComponentOwl.BetterListView
 			List<CheckState> proposedStates = new List<CheckState>();
 			if ((!subItemCheck) && GroupItemCheck) {
 				foreach (BetterListViewItem modif in items) {
-					proposedStates.Add(modif.ModifiedCheckState);
+					proposedStates.Add(modif.CheckState);
 				}
 			} else {
 				proposedStates.Add(refState);
@@ -219,7 +219,7 @@ namespace ComponentOwl.BetterListView
 		/// <param name="sortOptions"></param>
 		private void SortByColumn(int columnIndex, BetterListViewSortOptions sortOptions)
 		{
-			Guard.IsTrue(Columns.Count != 0, ResourceStrings.GetString(31906));
+			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(31906));
 			Guard.InRange<int>(columnIndex, 0, Columns.Count - 1, ResourceStrings.GetString(8352));
 
 			// This toggles the column's current direction: a column sorted ascending becomes
@@ -277,7 +277,7 @@ namespace ComponentOwl.BetterListView
 			// refreshed to show the new sort state.
 			if (SortVirtual || Items.Count == 0) {
 
-				this.InvalidateItems(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw, HeaderBounds);
+				this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw, HeaderBounds);
 				this.RefreshView();
 
 			} else {
@@ -410,7 +410,7 @@ namespace ComponentOwl.BetterListView
 					} else if (e.KeyCode == Keys.Space && !altModified) {
 						/* check current item and skip rest */
 						BetterListViewItem item; BetterListViewSubItem subItem;
-						if (!ai.HasNoValue) {
+						if (!ai.IsEmpty) {
 							item = ai.Element as BetterListViewItem;
 							subItem = (item != null && ai.ColumnIndex != 0) ? item.SubItems[ai.ColumnIndex] : null;
 						} else {
@@ -469,9 +469,9 @@ namespace ComponentOwl.BetterListView
 								// when the key is released in OnKeyUp, and any other key pressed
 								// in between cancels it.
 								state.State = BetterListViewState.ItemBeforeCheckKeyboard;
-								state.CheckedItemsPressed = new CheckPressState(subItem ?? item.SubItems[0], items);
+								state.CheckPressInfo = new CheckPressState(subItem ?? item.SubItems[0], items);
 							}
-						} else if (!ai.HasNoValue && ai.Element is BetterListViewItem) {
+						} else if (!ai.IsEmpty && ai.Element is BetterListViewItem) {
 							e.Handled = true;
 							e.SuppressKeyPress = true;
 
@@ -480,7 +480,7 @@ namespace ComponentOwl.BetterListView
 					}
 
 					/* we need to check for anchor as pressing the space key in the cases above may not have availability of an active item */
-					if (!ai.HasNoValue && ai != NavigationState) {
+					if (!ai.IsEmpty && ai != NavigationState) {
 						try {
 							BeginUpdate();
 
@@ -515,7 +515,7 @@ namespace ComponentOwl.BetterListView
 					// Releasing any key ends a pending keyboard check, but only a Space release
 					// actually toggles the check boxes.
 					if (state.State == BetterListViewState.ItemBeforeCheckKeyboard) {
-						CheckPressState cis = state.CheckedItemsPressed;
+						CheckPressState cis = state.CheckPressInfo;
 						if (e.KeyCode == Keys.Space) {
 							BetterListViewItemCollection items = new BetterListViewItemCollection();
 							foreach (BetterListViewItem i in cis.Items)
@@ -528,11 +528,11 @@ namespace ComponentOwl.BetterListView
 								EndUpdate(true);
 							}
 
-							InvalidateItems(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+							Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 						}
 
 						state.State = BetterListViewState.Normal;
-						state.CheckedItemsPressed = CheckPressState.Empty;
+						state.CheckPressInfo = CheckPressState.Empty;
 					}
 
 					SetInteractionState(state);
@@ -667,7 +667,7 @@ namespace ComponentOwl.BetterListView
 
 										if (useSubItemFocus) {
 											/* if action was accepted, move focus to eligible sub item */
-											while (iat > 0 && !Columns[iat].Accessible) {
+											while (iat > 0 && !Columns[iat].IsDisplayed) {
 												iat--;
 											}
 											ai = new BetterListViewNavigationState(aia, iat);
@@ -752,7 +752,7 @@ namespace ComponentOwl.BetterListView
 									// ShowHiddenItems is on, does not move focus to sub items;
 									// Right scrolls instead.
 									if (!ShowHiddenItems || ait.ChildItems.Count == 0 || !ait.IsExpandable || ait.IsExpanded) {
-										if (ai.ColumnIndex < ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)ait).Bounds).SubItemBounds.Count - 1) {
+										if (ai.ColumnIndex < ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)ait).LayoutBounds).SubItemBounds.Count - 1) {
 											BetterListViewItem aiaa = (BetterListViewItem)ai.Element;
 											int iat = ai.ColumnIndex + 1;
 
@@ -775,7 +775,7 @@ namespace ComponentOwl.BetterListView
 											if (useSubItemFocus) {
 												// The search stops at the last column even if that
 												// column is inaccessible.
-												while (iat < Columns.Count - 1 && !Columns[iat].Accessible) {
+												while (iat < Columns.Count - 1 && !Columns[iat].IsDisplayed) {
 													iat++;
 												}
 												ai = new BetterListViewNavigationState(aiaa, iat);
@@ -811,7 +811,7 @@ namespace ComponentOwl.BetterListView
 						#endregion
 
 						// Selection and scrolling run only when the navigation target changed.
-						if (!ai.HasNoValue && ai != NavigationState) {
+						if (!ai.IsEmpty && ai != NavigationState) {
 							try {
 								BeginUpdate();
 								/* if there was any change to the anchor, and no control key was pressed and/or shift key was pressed */

@@ -8,65 +8,65 @@ namespace ComponentOwl.BetterListView {
 	public partial class BetterListView:BetterListViewBase,IEnumerable<BetterListViewItem> {
 		#region Methods: elements
 		/// <summary>
-		/// With on set, a.a must be an item with a subitem column. Otherwise either an item or a
+		/// With on set, a.Element must be an item with a subitem column. Otherwise either an item or a
 		/// group is accepted.
 		/// </summary>
 		private void EnsureElementVisible(BetterListViewNavigationState a, bool on) {
 			if (on) {
-				BetterListViewItem item = a.a as BetterListViewItem;
-				Guard.g(item != null && a.b != -1, ResourceStrings.a(31941));
+				BetterListViewItem item = a.Element as BetterListViewItem;
+				Guard.Requires(item != null && a.ColumnIndex != -1, ResourceStrings.GetString(31941));
 			}
 			else {
-				BetterListViewItem item = a.a as BetterListViewItem;
-				Guard.g(item != null || a.a is BetterListViewGroup, ResourceStrings.a(31860));
+				BetterListViewItem item = a.Element as BetterListViewItem;
+				Guard.Requires(item != null || a.Element is BetterListViewGroup, ResourceStrings.GetString(31860));
 			}
 			if (on) {
 				BetterListViewNavigationState betterListViewElementPointer = a;
-				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.a).SubItems[betterListViewElementPointer.b];
+				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.Element).SubItems[betterListViewElementPointer.ColumnIndex];
 				this.EnsureVisible(element);
 			}
 			else {
-				this.EnsureVisible(a.a);
+				this.EnsureVisible(a.Element);
 			}
-			if (a.b == -1 || (a.b == 0 && !on)) {
-				this.EnsureVisible(a.a);
+			if (a.ColumnIndex == -1 || (a.ColumnIndex == 0 && !on)) {
+				this.EnsureVisible(a.Element);
 				return;
 			}
 			else {
 				BetterListViewNavigationState betterListViewElementPointer = a;
-				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.a).SubItems[betterListViewElementPointer.b];
+				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.Element).SubItems[betterListViewElementPointer.ColumnIndex];
 				this.EnsureVisible(element);
 				return;
 			}
 		}
 		private BetterListViewNavigationState FindNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			// When a.c is set, any key goes to the first selectable item at column 0. With no
+			// When a.IsEmpty is set, any key goes to the first selectable item at column 0. With no
 			// selectable items it goes to the first visible group header, unless that group is the
 			// default group.
-			if (a.c) {
+			if (a.IsEmpty) {
 				if (this.selectableItems.Count == 0) {
 					if (this.ShowGroups && this.visibleGroups.Count != 0 && !object.ReferenceEquals(this.visibleGroups[0], this.defaultGroup)) {
 						return new BetterListViewNavigationState(this.visibleGroups[0]);
 					}
 					else {
-						return BetterListViewNavigationState.ot;
+						return BetterListViewNavigationState.Empty;
 					}
 				}
 				else {
 					return new BetterListViewNavigationState(this.selectableItems[0], 0);
 				}
 			}
-			if (a.a is BetterListViewItem) {
+			if (a.Element is BetterListViewItem) {
 				return this.FindItemNavigationTarget(a, on);
 			}
-			if (!(a.a is BetterListViewGroup)) {
+			if (!(a.Element is BetterListViewGroup)) {
 				// Only items and groups can hold focus; any other element type throws.
-				throw new ApplicationException(string.Format(ResourceStrings.a(277), a.a.GetType().FullName));
+				throw new ApplicationException(string.Format(ResourceStrings.GetString(277), a.Element.GetType().FullName));
 			}
 			return this.FindGroupNavigationTarget(a, on);
 		}
 		private BetterListViewNavigationState FindGroupNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			BetterListViewGroup group = (BetterListViewGroup)a.a;
+			BetterListViewGroup group = (BetterListViewGroup)a.Element;
 			switch (on) {
 				case BetterListViewTargetElement.Up: {
 					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
@@ -271,11 +271,11 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.a(9731), on));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), on));
 			}
 		}
 		private BetterListViewNavigationState FindItemNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			BetterListViewItem item = (BetterListViewItem)a.a;
+			BetterListViewItem item = (BetterListViewItem)a.Element;
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
 			BetterListViewLayoutItems layoutItems = this.CurrentLayoutItems;
 			int pageSize;
@@ -290,7 +290,7 @@ namespace ComponentOwl.BetterListView {
 				pageSize = 0;
 			// The in-group search through d runs only when the group has both y_ and z_ set.
 			// Otherwise navigation falls through to the cross-group cases below.
-			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.aa_.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, on) : null;
+			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.BoundsCache.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, on) : null;
 			if (target != null) {
 				int num;
 				switch (this.SubItemFocusBehavior) {
@@ -298,17 +298,17 @@ namespace ComponentOwl.BetterListView {
 						num = 0;
 						break;
 					case BetterListViewSubItemFocusBehavior.All:
-						num = a.b;
+						num = a.ColumnIndex;
 						break;
 					case BetterListViewSubItemFocusBehavior.Auto:
 						// Auto keeps the column only when the target's am_ is set.
-						num = target.am_ ? a.b : 0;
+						num = target.am_ ? a.ColumnIndex : 0;
 						break;
 					default:
-						throw new ApplicationException(string.Format(ResourceStrings.a(31901), this.SubItemFocusBehavior));
+						throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), this.SubItemFocusBehavior));
 				}
 				// Example: keeping column 3 on a target with 2 subitem bounds yields column 1.
-				return new BetterListViewNavigationState(target, Math.Min(num, ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)target).v).SubItemBounds.Count - 1));
+				return new BetterListViewNavigationState(target, Math.Min(num, ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)target).LayoutBounds).SubItemBounds.Count - 1));
 			}
 			switch (on) {
 				case BetterListViewTargetElement.Up: {
@@ -331,7 +331,7 @@ namespace ComponentOwl.BetterListView {
 						}
 						group = this.visibleGroups[index];
 						if (group.z_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.z_], a.b);
+							return new BetterListViewNavigationState(this.selectableItems[group.z_], a.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
 					return a;
 				}
@@ -353,7 +353,7 @@ namespace ComponentOwl.BetterListView {
 						if (this.ShouldShowGroupHeader(group))
 							return new BetterListViewNavigationState(group);
 						if (group.y_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.y_], a.b);
+							return new BetterListViewNavigationState(this.selectableItems[group.y_], a.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
 					return a;
 				}
@@ -390,14 +390,14 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (previousGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], a.b);
+							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], a.ColumnIndex);
 						// Worked example: previousGroup w_=10, x_=21, aa_.a=4 gives 21 - (11 % 4)
 						// = 18. An item at 13 in a group with w_=5 and aa_.a=4 adds (13 - 5) % 4 =
 						// 0, so num = 18. The result is capped at x_ and then stepped back past
 						// entries whose s is false.
-						int num = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.aa_.a + (((IBetterListViewLayoutElementDisplayable)item).w - group.w_) % group.aa_.a;
+						int num = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.BoundsCache.a + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
 						num = Math.Min(num, previousGroup.x_);
-						while (num >= 0 && !this.visibleItems[num].s)
+						while (num >= 0 && !this.visibleItems[num].IsSelectable)
 							--num;
 						if (num >= 0)
 							return new BetterListViewNavigationState(this.visibleItems[num], 0);
@@ -438,13 +438,13 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (nextGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], a.b);
+							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], a.ColumnIndex);
 						// This applies the same offset toward the next group. With nextGroup.w_=30
 						// and an offset of 3, num is 33, which is then capped at nextGroup.x_ and
 						// stepped forward past entries whose s is false.
-						int num = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).w - group.w_) % group.aa_.a;
+						int num = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
 						num = Math.Min(num, nextGroup.x_);
-						while (num < this.visibleItems.Count && !this.visibleItems[num].s)
+						while (num < this.visibleItems.Count && !this.visibleItems[num].IsSelectable)
 							++num;
 						if (num < this.visibleItems.Count)
 							return new BetterListViewNavigationState(this.visibleItems[num], 0);
@@ -455,14 +455,14 @@ namespace ComponentOwl.BetterListView {
 						return a;
 				}
 				case BetterListViewTargetElement.PageUp: {
-					int w = ((IBetterListViewLayoutElementDisplayable)item).w;
+					int w = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
 					// Example: an item at 25 with pageSize 10 aims at 15. If that entry's s is
 					// false, the search goes back toward 0, then forward up to but excluding 25.
 					int length = Math.Max(w - pageSize, 0);
-					bool flag1 = this.visibleItems[length].s;
+					bool flag1 = this.visibleItems[length].IsSelectable;
 					if (!flag1) {
 						for (int index = length - 1; index >= 0; --index) {
-							if (this.visibleItems[index].s) {
+							if (this.visibleItems[index].IsSelectable) {
 								length = index;
 								flag1 = true;
 								break;
@@ -471,7 +471,7 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (!flag1) {
 						for (int index = length + 1; index < w; ++index) {
-							if (this.visibleItems[index].s) {
+							if (this.visibleItems[index].IsSelectable) {
 								length = index;
 								flag1 = true;
 								break;
@@ -479,19 +479,19 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					if (flag1)
-						return new BetterListViewNavigationState(this.visibleItems[length], a.b);
+						return new BetterListViewNavigationState(this.visibleItems[length], a.ColumnIndex);
 					else
 						return a;
 				}
 				case BetterListViewTargetElement.PageDown: {
-					int w1 = ((IBetterListViewLayoutElementDisplayable)item).w;
+					int w1 = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
 					// The target is clamped to the last index. If its s is false, later entries
 					// are searched first, then earlier ones down to but excluding w1.
 					int length1 = Math.Min(w1 + pageSize, this.visibleItems.Count - 1);
-					bool flag2 = this.visibleItems[length1].s;
+					bool flag2 = this.visibleItems[length1].IsSelectable;
 					if (!flag2) {
 						for (int index = length1 + 1; index < this.visibleItems.Count; ++index) {
-							if (this.visibleItems[index].s) {
+							if (this.visibleItems[index].IsSelectable) {
 								length1 = index;
 								flag2 = true;
 								break;
@@ -500,7 +500,7 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (!flag2) {
 						for (int index = length1 - 1; index > w1; --index) {
-							if (this.visibleItems[index].s) {
+							if (this.visibleItems[index].IsSelectable) {
 								length1 = index;
 								flag2 = true;
 								break;
@@ -508,18 +508,18 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					if (flag2)
-						return new BetterListViewNavigationState(this.visibleItems[length1], a.b);
+						return new BetterListViewNavigationState(this.visibleItems[length1], a.ColumnIndex);
 					else
 						return a;
 				}
 				// Home and End go to the first and last selectable item overall and keep the
 				// column.
 				case BetterListViewTargetElement.Home:
-					return new BetterListViewNavigationState(this.selectableItems[0], a.b);
+					return new BetterListViewNavigationState(this.selectableItems[0], a.ColumnIndex);
 				case BetterListViewTargetElement.End:
-					return new BetterListViewNavigationState(this.selectableItems[this.selectableItems.Count - 1], a.b);
+					return new BetterListViewNavigationState(this.selectableItems[this.selectableItems.Count - 1], a.ColumnIndex);
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.a(9731), on));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), on));
 			}
 		}
 		#endregion
@@ -535,7 +535,7 @@ namespace ComponentOwl.BetterListView {
 		/// subitem whose collection is not attached to a control is ignored.
 		/// </summary>
 		public void BeginEdit(BetterListViewSubItem subItem) {
-			Guard.aw(subItem, ResourceStrings.a(8223));
+			Guard.NotNull(subItem, ResourceStrings.GetString(8223));
 			BetterListViewElementCollectionBase ownerCollection = subItem.OwnerCollection;
 			if (ownerCollection != null) {
 				BetterListViewBase ownerControl = ownerCollection.OwnerControl;
@@ -551,14 +551,14 @@ namespace ComponentOwl.BetterListView {
 		}
 		private void StartSubItemEdit(BetterListViewSubItem a, bool on) {
 			InteractionState state = this.InteractionState;
-			EditSession session = state.i;
+			EditSession session = state.LabelEditInfo;
 			// Ignored while a deferred start is pending or an edit is starting or active, so only
 			// one edit runs at a time.
-			if (this.hoverTimer.Enabled || state.a == BetterListViewState.LabelEditInit || state.a == BetterListViewState.LabelEdit)
+			if (this.hoverTimer.Enabled || state.State == BetterListViewState.LabelEditInit || state.State == BetterListViewState.LabelEdit)
 				return;
-			session.a = a;
-			state.a = BetterListViewState.LabelEditInit;
-			state.i = session;
+			session.Target = a;
+			state.State = BetterListViewState.LabelEditInit;
+			state.LabelEditInfo = session;
 			this.SetInteractionState(state);
 			// With on set, the editor opens now. Otherwise it opens after one hoverTimer interval.
 			if (on)
@@ -584,58 +584,58 @@ namespace ComponentOwl.BetterListView {
 			// A pending deferred start is cancelled along with the edit.
 			if (this.hoverTimer.Enabled)
 				this.hoverTimer.Stop();
-			if (this.InteractionState.a == BetterListViewState.LabelEditInit || this.InteractionState.a == BetterListViewState.LabelEdit) {
+			if (this.InteractionState.State == BetterListViewState.LabelEditInit || this.InteractionState.State == BetterListViewState.LabelEdit) {
 				InteractionState op1 = this.InteractionState;
-				EditSession i = op1.i;
+				EditSession i = op1.LabelEditInfo;
 				IBetterListViewEmbeddedControl b1 = i.b;
 				IBetterListViewEmbeddedControlExtended op2 = i.b as IBetterListViewEmbeddedControlExtended;
 				// Only an editor already in LabelEdit state can refuse, and only when the end is
 				// not forced. Returning false leaves the edit open and the state unchanged.
-				if (this.InteractionState.a == BetterListViewState.LabelEdit && !a && op2 != null && !op2.RequestEndEdit())
+				if (this.InteractionState.State == BetterListViewState.LabelEdit && !a && op2 != null && !op2.RequestEndEdit())
 					return false;
-				op1.a = BetterListViewState.Normal;
-				op1.i = EditSession.tx;
+				op1.State = BetterListViewState.Normal;
+				op1.LabelEditInfo = EditSession.tx;
 				if (b1 != null) {
 					try {
 						this.BeginUpdate();
-						bool flag = object.ReferenceEquals(i.a.ListView, this);
+						bool flag = object.ReferenceEquals(i.Target.ListView, this);
 						if (flag)
-							((IBetterListViewStateElement)i.a.Item).l(ElementState2.b);
-						this.l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+							((IBetterListViewStateElement)i.Target.Item).ChangeState(ElementState2.b);
+						this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						// The state is set back to Normal before the after-edit events are raised,
 						// so their handlers run with no edit active.
 						this.SetInteractionState(op1);
 						// The cancel flag is the inverse of accept.
-						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!on, i.b.LabelText, i.a);
+						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!on, i.b.LabelText, i.Target);
 						this.OnAfterLabelEditCancel(e);
 						// This is checked again because AfterLabelEditCancel handlers run in
 						// between and may have taken the subitem out of this list view.
-						flag = object.ReferenceEquals(i.a.ListView, this);
+						flag = object.ReferenceEquals(i.Target.ListView, this);
 						int index1;
 						int index2;
 						if (flag) {
 							this.SuspendSort();
-							index1 = i.a.Item.Index;
-							index2 = i.a.Index;
+							index1 = i.Target.Item.Index;
+							index2 = i.Target.Index;
 							if (!e.CancelEdit) {
-								i.b.SetData(i.a, e.Label);
+								i.b.SetData(i.Target, e.Label);
 								// Item and subitem are looked up again by the indexes taken before
 								// SetData. When either index is now out of range, the session
 								// subitem becomes null.
 								if (index1 < this.Items.Count) {
 									BetterListViewItem betterListViewItem = this.Items[index1];
 									if (index2 < betterListViewItem.SubItems.Count)
-										i.a = betterListViewItem.SubItems[index2];
+										i.Target = betterListViewItem.SubItems[index2];
 									else
-										i.a = null;
+										i.Target = null;
 								}
 								else
-									i.a = null;
+									i.Target = null;
 							}
 							// && binds tighter than ||, so column 0 follows LabelEditModeItems and
 							// every other column follows LabelEditModeSubItems.
 							if (index2 == 0 && this.LabelEditModeItems == BetterListViewLabelEditMode.CustomControl || index2 != 0 && this.LabelEditModeSubItems == BetterListViewLabelEditMode.CustomControl)
-								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, i.a, i.b));
+								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, i.Target, i.b));
 						}
 						else {
 							index1 = 0;
@@ -660,10 +660,10 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				else {
-					((IBetterListViewStateElement)i.a.Item).l(ElementState2.b);
+					((IBetterListViewStateElement)i.Target.Item).ChangeState(ElementState2.b);
 					// No editor exists yet, because the edit never left LabelEditInit, so only the
 					// item state and layout are reset.
-					this.l(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
+					this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 					this.SetInteractionState(op1);
 				}
 				this.RefreshView();
@@ -677,12 +677,12 @@ namespace ComponentOwl.BetterListView {
 		}
 		private void ShowLabelEditor() {
 			InteractionState state = this.InteractionState;
-			EditSession session = state.i;
-			BetterListViewSubItem subItem = session.a;
+			EditSession session = state.LabelEditInfo;
+			BetterListViewSubItem subItem = session.Target;
 			Rectangle rect1;
 			Rectangle rect2;
 			if (this.TryGetSubItemBounds(subItem, out rect1, out rect2)) {
-				BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(false, session.a.Text, session.a);
+				BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(false, session.Target.Text, session.Target);
 				this.OnBeforeLabelEdit(e);
 				if (!e.CancelEdit) {
 					// Default alignment falls back to the layout's default. The editor is always
@@ -701,7 +701,7 @@ namespace ComponentOwl.BetterListView {
 					// When no editor is supplied, the pending edit is ended as forced, so no
 					// refusal is possible.
 					if (embeddedControl != null) {
-						Guard.ay(embeddedControl, typeof(Control), ResourceStrings.a(32140));
+						Guard.ay(embeddedControl, typeof(Control), ResourceStrings.GetString(32140));
 						embeddedControl.SetSize(subItem, controlPlacement);
 						Control control = (Control) embeddedControl;
 						control.Leave += this.editLeaveHandler;
@@ -763,7 +763,7 @@ namespace ComponentOwl.BetterListView {
 						// Scrolls the editor area into view first. Placement goes ahead only if
 						// the subitem still has bounds afterwards.
 						this.EnsureVisible(new Rectangle(e1.ControlPlacement.Bounds.Left + offsetX, e1.ControlPlacement.Bounds.Top + offsetY, control.Width, control.Height));
-						if (this.TryGetSubItemBounds(session.a, out rect1, out rect2)) {
+						if (this.TryGetSubItemBounds(session.Target, out rect1, out rect2)) {
 							Rectangle rect = this.BoundsContent;
 							// This clamps the editor into BoundsContent. Min is applied before
 							// Max, so when the control is wider or taller than the content area
@@ -771,10 +771,10 @@ namespace ComponentOwl.BetterListView {
 							// control 80 wide, a wanted left of 150 gives 120, while a 250-wide
 							// control gives 0.
 							control.Location = new Point(Math.Max(Math.Min(e1.ControlPlacement.Bounds.Left + offsetX, rect.Right - control.Width), rect.Left), Math.Max(Math.Min(e1.ControlPlacement.Bounds.Top + offsetY, rect.Bottom - control.Height), rect.Top));
-							session.a = subItem;
+							session.Target = subItem;
 							session.b = embeddedControl;
-							state.a = BetterListViewState.LabelEdit;
-							state.i = session;
+							state.State = BetterListViewState.LabelEdit;
+							state.LabelEditInfo = session;
 							this.RefreshView();
 							control.Show();
 							control.Focus();

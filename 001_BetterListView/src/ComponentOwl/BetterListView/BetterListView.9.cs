@@ -33,7 +33,7 @@ namespace ComponentOwl.BetterListView
 			BetterListViewItem item = subItem.Item;
 			// The item must be active and its DisplayIndex must fall within bottomItemRange, with
 			// both ends inclusive.
-			if (!((IBetterListViewStateElement)item).IsActive || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex < bottomItemRange.Start || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex > bottomItemRange.End)
+			if (!((IBetterListViewStateElement)item).IsActive || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex < bottomItemRange.First || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex > bottomItemRange.Last)
 			{
 				EndLabelEdit(true);
 				boundsText = Rectangle.Empty;
@@ -43,7 +43,7 @@ namespace ComponentOwl.BetterListView
 			#endregion Preconditions
 
 			Point displayOffset = ContentOrigin;
-			BetterListViewSubItemBounds subItemBounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).Bounds).SubItemBounds[subItem.Index];
+			BetterListViewSubItemBounds subItemBounds = ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).SubItemBounds[subItem.Index];
 			// Layout bounds are shifted by ContentOrigin. For example, a text left of 10 with
 			// origin X 25 gives 35.
 			boundsText = new Rectangle(subItemBounds.BoundsText.Left + displayOffset.X, subItemBounds.BoundsText.Top + displayOffset.Y, subItemBounds.BoundsText.Width, subItemBounds.BoundsText.Height);
@@ -93,7 +93,7 @@ namespace ComponentOwl.BetterListView
 				case BetterListViewView.Details:
 					// In Details view the width is at least the right edge of the last column
 					// header. For example, headers ending at 900 in a 600 wide area give 900.
-					maximumContentSize = new Size(columnHeaders.Count != 0 ? Math.Max(((IBetterListViewLayoutElementDisplayable)columnHeaders[columnHeaders.Count - 1]).Bounds.BoundsOuter.Right, contentSize.Width) : contentSize.Width, contentSize.Height);
+					maximumContentSize = new Size(columnHeaders.Count != 0 ? Math.Max(((IBetterListViewLayoutElementDisplayable)columnHeaders[columnHeaders.Count - 1]).LayoutBounds.BoundsOuter.Right, contentSize.Width) : contentSize.Width, contentSize.Height);
 					break;
 				default:
 					maximumContentSize = contentSize;
@@ -111,14 +111,14 @@ namespace ComponentOwl.BetterListView
 			}
 			else if (visibleItems.Count != 0 && !columnLayoutSettings.IsEmpty)
 			{
-				((IBetterListViewLayoutElementDisplayable)visibleGroups[0]).Bounds.Reset();
+				((IBetterListViewLayoutElementDisplayable)visibleGroups[0]).LayoutBounds.Reset();
 				// visibleGroups[0] receives the flat layout's extent, so it must exist whenever
 				// visibleItems is non-empty.
 				itemsSize = CurrentLayoutItems.LayoutItems(visibleItems, 0, visibleItems.Count - 1, columnLayoutSettings.SizeMaximumContent);
 				contentExtent = new BetterListViewColumnState(1, itemsSize.Width, itemsSize.Height);
 				BetterListViewGroup ungrouped = visibleGroups[0];
 				ungrouped.BoundsCache = itemsSize;
-				((IBetterListViewLayoutElementDisplayable)ungrouped).Bounds.BoundsSpacing = new Rectangle(0, 0, itemsSize.Width, itemsSize.Height);
+				((IBetterListViewLayoutElementDisplayable)ungrouped).LayoutBounds.BoundsSpacing = new Rectangle(0, 0, itemsSize.Width, itemsSize.Height);
 			}
 			else
 			{
@@ -265,7 +265,7 @@ namespace ComponentOwl.BetterListView
 							((IBetterListViewStateElement)item).ChangeState(ElementState2.Modified);
 						}
 					}
-					SetInvalidationInfo(level, flags);
+					Invalidate(level, flags);
 					//
 					//	Calculate InvalidationInfo - END
 					//
@@ -349,7 +349,7 @@ namespace ComponentOwl.BetterListView
 			{
 				return;
 			}
-			if (!columnHeader.Displayed)
+			if (!columnHeader.IsDisplayed)
 			{
 				return;
 			}
@@ -370,7 +370,7 @@ namespace ComponentOwl.BetterListView
 			// additionalSpace.
 			if ((style & BetterListViewColumnHeaderAutoResizeStyle.HeaderSize) == BetterListViewColumnHeaderAutoResizeStyle.HeaderSize)
 			{
-				width = Math.Max(width, layoutsDetailsColumns.ColumnHeaderAutoSize(columnHeader, graphics, ImageListColumns, Columns.CheckBoxes && sortList.Contains(columnHeader.Index)));
+				width = Math.Max(width, layoutsDetailsColumns.ColumnHeaderAutoSize(columnHeader, graphics, ImageListColumns, showSortArrows && sortList.Contains(columnHeader.Index)));
 			}
 			// Cells are measured only in the DetailsColumns internal view, and items whose
 			// SubItems.Count does not reach this column's index are skipped.
@@ -381,7 +381,7 @@ namespace ComponentOwl.BetterListView
 				{
 					if (columnHeader.Index < item.SubItems.Count)
 					{
-						int offsetX = groupOffset + viewInfo.OffsetItemX(item.Level, rowHeight);
+						int offsetX = groupOffset + viewInfo.OffsetItemX(item.NestingLevel, rowHeight);
 						width = Math.Max(width, viewInfo.ItemCellAutoSize(graphics, item, imageList, columnHeader.Index, ShowHiddenItems, CheckBoxesVisible, MaximumAutoSizeWidth) + offsetX);
 					}
 				}

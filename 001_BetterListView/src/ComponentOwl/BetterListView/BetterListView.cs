@@ -337,19 +337,19 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 		{
 			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(432));
 			Guard.Requires(this.columnHeaders.Count != 0, ResourceStrings.GetString(389));
-			Guard.NotOutOfRange<int>(indexSource, 0, this.columnHeaders.Count - 1, ResourceStrings.GetString(495));
+			Guard.InRange<int>(indexSource, 0, this.columnHeaders.Count - 1, ResourceStrings.GetString(495));
 			// The target may equal the count, meaning after the last visible header.
-			Guard.NotOutOfRange<int>(indexTarget, 0, this.columnHeaders.Count, ResourceStrings.GetString(507));
+			Guard.InRange<int>(indexTarget, 0, this.columnHeaders.Count, ResourceStrings.GetString(507));
 			indexSource = this.columnHeaders[indexSource].Index;
 			// A target one past the last visible header maps to Columns.Count, so the column is
 			// appended at the end of the whole collection.
 			indexTarget = indexTarget == this.columnHeaders.Count ? Columns.Count : this.columnHeaders[indexTarget].Index;
 		}
 		Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(432));
-		Guard.NotOutOfRange<int>(indexSource, 0, Columns.Count - 1, ResourceStrings.GetString(495));
+		Guard.InRange<int>(indexSource, 0, Columns.Count - 1, ResourceStrings.GetString(495));
 		// indexTarget is an insertion point: the column is placed before the column currently at
 		// indexTarget, and Columns.Count means at the end.
-		Guard.NotOutOfRange<int>(indexTarget, 0, Columns.Count, ResourceStrings.GetString(507));
+		Guard.InRange<int>(indexTarget, 0, Columns.Count, ResourceStrings.GetString(507));
 		// Removing the source and reinserting it before itself or before its right neighbour
 		// leaves the order unchanged, so both cases return without an update.
 		if (indexSource == indexTarget || indexSource == indexTarget - 1) return;

@@ -10,8 +10,8 @@ namespace ComponentOwl.BetterListView
 	{
 		public Rectangle GetItemRect(int indexItem, BetterListViewItemBoundsPortion itemBoundsPortion)
 		{
-			Guard.g(Items.Count != 0, ResourceStrings.a(341));
-			Guard.bc<int>(indexItem, 0, Items.Count - 1, ResourceStrings.a(32217));
+			Guard.Requires(Items.Count != 0, ResourceStrings.GetString(341));
+			Guard.InRange<int>(indexItem, 0, Items.Count - 1, ResourceStrings.GetString(32217));
 
 			BetterListViewItemBounds itemBounds = GetItemBounds(Items[indexItem]);
 			if (itemBounds == null)
@@ -38,13 +38,13 @@ namespace ComponentOwl.BetterListView
 				case BetterListViewItemBoundsPortion.CheckBox:
 					return itemBounds.SubItemBounds[0].BoundsCheckBox;
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.a(6777), itemBoundsPortion));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(6777), itemBoundsPortion));
 			}
 		}
 
 		public BetterListViewSubItemBounds GetSubItemBounds(BetterListViewSubItem subItem)
 		{
-			Guard.aw(subItem, ResourceStrings.a(8223));
+			Guard.NotNull(subItem, ResourceStrings.GetString(8223));
 
 			if (IsUpdating || !ShowItems)
 			{
@@ -77,10 +77,10 @@ namespace ComponentOwl.BetterListView
 
 		public Rectangle GetSubItemRect(int indexItem, int indexColumn)
 		{
-			Guard.g(Items.Count != 0, ResourceStrings.a(341));
-			Guard.bc<int>(indexItem, 0, Items.Count - 1, ResourceStrings.a(32217));
-			Guard.g(Columns.Count != 0, ResourceStrings.a(432));
-			Guard.bc<int>(indexColumn, 0, Columns.Count - 1, ResourceStrings.a(32242));
+			Guard.Requires(Items.Count != 0, ResourceStrings.GetString(341));
+			Guard.InRange<int>(indexItem, 0, Items.Count - 1, ResourceStrings.GetString(32217));
+			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(432));
+			Guard.InRange<int>(indexColumn, 0, Columns.Count - 1, ResourceStrings.GetString(32242));
 
 			BetterListViewSubItemBounds subItemBounds = GetSubItemBounds(Items[indexItem].SubItems[indexColumn]);
 			if (subItemBounds == null)
@@ -95,7 +95,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// Each search is gated by the same range it is given below: focusedItemStyle for
 			// selectable items and bottomItemRange for the rest.
-			if (!ShowItems || (selectableOnly && focusedItemStyle.d) || (!selectableOnly && bottomItemRange.d))
+			if (!ShowItems || (selectableOnly && focusedItemStyle.IsEmpty) || (!selectableOnly && bottomItemRange.IsEmpty))
 			{
 				item = null;
 				hitPart = BetterListViewHitPart.Undefined;
@@ -124,7 +124,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					foundItem = layoutItems.a(selectableItems, layoutPoint, focusedItemStyle.a, focusedItemStyle.b, true);
+					foundItem = layoutItems.a(selectableItems, layoutPoint, focusedItemStyle.First, focusedItemStyle.Last, true);
 				}
 			}
 			else if (searchAll)
@@ -133,7 +133,7 @@ namespace ComponentOwl.BetterListView
 			}
 			else
 			{
-				foundItem = layoutItems.a(visibleItems, layoutPoint, bottomItemRange.a, bottomItemRange.b, true);
+				foundItem = layoutItems.a(visibleItems, layoutPoint, bottomItemRange.First, bottomItemRange.Last, true);
 			}
 
 			if (foundItem == null)
@@ -145,7 +145,7 @@ namespace ComponentOwl.BetterListView
 
 			item = foundItem;
 
-			BetterListViewItemBounds itemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)foundItem).v;
+			BetterListViewItemBounds itemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)foundItem).LayoutBounds;
 			Point contentOrigin = ContentOrigin;
 			// Layout bounds are in content coordinates, and ContentOrigin is the exact negative of
 			// HitOffset, so this maps the bounds back into the client space that point uses.
@@ -183,16 +183,16 @@ namespace ComponentOwl.BetterListView
 
 		private bool TryLayoutItems()
 		{
-			// Returns false only when columnLayoutSettings.f is set. An empty list still counts as
+			// Returns false only when columnLayoutSettings.IsEmpty is set. An empty list still counts as
 			// laid out.
-			if (columnLayoutSettings.f)
+			if (columnLayoutSettings.IsEmpty)
 			{
 				return false;
 			}
 
 			if (columnHeaders.Count != 0)
 			{
-				BetterListViewLayoutColumns layoutColumns = zb;
+				BetterListViewLayoutColumns layoutColumns = layoutsDetailsColumns;
 				layoutColumns.e(columnHeaders, 0, columnHeaders.Count - 1);
 			}
 
@@ -204,8 +204,8 @@ namespace ComponentOwl.BetterListView
 				layoutGroups.j(
 					visibleGroups,
 					visibleItems,
-					columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).v : null,
-					columnLayoutSettings.e,
+					columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).LayoutBounds : null,
+					columnLayoutSettings.SizeMaximumContent,
 					CurrentLayoutItems);
 
 				return true;
@@ -218,15 +218,15 @@ namespace ComponentOwl.BetterListView
 				return true;
 			}
 
-			((IBetterListViewLayoutElementDisplayable)visibleGroups[0]).v.Reset();
+			((IBetterListViewLayoutElementDisplayable)visibleGroups[0]).LayoutBounds.Reset();
 
 			BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
 			layoutItems.j(
 				visibleItems,
-				columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).v : null,
+				columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).LayoutBounds : null,
 				0,
 				visibleItems.Count - 1,
-				columnLayoutSettings.e,
+				columnLayoutSettings.SizeMaximumContent,
 				Size.Empty);
 
 			return true;
@@ -243,7 +243,7 @@ namespace ComponentOwl.BetterListView
 
 				Rectangle clientRectangle = ClientRectangleInner;
 				// The header height never exceeds the client height.
-				int height = Math.Min(clientRectangle.Height, ((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).v.BoundsOuter.Height);
+				int height = Math.Min(clientRectangle.Height, ((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).LayoutBounds.BoundsOuter.Height);
 				// The vertical scrollbar's width is excluded so the header does not extend under
 				// it.
 				int width = VScrollBarVisible ? clientRectangle.Width - VScrollBar.Width : clientRectangle.Width;
@@ -316,9 +316,9 @@ namespace ComponentOwl.BetterListView
 				Point scrollPoint = ScrollPoint;
 				Rectangle clientRectangle = ClientRectangleInner;
 
-				// The Y term adds columnDisplayState.c. Any change here needs the opposite change
+				// The Y term adds columnDisplayState.Height. Any change here needs the opposite change
 				// in HitOffset.
-				return new Point(-scrollPoint.X + clientRectangle.Left, columnDisplayState.c - scrollPoint.Y + clientRectangle.Top);
+				return new Point(-scrollPoint.X + clientRectangle.Left, columnDisplayState.Height - scrollPoint.Y + clientRectangle.Top);
 			}
 		}
 
@@ -338,9 +338,9 @@ namespace ComponentOwl.BetterListView
 				Rectangle clientRectangle = ClientRectangleInner;
 
 				// Must stay the negation of ContentOrigin. For example, scroll (0,40), client left
-				// 2 and top 2, and columnDisplayState.c 24 give (-2,14), so client point (50,30)
+				// 2 and top 2, and columnDisplayState.Height 24 give (-2,14), so client point (50,30)
 				// maps to layout (48,44).
-				return new Point(scrollPoint.X - clientRectangle.Left, -columnDisplayState.c + scrollPoint.Y - clientRectangle.Top);
+				return new Point(scrollPoint.X - clientRectangle.Left, -columnDisplayState.Height + scrollPoint.Y - clientRectangle.Top);
 			}
 		}
 
@@ -399,7 +399,7 @@ namespace ComponentOwl.BetterListView
 
 			InteractionState interactionState = InteractionState;
 
-			if (interactionState.a == BetterListViewState.LabelEdit)
+			if (interactionState.State == BetterListViewState.LabelEdit)
 			{
 				// EndUpdate sits in finally so the update state is restored even if EndLabelEdit
 				// throws.
@@ -413,18 +413,18 @@ namespace ComponentOwl.BetterListView
 					EndUpdate(true);
 				}
 			}
-			else if (InteractionState.a == BetterListViewState.ItemSelection)
+			else if (InteractionState.State == BetterListViewState.ItemSelection)
 			{
 				SelectionSnapshot selectionSnapshot = SelectionSnapshot;
 				// The content moved under a still pointer, so drag selection is recomputed against
 				// the current mouse position.
-				ApplyDragSelection(InteractionState.h, PointToClient(Control.MousePosition), ref selectionSnapshot);
+				ApplyDragSelection(InteractionState.DragSelectionInfo, PointToClient(Control.MousePosition), ref selectionSnapshot);
 				ApplySelectionSnapshot(selectionSnapshot, BetterListViewSelectionChangeMode.MouseDragSelection);
 			}
 
 			// The hit test is repeated here because label editing or drag selection may have
 			// changed state after ResetLayoutCaches.
-			l(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
+			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 			SetHitTestInfo(HitTest());
 			RefreshView();
 		}
@@ -436,7 +436,7 @@ namespace ComponentOwl.BetterListView
 				int firstColumn;
 				int lastColumn;
 
-				if (bottomColumnRange.d)
+				if (bottomColumnRange.IsEmpty)
 				{
 					firstColumn = 0;
 					lastColumn = 0;
@@ -445,9 +445,9 @@ namespace ComponentOwl.BetterListView
 				{
 					// Clamps the previous range into the current column count. An inverted result
 					// collapses to its middle, so 6..2 becomes 4..4. The range is only a seed, and
-					// zb.j's result replaces it.
-					firstColumn = Math.Min(Math.Max(bottomColumnRange.a, 0), columnHeaders.Count - 1);
-					lastColumn = Math.Min(Math.Max(bottomColumnRange.b, 0), columnHeaders.Count - 1);
+					// layoutsDetailsColumns.j's result replaces it.
+					firstColumn = Math.Min(Math.Max(bottomColumnRange.First, 0), columnHeaders.Count - 1);
+					lastColumn = Math.Min(Math.Max(bottomColumnRange.Last, 0), columnHeaders.Count - 1);
 
 					if (firstColumn > lastColumn)
 					{
@@ -459,33 +459,33 @@ namespace ComponentOwl.BetterListView
 					bottomColumnRange = new VisibleRange(firstColumn, lastColumn);
 				}
 
-				bottomColumnRange = zb.j(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
+				bottomColumnRange = layoutsDetailsColumns.j(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
 			}
 			else
 			{
-				bottomColumnRange = VisibleRange.ny;
+				bottomColumnRange = VisibleRange.Empty;
 			}
 
-			if (!checkStates.f && visibleItems.Count != 0)
+			if (!checkStates.IsEmpty && visibleItems.Count != 0)
 			{
 				int firstItem;
 				int lastItem;
 
-				if (bottomItemRange.d)
+				if (bottomItemRange.IsEmpty)
 				{
 					firstItem = 0;
 					lastItem = 0;
 				}
 				else
 				{
-					firstItem = Math.Min(Math.Max(bottomItemRange.a, 0), visibleItems.Count - 1);
-					lastItem = Math.Min(Math.Max(bottomItemRange.b, 0), visibleItems.Count - 1);
+					firstItem = Math.Min(Math.Max(bottomItemRange.First, 0), visibleItems.Count - 1);
+					lastItem = Math.Min(Math.Max(bottomItemRange.Last, 0), visibleItems.Count - 1);
 
 					// Marking runs before the inversion collapse, so an inverted range marks no
 					// item.
 					for (int index = firstItem; index <= lastItem; index++)
 					{
-						((IBetterListViewStateElement)visibleItems[index]).l(ElementState2.h);
+						((IBetterListViewStateElement)visibleItems[index]).ChangeState(ElementState2.h);
 					}
 
 					if (firstItem > lastItem)
@@ -501,7 +501,7 @@ namespace ComponentOwl.BetterListView
 				BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
 				bottomItemRange = layoutItems.j(visibleItems, BoundsContent, ContentOrigin, firstItem, lastItem);
 
-				if (!bottomItemRange.d)
+				if (!bottomItemRange.IsEmpty)
 				{
 					Graphics graphics = CachedGraphics;
 					ImageList imageList = ImageListCurrent;
@@ -509,7 +509,7 @@ namespace ComponentOwl.BetterListView
 					int maxSelectionIndex = int.MinValue;
 					bool hasSelectable = false;
 
-					for (int index = bottomItemRange.a; index <= bottomItemRange.b; index++)
+					for (int index = bottomItemRange.First; index <= bottomItemRange.Last; index++)
 					{
 						BetterListViewItem item = visibleItems[index];
 
@@ -517,34 +517,34 @@ namespace ComponentOwl.BetterListView
 						// whatever state l left.
 						if (((IBetterListViewStateElement)item).State == ElementState.e)
 						{
-							bool checkBoxVisible = item.ac_ != BetterListViewCheckBoxAppearance.Hide;
+							bool checkBoxVisible = item.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide;
 
-							layoutItems.p(
+							layoutItems.MeasureItem(
 								item,
 								graphics,
 								imageList,
 								columnHeaders,
 								FullRowSelect,
 								hasSelectableItems && ShowHiddenItems,
-								ShowHiddenItems && item.l && item.t.Count != 0,
+								ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0,
 								CheckBoxesVisible && (CheckBoxesAlign || checkBoxVisible),
 								CheckBoxesVisible && checkBoxVisible,
 								GroupPaddingSize,
 								checkStates,
 								checkedIndices);
 
-							((IBetterListViewStateElement)item).l(ElementState2.f);
+							((IBetterListViewStateElement)item).ChangeState(ElementState2.f);
 						}
 
 						if (((IBetterListViewStateElement)item).State == ElementState.f)
 						{
-							((IBetterListViewStateElement)item).l(ElementState2.g);
+							((IBetterListViewStateElement)item).ChangeState(ElementState2.g);
 						}
 
 						// For selection indexes 7, 3 and 9 the range becomes 3..9. The
 						// int.MaxValue and int.MinValue seeds never escape because of
 						// hasSelectable.
-						if (item.s)
+						if (item.IsSelectable)
 						{
 							int selectionIndex = ((IBetterListViewLayoutElementSelectable)item).x;
 							minSelectionIndex = Math.Min(minSelectionIndex, selectionIndex);
@@ -553,17 +553,17 @@ namespace ComponentOwl.BetterListView
 						}
 					}
 
-					focusedItemStyle = hasSelectable ? new VisibleRange(minSelectionIndex, maxSelectionIndex) : VisibleRange.ny;
+					focusedItemStyle = hasSelectable ? new VisibleRange(minSelectionIndex, maxSelectionIndex) : VisibleRange.Empty;
 				}
 				else
 				{
-					focusedItemStyle = VisibleRange.ny;
+					focusedItemStyle = VisibleRange.Empty;
 				}
 			}
 			else
 			{
-				bottomItemRange = VisibleRange.ny;
-				focusedItemStyle = VisibleRange.ny;
+				bottomItemRange = VisibleRange.Empty;
+				focusedItemStyle = VisibleRange.Empty;
 			}
 
 			if (visibleGroups.Count != 0)
@@ -571,19 +571,19 @@ namespace ComponentOwl.BetterListView
 				int firstGroup;
 				int lastGroup;
 
-				if (altItemStyle.d)
+				if (altItemStyle.IsEmpty)
 				{
 					firstGroup = 0;
 					lastGroup = 0;
 				}
 				else
 				{
-					firstGroup = Math.Min(Math.Max(altItemStyle.a, 0), visibleGroups.Count - 1);
-					lastGroup = Math.Min(Math.Max(altItemStyle.b, 0), visibleGroups.Count - 1);
+					firstGroup = Math.Min(Math.Max(altItemStyle.First, 0), visibleGroups.Count - 1);
+					lastGroup = Math.Min(Math.Max(altItemStyle.Last, 0), visibleGroups.Count - 1);
 
 					for (int index = firstGroup; index <= lastGroup; index++)
 					{
-						((IBetterListViewStateElement)visibleGroups[index]).l(ElementState2.h);
+						((IBetterListViewStateElement)visibleGroups[index]).ChangeState(ElementState2.h);
 					}
 
 					if (firstGroup > lastGroup)
@@ -597,22 +597,22 @@ namespace ComponentOwl.BetterListView
 				altItemStyle = new VisibleRange(firstGroup, lastGroup);
 				altItemStyle = CurrentLayoutGroups.j(visibleGroups, BoundsContent, ContentOrigin, firstGroup, lastGroup);
 
-				if (!altItemStyle.d)
+				if (!altItemStyle.IsEmpty)
 				{
-					for (int index = altItemStyle.a; index <= altItemStyle.b; index++)
+					for (int index = altItemStyle.First; index <= altItemStyle.Last; index++)
 					{
 						BetterListViewGroup group = visibleGroups[index];
 
 						if (((IBetterListViewStateElement)group).State == ElementState.f)
 						{
-							((IBetterListViewStateElement)group).l(ElementState2.g);
+							((IBetterListViewStateElement)group).ChangeState(ElementState2.g);
 						}
 					}
 				}
 			}
 			else
 			{
-				altItemStyle = VisibleRange.ny;
+				altItemStyle = VisibleRange.Empty;
 			}
 
 			cachedColumns = null;
@@ -632,8 +632,8 @@ namespace ComponentOwl.BetterListView
 			{
 				foreach (BetterListViewColumnHeader column in Columns)
 				{
-					((IBetterListViewLayoutElementDisplayable)column).w = column.Index;
-					((IBetterListViewStateElement)column).l(ElementState2.c);
+					((IBetterListViewLayoutElementDisplayable)column).DisplayIndex = column.Index;
+					((IBetterListViewStateElement)column).ChangeState(ElementState2.c);
 					columns.Add(column);
 				}
 			}
@@ -641,12 +641,12 @@ namespace ComponentOwl.BetterListView
 			{
 				foreach (BetterListViewColumnHeader column in Columns)
 				{
-					((IBetterListViewStateElement)column).l(ElementState2.d);
+					((IBetterListViewStateElement)column).ChangeState(ElementState2.d);
 				}
 			}
 
 			columnHeaders = new ReadOnlyCollection<BetterListViewColumnHeader>(columns);
-			columnDisplayState = BetterListViewColumnState.nu;
+			columnDisplayState = BetterListViewColumnState.Empty;
 
 			List<BetterListViewGroup> layoutGroups = new List<BetterListViewGroup>();
 			List<BetterListViewItem> layoutItems = new List<BetterListViewItem>();
@@ -657,8 +657,8 @@ namespace ComponentOwl.BetterListView
 
 			// Ranges indexing the old collections are dropped before those collections are
 			// replaced.
-			bottomItemRange = VisibleRange.ny;
-			focusedItemStyle = VisibleRange.ny;
+			bottomItemRange = VisibleRange.Empty;
+			focusedItemStyle = VisibleRange.Empty;
 
 			// Everything is first marked with d. Only the columns, groups and items placed below
 			// are re-marked with c.
@@ -666,17 +666,17 @@ namespace ComponentOwl.BetterListView
 			{
 				foreach (BetterListViewItem item in this)
 				{
-					((IBetterListViewStateElement)item).l(ElementState2.d);
+					((IBetterListViewStateElement)item).ChangeState(ElementState2.d);
 				}
 			}
 
 			if (Groups.Count != 0)
 			{
-				((IBetterListViewStateElement)defaultGroup).l(ElementState2.d);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.d);
 
 				foreach (BetterListViewGroup group in Groups)
 				{
-					((IBetterListViewStateElement)group).l(ElementState2.d);
+					((IBetterListViewStateElement)group).ChangeState(ElementState2.d);
 				}
 			}
 
@@ -684,7 +684,7 @@ namespace ComponentOwl.BetterListView
 			{
 				Dictionary<BetterListViewGroup, ReadOnlyCollection<BetterListViewItem>> groupItems = new Dictionary<BetterListViewGroup, ReadOnlyCollection<BetterListViewItem>>();
 
-				ReadOnlyCollection<BetterListViewItem> itemsOfGroup = defaultGroup.d(this);
+				ReadOnlyCollection<BetterListViewItem> itemsOfGroup = defaultGroup.GetItemsInOrder(this);
 				int visibleCount = 0;
 
 				foreach (BetterListViewItem item in itemsOfGroup)
@@ -704,7 +704,7 @@ namespace ComponentOwl.BetterListView
 
 				foreach (BetterListViewGroup group in Groups)
 				{
-					itemsOfGroup = group.d(this);
+					itemsOfGroup = group.GetItemsInOrder(this);
 					visibleCount = 0;
 
 					foreach (BetterListViewItem item in itemsOfGroup)
@@ -730,9 +730,9 @@ namespace ComponentOwl.BetterListView
 					BetterListViewGroup group = pair.Key;
 					ReadOnlyCollection<BetterListViewItem> groupContent = pair.Value;
 
-					((IBetterListViewLayoutElementDisplayable)group).w = groupIndex;
+					((IBetterListViewLayoutElementDisplayable)group).DisplayIndex = groupIndex;
 					((IBetterListViewLayoutElementSelectable)group).x = groupIndex;
-					((IBetterListViewStateElement)group).l(ElementState2.c);
+					((IBetterListViewStateElement)group).ChangeState(ElementState2.c);
 					layoutGroups.Add(group);
 
 					if (group.IsExpanded && groupContent.Count != 0)
@@ -782,9 +782,9 @@ namespace ComponentOwl.BetterListView
 			}
 			else if (Items.Count != 0)
 			{
-				((IBetterListViewLayoutElementDisplayable)defaultGroup).w = 0;
+				((IBetterListViewLayoutElementDisplayable)defaultGroup).DisplayIndex = 0;
 				((IBetterListViewLayoutElementSelectable)defaultGroup).x = 0;
-				((IBetterListViewStateElement)defaultGroup).l(ElementState2.c);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.c);
 				layoutGroups.Add(defaultGroup);
 
 				LayoutItemsRecursive(defaultGroup, Items, View == BetterListViewView.Details, true, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
@@ -799,7 +799,7 @@ namespace ComponentOwl.BetterListView
 			visibleGroups = new ReadOnlyCollection<BetterListViewGroup>(layoutGroups);
 			visibleItems = new ReadOnlyCollection<BetterListViewItem>(layoutItems);
 			selectableItems = new ReadOnlyCollection<BetterListViewItem>(layoutSelectableItems);
-			contentExtent = BetterListViewColumnState.nu;
+			contentExtent = BetterListViewColumnState.Empty;
 
 			// hasSelectableItems feeds the measurement in ResetLayoutCaches, so when it flips,
 			// every item is marked in Details view to be measured again.
@@ -811,7 +811,7 @@ namespace ComponentOwl.BetterListView
 				{
 					foreach (BetterListViewItem item in this)
 					{
-						((IBetterListViewStateElement)item).l(ElementState2.b);
+						((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 					}
 				}
 			}
@@ -847,18 +847,18 @@ namespace ComponentOwl.BetterListView
 
 				// Bounds are reallocated only when the sub-item count changes. Otherwise the
 				// existing object is reused.
-				if (((BetterListViewItemBounds)displayable.v).SubItemBounds.Count != subItemCount)
+				if (((BetterListViewItemBounds)displayable.LayoutBounds).SubItemBounds.Count != subItemCount)
 				{
-					displayable.v = new BetterListViewItemBounds(subItemCount);
+					displayable.LayoutBounds = new BetterListViewItemBounds(subItemCount);
 				}
 
-				displayable.w = itemIndex++;
-				stateElement.l(ElementState2.c);
+				displayable.DisplayIndex = itemIndex++;
+				stateElement.ChangeState(ElementState2.c);
 				layoutItems.Add(item);
 
 				// Items that are not selectable get -1, so selection indexes stay dense over
 				// layoutSelectableItems.
-				if (selectable && item.n)
+				if (selectable && item.IsSelectable)
 				{
 					selectableElement.x = selectionIndex++;
 					layoutSelectableItems.Add(item);
@@ -868,7 +868,7 @@ namespace ComponentOwl.BetterListView
 					selectableElement.x = -1;
 				}
 
-				if (item.t.Count == 0 || !detailsView)
+				if (item.ChildItems.Count == 0 || !detailsView)
 				{
 					continue;
 				}
@@ -877,11 +877,11 @@ namespace ComponentOwl.BetterListView
 				// children are not laid out.
 				hasChildItems = true;
 
-				if (item.ai_)
+				if (item.IsExpanded)
 				{
 					// A child is selectable only when every ancestor was selectable and this
 					// item's am_ holds.
-					LayoutItemsRecursive(group, item.t, true, selectable && item.am_, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
+					LayoutItemsRecursive(group, item.ChildItems, true, selectable && item.am_, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
 				}
 			}
 		}
