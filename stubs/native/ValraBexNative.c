@@ -1,7 +1,8 @@
 /* Stands in for the product's native library ValraBexNative.dll (its log: Log_setModuleName,
  * Log_writeLog) and for the Windows calls the add-in makes: kernel32's GetCurrentProcessId and
- * CallNamedPipe, user32's FlashWindowEx. Mono's <dllmap> in the add-in's .dll.config sends all
- * three DLL names here.
+ * CallNamedPipe, user32's FlashWindowEx (and the list control's GetCapture, LoadCursor and SetCursor).
+ * Mono's <dllmap> in the add-in's and the control's .dll.config sends these
+ * DLL names here.
  *
  * Log: one line per call, appended to $VALRABEX_LOG, else ($TMPDIR or /tmp)/ValraBexNative.log.
  * CallNamedPipe: the named pipe is an AF_UNIX stream socket at
@@ -248,4 +249,27 @@ EXPORT int FlashWindowEx(const FLASHWINFO* info)
         info->hwnd, info->dwFlags, info->uCount, info->dwTimeout);
     writeLine(LOG_INFO, text);
     return 1;
+}
+
+/* The list control's user32 calls. Mono's Windows Forms keeps the mouse capture to itself, so no
+ * native window holds it; a cursor handle stands for the system cursor id it was loaded from, and
+ * SetCursor keeps the current one. */
+static intptr_t currentCursor = 0;
+
+EXPORT void* GetCapture(void)
+{
+    return NULL;
+}
+
+EXPORT intptr_t LoadCursor(intptr_t instance, intptr_t cursorName)
+{
+    (void)instance;
+    return cursorName;
+}
+
+EXPORT intptr_t SetCursor(intptr_t cursor)
+{
+    intptr_t previous = currentCursor;
+    currentCursor = cursor;
+    return previous;
 }

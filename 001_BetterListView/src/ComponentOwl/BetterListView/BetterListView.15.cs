@@ -557,9 +557,9 @@ namespace ComponentOwl.BetterListView
 			set
 			{
 				Guard.NotNull(value, ResourceStrings.GetString(13878));
-				// The snapshot is filled first and then applied, and the view is refreshed last.
-				SelectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(value), value);
-				ApplySelectionSnapshot(SelectionSnapshot, BetterListViewSelectionChangeMode.UserCode);
+				// A new snapshot is filled first and then applied, and the view is refreshed last.
+				SelectionSnapshot snapshot = new SelectionSnapshot(GetItemGroups(value), value, SelectionSnapshot.Anchor);
+				ApplySelectionSnapshot(snapshot, BetterListViewSelectionChangeMode.UserCode);
 				RefreshView();
 			}
 		}
