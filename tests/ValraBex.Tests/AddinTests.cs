@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using EnvDTE;
 using IdeHost;
 using ValraBex;
@@ -78,6 +80,22 @@ namespace ValraBex.Tests
             {
                 foreach (System.Diagnostics.Process process in started) process.Kill();
             }
+        }
+
+        [Fact]
+        public void ConfigureOpensTheOptionsDialog()
+        {
+            dynamic addin = Connect(TestHost.NewDte(), "/solutions/" + Guid.NewGuid() + "/c.sln");
+            Form shown = null;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                shown = Application.OpenForms.OfType<zz114z>().FirstOrDefault();
+                if (shown != null) { timer.Stop(); shown.Close(); }
+            };
+            timer.Start();
+            Exec(addin, "Addin.Configure");
+            Assert.NotNull(shown);
         }
 
         [Fact]
