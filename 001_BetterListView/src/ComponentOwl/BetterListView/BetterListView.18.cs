@@ -503,7 +503,7 @@ namespace ComponentOwl.BetterListView
             }
             else if (state.State == BetterListViewState.ItemBeforeDrag || state.State == BetterListViewState.ItemDrag)
             {
-                foreach (BetterListViewItem item in state.dragInfo.Items)
+                foreach (BetterListViewItem item in (IEnumerable<BetterListViewItem>)state.dragInfo.Items ?? SelectedItems)
                 {
                     // Only elements that pass the y check are added to the union.
                     if (((IBetterListViewStateElement)item).IsActive)

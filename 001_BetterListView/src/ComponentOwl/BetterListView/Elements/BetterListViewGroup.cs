@@ -26,6 +26,9 @@ namespace ComponentOwl.BetterListView
         private ReadOnlyCollection<BetterListViewItem> cachedItems;
         private BetterListView cachedItemsOwner;
 
+        /// <summary>Creates a group with the given header text, for Groups.</summary>
+        public BetterListViewGroup(string header) : this(null, header, TextAlignmentHorizontal.Left, null) { }
+
         /// <summary>
         /// Creates a group.
         /// </summary>

@@ -259,6 +259,12 @@ namespace ComponentOwl.BetterListView
             return listView != null ? listView.FontItems : Control.DefaultFont;
         }
 
+        // A sub-item with no colour of its own takes the item's (sub-item 0's) colour.
+        internal override Color GetDefaultForeColor()
+        {
+            return Index > 0 && Item != null ? Item.ForeColor : base.GetDefaultForeColor();
+        }
+
         public override string ToString()
         {
             return "BetterListViewSubItem: " + text;

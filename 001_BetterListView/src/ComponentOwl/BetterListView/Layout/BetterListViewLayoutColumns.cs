@@ -175,16 +175,14 @@ namespace ComponentOwl.BetterListView
                 bounds.BoundsSortGlyph = new Rectangle(right - SortGlyphWidth, inner.Top, SortGlyphWidth, inner.Height);
                 right -= SortGlyphWidth + ElementSpacing;
             }
+            // Only a header with an image reserves the image frame.
             Size frameSize = ImageSize.MaximumSize;
-            if (frameSize.Width > 0 && frameSize.Height > 0 && right > left)
+            Image image = BetterListViewImageUtil.GetElementImage(column, imageList);
+            if (image != null && frameSize.Width > 0 && frameSize.Height > 0 && right > left)
             {
                 Rectangle frame = CenterVertically(left, new Size(Math.Min(frameSize.Width, right - left), frameSize.Height), inner);
                 bounds.BoundsImageFrame = frame;
-                Image image = BetterListViewImageUtil.GetElementImage(column, imageList);
-                if (image != null)
-                {
-                    bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(frame, image.Size, column.AlignHorizontalImage, column.AlignVerticalImage);
-                }
+                bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(frame, image.Size, column.AlignHorizontalImage, column.AlignVerticalImage);
                 left = frame.Right + ElementSpacing;
             }
             Size textSize = BetterListViewTextMeasure.MeasureText(graphics, column.Text, column.Font, 0, 1);

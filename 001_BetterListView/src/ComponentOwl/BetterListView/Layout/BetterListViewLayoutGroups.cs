@@ -304,8 +304,10 @@ namespace ComponentOwl.BetterListView
                 return;
             }
             Size textSize = BetterListViewTextMeasure.MeasureText(graphics, group.Header, group.Font, 0, 1);
+            // Only a header with an image reserves the image frame.
             Size frameSize = ImageSize.MaximumSize;
-            bool hasImage = frameSize.Width > 0 && frameSize.Height > 0;
+            Image image = BetterListViewImageUtil.GetElementImage(group, imageList);
+            bool hasImage = image != null && frameSize.Width > 0 && frameSize.Height > 0;
             if (width <= 0)
             {
                 // Side by side groups take the width of their header's content.
@@ -328,11 +330,7 @@ namespace ComponentOwl.BetterListView
             {
                 Rectangle frame = CenterVertically(left, frameSize, inner);
                 bounds.BoundsImageFrame = frame;
-                Image image = BetterListViewImageUtil.GetElementImage(group, imageList);
-                if (image != null)
-                {
-                    bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(frame, image.Size, group.HeaderAlignmentHorizontalImage, group.HeaderAlignmentVerticalImage);
-                }
+                bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(frame, image.Size, group.HeaderAlignmentHorizontalImage, group.HeaderAlignmentVerticalImage);
                 left = frame.Right + ElementSpacing;
             }
             int available = Math.Max(0, inner.Right - left);

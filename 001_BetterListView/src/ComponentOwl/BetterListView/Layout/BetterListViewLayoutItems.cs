@@ -975,6 +975,11 @@ namespace ComponentOwl.BetterListView
                 BetterListViewSubItem subItem = item.SubItems[index];
                 BetterListViewSubItemBounds subItemBounds = bounds.SubItemBounds[index];
                 int lineHeight = LineHeight(graphics, subItem);
+                if (index > 0 && top + lineHeight > inner.Bottom)
+                {
+                    // Lines below a fixed tile height are not shown.
+                    break;
+                }
                 Rectangle line = new Rectangle(textLeft, top, available, lineHeight);
                 subItemBounds.BoundsCell = index == 0 ? outer : line;
                 subItemBounds.BoundsOuter = subItemBounds.BoundsCell;

@@ -286,13 +286,15 @@ namespace ComponentOwl.BetterListView
             bool focused = drawState == ItemDrawState.b || drawState == ItemDrawState.d || drawState == ItemDrawState.f || drawState == ItemDrawState.i;
             if (focused && (flags & ItemDrawFlags.FocusRectangle) == ItemDrawFlags.FocusRectangle)
             {
+                // A focused sub-item past the first gets the focus rectangle around its cell.
+                Rectangle focus = focusedColumn > 0 && focusedColumn < bounds.SubItemBounds.Count ? bounds.SubItemBounds[focusedColumn].BoundsCell : selection;
                 if (drawState == ItemDrawState.f || drawState == ItemDrawState.i)
                 {
-                    ControlPaint.DrawFocusRectangle(graphics, selection, SystemColors.HighlightText, SystemColors.Highlight);
+                    ControlPaint.DrawFocusRectangle(graphics, focus, SystemColors.HighlightText, SystemColors.Highlight);
                 }
                 else
                 {
-                    ControlPaint.DrawFocusRectangle(graphics, selection);
+                    ControlPaint.DrawFocusRectangle(graphics, focus);
                 }
             }
         }

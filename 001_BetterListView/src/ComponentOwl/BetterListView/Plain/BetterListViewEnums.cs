@@ -73,7 +73,8 @@ namespace ComponentOwl.BetterListView
         None = 0,
         VisibleIndices = 1,
         ReorderItems = 2,
-        MoveActualContents = 4
+        // Dragging a header in Enabled mode passes this; it moves the items' sub-items too.
+        MoveActualContents = ReorderItems | 4
     }
 
     /// <summary>Where a context menu is shown.</summary>
@@ -140,7 +141,7 @@ namespace ComponentOwl.BetterListView
     public enum BetterListViewItemReorderMode
     {
         None,
-        Disabled,
+        Disabled = None,
         Enabled
     }
 
@@ -286,9 +287,10 @@ namespace ComponentOwl.BetterListView
     public enum BetterListViewHitPart
     {
         Undefined = 0,
-        Other = 1,
+        // Bottom is bit 1: GetDropPart tests (int)part & 1 for a drop after an item in a vertical layout.
+        Bottom = 1,
         Right = 2,
-        Bottom = 4,
+        Other = 4,
         HCenter = 8,
         VCenter = 16
     }

@@ -7,11 +7,12 @@ namespace ComponentOwl.BetterListView
     {
         Normal,
         ColumnBeforeResize,
-        ColumnHeader,
-        ColumnHeaderBeforePress,
         ColumnReorder,
         ColumnResize,
         ColumnSelection,
+        // The code names the pressed-header state three ways; they are one state.
+        ColumnHeader = ColumnSelection,
+        ColumnHeaderBeforePress = ColumnSelection,
         GroupBeforeExpand,
         GroupBeforeSelection,
         ItemBeforeCheckKeyboard,
@@ -135,7 +136,8 @@ namespace ComponentOwl.BetterListView
         LayoutMeasureOnly,
         e,
         f,
-        g
+        // Ready for drawing in the visible range: the state GetItemBounds calls Displayed.
+        g = Displayed
     }
 
     /// <summary>State change requested of an element.</summary>
