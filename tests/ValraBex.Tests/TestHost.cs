@@ -34,6 +34,7 @@ namespace ValraBex.Tests
             if (service != null) return;
             Directory.CreateDirectory(Environment.GetEnvironmentVariable("VALRABEX_PIPE_DIR"));
             service = Run("AttachService.exe", "\"" + Path.Combine(Folder, "ValraBex.dll") + "\"", serviceLines);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => service.Kill();
             WaitFor(serviceLines, "listening");
         }
 

@@ -591,7 +591,7 @@ namespace ComponentOwl.BetterListView
 				{
 					case BetterListViewView.Details:
 						// Details view without visible column headers is laid out as List.
-						return ColumnsVisible ? BetterListViewViewInternal.Details : BetterListViewViewInternal.List;
+						return ColumnsVisible ? BetterListViewViewInternal.DetailsColumns : BetterListViewViewInternal.List;
 					case BetterListViewView.SmallIcon:
 						return BetterListViewViewInternal.SmallIcon;
 					case BetterListViewView.LargeIcon:

@@ -643,6 +643,8 @@ namespace ComponentOwl.BetterListView {
 						}
 						this.OnAfterLabelEdit(e);
 						Control control = (Control) i.b;
+						// The keyboard goes back to the list when its editor had it.
+						if (control.ContainsFocus) this.Focus();
 						this.Controls.Remove(control);
 						// Handlers are detached before Dispose so the discarded editor keeps no
 						// links into this list view.

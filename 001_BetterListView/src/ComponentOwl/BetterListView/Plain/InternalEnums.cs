@@ -128,7 +128,6 @@ namespace ComponentOwl.BetterListView
     /// <summary>Layout state of an element.</summary>
     internal enum ElementState
     {
-        Normal,
         Measured,
         Positioned,
         Layouted,
@@ -137,7 +136,9 @@ namespace ComponentOwl.BetterListView
         e,
         f,
         // Ready for drawing in the visible range: the state GetItemBounds calls Displayed.
-        g = Displayed
+        g = Displayed,
+        // Laid out, with bounds of its own (no element is ever set to a separate Normal state).
+        Normal = Positioned
     }
 
     /// <summary>State change requested of an element.</summary>

@@ -1,0 +1,51 @@
+using System.Linq;
+using System.Windows.Forms;
+using ComponentOwl.BetterListView;
+using Xunit;
+
+namespace BetterListView.Tests
+{
+    public class SelectionTests
+    {
+        static int[] Selected(TestList list) => list.SelectedIndices.OrderBy(i => i).ToArray();
+
+        [Fact]
+        public void MouseSelectsWithCtrlAndShiftRanges()
+        {
+            using (var list = new TestList("a", "b", "c", "d", "e"))
+            {
+                list.Click(list.Center(list.Items[1]));
+                Assert.Equal(new[] { 1 }, Selected(list));
+                list.Click(list.Center(list.Items[3]), Keys.Shift);
+                Assert.Equal(new[] { 1, 2, 3 }, Selected(list));
+                list.Click(list.Center(list.Items[2]), Keys.Control);
+                Assert.Equal(new[] { 1, 3 }, Selected(list));
+            }
+        }
+
+        [Fact]
+        public void ArrowKeysMoveAndShiftArrowExtendsTheSelection()
+        {
+            using (var list = new TestList("a", "b", "c", "d"))
+            {
+                list.Click(list.Center(list.Items[0]));
+                list.Key(Keys.Down);
+                Assert.Equal(new[] { 1 }, Selected(list));
+                list.Key(Keys.Down | Keys.Shift);
+                Assert.Equal(new[] { 1, 2 }, Selected(list));
+                Assert.Same(list.Items[2], list.FocusedItem);
+            }
+        }
+
+        [Fact]
+        public void TypingSelectsTheItemStartingWithTheText()
+        {
+            using (var list = new TestList("apple", "banana", "blueberry", "cherry"))
+            {
+                list.Click(list.Center(list.Items[0]));
+                list.Type("bl");
+                Assert.Equal(new[] { 2 }, Selected(list));
+            }
+        }
+    }
+}
