@@ -687,9 +687,10 @@ namespace ValraBex
             {
                 foreach (Breakpoint breakpoint in Settings.Dte.Debugger.Breakpoints)
                 {
+                    // The paths are built with '\', which is no separator under Mono.
                     if (breakpoint.File != null && breakpoint.File != "" &&
-                        (Path.GetDirectoryName(breakpoint.File).ToLowerInvariant()
-                         == debuggerDirPath.ToLowerInvariant()))
+                        (Path.GetDirectoryName(breakpoint.File.Replace('\\', Path.DirectorySeparatorChar)).ToLowerInvariant()
+                         == debuggerDirPath.Replace('\\', Path.DirectorySeparatorChar).ToLowerInvariant()))
                     {
                         breakpointsToRemove.Add(breakpoint);
                     }
