@@ -14,6 +14,7 @@ namespace ValraBex.Tests
     /// <summary>
     /// The add-in as the packages call it: created, then reached through dynamic.
     /// </summary>
+    [Collection("IDE")]
     public class AddinTests
     {
         static dynamic Connect(HostDte dte, string solution)

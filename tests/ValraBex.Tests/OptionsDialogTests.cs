@@ -16,6 +16,7 @@ namespace ValraBex.Tests
     /// The options dialog's list of rules, driven during its modal loop as a user would: its
     /// buttons, the list's keys and mouse, and the list's own label editors.
     /// </summary>
+    [Collection("IDE")]
     public class OptionsDialogTests
     {
         /// <summary>Selects a new solution holding rules with these names, all Native.</summary>

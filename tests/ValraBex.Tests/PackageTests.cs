@@ -7,6 +7,7 @@ namespace ValraBex.Tests
     /// <summary>
     /// Each package as the IDE stand-in starts it, with its menu commands run from the command line.
     /// </summary>
+    [Collection("IDE")]
     public class PackageTests
     {
         static string RunHost(string arguments)

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace ValraBex.Tests
 {
+    [Collection("IDE")]
     public class ServiceTests
     {
         [Fact]

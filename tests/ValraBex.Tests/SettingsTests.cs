@@ -5,6 +5,7 @@ using Xunit;
 
 namespace ValraBex.Tests
 {
+    [Collection("IDE")]
     public class SettingsTests
     {
         [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using IdeHost;
+using Xunit;
 
 namespace ValraBex.Tests
 {
@@ -34,8 +35,12 @@ namespace ValraBex.Tests
             if (service != null) return;
             Directory.CreateDirectory(Environment.GetEnvironmentVariable("VALRABEX_PIPE_DIR"));
             service = Run("AttachService.exe", "\"" + Path.Combine(Folder, "ValraBex.dll") + "\"", serviceLines);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => service.Kill();
             WaitFor(serviceLines, "listening");
+        }
+
+        public static void StopService()
+        {
+            if (service != null && !service.HasExited) service.Kill();
         }
 
         /// <summary>
@@ -82,6 +87,18 @@ namespace ValraBex.Tests
                 Thread.Sleep(100);
             }
             lock (lines) throw new TimeoutException("no \"" + text + "\" in:\n" + string.Join("\n", lines));
+        }
+    }
+
+    /// <summary>
+    /// The test classes that use the stand-ins share one run of the service, stopped at the end.
+    /// </summary>
+    [CollectionDefinition("IDE")]
+    public class IdeCollection : ICollectionFixture<IdeCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            TestHost.StopService();
         }
     }
 }
