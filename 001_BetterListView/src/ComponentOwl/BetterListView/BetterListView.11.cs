@@ -99,7 +99,7 @@ namespace ComponentOwl.BetterListView {
 
                             // A drag is possible only if the item is, or has just become, selected
                             // and either reordering or dragging is allowed.
-                            bool canDrag = (hitInfo.ItemSelection.Selected || selectNow) && (ItemReorderMode != BetterListViewItemReorderMode.None || AllowDrag);
+                            bool canDrag = (hitInfo.ItemSelection.Selected || selectNow) && (ItemReorderMode != BetterListViewItemReorderMode.Disabled || AllowDrag);
 
                             if(canDrag || MultiSelect) {
                                 state.State = canDrag ? BetterListViewState.ItemBeforeDrag : BetterListViewState.ItemBeforeSelection;
@@ -320,7 +320,7 @@ namespace ComponentOwl.BetterListView {
                 }
 
                 if(state.State == BetterListViewState.ItemBeforeDrag) {
-                    if(ItemReorderMode != BetterListViewItemReorderMode.None || AllowDrag) {
+                    if(ItemReorderMode != BetterListViewItemReorderMode.Disabled || AllowDrag) {
                         Rectangle dragRect = GetSelectionRectangle(e.Location);
 
                         if(dragRect.Width >= SystemInformation.DragSize.Width || dragRect.Height >= SystemInformation.DragSize.Height) {

@@ -67,7 +67,7 @@ namespace ComponentOwl.BetterListView
 
                 # region Column Header
 
-                if (state.State == BetterListViewState.ColumnHeader)
+                if (state.State == BetterListViewState.ColumnSelection)
                 {
                     // A header click counts only if it is released over the header that was
                     // pressed. Otherwise the header is only redrawn.

@@ -359,10 +359,10 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 				}
-				// Items from args.SelectedItems whose state is not ElementState.g are added whatever the
+				// Items from args.SelectedItems whose state is not ElementState.Displayed are added whatever the
 				// rectangle covers, so invert mode cannot drop them.
 				foreach (BetterListViewItem selectedItem in args.SelectedItems) {
-					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.g) {
+					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.Displayed) {
 						items.Add(selectedItem);
 					}
 				}
@@ -396,7 +396,7 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				foreach (BetterListViewItem selectedItem in args.SelectedItems) {
-					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.g) {
+					if (selectedItem == null || ((IBetterListViewStateElement)selectedItem).State != ElementState.Displayed) {
 						items.Add(selectedItem);
 					}
 				}

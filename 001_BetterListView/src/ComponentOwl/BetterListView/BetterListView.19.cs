@@ -36,7 +36,7 @@ namespace ComponentOwl.BetterListView
             {
                 state = (isClickable && isHotTracked) ? BetterListViewColumnHeaderState.Hot : normalState;
             }
-            else if ((currentState == BetterListViewState.ColumnHeaderBeforePress) && object.ReferenceEquals(column, this.InteractionState.ColumnSelectionInfo.ColumnHeader))
+            else if ((currentState == BetterListViewState.ColumnSelection) && object.ReferenceEquals(column, this.InteractionState.ColumnSelectionInfo.ColumnHeader))
             {
                 state = isClickable ? BetterListViewColumnHeaderState.Pressed : normalState;
             }

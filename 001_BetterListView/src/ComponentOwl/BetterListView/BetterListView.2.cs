@@ -388,19 +388,19 @@ namespace ComponentOwl.BetterListView
       {
         // An element in the Normal state is repainted on its own; otherwise the whole control is
         // repainted.
-        if (column != null && ((IBetterListViewStateElement)column).State == ElementState.Normal)
+        if (column != null && ((IBetterListViewStateElement)column).State == ElementState.Positioned)
         {
           column.Invalidate();
         }
-        else if (item != null && ((IBetterListViewStateElement)item).State == ElementState.Normal)
+        else if (item != null && ((IBetterListViewStateElement)item).State == ElementState.Positioned)
         {
           item.Invalidate();
         }
-        else if (subItem != null && ((IBetterListViewStateElement)subItem.Item).State == ElementState.Normal)
+        else if (subItem != null && ((IBetterListViewStateElement)subItem.Item).State == ElementState.Positioned)
         {
           subItem.Item.Invalidate();
         }
-        else if (group != null && ((IBetterListViewStateElement)group).State == ElementState.Normal)
+        else if (group != null && ((IBetterListViewStateElement)group).State == ElementState.Positioned)
         {
           group.Invalidate();
         }
@@ -419,7 +419,7 @@ namespace ComponentOwl.BetterListView
         checkedIndices2.ResetCache();
         checkedItems.ResetCache();
 
-        if (((IBetterListViewStateElement)eventArgsStronglyTyped.Item).State == ElementState.Normal)
+        if (((IBetterListViewStateElement)eventArgsStronglyTyped.Item).State == ElementState.Positioned)
         {
           eventArgsStronglyTyped.Item.Invalidate();
         }
@@ -655,7 +655,7 @@ namespace ComponentOwl.BetterListView
 
         if (imageOldNoKeySize == imageNewSize)
         {
-          if (element2.State == ElementState.Normal)
+          if (element2.State == ElementState.Positioned)
           {
             Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
             // Bounds are shifted by ContentOrigin before being passed to Invalidate.
@@ -674,7 +674,7 @@ namespace ComponentOwl.BetterListView
           {
             // Bounds are patched only in these two states; in any other state they are left
             // untouched.
-            if (element2.State == ElementState.LayoutMeasureOnly || element2.State == ElementState.Normal)
+            if (element2.State == ElementState.LayoutMeasureOnly || element2.State == ElementState.Positioned)
             {
               if (item != null)
               {
@@ -698,7 +698,7 @@ namespace ComponentOwl.BetterListView
                 BetterListViewGroupBounds bounds = (BetterListViewGroupBounds)element2WithLayout.LayoutBounds;
                 bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(bounds.BoundsImageFrame, imageNewSize, group.HeaderAlignmentHorizontalImage, group.HeaderAlignmentVerticalImage);
               }
-              if (element2.State == ElementState.Normal)
+              if (element2.State == ElementState.Positioned)
               {
                 Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
                 boundsInvalidation.Offset(ContentOrigin);

@@ -635,7 +635,7 @@ namespace ComponentOwl.BetterListView
 				BetterListViewItem item = GetItemFromAddress(insertionMark.InsertionLocation.Address);
 
 				// Items not in state g get no mark.
-				if (((IBetterListViewStateElement)item).State != ElementState.g)
+				if (((IBetterListViewStateElement)item).State != ElementState.Displayed)
 					return;
 
 				Point scrollPosition = ContentOrigin;

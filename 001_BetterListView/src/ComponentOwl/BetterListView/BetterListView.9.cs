@@ -345,7 +345,7 @@ namespace ComponentOwl.BetterListView
 				case BetterListViewColumnHeaderAutoResizeStyle.None:
 					return;
 			}
-			if (((IBetterListViewStateElement)columnHeader).State != ElementState.Normal)
+			if (((IBetterListViewStateElement)columnHeader).State != ElementState.Positioned)
 			{
 				return;
 			}

@@ -80,7 +80,7 @@ namespace ComponentOwl.BetterListView
                     state = ElementState.f;
                     break;
                 case ElementState2.g:
-                    state = ElementState.g;
+                    state = ElementState.Displayed;
                     break;
             }
         }

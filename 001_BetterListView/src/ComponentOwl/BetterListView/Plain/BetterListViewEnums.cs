@@ -140,8 +140,7 @@ namespace ComponentOwl.BetterListView
     /// <summary>How items can be reordered.</summary>
     public enum BetterListViewItemReorderMode
     {
-        None,
-        Disabled = None,
+        Disabled,
         Enabled
     }
 

@@ -10,9 +10,6 @@ namespace ComponentOwl.BetterListView
         ColumnReorder,
         ColumnResize,
         ColumnSelection,
-        // The code names the pressed-header state three ways; they are one state.
-        ColumnHeader = ColumnSelection,
-        ColumnHeaderBeforePress = ColumnSelection,
         GroupBeforeExpand,
         GroupBeforeSelection,
         ItemBeforeCheckKeyboard,
@@ -134,11 +131,7 @@ namespace ComponentOwl.BetterListView
         Displayed,
         LayoutMeasureOnly,
         e,
-        f,
-        // Ready for drawing in the visible range: the state GetItemBounds calls Displayed.
-        g = Displayed,
-        // Laid out, with bounds of its own (no element is ever set to a separate Normal state).
-        Normal = Positioned
+        f
     }
 
     /// <summary>State change requested of an element.</summary>
