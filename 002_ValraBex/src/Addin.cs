@@ -114,9 +114,9 @@ namespace ValraBex
         {
             Debugger2 debugger = (Debugger2)Settings.Dte.Debugger;
             bool attached = false;
+            Dictionary<int, int> debugged = DebuggedIds();
             foreach (Process2 process in debugger.LocalProcesses)
             {
-                Dictionary<int, int> debugged = DebuggedIds();
                 if (debugged.ContainsKey(process.ProcessID)) continue;
                 foreach (_ExeSettings es in Settings.FindExeSettings(process.Name))
                 {
@@ -125,6 +125,7 @@ namespace ValraBex
                     try
                     {
                         process.Attach2(Settings.DebuggerTypeToEngine(es.debuggerType));
+                        debugged[process.ProcessID] = process.ProcessID;
                         attached = true;
                         if (es.onAttachAction == OnAttachAction.Break) debugger.Break(false);
                     }
