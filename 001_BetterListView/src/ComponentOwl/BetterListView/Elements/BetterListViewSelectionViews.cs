@@ -6,38 +6,112 @@ using System.Windows.Forms;
 namespace ComponentOwl.BetterListView
 {
     /// <summary>
-    /// The selected items of a control, in item order. Adding and clearing change the selection.
+    /// A read-only view of some items of a control (or their indices), read once and cached until reset.
     /// </summary>
-    public class BetterListViewSelectedItemCollection : IEnumerable<BetterListViewItem>
+    public abstract class BetterListViewItemView<T> : IEnumerable<T>
     {
-        private readonly BetterListView listView;
-        private List<BetterListViewItem> cache;
+        internal readonly BetterListView listView;
+        private List<T> cache;
 
-        internal BetterListViewSelectedItemCollection(BetterListView listView)
+        internal BetterListViewItemView(BetterListView listView)
         {
             this.listView = listView;
         }
 
         /// <summary>
-        /// Number of selected items.
+        /// Number of items in the view.
         /// </summary>
         public int Count
         {
             get
             {
-                return Items.Count;
+                return Values.Count;
             }
         }
 
         /// <summary>
-        /// Selected item at the given position.
+        /// Item (or index) at the given position.
         /// </summary>
-        public BetterListViewItem this[int index]
+        public T this[int index]
         {
             get
             {
-                return Items[index];
+                return Values[index];
             }
+        }
+
+        /// <summary>
+        /// Enumerates the view in item order.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()
+        {
+            return Values.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        /// <summary>
+        /// Drops the cached list, so it is read again from the control.
+        /// </summary>
+        internal void ResetCache()
+        {
+            cache = null;
+        }
+
+        internal abstract List<T> Read();
+
+        internal static List<BetterListViewItem> SelectedInOrder(BetterListView listView)
+        {
+            List<BetterListViewItem> items = new List<BetterListViewItem>(listView.SelectedItemKeys);
+            items.Sort(BetterListViewItemComparer2.Instance);
+            return items;
+        }
+
+        internal static List<BetterListViewItem> Checked(BetterListView listView)
+        {
+            List<BetterListViewItem> items = new List<BetterListViewItem>();
+            foreach (BetterListViewItem item in listView)
+            {
+                if (item.CheckState == CheckState.Checked)
+                {
+                    items.Add(item);
+                }
+            }
+            return items;
+        }
+
+        internal static List<int> IndicesOf(List<BetterListViewItem> items)
+        {
+            return items.ConvertAll(delegate(BetterListViewItem item)
+            {
+                return item.Index;
+            });
+        }
+
+        private List<T> Values
+        {
+            get
+            {
+                if (cache == null)
+                {
+                    cache = Read();
+                }
+                return cache;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The selected items of a control, in item order. Adding and clearing change the selection.
+    /// </summary>
+    public class BetterListViewSelectedItemCollection : BetterListViewItemView<BetterListViewItem>
+    {
+        internal BetterListViewSelectedItemCollection(BetterListView listView)
+            : base(listView)
+        {
         }
 
         /// <summary>
@@ -74,264 +148,57 @@ namespace ComponentOwl.BetterListView
             listView.SelectedItemKeys = new BetterListViewItem[0];
         }
 
-        /// <summary>
-        /// Enumerates the selected items in item order.
-        /// </summary>
-        public IEnumerator<BetterListViewItem> GetEnumerator()
+        internal override List<BetterListViewItem> Read()
         {
-            return Items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Drops the cached list, so it is read again from the control's selection.
-        /// </summary>
-        internal void ResetCache()
-        {
-            cache = null;
-        }
-
-        private List<BetterListViewItem> Items
-        {
-            get
-            {
-                if (cache == null)
-                {
-                    cache = new List<BetterListViewItem>(listView.SelectedItemKeys);
-                    cache.Sort(BetterListViewItemComparer2.Instance);
-                }
-                return cache;
-            }
+            return SelectedInOrder(listView);
         }
     }
 
     /// <summary>
     /// Indices of the selected items of a control, in item order.
     /// </summary>
-    public class BetterListViewSelectedIndexCollection : IEnumerable<int>
+    public class BetterListViewSelectedIndexCollection : BetterListViewItemView<int>
     {
-        private readonly BetterListView listView;
-        private List<int> cache;
-
         internal BetterListViewSelectedIndexCollection(BetterListView listView)
+            : base(listView)
         {
-            this.listView = listView;
         }
 
-        /// <summary>
-        /// Number of selected items.
-        /// </summary>
-        public int Count
+        internal override List<int> Read()
         {
-            get
-            {
-                return Indices.Count;
-            }
-        }
-
-        /// <summary>
-        /// Index of the selected item at the given position.
-        /// </summary>
-        public int this[int index]
-        {
-            get
-            {
-                return Indices[index];
-            }
-        }
-
-        /// <summary>
-        /// Enumerates the indices in item order.
-        /// </summary>
-        public IEnumerator<int> GetEnumerator()
-        {
-            return Indices.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Drops the cached list, so it is read again from the control's selection.
-        /// </summary>
-        internal void ResetCache()
-        {
-            cache = null;
-        }
-
-        private List<int> Indices
-        {
-            get
-            {
-                if (cache == null)
-                {
-                    List<BetterListViewItem> items = new List<BetterListViewItem>(listView.SelectedItemKeys);
-                    items.Sort(BetterListViewItemComparer2.Instance);
-                    cache = items.ConvertAll(delegate(BetterListViewItem item)
-                    {
-                        return item.Index;
-                    });
-                }
-                return cache;
-            }
+            return IndicesOf(SelectedInOrder(listView));
         }
     }
 
     /// <summary>
     /// The checked items of a control, in the order of its Items.
     /// </summary>
-    public class BetterListViewCheckedItemCollection : IEnumerable<BetterListViewItem>
+    public class BetterListViewCheckedItemCollection : BetterListViewItemView<BetterListViewItem>
     {
-        private readonly BetterListView listView;
-        private List<BetterListViewItem> cache;
-
         internal BetterListViewCheckedItemCollection(BetterListView listView)
+            : base(listView)
         {
-            this.listView = listView;
         }
 
-        /// <summary>
-        /// Number of checked items.
-        /// </summary>
-        public int Count
+        internal override List<BetterListViewItem> Read()
         {
-            get
-            {
-                return Items.Count;
-            }
-        }
-
-        /// <summary>
-        /// Checked item at the given position.
-        /// </summary>
-        public BetterListViewItem this[int index]
-        {
-            get
-            {
-                return Items[index];
-            }
-        }
-
-        /// <summary>
-        /// Enumerates the checked items.
-        /// </summary>
-        public IEnumerator<BetterListViewItem> GetEnumerator()
-        {
-            return Items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Drops the cached list, so it is read again from the items.
-        /// </summary>
-        internal void ResetCache()
-        {
-            cache = null;
-        }
-
-        private List<BetterListViewItem> Items
-        {
-            get
-            {
-                if (cache == null)
-                {
-                    cache = new List<BetterListViewItem>();
-                    foreach (BetterListViewItem item in listView)
-                    {
-                        if (item.CheckState == CheckState.Checked)
-                        {
-                            cache.Add(item);
-                        }
-                    }
-                }
-                return cache;
-            }
+            return Checked(listView);
         }
     }
 
     /// <summary>
     /// Indices of the checked items of a control, in the order of its Items.
     /// </summary>
-    public class BetterListViewCheckedIndexCollection : IEnumerable<int>
+    public class BetterListViewCheckedIndexCollection : BetterListViewItemView<int>
     {
-        private readonly BetterListView listView;
-        private List<int> cache;
-
         internal BetterListViewCheckedIndexCollection(BetterListView listView)
+            : base(listView)
         {
-            this.listView = listView;
         }
 
-        /// <summary>
-        /// Number of checked items.
-        /// </summary>
-        public int Count
+        internal override List<int> Read()
         {
-            get
-            {
-                return Indices.Count;
-            }
-        }
-
-        /// <summary>
-        /// Index of the checked item at the given position.
-        /// </summary>
-        public int this[int index]
-        {
-            get
-            {
-                return Indices[index];
-            }
-        }
-
-        /// <summary>
-        /// Enumerates the indices.
-        /// </summary>
-        public IEnumerator<int> GetEnumerator()
-        {
-            return Indices.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Drops the cached list, so it is read again from the items.
-        /// </summary>
-        internal void ResetCache()
-        {
-            cache = null;
-        }
-
-        private List<int> Indices
-        {
-            get
-            {
-                if (cache == null)
-                {
-                    cache = new List<int>();
-                    foreach (BetterListViewItem item in listView)
-                    {
-                        if (item.CheckState == CheckState.Checked)
-                        {
-                            cache.Add(item.Index);
-                        }
-                    }
-                }
-                return cache;
-            }
+            return IndicesOf(Checked(listView));
         }
     }
 }

@@ -72,15 +72,10 @@ namespace ComponentOwl.BetterListView
     }
 
     /// <summary>
-    /// Bounds of a column header, in header coordinates.
+    /// Bounds of an element drawn with an image and a text (column header, group, sub-item).
     /// </summary>
-    public class BetterListViewColumnHeaderBounds : BetterListViewElementBounds
+    public abstract class BetterListViewTextElementBounds : BetterListViewElementBounds
     {
-        /// <summary>
-        /// The resize strip around the header's right edge.
-        /// </summary>
-        public Rectangle BoundsBorder { get; set; }
-
         /// <summary>
         /// The space reserved for the image.
         /// </summary>
@@ -93,8 +88,6 @@ namespace ComponentOwl.BetterListView
 
         public Rectangle BoundsText { get; set; }
 
-        public Rectangle BoundsSortGlyph { get; set; }
-
         /// <summary>
         /// Whether the text does not fit into BoundsText.
         /// </summary>
@@ -103,10 +96,37 @@ namespace ComponentOwl.BetterListView
         public override void Offset(Point offset)
         {
             base.Offset(offset);
-            BoundsBorder = Move(BoundsBorder, offset);
             BoundsImageFrame = Move(BoundsImageFrame, offset);
             BoundsImage = Move(BoundsImage, offset);
             BoundsText = Move(BoundsText, offset);
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            BoundsImageFrame = Rectangle.Empty;
+            BoundsImage = Rectangle.Empty;
+            BoundsText = Rectangle.Empty;
+            IsTextShrunk = false;
+        }
+    }
+
+    /// <summary>
+    /// Bounds of a column header, in header coordinates.
+    /// </summary>
+    public class BetterListViewColumnHeaderBounds : BetterListViewTextElementBounds
+    {
+        /// <summary>
+        /// The resize strip around the header's right edge.
+        /// </summary>
+        public Rectangle BoundsBorder { get; set; }
+
+        public Rectangle BoundsSortGlyph { get; set; }
+
+        public override void Offset(Point offset)
+        {
+            base.Offset(offset);
+            BoundsBorder = Move(BoundsBorder, offset);
             BoundsSortGlyph = Move(BoundsSortGlyph, offset);
         }
 
@@ -114,11 +134,7 @@ namespace ComponentOwl.BetterListView
         {
             base.Reset();
             BoundsBorder = Rectangle.Empty;
-            BoundsImageFrame = Rectangle.Empty;
-            BoundsImage = Rectangle.Empty;
-            BoundsText = Rectangle.Empty;
             BoundsSortGlyph = Rectangle.Empty;
-            IsTextShrunk = false;
         }
     }
 
@@ -126,28 +142,17 @@ namespace ComponentOwl.BetterListView
     /// Bounds of a group: BoundsOuter and BoundsSelection are the header, BoundsSpacing the whole
     /// group with its items.
     /// </summary>
-    public class BetterListViewGroupBounds : BetterListViewElementBounds
+    public class BetterListViewGroupBounds : BetterListViewTextElementBounds
     {
         public Rectangle BoundsSelection { get; set; }
 
         public Rectangle BoundsExpandButton { get; set; }
-
-        public Rectangle BoundsImageFrame { get; set; }
-
-        public Rectangle BoundsImage { get; set; }
-
-        public Rectangle BoundsText { get; set; }
-
-        public bool IsTextShrunk { get; set; }
 
         public override void Offset(Point offset)
         {
             base.Offset(offset);
             BoundsSelection = Move(BoundsSelection, offset);
             BoundsExpandButton = Move(BoundsExpandButton, offset);
-            BoundsImageFrame = Move(BoundsImageFrame, offset);
-            BoundsImage = Move(BoundsImage, offset);
-            BoundsText = Move(BoundsText, offset);
         }
 
         public override void Reset()
@@ -155,10 +160,6 @@ namespace ComponentOwl.BetterListView
             base.Reset();
             BoundsSelection = Rectangle.Empty;
             BoundsExpandButton = Rectangle.Empty;
-            BoundsImageFrame = Rectangle.Empty;
-            BoundsImage = Rectangle.Empty;
-            BoundsText = Rectangle.Empty;
-            IsTextShrunk = false;
         }
     }
 
@@ -229,7 +230,7 @@ namespace ComponentOwl.BetterListView
     /// <summary>
     /// Bounds of one sub-item: its cell, check box, image and text.
     /// </summary>
-    public class BetterListViewSubItemBounds : BetterListViewElementBounds
+    public class BetterListViewSubItemBounds : BetterListViewTextElementBounds
     {
         /// <summary>
         /// The whole cell (column) the sub-item occupies.
@@ -238,22 +239,11 @@ namespace ComponentOwl.BetterListView
 
         public Rectangle BoundsCheckBox { get; set; }
 
-        public Rectangle BoundsImageFrame { get; set; }
-
-        public Rectangle BoundsImage { get; set; }
-
-        public Rectangle BoundsText { get; set; }
-
-        public bool IsTextShrunk { get; set; }
-
         public override void Offset(Point offset)
         {
             base.Offset(offset);
             BoundsCell = Move(BoundsCell, offset);
             BoundsCheckBox = Move(BoundsCheckBox, offset);
-            BoundsImageFrame = Move(BoundsImageFrame, offset);
-            BoundsImage = Move(BoundsImage, offset);
-            BoundsText = Move(BoundsText, offset);
         }
 
         public override void Reset()
@@ -261,10 +251,6 @@ namespace ComponentOwl.BetterListView
             base.Reset();
             BoundsCell = Rectangle.Empty;
             BoundsCheckBox = Rectangle.Empty;
-            BoundsImageFrame = Rectangle.Empty;
-            BoundsImage = Rectangle.Empty;
-            BoundsText = Rectangle.Empty;
-            IsTextShrunk = false;
         }
     }
 }

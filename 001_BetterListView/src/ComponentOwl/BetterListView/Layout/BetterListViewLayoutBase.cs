@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 
 namespace ComponentOwl.BetterListView
@@ -37,6 +38,30 @@ namespace ComponentOwl.BetterListView
         protected static T GetBounds<T>(object element) where T : BetterListViewElementBounds
         {
             return (T)((IBetterListViewLayoutElementDisplayable)element).LayoutBounds;
+        }
+
+        /// <summary>
+        /// The elements whose whole slot (BoundsSpacing), shifted by the origin, meets the content
+        /// bounds.
+        /// </summary>
+        protected static VisibleRange GetVisibleRange<T>(IList elements, Rectangle contentBounds, Point origin) where T : BetterListViewElementBounds
+        {
+            int firstVisible = -1;
+            int lastVisible = -1;
+            for (int index = 0; index < elements.Count; index++)
+            {
+                Rectangle bounds = GetBounds<T>(elements[index]).BoundsSpacing;
+                bounds.Offset(origin);
+                if (bounds.IntersectsWith(contentBounds))
+                {
+                    if (firstVisible == -1)
+                    {
+                        firstVisible = index;
+                    }
+                    lastVisible = index;
+                }
+            }
+            return firstVisible == -1 ? VisibleRange.Empty : new VisibleRange(firstVisible, lastVisible);
         }
 
         /// <summary>

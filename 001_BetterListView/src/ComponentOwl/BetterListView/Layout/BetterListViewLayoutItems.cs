@@ -313,22 +313,7 @@ namespace ComponentOwl.BetterListView
         /// </summary>
         public VisibleRange j(ReadOnlyCollection<BetterListViewItem> items, Rectangle contentBounds, Point origin, int first, int last)
         {
-            int firstVisible = -1;
-            int lastVisible = -1;
-            for (int index = 0; index < items.Count; index++)
-            {
-                Rectangle bounds = GetBounds<BetterListViewItemBounds>(items[index]).BoundsSpacing;
-                bounds.Offset(origin);
-                if (bounds.IntersectsWith(contentBounds))
-                {
-                    if (firstVisible == -1)
-                    {
-                        firstVisible = index;
-                    }
-                    lastVisible = index;
-                }
-            }
-            return firstVisible == -1 ? VisibleRange.Empty : new VisibleRange(firstVisible, lastVisible);
+            return GetVisibleRange<BetterListViewItemBounds>(items, contentBounds, origin);
         }
 
         /// <summary>
