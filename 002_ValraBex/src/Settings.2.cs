@@ -58,8 +58,8 @@ namespace ValraBex
     }
 
     /// <summary>
-    /// One rule. The name holds name patterns separated by semicolons; a part after the last
-    /// semicolon that holds a slash or backslash is the folder the files must be in.
+    /// One rule. The name is a file name, or a folder in Windows form, a backslash and a file-name
+    /// pattern that may hold wildcards.
     /// </summary>
     [Serializable()]
     public class _ExeSettings
@@ -72,34 +72,23 @@ namespace ValraBex
         public _Condition condition = new _Condition();
 
         /// <summary>
-        /// Splits the name into its patterns and its folder, which is null when the rule names none.
+        /// Splits the name at its last backslash into the folder, with this system's separators,
+        /// and the pattern; the folder is null when the rule names none.
         /// </summary>
-        void split(out List<string> patterns, out string folder)
+        void split(out string pattern, out string folder)
         {
-            patterns = new List<string>();
-            folder = null;
-            string[] parts = name.Split(';');
-            string last = parts[parts.Length - 1].Trim();
-            bool hasFolder = parts.Length > 1 && (last.IndexOf('/') >= 0 || last.IndexOf('\\') >= 0);
-            if (hasFolder) folder = last;
-            for (int i = 0; i < parts.Length - (hasFolder ? 1 : 0); i++)
-            {
-                if (parts[i].Trim() != "") patterns.Add(parts[i].Trim());
-            }
+            int lastBackslash = name.LastIndexOf('\\');
+            folder = lastBackslash >= 0 ? name.Substring(0, lastBackslash).Replace('\\', Path.DirectorySeparatorChar) : null;
+            pattern = name.Substring(lastBackslash + 1);
         }
 
         public bool isMatch(string exePath)
         {
-            List<string> patterns;
+            string pattern;
             string folder;
-            split(out patterns, out folder);
-            string fileName = Path.GetFileName(exePath);
-            if (folder != null && !string.Equals(Path.GetFullPath(Path.GetDirectoryName(exePath)).TrimEnd(Path.DirectorySeparatorChar), Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase)) return false;
-            foreach (string pattern in patterns)
-            {
-                if (Wildcard.Filter(pattern, fileName).Length > 0) return true;
-            }
-            return false;
+            split(out pattern, out folder);
+            if (folder != null && !string.Equals(Path.GetDirectoryName(exePath), folder, StringComparison.OrdinalIgnoreCase)) return false;
+            return Wildcard.Filter(pattern, Path.GetFileName(exePath)).Length > 0;
         }
 
         /// <summary>
@@ -116,15 +105,15 @@ namespace ValraBex
         }
 
         /// <summary>
-        /// The paths the rule stands for: the matching files of its folder, or the patterns
-        /// themselves when it names no folder.
+        /// The paths the rule stands for: the matching files of its folder, or the name itself
+        /// when it names no folder.
         /// </summary>
         public string[] scan()
         {
-            List<string> patterns;
+            string pattern;
             string folder;
-            split(out patterns, out folder);
-            if (folder == null) return patterns.ToArray();
+            split(out pattern, out folder);
+            if (folder == null) return new[] { name };
             List<string> paths = new List<string>();
             if (Directory.Exists(folder))
             {

@@ -8,20 +8,20 @@ namespace ValraBex.Tests
     public class RuleTests
     {
         [Fact]
-        public void ExeSettingsMatchPatternsAndFolder()
+        public void ExeSettingsMatchANameOrAFolderAndPattern()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "valrabex-rule-" + Path.GetRandomFileName())).FullName;
             File.WriteAllText(Path.Combine(folder, "Worker.exe"), "");
             File.WriteAllText(Path.Combine(folder, "Other.exe"), "");
 
-            _ExeSettings patterns = new _ExeSettings { name = "worker.exe;tool*.exe" };
-            Assert.True(patterns.isMatch(Path.Combine("/any/where", "WORKER.EXE")));
-            Assert.True(patterns.isMatch("/x/toolbox.exe"));
-            Assert.False(patterns.isMatch("/x/other.exe"));
-            Assert.Equal(new[] { "worker.exe", "tool*.exe" }, patterns.scan());
+            _ExeSettings plain = new _ExeSettings { name = "worker.exe" };
+            Assert.True(plain.isMatch(Path.Combine("/any/where", "WORKER.EXE")));
+            Assert.False(plain.isMatch("/x/other.exe"));
+            Assert.Equal(new[] { "worker.exe" }, plain.scan());
 
-            _ExeSettings inFolder = new _ExeSettings { name = "worker.exe;" + folder };
+            _ExeSettings inFolder = new _ExeSettings { name = folder.Replace('/', '\\') + "\\w*.exe" };
             Assert.True(inFolder.isMatch(Path.Combine(folder, "Worker.exe")));
+            Assert.False(inFolder.isMatch(Path.Combine(folder, "Other.exe")));
             Assert.False(inFolder.isMatch("/elsewhere/Worker.exe"));
             Assert.Equal(new[] { Path.Combine(folder, "Worker.exe") }, inFolder.scan());
             Assert.False(inFolder.isMatch((EnvDTE.Processes)null));
