@@ -69,7 +69,7 @@ namespace ValraBex.Tests
                     File.Copy("/bin/sleep", Path.Combine(folder, name));
                     started.Add(System.Diagnostics.Process.Start(Path.Combine(folder, name), "60"));
                 }
-                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = "named.exe;" + folder, debuggerType = DebuggerType.Managed });
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = folder.Replace('/', '\\') + "\\n*.exe", debuggerType = DebuggerType.Managed });
                 Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = "disabled.exe", enabled = false });
 
                 Exec(addin, "Addin.AttachNow");
@@ -80,6 +80,47 @@ namespace ValraBex.Tests
             finally
             {
                 foreach (System.Diagnostics.Process process in started) process.Kill();
+            }
+        }
+
+        [Fact]
+        public void AttachNowMeetsConditionsAndChildRulesFromTheProcessDetails()
+        {
+            HostDte dte = TestHost.NewDte();
+            dynamic addin = Connect(dte, "/solutions/" + Guid.NewGuid() + "/d.sln");
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string windowsFolder = folder.Replace('/', '\\');
+            File.Copy("/bin/sleep", Path.Combine(folder, "cond.exe"));
+            File.Copy("/bin/sleep", Path.Combine(folder, "child.exe"));
+            File.Copy("/bin/sh", Path.Combine(folder, "shell.exe"));
+            try
+            {
+                System.Diagnostics.Process.Start(Path.Combine(folder, "cond.exe"), "60");
+                System.Diagnostics.Process meets = System.Diagnostics.Process.Start(Path.Combine(folder, "cond.exe"), "infinity");
+                System.Diagnostics.Process shell = System.Diagnostics.Process.Start(Path.Combine(folder, "shell.exe"), "-c \"'" + Path.Combine(folder, "child.exe") + "' 60 & wait\"");
+                System.Diagnostics.Process unparented = System.Diagnostics.Process.Start(Path.Combine(folder, "child.exe"), "60");
+                System.Threading.Thread.Sleep(300);
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = windowsFolder + "\\cond.exe", condition = new _Condition { commandLine = "infinity" } });
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = windowsFolder + "\\shell.exe" });
+                Settings.CurrentSolutionSettings.exes.Add(new _ExeSettings { name = windowsFolder + "\\child.exe", childDebugging = ChildDebugging.Children });
+
+                // The second run finds the shell debugged, whichever order the processes came in.
+                Exec(addin, "Addin.AttachNow");
+                Exec(addin, "Addin.AttachNow");
+
+                string[] attached = dte.HostDebugger.Attaches.Select(attach => string.Join("|", attach.Split('|').Take(2))).OrderBy(attach => attach).ToArray();
+                Assert.Equal(3, attached.Length);
+                Assert.StartsWith(Path.Combine(folder, "child.exe") + "|", attached[0]);
+                Assert.NotEqual(Path.Combine(folder, "child.exe") + "|" + unparented.Id, attached[0]);
+                Assert.Equal(Path.Combine(folder, "cond.exe") + "|" + meets.Id, attached[1]);
+                Assert.Equal(Path.Combine(folder, "shell.exe") + "|" + shell.Id, attached[2]);
+            }
+            finally
+            {
+                foreach (EnvDTE.Process process in dte.HostDebugger.LocalProcesses)
+                {
+                    if (process.Name.StartsWith(folder)) System.Diagnostics.Process.GetProcessById(process.ProcessID).Kill();
+                }
             }
         }
 
