@@ -285,7 +285,7 @@ namespace IdeHost
     }
 
     /// <summary>Stands in for the IDE's DebuggerEvents: keeps the handlers, HostDebugger raises them.</summary>
-    public class HostDebuggerEvents : DebuggerEvents
+    public class HostDebuggerEvents : HostEventSource, DebuggerEvents
     {
         public event _dispDebuggerEvents_OnEnterRunModeEventHandler OnEnterRunMode;
         public event _dispDebuggerEvents_OnEnterDesignModeEventHandler OnEnterDesignMode;
@@ -294,14 +294,14 @@ namespace IdeHost
         public event _dispDebuggerEvents_OnExceptionNotHandledEventHandler OnExceptionNotHandled;
         public event _dispDebuggerEvents_OnContextChangedEventHandler OnContextChanged;
 
-        internal void RaiseOnEnterRunMode(dbgEventReason reason) => OnEnterRunMode?.Invoke(reason);
-        internal void RaiseOnEnterDesignMode(dbgEventReason reason) => OnEnterDesignMode?.Invoke(reason);
-        internal void RaiseOnContextChanged(Process process) => OnContextChanged?.Invoke(process, null, null, null);
+        internal void RaiseOnEnterRunMode(dbgEventReason reason) => Raise(OnEnterRunMode, handler => handler(reason));
+        internal void RaiseOnEnterDesignMode(dbgEventReason reason) => Raise(OnEnterDesignMode, handler => handler(reason));
+        internal void RaiseOnContextChanged(Process process) => Raise(OnContextChanged, handler => handler(process, null, null, null));
 
         internal void RaiseOnEnterBreakMode(dbgEventReason reason)
         {
             dbgExecutionAction action = dbgExecutionAction.dbgExecutionActionDefault;
-            OnEnterBreakMode?.Invoke(reason, ref action);
+            Raise(OnEnterBreakMode, handler => handler(reason, ref action));
         }
     }
 

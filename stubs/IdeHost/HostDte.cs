@@ -24,7 +24,7 @@ namespace IdeHost
         public HostDte(IntPtr mainWindowHandle = default(IntPtr))
         {
             _mainWindow = new HostWindow(this, mainWindowHandle, "IdeHost");
-            _events = new HostEvents();
+            _events = new HostEvents(Report);
             _solution = new HostSolution(this, _events.HostSolutionEvents);
             _debugger = new HostDebugger(this, _events.HostDebuggerEvents);
             _itemOperations = new HostItemOperations(this);
@@ -202,6 +202,11 @@ namespace IdeHost
         public HostSolutionEvents HostSolutionEvents { get; } = new HostSolutionEvents();
         public HostDebuggerEvents HostDebuggerEvents { get; } = new HostDebuggerEvents();
 
+        public HostEvents(Action<string> report)
+        {
+            HostDteEvents.Report = HostSolutionEvents.Report = HostDebuggerEvents.Report = report;
+        }
+
         public DTEEvents DTEEvents => HostDteEvents;
         public SolutionEvents SolutionEvents => HostSolutionEvents;
         public DebuggerEvents DebuggerEvents => HostDebuggerEvents;
@@ -231,8 +236,35 @@ namespace IdeHost
         public object GetObject(string Name) => throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// What the IDE's event sources share: each handler is called in turn, and one that throws is
+    /// reported and stops neither the others nor the IDE.
+    /// </summary>
+    public abstract class HostEventSource
+    {
+        internal Action<string> Report = text => { };
+
+        /// <summary>Gives the number of handlers it reached.</summary>
+        internal int Raise<T>(T handlers, Action<T> call) where T : Delegate
+        {
+            Delegate[] list = handlers?.GetInvocationList() ?? new Delegate[0];
+            foreach (T handler in list)
+            {
+                try
+                {
+                    call(handler);
+                }
+                catch (Exception ex)
+                {
+                    Report("event handler " + handler.Method.DeclaringType + "." + handler.Method.Name + " failed: " + ex);
+                }
+            }
+            return list.Length;
+        }
+    }
+
     /// <summary>Stands in for the IDE's DTEEvents: keeps the handlers, the host raises OnBeginShutdown.</summary>
-    public class HostDteEvents : DTEEvents
+    public class HostDteEvents : HostEventSource, DTEEvents
     {
         public event _dispDTEEvents_OnStartupCompleteEventHandler OnStartupComplete;
         public event _dispDTEEvents_OnBeginShutdownEventHandler OnBeginShutdown;
@@ -240,11 +272,6 @@ namespace IdeHost
         public event _dispDTEEvents_OnMacrosRuntimeResetEventHandler OnMacrosRuntimeReset;
 
         /// <summary>Raises OnBeginShutdown; gives the number of handlers it reached.</summary>
-        public int RaiseOnBeginShutdown()
-        {
-            _dispDTEEvents_OnBeginShutdownEventHandler handlers = OnBeginShutdown;
-            handlers?.Invoke();
-            return handlers?.GetInvocationList().Length ?? 0;
-        }
+        public int RaiseOnBeginShutdown() => Raise(OnBeginShutdown, handler => handler());
     }
 }

@@ -83,7 +83,7 @@ namespace IdeHost
     }
 
     /// <summary>Stands in for the IDE's SolutionEvents: keeps the handlers, HostSolution raises them.</summary>
-    public class HostSolutionEvents : SolutionEvents
+    public class HostSolutionEvents : HostEventSource, SolutionEvents
     {
         public event _dispSolutionEvents_OpenedEventHandler Opened;
         public event _dispSolutionEvents_BeforeClosingEventHandler BeforeClosing;
@@ -94,9 +94,9 @@ namespace IdeHost
         public event _dispSolutionEvents_ProjectRemovedEventHandler ProjectRemoved;
         public event _dispSolutionEvents_ProjectRenamedEventHandler ProjectRenamed;
 
-        internal void RaiseOpened() => Opened?.Invoke();
-        internal void RaiseBeforeClosing() => BeforeClosing?.Invoke();
-        internal void RaiseAfterClosing() => AfterClosing?.Invoke();
-        internal void RaiseRenamed(string oldName) => Renamed?.Invoke(oldName);
+        internal void RaiseOpened() => Raise(Opened, handler => handler());
+        internal void RaiseBeforeClosing() => Raise(BeforeClosing, handler => handler());
+        internal void RaiseAfterClosing() => Raise(AfterClosing, handler => handler());
+        internal void RaiseRenamed(string oldName) => Raise(Renamed, handler => handler(oldName));
     }
 }

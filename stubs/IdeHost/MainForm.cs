@@ -28,8 +28,10 @@ namespace IdeHost
             _steps = new Queue<KeyValuePair<string, string>>(steps);
             _closeDialogs = closeDialogs;
             Text = "IdeHost (stands in for the IDE) - " + packageName;
-            Width = 720;
-            Height = 420;
+            // Wide and tall enough that the add-in's options dialog, centred on it, is whole on a
+            // 1280 x 900 screen.
+            Width = 1100;
+            Height = 640;
 
             var menu = new MenuStrip();
             var fileMenu = new ToolStripMenuItem("&File");
@@ -56,6 +58,7 @@ namespace IdeHost
                 else
                     _log.Items.Add(text);
             };
+            Application.ThreadException += (s, e) => _dte.Report("unhandled exception: " + e.Exception);
         }
 
         protected override void OnShown(EventArgs e)
@@ -186,14 +189,7 @@ namespace IdeHost
             if (!e.Cancel && !_shutdown)
             {
                 _shutdown = true;
-                try
-                {
-                    _dte.BeginShutdown();
-                }
-                catch (Exception ex)
-                {
-                    _dte.Report("shutdown handler failed: " + ex);
-                }
+                _dte.BeginShutdown();
             }
         }
     }

@@ -65,6 +65,9 @@ namespace IdeHost
 
             InstallFolder.Write(installDir);
             Application.EnableVisualStyles();
+            // As the IDE, report what an add-in's handler lets escape and go on; the mode is set
+            // before the first window is created.
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
             Application.Run(new MainForm(packageName, steps, closeDialogs));
             return 0;
         }
