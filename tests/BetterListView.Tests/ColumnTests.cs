@@ -55,6 +55,18 @@ namespace BetterListView.Tests
             }
         }
 
+        [Fact]
+        public void FirstClickOnAnAlreadyOrderedColumnShowsItsSortGlyph()
+        {
+            using (var list = new TestList("a", "b", "c"))
+            {
+                list.Columns.Add(new BetterListViewColumnHeader("Name") { Width = 100, Style = BetterListViewColumnHeaderStyle.Sortable });
+                TestList.Pump();
+                list.Click(TestList.Middle(list.GetColumnHeaderBounds(list.Columns[0]).BoundsOuter));
+                Assert.False(list.GetColumnHeaderBounds(list.Columns[0]).BoundsSortGlyph.IsEmpty);
+            }
+        }
+
         static Point Border(TestList list, int column)
         {
             Rectangle header = list.GetColumnHeaderBounds(list.Columns[column]).BoundsOuter;

@@ -273,17 +273,15 @@ namespace ComponentOwl.BetterListView
 			// it.
 			sc.SetSortList(sl, cl, bypartOf);
 
-			// Virtual sorting and empty lists reorder nothing; only layout and header drawing are
-			// refreshed to show the new sort state.
-			if (SortVirtual || Items.Count == 0) {
-
-				this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw, HeaderBounds);
-				this.RefreshView();
-
-			} else {
+			// Virtual sorting and empty lists reorder nothing; layout and header drawing are
+			// refreshed to show the new sort state whether or not any item moved.
+			if (!SortVirtual && Items.Count != 0) {
 
 				Items.Sort(itemComparer);
 			}
+
+			this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw, HeaderBounds);
+			this.RefreshView();
 
 			// Raised even when no items were reordered.
 			OnAfterItemSort(new BetterListViewAfterItemSortEventArgs(@columnClicked, sortList));
