@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ComponentOwl.BetterListView;
@@ -20,6 +21,20 @@ namespace BetterListView.Tests
                 Assert.Equal(new[] { 1, 2, 3 }, Selected(list));
                 list.Click(list.Center(list.Items[2]), Keys.Control);
                 Assert.Equal(new[] { 1, 3 }, Selected(list));
+            }
+        }
+
+        [Fact]
+        public void BandFromEmptySpaceSelectsTheItemsItCovers()
+        {
+            using (var list = new TestList("a", "b", "c", "d"))
+            {
+                list.Items[0].Selected = true;
+                Assert.Equal(new[] { 0 }, Selected(list));
+                Point below = list.Center(list.Items[3]);
+                below.Y += 40;
+                list.Drag(below, list.Center(list.Items[2]));
+                Assert.Equal(new[] { 2, 3 }, Selected(list));
             }
         }
 

@@ -440,11 +440,9 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 			}
-			// c changes only when an item was hit, and then holds the first hit in index order.
-			if (firstHitItem != null) {
-				snapshot.Anchor = firstHitItem;
-			}
-			snapshot.f_RemoveFromHitTestMap(GetItemGroups(items), items);
+			// The drag ends in a new snapshot, so it is applied as a change. Its anchor changes only
+			// when an item was hit, and then holds the first hit in index order.
+			snapshot = new SelectionSnapshot(GetItemGroups(items), items, firstHitItem != null ? firstHitItem : snapshot.Anchor);
 			Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 		}
 		private void RaiseDragSelectionEnded(BetterListViewReadOnlyItemSet dragItems) {
