@@ -601,6 +601,15 @@ namespace ComponentOwl.BetterListView {
 						invalidBounds = new Rectangle(invalidBounds.Left, invalidBounds.Top - 1, invalidBounds.Width, invalidBounds.Height + 2);
 					}
 					Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, invalidBounds);
+					// Headers of groups that enter or leave the snapshot's groups change their look
+					// with the items, so they are repainted too.
+					foreach (BetterListViewGroup group in GetItemGroups(changedItems)) {
+						if (snapshot.p_.Contains(group) != previous.p_.Contains(group)) {
+							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
+							bounds.Offset(origin);
+							Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, bounds);
+						}
+					}
 				}
 				// A single selected item raises Selection, and exactly one addition or removal
 				// raises SelectionAdd or SelectionRemove. Anything else raises SelectionWithin. An
