@@ -117,11 +117,9 @@ namespace ValraBex
             List<string> paths = new List<string>();
             if (Directory.Exists(folder))
             {
-                string[] files = Directory.GetFiles(folder);
-                foreach (string file in files)
-                {
-                    if (isMatch(file)) paths.Add(file);
-                }
+                // One Filter call over the file names builds the pattern's regex once.
+                string[] names = Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName);
+                foreach (string match in Wildcard.Filter(pattern, names)) paths.Add(Path.Combine(folder, match));
             }
             return paths.ToArray();
         }
