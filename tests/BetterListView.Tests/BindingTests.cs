@@ -30,5 +30,35 @@ namespace BetterListView.Tests
                 Assert.Same(list.Items[2], list.HitTest(list.Center(list.Items[2])).ItemDisplay);
             }
         }
+    
+        [Fact]
+        public void ValueMemberLeavesTheDisplayMemberShown()
+        {
+            using (var list = new TestList())
+            {
+                list.DisplayMember = "Name";
+                list.DataSource = new BindingList<Row> { new Row { Name = "a", Size = 1 }, new Row { Name = "b", Size = 2 } };
+                list.ValueMember = "Size";
+                TestList.Pump();
+                Assert.Equal(new[] { "a", "b" }, list.Items.Select(i => i.Text).ToArray());
+                Assert.Equal("Size", list.ValueMember);
+            }
+        }
+
+        [Fact]
+        public void RemovingAnItemFromTheViewRemovesOnlyItsRow()
+        {
+            using (var list = new TestList())
+            {
+                var rows = new BindingList<Row> { new Row { Name = "a" }, new Row { Name = "b" }, new Row { Name = "c" } };
+                list.DisplayMember = "Name";
+                list.DataSource = rows;
+                TestList.Pump();
+                list.Items.RemoveAt(0);
+                TestList.Pump();
+                Assert.Equal(new[] { "b", "c" }, rows.Select(r => r.Name).ToArray());
+                Assert.Equal(new[] { "b", "c" }, list.Items.Select(i => i.Text).ToArray());
+            }
+        }
     }
 }

@@ -39,6 +39,9 @@ namespace BetterListView.Tests
                 list.Click(TestList.Middle(first.BoundsCheckBox));
                 Assert.True(list.Items[0].Checked);
                 Assert.Same(list.Items[0], checkedItem);
+                list.Items.Add(new BetterListViewItem("no size"));
+                TestList.Pump();
+                Assert.Equal(Rectangle.Empty, list.GetSubItemRect(3, 1));
             }
         }
 
@@ -86,6 +89,18 @@ namespace BetterListView.Tests
                 Assert.True(list.GetItemBounds(list.Items[0]).SubItemBounds[0].IsTextShrunk);
                 list.Click(Border(list, 0), clicks: 2);
                 Assert.False(list.GetItemBounds(list.Items[0]).SubItemBounds[0].IsTextShrunk);
+            }
+        }
+
+        [Fact]
+        public void ABorderDraggedAwayAndBackWithoutSmoothResizeKeepsTheStartWidth()
+        {
+            using (var list = Details())
+            {
+                list.Columns[0].SmoothResize = false;
+                Point border = Border(list, 0);
+                list.DragThrough(border, new Point(border.X + 40, border.Y), border);
+                Assert.Equal(100, list.Columns[0].Width);
             }
         }
 

@@ -1,6 +1,8 @@
+using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ComponentOwl.BetterListView;
@@ -46,6 +48,23 @@ namespace BetterListView.Tests
                 PointerLater(list.PointToScreen(to));
                 list.Drag(from, new Point(from.X, from.Y + 20));
                 Assert.Equal(new[] { "b", "c", "a", "d" }, list.Items.Select(i => i.Text).ToArray());
+            }
+        }
+    
+        [Fact]
+        public void ADropHandlerThatThrowsLeavesSelectionChangedResumed()
+        {
+            using (var list = new TestList("a", "b"))
+            {
+                list.AllowDrop = true;
+                list.ItemDrop += (s, e) => throw new InvalidOperationException("drop");
+                Exception reported = null;
+                list.DragDropException += (s, e) => { reported = e.Exception; e.ShowExceptionDialog = false; };
+                Point over = list.PointToScreen(list.Center(list.Items[1]));
+                var drop = new DragEventArgs(new DataObject("text"), 0, over.X, over.Y, DragDropEffects.Move, DragDropEffects.Move);
+                typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { drop });
+                Assert.IsType<InvalidOperationException>(reported.InnerException);
+                Assert.False(list.IsSelectionChangedSuspended);
             }
         }
     }

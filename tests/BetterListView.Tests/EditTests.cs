@@ -53,5 +53,32 @@ namespace BetterListView.Tests
                 Assert.Equal("two", list.Items[0].SubItems[1].Text);
             }
         }
+    
+        [Fact]
+        public void LabelEditOffAlsoEndsSubItemEditing()
+        {
+            using (var list = new TestList("a"))
+            {
+                list.LabelEditModeSubItems = BetterListViewLabelEditMode.Text;
+                list.LabelEdit = false;
+                Assert.False(list.LabelEdit);
+            }
+        }
+
+        [Fact]
+        public void AnEditCancelledInBeforeLabelEditLetsTheNextOneOpen()
+        {
+            using (var list = new TestList("a"))
+            {
+                list.LabelEdit = true;
+                bool cancel = true;
+                list.BeforeLabelEdit += (s, e) => e.CancelEdit = cancel;
+                list.BeginEdit(list.Items[0].SubItems[0]);
+                Assert.DoesNotContain(list.Controls.OfType<TextBox>(), c => c.Visible);
+                cancel = false;
+                list.BeginEdit(list.Items[0].SubItems[0]);
+                Assert.Contains(list.Controls.OfType<TextBox>(), c => c.Visible);
+            }
+        }
     }
 }

@@ -39,6 +39,26 @@ namespace BetterListView.Tests
         }
 
         [Fact]
+        public void RightClickOnEmptySpaceWithAContextMenuClearsTheSelection()
+        {
+            using (var list = new TestList("a", "b", "c"))
+            {
+                list.ContextMenuStrip = new ContextMenuStrip();
+                list.ContextMenuStrip.Items.Add("menu");
+                Point below = list.Center(list.Items[2]);
+                below.Y += 40;
+                foreach (bool readOnly in new[] { false, true })
+                {
+                    list.ReadOnly = readOnly;
+                    list.Items[1].Selected = true;
+                    list.Click(below, button: MouseButtons.Right);
+                    list.ContextMenuStrip.Close();
+                    Assert.Empty(Selected(list));
+                }
+            }
+        }
+
+        [Fact]
         public void ArrowKeysMoveAndShiftArrowExtendsTheSelection()
         {
             using (var list = new TestList("a", "b", "c", "d"))

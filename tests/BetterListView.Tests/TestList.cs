@@ -31,10 +31,10 @@ namespace BetterListView.Tests
 
         public static Point Middle(Rectangle r) => new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
 
-        public void Click(Point p, Keys modifiers = Keys.None, int clicks = 1)
+        public void Click(Point p, Keys modifiers = Keys.None, int clicks = 1, MouseButtons button = MouseButtons.Left)
         {
             Hold(modifiers, true);
-            var e = new MouseEventArgs(MouseButtons.Left, clicks, p.X, p.Y, 0);
+            var e = new MouseEventArgs(button, clicks, p.X, p.Y, 0);
             OnMouseDown(e);
             if (clicks == 2) OnDoubleClick(e);
             OnMouseUp(e);
@@ -53,6 +53,16 @@ namespace BetterListView.Tests
             OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
             for (int i = 1; i <= 4; i++) OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, from.X + (to.X - from.X) * i / 4, from.Y + (to.Y - from.Y) * i / 4, 0));
             OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+            Pump();
+        }
+
+        /// <summary>Press at the first point, move through the others, release at the last.</summary>
+        public void DragThrough(params Point[] points)
+        {
+            OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, points[0].X, points[0].Y, 0));
+            foreach (Point p in points) OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0));
+            Point last = points[points.Length - 1];
+            OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, last.X, last.Y, 0));
             Pump();
         }
 

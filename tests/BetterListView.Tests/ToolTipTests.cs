@@ -38,5 +38,23 @@ namespace BetterListView.Tests
                 Assert.Equal("column tip", ToolTipAt(list, TestList.Middle(list.GetColumnHeaderBounds(list.Columns[1]).BoundsText)));
             }
         }
+    
+        [Fact]
+        public void MovingToAnItemWithTheSameTipBoundsShowsItsOwnTip()
+        {
+            using (var list = new TestList("a", "b"))
+            {
+                list.ShowToolTips = true;
+                foreach (BetterListViewItem item in list.Items)
+                {
+                    BetterListViewToolTipInfo tip = Tip("tip " + item.Text);
+                    tip.Bounds = new Rectangle(0, 0, 400, 400);
+                    item.ToolTips.Add(tip);
+                }
+                TestList.Pump();
+                Assert.Equal("tip a", ToolTipAt(list, list.Center(list.Items[0])));
+                Assert.Equal("tip b", ToolTipAt(list, list.Center(list.Items[1])));
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows.Forms;
 using ComponentOwl.BetterListView;
 using Xunit;
 
@@ -20,6 +21,19 @@ namespace BetterListView.Tests
                 TestList.Pump();
                 foreach (BetterListViewItem item in list.Items)
                     Assert.Same(item, list.HitTest(list.Center(item)).ItemDisplay);
+            }
+        }
+
+        [Fact]
+        public void ImageListReadsBackOnlyWhenEveryViewHoldsIt()
+        {
+            using (var list = new TestList("one"))
+            {
+                var images = new ImageList();
+                list.SetImageListItems(BetterListViewView.Details, images);
+                Assert.Null(list.ImageList);
+                list.ImageList = images;
+                Assert.Same(images, list.ImageList);
             }
         }
     }

@@ -244,8 +244,8 @@ namespace ComponentOwl.BetterListView {
                     newWidth = Math.Max(newWidth, resizeState.ColumnHeader.MinimumWidth);
 
                     // The width-changing event fires only when the clamped width actually differs
-                    // from the current width.
-                    if(newWidth != resizeState.ColumnHeader.Width) {
+                    // from the width set so far.
+                    if(newWidth != resizeState.CurrentWidth) {
                         BetterListViewColumnWidthChangingEventArgs widthArgs = new BetterListViewColumnWidthChangingEventArgs(resizeState.ColumnHeader, BetterListViewColumnWidthChangeSource.ResizeMouse, newWidth);
 
                         try {

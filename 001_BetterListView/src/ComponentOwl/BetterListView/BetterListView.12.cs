@@ -59,6 +59,7 @@ namespace ComponentOwl.BetterListView
                     {
                         //Выводит ContextMenu БетерЛистВью
                         selection = new SelectionSnapshot(new BetterListViewGroup[0], new BetterListViewItem[0], selection.Anchor);
+                        changeMode = BetterListViewSelectionChangeMode.MouseButton;
                         contextMenu = ContextMenuStrip;
                     }
                 }
@@ -568,6 +569,7 @@ namespace ComponentOwl.BetterListView
                             else
                             {
                                 selection = new SelectionSnapshot(new BetterListViewGroup[0], new BetterListViewItem[0], selection.Anchor);
+                                changeMode = BetterListViewSelectionChangeMode.MouseButton;
                                 contextMenu = ContextMenuStrip;
                             }
                         }
@@ -578,6 +580,7 @@ namespace ComponentOwl.BetterListView
                         else if (BoundsContent.Contains(e.Location) && ContextMenuStrip != null)
                         {
                             selection = new SelectionSnapshot(new BetterListViewGroup[0], new BetterListViewItem[0], selection.Anchor);
+                            changeMode = BetterListViewSelectionChangeMode.MouseButton;
                             contextMenu = ContextMenuStrip;
                         }
                     }

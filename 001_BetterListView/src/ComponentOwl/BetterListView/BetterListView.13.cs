@@ -1068,7 +1068,12 @@ namespace ComponentOwl.BetterListView {
             get {
                 // Returns the list only when every view holds the same instance. If any two views
                 // hold different lists, it returns null. For example, a list on Details and
-                // another on Tile read back as null. An empty map also yields null.
+                // another on Tile read back as null. A view with no list holds null, so a list on
+                // only some views, or an empty map, also yields null.
+                if ( imageListsByView.Count != Enum.GetValues( typeof( BetterListViewView ) ).Length ) {
+                    return null;
+                }
+
                 ImageList first = null;
                 foreach ( var item in imageListsByView.Values ) {
                     if ( first == null ) {

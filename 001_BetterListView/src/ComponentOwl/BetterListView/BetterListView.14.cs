@@ -114,7 +114,7 @@ namespace ComponentOwl.BetterListView {
 				
 				BetterListViewLabelEditMode blt = (value ? BetterListViewLabelEditMode.Text : BetterListViewLabelEditMode.None);
 				
-				if (labelEditMode == blt) return;
+				if (labelEditMode == blt && (value || labelEditModeAlt == BetterListViewLabelEditMode.None)) return;
 				labelEditMode = blt;
 				// Turning editing on only sets the item mode to Text and leaves the sub-item mode
 				// as it was. Turning it off clears both.

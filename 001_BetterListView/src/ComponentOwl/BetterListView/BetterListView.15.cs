@@ -745,7 +745,7 @@ namespace ComponentOwl.BetterListView
 			{
 				// The value is kept in displayMemberInfo, and null is stored as an empty string.
 				displayMemberInfo = new BindingMemberInfo(value ?? string.Empty);
-				BindToDataSource(this.dataSource, new BindingMemberInfo(value), false);
+				BindToDataSource(this.dataSource, this.dataMember, false);
 			}
 		}
 

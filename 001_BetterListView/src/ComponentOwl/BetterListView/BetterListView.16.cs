@@ -334,8 +334,8 @@ namespace ComponentOwl.BetterListView {
 		public void EnsureVisible(IEnumerable<int> indices) {
 			Guard.NotNull(indices, ResourceStrings.GetString(13852));
 			Rectangle bounds = this.BoundsContent;
-			// Nothing is scrolled while the content area has no size.
-			if (bounds.Width <= 0 || bounds.Height <= 0) {
+			// Nothing is scrolled while the content area has no size or the list has no items.
+			if (bounds.Width <= 0 || bounds.Height <= 0 || this.Items.Count == 0) {
 				return;
 			}
 			BetterListViewItemCollection items = new BetterListViewItemCollection();

@@ -197,7 +197,7 @@ namespace ComponentOwl.BetterListView {
 			if (end < viewStart) {
 				return viewStart - start;
 			}
-			if (start <= viewEnd) {
+			if (start >= viewStart && start <= viewEnd) {
 				return 0;
 			}
 			return viewStart - start;

@@ -591,7 +591,7 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(ResourceStrings.GetString(30823));
                 stringBuilder.AppendLine(ResourceStrings.GetString(30728));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnSelectionInfo.StartLocation));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnDragInfo.Column));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnSelectionInfo.ColumnHeader));
             }
             if (!InteractionState.ColumnResizeInfo.f)
             {

@@ -423,7 +423,7 @@ namespace ComponentOwl.BetterListView
                 custom |= BetterListViewHitTestLocations.SubItem;
                 BetterListViewSubItemBounds bounds4 = (BetterListViewSubItemBounds) ((BetterListViewItemBounds) ((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
                 bounds4.Offset(point2);
-                BetterListViewCheckBoxAppearance appearance = (subItem.Index == 0) ? item.EffectiveCheckBoxAppearance : subItem.EffectiveCheckBoxAppearance;
+                BetterListViewCheckBoxAppearance appearance = (subItem.Index == 0) ? subItem.Item.EffectiveCheckBoxAppearance : subItem.EffectiveCheckBoxAppearance;
                 if (appearance != BetterListViewCheckBoxAppearance.Hide)
                 {
                     if (!bounds4.BoundsCheckBox.Size.IsEmpty && bounds4.BoundsCheckBox.Contains(ptMouse))

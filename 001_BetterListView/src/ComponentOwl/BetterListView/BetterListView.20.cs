@@ -58,6 +58,7 @@ namespace ComponentOwl.BetterListView
 			if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeader) == BetterListViewHitTestLocations.ColumnHeader && ShowToolTipsColumns)
 			{
 				hot = this.HitTestResult.ColumnHeader;
+				e = hot;
 				hoc = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)hot).LayoutBounds.Clone();
 				// Column headers are shifted by ContentOffset. The other elements below are
 				// shifted by ContentOrigin.
@@ -110,6 +111,7 @@ namespace ComponentOwl.BetterListView
 			{
 				sub = this.HitTestResult.SubItem;
 				dis = sub.Item;
+				e = sub;
 				sui = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds).SubItemBounds[sub.Index].Clone();
 				sui.Offset(this.ContentOrigin);
 				lst = (BetterListViewToolTipInfoCollection)sub.ToolTips.Clone();
@@ -151,6 +153,7 @@ namespace ComponentOwl.BetterListView
 			{
 				dis = this.HitTestResult.ItemDisplay;
 				sub = this.HitTestResult.SubItem;
+				e = dis;
 				ibd = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds.Clone();
 				ibd.Offset(this.ContentOrigin);
 				lst = (BetterListViewToolTipInfoCollection)dis.ToolTips.Clone();
@@ -195,6 +198,7 @@ namespace ComponentOwl.BetterListView
 			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.Group) == BetterListViewHitTestLocations.Group && this.ShowToolTipsGroups == true)
 			{
 				grp = this.HitTestResult.Group;
+				e = grp;
 				gd = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)grp).LayoutBounds.Clone();
 				gd.Offset(this.ContentOrigin);
 				lst = (BetterListViewToolTipInfoCollection)grp.ToolTips.Clone();

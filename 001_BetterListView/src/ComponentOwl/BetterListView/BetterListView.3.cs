@@ -16,16 +16,14 @@ namespace ComponentOwl.BetterListView
 		internal string SetCellValue(int item, int column, object newValue)
 		{
 			// Column 0 may be addressed even with no columns, because bindingMembers always holds
-			// at least one entry.
+			// at least one entry; any other column needs the columns.
 			Guard.Requires(Items.Count != 0, "Cannot update column data when virtual list size equals zero.");
 
 			Guard.InRange(item, 0, Items.Count - 1, "item");
 
 			if (Columns.Count == 0)
-				Guard.AtLeast(
-					column,
-					0,
-					"column",
+				Guard.Requires(
+					column == 0,
 					"There must be at least one column in the virtual list view.");
 			else
 				Guard.InRange(
@@ -102,6 +100,8 @@ namespace ComponentOwl.BetterListView
 					propertyDescriptor = currentDataManager.GetItemProperties().Find(
 						bindingMember,
 						false);
+					if (propertyDescriptor == null)
+						throw new InvalidOperationException(string.Format("Property \"{0}\" does not exist.", bindingMember));
 					propertyType = propertyDescriptor.PropertyType;
 					typeConverter = propertyDescriptor.Converter;
 				}
@@ -485,10 +485,10 @@ namespace ComponentOwl.BetterListView
 
 				Items.Clear();
 				Items.AddRange(items);
-				Items.EndSetInternal();
 			}
 			finally
 			{
+				Items.EndSetInternal();
 				this.EndUpdate();
 				isDataUpdating = false;
 			}
@@ -515,12 +515,21 @@ namespace ComponentOwl.BetterListView
 					{
 						// Indices are sorted and removed from the highest down, so each removal
 						// leaves the lower pending indices valid. Example: removing 1 and 3 from
-						// five rows removes 3 first, then 1.
+						// five rows removes 3 first, then 1. The view has already removed its
+						// items, so the flag makes OnDataListChanged ignore the deletions.
 						List<int> list = new List<int>(changeInfo.Elements.Values);
 						list.Sort();
-						for (int k = list.Count - 1; k >= 0; k--)
+						try
 						{
-							this.dataManager.RemoveAt(list[k]);
+							isDataUpdating = true;
+							for (int k = list.Count - 1; k >= 0; k--)
+							{
+								this.dataManager.RemoveAt(list[k]);
+							}
+						}
+						finally
+						{
+							isDataUpdating = false;
 						}
 						break;
 					}
@@ -529,40 +538,44 @@ namespace ComponentOwl.BetterListView
 				case BetterListViewElementCollectionChangeType.Sort:
 					{
 						this.dataManager.SuspendBinding();
-
-						int currentDataManagerPosition = this.dataManager.Position;
-						// Maps old source index to new view index. Example: rows [A,B,C] with A
-						// moved 0→2 and C moved 2→0 give {0:2, 2:0}; valuesCopy becomes [C,B,A],
-						// and a position of 0 becomes 2. A duplicate old index makes Add throw.
-						Dictionary<int, int> oldIndexNewIndex = new Dictionary<int, int>();
-						foreach (KeyValuePair<BetterListViewElementBase, int> pair in changeInfo.Elements)
+						try
 						{
-							oldIndexNewIndex.Add(pair.Value, pair.Key.Index);
-						}
-							
-						IList list = this.dataManager.List;
-						object[] valuesCopy = new object[list.Count];
-						for (int i = 0; i < list.Count; i++)
-						{
-							// Rows not in the change set keep their own slot.
-							if (oldIndexNewIndex.ContainsKey(i))
-								valuesCopy[oldIndexNewIndex[i]] = list[i];
-							else
-								valuesCopy[i] = list[i];
-						}
-						for (int l = 0; l < list.Count; l++)
-						{
-							list[l] = valuesCopy[l];
-						}
-						if (currentDataManagerPosition != -1)
-						{
-							if (oldIndexNewIndex.ContainsKey(currentDataManagerPosition))
+							int currentDataManagerPosition = this.dataManager.Position;
+							// Maps old source index to new view index. Example: rows [A,B,C] with A
+							// moved 0→2 and C moved 2→0 give {0:2, 2:0}; valuesCopy becomes [C,B,A],
+							// and a position of 0 becomes 2. A duplicate old index makes Add throw.
+							Dictionary<int, int> oldIndexNewIndex = new Dictionary<int, int>();
+							foreach (KeyValuePair<BetterListViewElementBase, int> pair in changeInfo.Elements)
 							{
-								this.dataManager.Position = oldIndexNewIndex[currentDataManagerPosition];
+								oldIndexNewIndex.Add(pair.Value, pair.Key.Index);
+							}
+							
+							IList list = this.dataManager.List;
+							object[] valuesCopy = new object[list.Count];
+							for (int i = 0; i < list.Count; i++)
+							{
+								// Rows not in the change set keep their own slot.
+								if (oldIndexNewIndex.ContainsKey(i))
+									valuesCopy[oldIndexNewIndex[i]] = list[i];
+								else
+									valuesCopy[i] = list[i];
+							}
+							for (int l = 0; l < list.Count; l++)
+							{
+								list[l] = valuesCopy[l];
+							}
+							if (currentDataManagerPosition != -1)
+							{
+								if (oldIndexNewIndex.ContainsKey(currentDataManagerPosition))
+								{
+									this.dataManager.Position = oldIndexNewIndex[currentDataManagerPosition];
+								}
 							}
 						}
-
-						this.dataManager.ResumeBinding();
+						finally
+						{
+							this.dataManager.ResumeBinding();
+						}
 
 						break;
 					}

@@ -87,11 +87,10 @@ namespace ComponentOwl.BetterListView
 					this.SetInteractionState( newControlState );
 					this.SetFocusedElement( newAnchor, BetterListViewSelectionChangeMode.DragDrop );
 					this.ApplySelectionSnapshot( dragInfo, BetterListViewSelectionChangeMode.DragDrop );
-
-					ResumeSelectionChanged();
 				}
 				finally
 				{
+					ResumeSelectionChanged();
 					EndUpdate();
 				}
 

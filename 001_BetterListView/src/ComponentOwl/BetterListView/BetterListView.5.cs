@@ -337,11 +337,11 @@ namespace ComponentOwl.BetterListView
 					alignment = ContentAlignment.MiddleLeft;
 				else
 				{
-					// Default alignment falls back to the layout's item default. Only Right gives
-					// a right-aligned editor; Left and Center both give MiddleLeft.
+					// Default alignment falls back to the layout's item default. Center gives a
+					// centred editor, Right a right-aligned one, and Left gives MiddleLeft.
 					TextAlignmentHorizontal alignHorizontal = (eventArgs.SubItem.AlignHorizontal == TextAlignmentHorizontal.Default) ? CurrentLayoutItems.DefaultTextAlignmentHorizontal : eventArgs.SubItem.AlignHorizontal;
 					if (alignHorizontal == TextAlignmentHorizontal.Center)
-						alignment = ContentAlignment.MiddleLeft;
+						alignment = ContentAlignment.MiddleCenter;
 					else if (alignHorizontal == TextAlignmentHorizontal.Right)
 						alignment = ContentAlignment.MiddleRight;
 					else

@@ -782,11 +782,21 @@ namespace ComponentOwl.BetterListView {
 							control.Focus();
 							this.SetInteractionState(state);
 						}
+						else {
+							// The editor was never placed, so it is taken down and the edit ends.
+							this.Controls.Remove(control);
+							control.Dispose();
+							this.EndLabelEdit(true);
+						}
 					}
 					else
 						this.EndLabelEdit(true);
 				}
+				else
+					this.EndLabelEdit(true);
 			}
+			else
+				this.EndLabelEdit(true);
 		}
 		#endregion
 	}

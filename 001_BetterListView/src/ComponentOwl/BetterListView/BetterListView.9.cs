@@ -160,7 +160,7 @@ namespace ComponentOwl.BetterListView
 				hScrollBarBounds = ClientRectangleInner;
 				if (HScrollBarVisible)
 				{
-					HScrollBar.Bounds = new Rectangle(hScrollBarBounds.Left, hScrollBarBounds.Bottom - HScrollBarHeight, (VScrollBarVisible ? (hScrollBarBounds.Right - VScrollBarWidth) : hScrollBarBounds.Width), HScrollBarHeight);
+					HScrollBar.Bounds = new Rectangle(hScrollBarBounds.Left, hScrollBarBounds.Bottom - HScrollBarHeight, (VScrollBarVisible ? (hScrollBarBounds.Width - VScrollBarWidth) : hScrollBarBounds.Width), HScrollBarHeight);
 					hScrollBarValue = HScrollBar.Value;
 					hClientWidth = columnLayoutSettings.SizeMaximumContent.Width;
 					// The vertical bar's width is subtracted only while the page is larger than
@@ -185,7 +185,7 @@ namespace ComponentOwl.BetterListView
 				}
 				if (VScrollBarVisible)
 				{
-					VScrollBar.Bounds = new Rectangle(hScrollBarBounds.Right - VScrollBarWidth, hScrollBarBounds.Top, VScrollBarWidth, (HScrollBarVisible ? (hScrollBarBounds.Bottom - HScrollBarHeight) : hScrollBarBounds.Height));
+					VScrollBar.Bounds = new Rectangle(hScrollBarBounds.Right - VScrollBarWidth, hScrollBarBounds.Top, VScrollBarWidth, (HScrollBarVisible ? (hScrollBarBounds.Height - HScrollBarHeight) : hScrollBarBounds.Height));
 					vScrollBarValue = VScrollBar.Value;
 					vClientWidth = columnLayoutSettings.SizeMaximumContent.Height;
 					if (HScrollBarVisible && vClientWidth > HScrollBarHeight)

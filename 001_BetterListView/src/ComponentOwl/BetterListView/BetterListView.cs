@@ -526,7 +526,7 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 		visibleItems = new ReadOnlyCollection<BetterListViewItem>(new BetterListViewItem[0]);
 		selectableItems = new ReadOnlyCollection<BetterListViewItem>(new BetterListViewItem[0]);
 		checkStates = BetterListViewItemLayoutResult.Empty;
-		checkedIndices = new ReadOnlyCollection<int>(new int[1]);
+		checkedIndices = new ReadOnlyCollection<int>(new int[0]);
 		bottomColumnRange = VisibleRange.Empty;
 		altItemStyle = VisibleRange.Empty;
 		bottomItemRange = VisibleRange.Empty;

@@ -82,6 +82,12 @@ namespace ComponentOwl.BetterListView
 			Guard.Requires(Columns.Count != 0, ResourceStrings.GetString(432));
 			Guard.InRange<int>(indexColumn, 0, Columns.Count - 1, ResourceStrings.GetString(32242));
 
+			// A column past the item's last sub-item has no sub-item, and so no bounds.
+			if (indexColumn >= Items[indexItem].SubItems.Count)
+			{
+				return Rectangle.Empty;
+			}
+
 			BetterListViewSubItemBounds subItemBounds = GetSubItemBounds(Items[indexItem].SubItems[indexColumn]);
 			if (subItemBounds == null)
 			{
