@@ -421,7 +421,7 @@ class Settings
 	static void CreateDefaultSolutionSettings()
 	{
 		CurrentSolutionSettings = new _SolutionSettings();
-		AllSolutionSettings.Add(SolutionPath, CurrentSolutionSettings);
+		AllSolutionSettings[SolutionPath] = CurrentSolutionSettings;
 	}
 	#endregion
 
