@@ -7,8 +7,7 @@ namespace CynoBex
     {
         private void InitializeAddin()
         {
-            // Makes repeated calls, such as a second ShellInitialized notification, do nothing once
-            // DTE is found.
+            // Makes repeated calls do nothing once DTE is found.
             if (_dte == null)
             {
                 _dte = GetService(typeof(SDTE)) as DTE2;

@@ -167,8 +167,13 @@ namespace CynoBex
         int IVsShellPropertyEvents.OnShellPropertyChange(int propid, object var)
         {
             // The shell is now initialized, so we can let Solmeria Attach know that the IDE is in a usable state.
+            // The subscription is dropped first, as the notification is needed only once.
             if (propid == VSSPROPID_ShellInitialized && (bool)var == true)
+            {
+                _shellService.UnadviseShellPropertyChanges(_cookie);
+                _cookie = 0;
                 _callback();
+            }
             return VSConstants.S_OK;
         }
     }
