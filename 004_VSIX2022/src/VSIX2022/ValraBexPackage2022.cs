@@ -42,8 +42,7 @@ namespace VSIX2022
 
     private void InitializeAddin()
     {
-      // Makes repeated calls, such as a second ShellInitialized notification, do nothing once DTE
-      // is found.
+      // Makes repeated calls do nothing once DTE is found.
       if (_dte == null)
       {
         _dte = GetService(typeof(SDTE)) as DTE2;
@@ -146,7 +145,7 @@ namespace VSIX2022
   }
 
     /// <summary>
-    /// Runs the callback each time the shell reports ShellInitialized as true.
+    /// Runs the callback once, when the shell reports ShellInitialized as true.
     /// </summary>
     internal class AddinInitializer : IVsShellPropertyEvents
     {
@@ -169,6 +168,9 @@ namespace VSIX2022
                 // The property value arrives boxed, so it is unboxed to bool.
                 if ((bool)var == true)
                 {
+                    // The subscription is dropped first, as the notification is needed only once.
+                    this._shellService.UnadviseShellPropertyChanges(this._cookie);
+                    this._cookie = 0;
                     this._callback();
                 }
             }
