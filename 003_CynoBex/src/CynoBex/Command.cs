@@ -81,14 +81,14 @@ namespace CynoBex
                     {
                         // This cast holds because the handler is only attached to OleMenuCommand
                         // items created in this loop.
-                        OleMenuCommand sender2 = (OleMenuCommand) sender;
+                        OleMenuCommand menuCommand = (OleMenuCommand) sender;
                         object objName = null;
                         // Status starts as supported and enabled, and the add-in may change it
                         // through the ref argument. Only the latched bit is read back, to set the
                         // check mark.
                         vsCommandStatus status = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
-                        _addin.QueryStatus(vsixCommandToAddinCommand[sender2.CommandID.ID], vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref objName);
-                        sender2.Checked = (status & vsCommandStatus.vsCommandStatusLatched) != 0;
+                        _addin.QueryStatus(vsixCommandToAddinCommand[menuCommand.CommandID.ID], vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref objName);
+                        menuCommand.Checked = (status & vsCommandStatus.vsCommandStatusLatched) != 0;
                     };
                 }
             }

@@ -79,8 +79,8 @@ namespace CynoBex
         private void LoadAddin()
         {
             // Read the registry to see where Attach is stored
-            string registryKeyName = "InstallDirectory";
-            string registryValueName = registryKeyName;
+            string fallbackValueName = "InstallDirectory";
+            string registryValueName = fallbackValueName;
             // The argument after "/rootsuffix" selects a per-instance value. For example,
             // "/rootsuffix Exp" reads "InstallDirectory_Exp". Only the switch is matched
             // case-insensitively, and if the switch is the last argument, no suffix is added.
@@ -105,10 +105,10 @@ namespace CynoBex
                 using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryPath))
                 {
                     attachPath = (string)key.GetValue(registryValueName);
-                    if (attachPath == null && registryValueName != registryKeyName)
+                    if (attachPath == null && registryValueName != fallbackValueName)
                     {
                         // Fall back to a non-suffixed registry value if there is one
-                        attachPath = (string)key.GetValue(registryKeyName);
+                        attachPath = (string)key.GetValue(fallbackValueName);
                     }
                     if (attachPath != null)
                     {
@@ -149,8 +149,6 @@ namespace CynoBex
     /// </summary>
     class AddinInitializer : IVsShellPropertyEvents
     {
-        private const int VSSPROPID_ShellInitialized = -9053;
-
         IVsShell _shellService;
         uint _cookie;
         Action _callback;
@@ -168,7 +166,7 @@ namespace CynoBex
         {
             // The shell is now initialized, so we can let Solmeria Attach know that the IDE is in a usable state.
             // The subscription is dropped first, as the notification is needed only once.
-            if (propid == VSSPROPID_ShellInitialized && (bool)var == true)
+            if (propid == (int)__VSSPROPID4.VSSPROPID_ShellInitialized && (bool)var)
             {
                 _shellService.UnadviseShellPropertyChanges(_cookie);
                 _cookie = 0;
