@@ -20,7 +20,7 @@ namespace VSIX2022
             dynamic addin = ValraBexPackage2022.Instance._addin;
             addin.QueryStatus("Addin.EnableDisable", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref arguments);
             // A latched status shows as a check mark on the menu item.
-            Command.Checked = ((int)status & (int)vsCommandStatus.vsCommandStatusLatched) != 0;
+            Command.Checked = (status & vsCommandStatus.vsCommandStatusLatched) != 0;
         }
     }
 }

@@ -138,7 +138,6 @@ namespace VSIX2022
         dynaddin.OnConnection(this._dte, ext_ConnectMode.ext_cm_Startup, null, ref _addinCustom);
 
         // Call add-in's OnStartupComplete() method:
-        dynaddin = _addin;
         dynaddin.OnStartupComplete(ref _addinCustom);
       }
     }
@@ -166,7 +165,7 @@ namespace VSIX2022
             if (propid == (int)__VSSPROPID4.VSSPROPID_ShellInitialized)
             {
                 // The property value arrives boxed, so it is unboxed to bool.
-                if ((bool)var == true)
+                if ((bool)var)
                 {
                     // The subscription is dropped first, as the notification is needed only once.
                     this._shellService.UnadviseShellPropertyChanges(this._cookie);
