@@ -449,7 +449,7 @@ namespace ValraBex
 
         private void OnScriptButtonClick(object sender, EventArgs e)
         {
-            var form = new zz0z();
+            var form = new AboutForm();
             form.ShowDialog();
         }
 

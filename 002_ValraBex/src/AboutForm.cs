@@ -9,7 +9,7 @@ namespace ValraBex
     /// The dialog the options dialog's script button opens: the product's title, the add-in's
     /// version and the summary of the last licence check.
     /// </summary>
-    class zz0z : Form
+    class AboutForm : Form
     {
         private IContainer components = null;
         private PictureBox logoPictureBox;
@@ -18,7 +18,7 @@ namespace ValraBex
         private Label licenseLabel;
         private Button okButton;
 
-        public zz0z()
+        public AboutForm()
         {
             InitializeComponent();
         }
@@ -68,7 +68,7 @@ namespace ValraBex
             versionLabel.BackColor = Color.Transparent;
             versionLabel.Location = new Point(93, 32);
             versionLabel.TabIndex = 2;
-            versionLabel.Text = typeof(zz0z).Assembly.GetName().Version.ToString();
+            versionLabel.Text = typeof(AboutForm).Assembly.GetName().Version.ToString();
             //
             // licenseLabel
             //
@@ -88,7 +88,7 @@ namespace ValraBex
             okButton.Text = Settings.DecodeString("SEQ.");
             okButton.UseVisualStyleBackColor = true;
             //
-            // zz0z
+            // AboutForm
             //
             this.AcceptButton = okButton;
             this.AutoScaleDimensions = new SizeF(6f, 13f);
