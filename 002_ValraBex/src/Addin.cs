@@ -89,7 +89,7 @@ namespace ValraBex
             switch (commandName)
             {
                 case "Addin.Configure":
-                    using (zz114z dialog = new zz114z()) dialog.ShowDialog(Settings.OwnerWindow);
+                    using (OptionsForm dialog = new OptionsForm()) dialog.ShowDialog(Settings.OwnerWindow);
                     break;
                 case "Addin.EnableDisable":
                     // The file is reloaded first so that changes saved by other instances survive.

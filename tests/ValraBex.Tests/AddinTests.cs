@@ -132,7 +132,7 @@ namespace ValraBex.Tests
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                shown = Application.OpenForms.OfType<zz114z>().FirstOrDefault();
+                shown = Application.OpenForms.OfType<OptionsForm>().FirstOrDefault();
                 if (shown != null) { timer.Stop(); shown.Close(); }
             };
             timer.Start();

@@ -34,11 +34,11 @@ namespace ValraBex.Tests
         /// answer (by default closed) and kept in Answered. A failure closes the dialog and is
         /// thrown here.
         /// </summary>
-        static void Drive(Action<zz114z, BetterListView> script, Action<Form> answer = null)
+        static void Drive(Action<OptionsForm, BetterListView> script, Action<Form> answer = null)
         {
             Exception failure = null;
             Answered.Clear();
-            using (zz114z dialog = new zz114z())
+            using (OptionsForm dialog = new OptionsForm())
             using (Timer timer = new Timer { Interval = 50 })
             using (Timer answerer = new Timer { Interval = 50 })
             {

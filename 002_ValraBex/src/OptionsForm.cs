@@ -10,7 +10,7 @@ using System.Diagnostics;
 
 namespace ValraBex
 {
-    internal partial class zz114z : Form
+    internal partial class OptionsForm : Form
     {
         private static string[] defaultPatterns = { Settings.DecodeString("TW5 taG tiWmV GW mdaYF5 dJ15xXg.."), Settings.DecodeString("T W5taGtiWmVHWm1ib14nXnFe"), Settings.DecodeString("TW5taGtiW m VMcGJt XG FeXSdecV4.") };
 
@@ -24,7 +24,7 @@ namespace ValraBex
         /// <summary>
         ///     Create a new options dialog
         /// </summary>
-        public zz114z()
+        public OptionsForm()
         {
             InitializeComponent();
 

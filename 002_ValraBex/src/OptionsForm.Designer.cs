@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace ValraBex
 {
-    internal partial class zz114z
+    internal partial class OptionsForm
     {
         private System.ComponentModel.IContainer components;
 
@@ -28,7 +28,7 @@ namespace ValraBex
             var nameColumn = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
             var debuggerTypeColumn = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
 
-            var resources = new ComponentResourceManager(typeof(zz114z));
+            var resources = new ComponentResourceManager(typeof(OptionsForm));
             this.exeListView = new ComponentOwl.BetterListView.BetterListView();
             this.childDebuggingColumn = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
             this.onAttachActionColumn = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
@@ -270,7 +270,7 @@ namespace ValraBex
             this.licenseButton.UseVisualStyleBackColor = true;
             this.licenseButton.Click += new System.EventHandler(this.OnLicenseButtonClick);
             //
-            // zz114z
+            // OptionsForm
             //
             this.AcceptButton = this.okButton;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
