@@ -6,8 +6,8 @@ using System.Windows.Forms;
 using System.IO;
 
 namespace ValraBex {
-	internal class zz2fz {
-		public static void zz30z(	object _addInInstance, EnvDTE80.DTE2 _dte,
+	internal class CommandHelper {
+		public static void AddCommand(	object addInInstance, EnvDTE80.DTE2 dte,
 			string name, string text, int icon, string tip, string defaultBindings, CommandBar commandBar) {
 		}
 	}
