@@ -50,7 +50,7 @@ namespace ValraBex
             nameColumn.MaximumWidth = 500;
             nameColumn.MinimumWidth = 40;
             nameColumn.Name = global::ValraBex.Settings.DecodeString("X2JlX mdaZl48a GVuZmdBXlp dXms.");
-            nameColumn.Style = ((ComponentOwl.BetterListView.BetterListViewColumnHeaderStyle)(3));
+            nameColumn.Style = ComponentOwl.BetterListView.BetterListViewColumnHeaderStyle.Sortable;
             nameColumn.Text = global::ValraBex.Settings.DecodeString("P2 JlXmdaZ l4ZIWZyJ 1 5xXiIZa G s ZcG Jl XVxaa 1 0 ZITwz V V 9oZV1ea1UjJ15xXiI.");
             nameColumn.Width = 240;
             debuggerTypeColumn.MaximumWidth = 300;
@@ -67,8 +67,8 @@ namespace ValraBex
             this.exeListView.CheckBoxes = ComponentOwl.BetterListView.BetterListViewCheckBoxes.TwoState;
             this.exeListView.Columns.AddRange(new object[] { nameColumn, debuggerTypeColumn, this.childDebuggingColumn, this.onAttachActionColumn, this.conditionColumn });
             this.exeListView.HeaderStyle = ComponentOwl.BetterListView.BetterListViewHeaderStyle.Nonclickable;
-            this.exeListView.HideSelectionMode = ((ComponentOwl.BetterListView.BetterListViewHideSelectionMode)(1));
-            this.exeListView.LabelEditActivation = ((ComponentOwl.BetterListView.BetterListViewLabelEditActivation)(9));
+            this.exeListView.HideSelectionMode = ComponentOwl.BetterListView.BetterListViewHideSelectionMode.KeepSelection;
+            this.exeListView.LabelEditActivation = ComponentOwl.BetterListView.BetterListViewLabelEditActivation.SingleClick | ComponentOwl.BetterListView.BetterListViewLabelEditActivation.Keyboard;
             this.exeListView.LabelEditModeItems = ComponentOwl.BetterListView.BetterListViewLabelEditMode.Text;
             this.exeListView.LabelEditModeSubItems = ComponentOwl.BetterListView.BetterListViewLabelEditMode.CustomControl;
             this.exeListView.Location = new System.Drawing.Point(105, 49);
