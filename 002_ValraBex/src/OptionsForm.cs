@@ -150,11 +150,11 @@ namespace ValraBex
         }
 
         private BetterListViewItem AddItem(string exePattern, DebuggerType debuggerType,
-            ChildDebugging childDebugging, OnAttachAction onAttachAction, _Condition condtition)
+            ChildDebugging childDebugging, OnAttachAction onAttachAction, _Condition condition)
         {
             var newItem = new BetterListViewItem(exePattern);
-            var conditionItem = new BetterListViewSubItem(condtition.ToString());
-            conditionItem.Tag = condtition;
+            var conditionItem = new BetterListViewSubItem(condition.ToString());
+            conditionItem.Tag = condition;
             var subItems = new[]
             {
                 new BetterListViewSubItem(Settings.DebuggerTypeToString(debuggerType)), new BetterListViewSubItem(Settings.ChildDebuggingToString(childDebugging)),
@@ -214,7 +214,8 @@ namespace ValraBex
         /// <summary>
         /// Column 0 is edited as plain text by the list view's label edit mode, so a request for an
         /// embedded control there is treated as an error. Columns 1 to 4 each get a drop-down list
-        /// whose entries must round-trip through zzf5z, zzf2z and zzf7z when OK is pressed.
+        /// whose entries must round-trip through ParseDebuggerType, ParseChildDebugging and
+        /// ParseOnAttachAction when OK is pressed.
         /// </summary>
         private IBetterListViewEmbeddedControl OnRequestEmbeddedControl(object sender,
             BetterListViewRequestEmbeddedControlEventArgs eventArgs)
@@ -518,8 +519,8 @@ namespace ValraBex
         /// </summary>
         private void OnLicenseButtonClick(object sender, EventArgs e)
         {
-            var logDialog = new LicenceForm();
-            logDialog.ShowDialog(this);
+            var licenceDialog = new LicenceForm();
+            licenceDialog.ShowDialog(this);
 
             licenseButton.Text = Settings.DecodeString("GQ..") + Settings.LicenseText;
         }

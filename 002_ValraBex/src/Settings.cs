@@ -101,9 +101,9 @@ class Settings
 		else return ChildDebugging.All;
 	}
 
-	public static string DebuggerTypeToEngine(DebuggerType cd)
+	public static string DebuggerTypeToEngine(DebuggerType debuggerType)
 	{
-		switch (cd)
+		switch (debuggerType)
 		{
 			case DebuggerType.Managed: return DecodeString("dC0tMj48LTw8 JiwpP SsmLSksKy Y yK y 4vJj4, K j E,Oy0qOy8rO3Y.");
 			case DebuggerType.Native: return DecodeString("dCw 7LTAvPSwu JjotKSo mKio9KyY6O j0tJikpPCktPz IyKSowKnY.");
@@ -112,9 +112,9 @@ class Settings
 		}
 	}
 
-	public static string DebuggerTypeToString(DebuggerType cd)
+	public static string DebuggerTypeToString(DebuggerType debuggerType)
 	{
-		switch (cd)
+		switch (debuggerType)
 		{
 			case DebuggerType.Managed: return DecodeString("RlpnWmBeXQ..");
 			case DebuggerType.Native: return DecodeString("R1ptYm9e");
@@ -131,9 +131,9 @@ class Settings
 		else return DebuggerType.Native;
 	}
 
-	public static string OnAttachActionToString(OnAttachAction cd)
+	public static string OnAttachActionToString(OnAttachAction action)
 	{
-		switch (cd)
+		switch (action)
 		{
 			case OnAttachAction.Break: return DecodeString("O2teWmQ.");
 			case OnAttachAction.Continue: return DecodeString("PGhnbWJnbl4.");
@@ -477,11 +477,11 @@ class Settings
 			}
 			if (isDebugging)
 			{
-				foreach (Process2 p2 in Dte.Debugger.DebuggedProcesses)
+				foreach (Process2 process in Dte.Debugger.DebuggedProcesses)
 				{
 					// The IDs of already-debugged processes go along with the names, so the
 					// service receives both.
-					updateVS.Pids.Add((uint)p2.ProcessID);
+					updateVS.Pids.Add((uint)process.ProcessID);
 				}
 			}
 		}
