@@ -34,254 +34,254 @@ namespace ComponentOwl.BetterListView
 		/// </summary>
 		private void UpdateToolTip()
 		{
-			BetterListViewElementBase e = null;
-			Rectangle r = Rectangle.Empty;
-			Boolean ignorePartialText = false;
-			BetterListViewColumnHeader hot = null;
-			BetterListViewColumnHeaderBounds hoc = null;
-			Rectangle co;
-			BetterListViewSubItem sub = null;
-			BetterListViewItem dis = null;
-			BetterListViewSubItemBounds sui = null;
-			Rectangle bi;
-			BetterListViewItemBounds ibd = null;
-			Rectangle c, co2, io;
-			BetterListViewGroup grp = null;
-			BetterListViewGroupBounds gd = null;
-			Rectangle co3, eb, to;
-			BetterListViewToolTipInfo info = BetterListViewToolTipInfo.Empty, info2 = BetterListViewToolTipInfo.Empty;
-			BetterListViewToolTipInfoCollection lst;
+			BetterListViewElementBase element = null;
+			Rectangle toolTipBounds = Rectangle.Empty;
+			Boolean isTextClipped = false;
+			BetterListViewColumnHeader column = null;
+			BetterListViewColumnHeaderBounds columnBounds = null;
+			Rectangle columnClientBounds;
+			BetterListViewSubItem subItem = null;
+			BetterListViewItem item = null;
+			BetterListViewSubItemBounds subItemBounds = null;
+			Rectangle subItemClientBounds;
+			BetterListViewItemBounds itemBounds = null;
+			Rectangle itemClientBounds, textBounds, contentBounds;
+			BetterListViewGroup group = null;
+			BetterListViewGroupBounds groupBounds = null;
+			Rectangle groupClientBounds, clientBounds, emptyClientBounds;
+			BetterListViewToolTipInfo info = BetterListViewToolTipInfo.Empty, emptyInfo = BetterListViewToolTipInfo.Empty;
+			BetterListViewToolTipInfoCollection toolTips;
 			// The mouse position is in client coordinates. Element bounds are shifted into the
 			// same space before any Contains test.
-			Point mp = this.PointToClient(Control.MousePosition);
+			Point mousePosition = this.PointToClient(Control.MousePosition);
 
 			if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeader) == BetterListViewHitTestLocations.ColumnHeader && ShowToolTipsColumns)
 			{
-				hot = this.HitTestResult.ColumnHeader;
-				e = hot;
-				hoc = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)hot).LayoutBounds.Clone();
+				column = this.HitTestResult.ColumnHeader;
+				element = column;
+				columnBounds = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)column).LayoutBounds.Clone();
 				// Column headers are shifted by ContentOffset. The other elements below are
 				// shifted by ContentOrigin.
-				hoc.Offset(this.ContentOffset);
-				lst = (BetterListViewToolTipInfoCollection)hot.ToolTips.Clone();
-				if (this.SupportsDragImage == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
-					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(hot.Text), true));
+				columnBounds.Offset(this.ContentOffset);
+				toolTips = (BetterListViewToolTipInfoCollection)column.ToolTips.Clone();
+				if (this.SupportsDragImage && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(column.Text), true));
 				// Client entries with their own bounds are placed relative to the element's inner
 				// bounds. The first one that contains the mouse wins over any part-based entry.
-				foreach (BetterListViewToolTipInfo item in lst)
-					if (item.Location == BetterListViewToolTipLocation.Client)
+				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
+					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)
 					{
-						co = item.Bounds;
-						co.Offset(hoc.BoundsInner.Location);
-						if (co.Contains(mp) == true)
+						columnClientBounds = toolTipInfo.Bounds;
+						columnClientBounds.Offset(columnBounds.BoundsInner.Location);
+						if (columnClientBounds.Contains(mousePosition))
 						{
-							r = item.Bounds;
-							info = item;
+							toolTipBounds = toolTipInfo.Bounds;
+							info = toolTipInfo;
 							break;
 						}
 					}
 				// The fallback order matters: image, text, border, sort glyph. The whole header is
 				// used only when the mouse is not on the border.
-				if (info.IsEmpty == true)
+				if (info.IsEmpty)
 				{
-					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderImage) == BetterListViewHitTestLocations.ColumnHeaderImage && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info) == true)
-						r = hoc.BoundsImage;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderText) == BetterListViewHitTestLocations.ColumnHeaderText && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info) == true)
-						r = hoc.BoundsText;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderBorder) == BetterListViewHitTestLocations.ColumnHeaderBorder && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Border, out info) == true)
-						r = hoc.BoundsInner;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderSortGlyph) == BetterListViewHitTestLocations.ColumnHeaderSortGlyph && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.SortGlyph, out info) == true)
-						r = hoc.BoundsSortGlyph;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderBorder) != BetterListViewHitTestLocations.ColumnHeaderBorder && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info) == true)
-						r = hoc.BoundsOuter;
+					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderImage) == BetterListViewHitTestLocations.ColumnHeaderImage && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info))
+						toolTipBounds = columnBounds.BoundsImage;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderText) == BetterListViewHitTestLocations.ColumnHeaderText && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info))
+						toolTipBounds = columnBounds.BoundsText;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderBorder) == BetterListViewHitTestLocations.ColumnHeaderBorder && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Border, out info))
+						toolTipBounds = columnBounds.BoundsInner;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderSortGlyph) == BetterListViewHitTestLocations.ColumnHeaderSortGlyph && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.SortGlyph, out info))
+						toolTipBounds = columnBounds.BoundsSortGlyph;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ColumnHeaderBorder) != BetterListViewHitTestLocations.ColumnHeaderBorder && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info))
+						toolTipBounds = columnBounds.BoundsOuter;
 				}
 
 				// This is true when the text is shrunk or reaches outside the visible content
 				// area. Entries that ask for partial-text visibility are shown only then.
-				if (hoc.IsTextShrunk == true)
-					ignorePartialText = true;
+				if (columnBounds.IsTextShrunk)
+					isTextClipped = true;
 				else
 				{
-					co2 = hoc.BoundsText;
-					io = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
-					ignorePartialText = (co2.Left < io.Left || co2.Right > io.Right || co2.Top < io.Top || co2.Bottom > io.Bottom);
+					textBounds = columnBounds.BoundsText;
+					contentBounds = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
+					isTextClipped = (textBounds.Left < contentBounds.Left || textBounds.Right > contentBounds.Right || textBounds.Top < contentBounds.Top || textBounds.Bottom > contentBounds.Bottom);
 				}
 			}
-			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItem) == BetterListViewHitTestLocations.SubItem && this.HitTestResult.SubItem.Index != 0 && this.ShowToolTipsSubItems == true)
+			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItem) == BetterListViewHitTestLocations.SubItem && this.HitTestResult.SubItem.Index != 0 && this.ShowToolTipsSubItems)
 			{
-				sub = this.HitTestResult.SubItem;
-				dis = sub.Item;
-				e = sub;
-				sui = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds).SubItemBounds[sub.Index].Clone();
-				sui.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)sub.ToolTips.Clone();
-				if (this.SupportsGroupHeaders == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
-					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(sub.Text), true));
-				foreach (BetterListViewToolTipInfo item in lst)
-					if (item.Location == BetterListViewToolTipLocation.Client)
+				subItem = this.HitTestResult.SubItem;
+				item = subItem.Item;
+				element = subItem;
+				subItemBounds = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
+				subItemBounds.Offset(this.ContentOrigin);
+				toolTips = (BetterListViewToolTipInfoCollection)subItem.ToolTips.Clone();
+				if (this.SupportsGroupHeaders && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(subItem.Text), true));
+				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
+					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)
 					{
-						bi = item.Bounds;
-						bi.Offset(sui.BoundsInner.Location);
-						if (bi.Contains(mp) == true)
+						subItemClientBounds = toolTipInfo.Bounds;
+						subItemClientBounds.Offset(subItemBounds.BoundsInner.Location);
+						if (subItemClientBounds.Contains(mousePosition))
 						{
-							r = item.Bounds;
-							info = item;
+							toolTipBounds = toolTipInfo.Bounds;
+							info = toolTipInfo;
 							break;
 						}
 					}
-				if (info.IsEmpty == true)
+				if (info.IsEmpty)
 				{
-					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemImage) == BetterListViewHitTestLocations.SubItemImage && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info) == true)
-						r = sui.BoundsImage;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemText) == BetterListViewHitTestLocations.SubItemText && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info) == true)
-						r = sui.BoundsText;
+					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemImage) == BetterListViewHitTestLocations.SubItemImage && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info))
+						toolTipBounds = subItemBounds.BoundsImage;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemText) == BetterListViewHitTestLocations.SubItemText && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info))
+						toolTipBounds = subItemBounds.BoundsText;
 					else
-						if (lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info) == true)
-						r = sui.BoundsOuter;
+						if (toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info))
+						toolTipBounds = subItemBounds.BoundsOuter;
 				}
 
-				if (sui.IsTextShrunk == true)
-					ignorePartialText = true;
+				if (subItemBounds.IsTextShrunk)
+					isTextClipped = true;
 				else
 				{
-					co2 = sui.BoundsText;
-					io = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
-					ignorePartialText = (co2.Left < io.Left || co2.Right > io.Right || co2.Top < io.Top || co2.Bottom > io.Bottom);
+					textBounds = subItemBounds.BoundsText;
+					contentBounds = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
+					isTextClipped = (textBounds.Left < contentBounds.Left || textBounds.Right > contentBounds.Right || textBounds.Top < contentBounds.Top || textBounds.Bottom > contentBounds.Bottom);
 				}
 			}
-			else if ((ViewInternal == BetterListViewViewInternal.DetailsColumns && (this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItem) == BetterListViewHitTestLocations.SubItem && this.HitTestResult.SubItem.Index == 0 || ViewInternal != BetterListViewViewInternal.DetailsColumns && (this.HitTestResult.Locations & BetterListViewHitTestLocations.Item) == BetterListViewHitTestLocations.Item) && this.ShowToolTips == true)
+			else if ((ViewInternal == BetterListViewViewInternal.DetailsColumns && (this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItem) == BetterListViewHitTestLocations.SubItem && this.HitTestResult.SubItem.Index == 0 || ViewInternal != BetterListViewViewInternal.DetailsColumns && (this.HitTestResult.Locations & BetterListViewHitTestLocations.Item) == BetterListViewHitTestLocations.Item) && this.ShowToolTips)
 			{
-				dis = this.HitTestResult.ItemDisplay;
-				sub = this.HitTestResult.SubItem;
-				e = dis;
-				ibd = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)dis).LayoutBounds.Clone();
-				ibd.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)dis.ToolTips.Clone();
-				if (this.AllowAutoToolTips == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
-					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(dis.Text), true));
-				foreach (BetterListViewToolTipInfo item in lst)
-					if (item.Location == BetterListViewToolTipLocation.Client)
+				item = this.HitTestResult.ItemDisplay;
+				subItem = this.HitTestResult.SubItem;
+				element = item;
+				itemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.Clone();
+				itemBounds.Offset(this.ContentOrigin);
+				toolTips = (BetterListViewToolTipInfoCollection)item.ToolTips.Clone();
+				if (this.AllowAutoToolTips && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(item.Text), true));
+				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
+					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)
 					{
-						c = item.Bounds;
-						c.Offset(ibd.BoundsInner.Location);
-						if (c.Contains(mp) == true)
+						itemClientBounds = toolTipInfo.Bounds;
+						itemClientBounds.Offset(itemBounds.BoundsInner.Location);
+						if (itemClientBounds.Contains(mousePosition))
 						{
-							r = item.Bounds;
-							info = item;
+							toolTipBounds = toolTipInfo.Bounds;
+							info = toolTipInfo;
 							break;
 						}
 					}
-				if (info.IsEmpty == true)
+				if (info.IsEmpty)
 				{
 					// The check box uses the bounds of the hovered sub-item. Image and text always
 					// come from the first sub-item.
-					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemCheckBox) == BetterListViewHitTestLocations.SubItemCheckBox && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.CheckBox, out info) == true)
-						r = ibd.SubItemBounds[sub.Index].BoundsCheckBox;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ItemImage) == BetterListViewHitTestLocations.ItemImage && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info) == true)
-						r = ibd.SubItemBounds[0].BoundsImage;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ItemText) == BetterListViewHitTestLocations.ItemText && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info) == true)
-						r = ibd.SubItemBounds[0].BoundsText;
+					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.SubItemCheckBox) == BetterListViewHitTestLocations.SubItemCheckBox && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.CheckBox, out info))
+						toolTipBounds = itemBounds.SubItemBounds[subItem.Index].BoundsCheckBox;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ItemImage) == BetterListViewHitTestLocations.ItemImage && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info))
+						toolTipBounds = itemBounds.SubItemBounds[0].BoundsImage;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ItemText) == BetterListViewHitTestLocations.ItemText && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info))
+						toolTipBounds = itemBounds.SubItemBounds[0].BoundsText;
 					else
-						if (lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info) == true)
-						r = ibd.BoundsOuter;
+						if (toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info))
+						toolTipBounds = itemBounds.BoundsOuter;
 				}
 
-				if (ibd.SubItemBounds[0].IsTextShrunk == true)
-					ignorePartialText = true;
+				if (itemBounds.SubItemBounds[0].IsTextShrunk)
+					isTextClipped = true;
 				else
 				{
-					co2 = ibd.SubItemBounds[0].BoundsText;
-					io = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
-					ignorePartialText = (co2.Left < io.Left || co2.Right > io.Right || co2.Top < io.Top || co2.Bottom > io.Bottom);
+					textBounds = itemBounds.SubItemBounds[0].BoundsText;
+					contentBounds = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
+					isTextClipped = (textBounds.Left < contentBounds.Left || textBounds.Right > contentBounds.Right || textBounds.Top < contentBounds.Top || textBounds.Bottom > contentBounds.Bottom);
 				}
 			}
-			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.Group) == BetterListViewHitTestLocations.Group && this.ShowToolTipsGroups == true)
+			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.Group) == BetterListViewHitTestLocations.Group && this.ShowToolTipsGroups)
 			{
-				grp = this.HitTestResult.Group;
-				e = grp;
-				gd = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)grp).LayoutBounds.Clone();
-				gd.Offset(this.ContentOrigin);
-				lst = (BetterListViewToolTipInfoCollection)grp.ToolTips.Clone();
-				if (this.SupportsLargeIcons == true && lst.ContainsLocation(BetterListViewToolTipLocation.Client) == false)
-					lst.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(grp.Header), true));
-				foreach (BetterListViewToolTipInfo item in lst)
-					if (item.Location == BetterListViewToolTipLocation.Client)
+				group = this.HitTestResult.Group;
+				element = group;
+				groupBounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.Clone();
+				groupBounds.Offset(this.ContentOrigin);
+				toolTips = (BetterListViewToolTipInfoCollection)group.ToolTips.Clone();
+				if (this.SupportsLargeIcons && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(group.Header), true));
+				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
+					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)
 					{
-						co3 = item.Bounds;
-						co3.Offset(gd.BoundsInner.Location);
-						if (co3.Contains(mp) == true)
+						groupClientBounds = toolTipInfo.Bounds;
+						groupClientBounds.Offset(groupBounds.BoundsInner.Location);
+						if (groupClientBounds.Contains(mousePosition))
 						{
-							r = item.Bounds;
-							info = item;
+							toolTipBounds = toolTipInfo.Bounds;
+							info = toolTipInfo;
 							break;
 						}
 					}
-				if (info.IsEmpty == true)
+				if (info.IsEmpty)
 				{
-					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupExpandButton) == BetterListViewHitTestLocations.GroupExpandButton && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.ExpandButton, out info) == true)
-						r = gd.BoundsExpandButton;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupImage) == BetterListViewHitTestLocations.GroupImage && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info) == true)
-						r = gd.BoundsImage;
-					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupText) == BetterListViewHitTestLocations.GroupText && lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info) == true)
-						r = gd.BoundsText;
+					if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupExpandButton) == BetterListViewHitTestLocations.GroupExpandButton && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.ExpandButton, out info))
+						toolTipBounds = groupBounds.BoundsExpandButton;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupImage) == BetterListViewHitTestLocations.GroupImage && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Image, out info))
+						toolTipBounds = groupBounds.BoundsImage;
+					else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.GroupText) == BetterListViewHitTestLocations.GroupText && toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Text, out info))
+						toolTipBounds = groupBounds.BoundsText;
 					else
-						if (lst.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info) == true)
-						r = gd.BoundsOuter;
+						if (toolTips.TryGetToolTipInfo(BetterListViewToolTipLocation.Client, out info))
+						toolTipBounds = groupBounds.BoundsOuter;
 				}
 
-				if (gd.IsTextShrunk == true)
-					ignorePartialText = true;
+				if (groupBounds.IsTextShrunk)
+					isTextClipped = true;
 				else
 				{
-					co2 = gd.BoundsText;
-					io = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
-					ignorePartialText = (co2.Left < io.Left || co2.Right > io.Right || co2.Top < io.Top || co2.Bottom > io.Bottom);
+					textBounds = groupBounds.BoundsText;
+					contentBounds = this.GetContentBounds(this.HScrollBarVisible, this.VScrollBarVisible);
+					isTextClipped = (textBounds.Left < contentBounds.Left || textBounds.Right > contentBounds.Right || textBounds.Top < contentBounds.Top || textBounds.Bottom > contentBounds.Bottom);
 				}
 			}
 			else if ((this.HitTestResult.Locations & BetterListViewHitTestLocations.ContentArea) == BetterListViewHitTestLocations.ContentArea)
 			{
 				// A Client entry is placed relative to ClientRectangleInner and is used only when
 				// it holds the mouse. Otherwise the whole inner client rectangle is used.
-				if (this.EmptyToolTipInfo.IsEmpty == false)
+				if (!this.EmptyToolTipInfo.IsEmpty)
 				{
-					eb = this.ClientRectangleInner;
+					clientBounds = this.ClientRectangleInner;
 					if (this.EmptyToolTipInfo.Location == BetterListViewToolTipLocation.Client)
 					{
-						info2 = this.EmptyToolTipInfo;
-						to = new Rectangle(eb.Left + info2.Bounds.Left, eb.Top + info2.Bounds.Top, info2.Bounds.Width, info2.Bounds.Height);
-						if (to.Contains(mp) == true)
+						emptyInfo = this.EmptyToolTipInfo;
+						emptyClientBounds = new Rectangle(clientBounds.Left + emptyInfo.Bounds.Left, clientBounds.Top + emptyInfo.Bounds.Top, emptyInfo.Bounds.Width, emptyInfo.Bounds.Height);
+						if (emptyClientBounds.Contains(mousePosition))
 						{
-							r = info2.Bounds;
-							info = info2;
+							toolTipBounds = emptyInfo.Bounds;
+							info = emptyInfo;
 						}
 					}
-					if (info.IsEmpty == true)
+					if (info.IsEmpty)
 					{
-						r = eb;
+						toolTipBounds = clientBounds;
 						info = this.EmptyToolTipInfo;
 					}
 					// This is always false here, so an empty-area entry that asks for partial-text
 					// visibility never shows.
-					ignorePartialText = false;
+					isTextClipped = false;
 				}
 			}
 
-			ToolTipKey o_ = new ToolTipKey(e, r), o;
+			ToolTipKey newKey = new ToolTipKey(element, toolTipBounds), shownKey;
 
 			// Tag holds the key of the tooltip last shown. A different key hides that tooltip.
-			o = (ToolTipKey)this.toolTip.Tag;
-			if (o_ != o)
+			shownKey = (ToolTipKey)this.toolTip.Tag;
+			if (newKey != shownKey)
 				this.ResetToolTip();
 
-			if (o.c == true && info.IsEmpty == false)
+			if (shownKey.c && !info.IsEmpty)
 			{
 				// The reset drops the old text and settings. The new key goes into Tag only after
 				// the options have been reapplied.
-				if (info.ShowOnPartialTextVisibility == false || ignorePartialText == true)
+				if (!info.ShowOnPartialTextVisibility || isTextClipped)
 				{
 					this.ResetToolTip();
 					this.ApplyToolTipOptions();
-					this.toolTip.Tag = o_;
+					this.toolTip.Tag = newKey;
 					// Empty colors fall back to the shared defaults.
 					this.toolTip.BackColor = (info.ToolTipBackColor.IsEmpty ? BetterListViewToolTipInfo.DefaultToolTipBackColor : info.ToolTipBackColor);
 					this.toolTip.ForeColor = (info.ToolTipForeColor.IsEmpty ? BetterListViewToolTipInfo.DefaultToolTipForeColor : info.ToolTipForeColor);
