@@ -270,18 +270,13 @@ namespace ComponentOwl.BetterListView
         /// <returns>The location and state of the specified point within the <see cref="T:ComponentOwl.BetterListView.BetterListView" /></returns>
         public BetterListViewHitTestInfo HitTest()
         {
-            BetterListViewHitTestInfo empty;
             // PointToClient is not called on a disposed control; an empty result is returned
             // instead.
             if (this.IsDisposed)
             {
-                empty = BetterListViewHitTestInfo.Empty;
+                return BetterListViewHitTestInfo.Empty;
             }
-            else
-            {
-                empty = this.HitTest(this.PointToClient(Control.MousePosition));
-            }
-            return empty;
+            return this.HitTest(this.PointToClient(Control.MousePosition));
         }
 
         /// <summary>Hit test the contents of the <see cref="T:ComponentOwl.BetterListView.BetterListView" />.</summary>
@@ -310,7 +305,7 @@ namespace ComponentOwl.BetterListView
                     return BetterListViewHitTestInfo.Empty;
                 }
             }
-            BetterListViewHitTestLocations custom = BetterListViewHitTestLocations.Custom;
+            BetterListViewHitTestLocations locations = BetterListViewHitTestLocations.None;
             BetterListViewColumnHeader column;
             BetterListViewHitPart columnPart;
             // During a resize, the resized column is reported with part Right wherever the pointer
@@ -324,28 +319,28 @@ namespace ComponentOwl.BetterListView
             {
                 this.GetColumnHeaderAt(ptMouse, true, out column, out columnPart);
             }
-            BetterListViewItem item;
-            BetterListViewHitPart itemPart;
-            BetterListViewItem item2;
-            BetterListViewHitPart item2Part;
+            BetterListViewItem itemDisplay;
+            BetterListViewHitPart itemPartDisplay;
+            BetterListViewItem itemSelection;
+            BetterListViewHitPart itemPartSelection;
             BetterListViewSubItem subItem;
             BetterListViewHitPart subItemPart;
-            BetterListViewGroup mouseGroup;
+            BetterListViewGroup group;
             BetterListViewHitPart groupPart;
-            // Two item hit tests are made. The first result (item) drives ItemImage and ItemText.
-            // The second (item2) drives ItemSelection and the item state.
-            this.HitTestItem(ptMouse, false, false, out item, out itemPart);
-            this.HitTestItem(ptMouse, true, false, out item2, out item2Part);
+            // Two item hit tests are made. The first result (itemDisplay) drives ItemImage and ItemText.
+            // The second (itemSelection) drives ItemSelection and the item state.
+            this.HitTestItem(ptMouse, false, false, out itemDisplay, out itemPartDisplay);
+            this.HitTestItem(ptMouse, true, false, out itemSelection, out itemPartSelection);
             this.GetSubItemAt(ptMouse, out subItem, out subItemPart);
-            this.GetGroupAt(ptMouse, out mouseGroup, out groupPart);
+            this.GetGroupAt(ptMouse, out group, out groupPart);
             BetterListViewColumnHeaderStateInfo columnHeaderState = BetterListViewColumnHeaderStateInfo.Empty;
             BetterListViewItemStateInfo itemState = BetterListViewItemStateInfo.Empty;
             BetterListViewGroupStateInfo groupState = BetterListViewGroupStateInfo.Empty;
             // Column bounds are shifted by ContentOffset; item, sub-item and group bounds are
             // shifted by ContentOrigin. Offset is applied to the value returned by Clone, not to
             // LayoutBounds itself.
-            Point location = this.ContentOffset;
-            Point point2 = this.ContentOrigin;
+            Point contentOffset = this.ContentOffset;
+            Point contentOrigin = this.ContentOrigin;
             BetterListViewLayoutItems contentLayout = this.CurrentLayoutItems;
             // A header with zero width or height is never reported as ColumnArea, even if it
             // contains the point.
@@ -353,117 +348,117 @@ namespace ComponentOwl.BetterListView
             {
                 if (this.HeaderBounds.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ColumnArea;
+                    locations |= BetterListViewHitTestLocations.ColumnArea;
                 }
             }
             if ((this.BoundsContent.Width != 0) && (this.BoundsContent.Height != 0))
             {
                 if (this.BoundsContent.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ContentArea;
+                    locations |= BetterListViewHitTestLocations.ContentArea;
                 }
             }
             if (column != null)
             {
-                custom |= BetterListViewHitTestLocations.ColumnHeader;
-                BetterListViewColumnHeaderBounds bounds = (BetterListViewColumnHeaderBounds) (((IBetterListViewLayoutElementDisplayable)column).LayoutBounds.Clone());
-                bounds.Offset(location);
-                if (!bounds.BoundsImage.Size.IsEmpty && bounds.BoundsImage.Contains(ptMouse))
+                locations |= BetterListViewHitTestLocations.ColumnHeader;
+                BetterListViewColumnHeaderBounds columnBounds = (BetterListViewColumnHeaderBounds) (((IBetterListViewLayoutElementDisplayable)column).LayoutBounds.Clone());
+                columnBounds.Offset(contentOffset);
+                if (!columnBounds.BoundsImage.Size.IsEmpty && columnBounds.BoundsImage.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ColumnHeaderImage;
+                    locations |= BetterListViewHitTestLocations.ColumnHeaderImage;
                 }
-                if (!bounds.BoundsText.Size.IsEmpty && bounds.BoundsText.Contains(ptMouse))
+                if (!columnBounds.BoundsText.Size.IsEmpty && columnBounds.BoundsText.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ColumnHeaderText;
+                    locations |= BetterListViewHitTestLocations.ColumnHeaderText;
                 }
-                if (!bounds.BoundsSortGlyph.Size.IsEmpty && bounds.BoundsSortGlyph.Contains(ptMouse))
+                if (!columnBounds.BoundsSortGlyph.Size.IsEmpty && columnBounds.BoundsSortGlyph.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ColumnHeaderSortGlyph;
+                    locations |= BetterListViewHitTestLocations.ColumnHeaderSortGlyph;
                 }
-                if (bounds.BoundsBorder.Contains(ptMouse))
+                if (columnBounds.BoundsBorder.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ColumnHeaderBorder;
+                    locations |= BetterListViewHitTestLocations.ColumnHeaderBorder;
                 }
                 // The header state sees only the area and column flags gathered so far.
-                columnHeaderState = this.GetColumnHeaderState(column, custom);
+                columnHeaderState = this.GetColumnHeaderState(column, locations);
             }
-            if (item != null)
+            if (itemDisplay != null)
             {
-                custom |= BetterListViewHitTestLocations.Item;
-                BetterListViewItemBounds bounds2 = (BetterListViewItemBounds) (((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.Clone());
-                bounds2.Offset(point2);
-                Rectangle boundsImage = bounds2.SubItemBounds[0].BoundsImage;
+                locations |= BetterListViewHitTestLocations.Item;
+                BetterListViewItemBounds itemBounds = (BetterListViewItemBounds) (((IBetterListViewLayoutElementDisplayable)itemDisplay).LayoutBounds.Clone());
+                itemBounds.Offset(contentOrigin);
+                Rectangle boundsImage = itemBounds.SubItemBounds[0].BoundsImage;
                 if (!boundsImage.Size.IsEmpty && boundsImage.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ItemImage;
+                    locations |= BetterListViewHitTestLocations.ItemImage;
                 }
-                Rectangle boundsText = bounds2.SubItemBounds[0].BoundsText;
-                BetterListViewSubItem mouseSubItem = item.SubItems[0];
+                Rectangle boundsText = itemBounds.SubItemBounds[0].BoundsText;
+                BetterListViewSubItem firstSubItem = itemDisplay.SubItems[0];
                 // ItemText is set only when the point is not on the item image, so image and text
                 // never both report for sub-item 0. The text test respects the layout's maximum
                 // text lines.
-                if (!boundsText.Size.IsEmpty && mouseSubItem.HitTestText(this.CachedGraphics, contentLayout.GetMaximumTextLines(mouseSubItem), boundsText, ptMouse) && ((custom & BetterListViewHitTestLocations.ItemImage) != BetterListViewHitTestLocations.ItemImage))
+                if (!boundsText.Size.IsEmpty && firstSubItem.HitTestText(this.CachedGraphics, contentLayout.GetMaximumTextLines(firstSubItem), boundsText, ptMouse) && ((locations & BetterListViewHitTestLocations.ItemImage) != BetterListViewHitTestLocations.ItemImage))
                 {
-                    custom |= BetterListViewHitTestLocations.ItemText;
+                    locations |= BetterListViewHitTestLocations.ItemText;
                 }
             }
-            if (item2 != null)
+            if (itemSelection != null)
             {
-                custom |= BetterListViewHitTestLocations.Item;
-                BetterListViewItemBounds bounds3 = (BetterListViewItemBounds) (((IBetterListViewLayoutElementDisplayable)item2).LayoutBounds.Clone());
-                bounds3.Offset(point2);
-                if (!bounds3.BoundsSelection.Size.IsEmpty && bounds3.BoundsSelection.Contains(ptMouse))
+                locations |= BetterListViewHitTestLocations.Item;
+                BetterListViewItemBounds selectionItemBounds = (BetterListViewItemBounds) (((IBetterListViewLayoutElementDisplayable)itemSelection).LayoutBounds.Clone());
+                selectionItemBounds.Offset(contentOrigin);
+                if (!selectionItemBounds.BoundsSelection.Size.IsEmpty && selectionItemBounds.BoundsSelection.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.ItemSelection;
+                    locations |= BetterListViewHitTestLocations.ItemSelection;
                 }
-                itemState = this.GetItemState(item2, subItem, custom);
+                itemState = this.GetItemState(itemSelection, subItem, locations);
             }
             if (subItem != null)
             {
-                custom |= BetterListViewHitTestLocations.SubItem;
-                BetterListViewSubItemBounds bounds4 = (BetterListViewSubItemBounds) ((BetterListViewItemBounds) ((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
-                bounds4.Offset(point2);
+                locations |= BetterListViewHitTestLocations.SubItem;
+                BetterListViewSubItemBounds subItemBounds = (BetterListViewSubItemBounds) ((BetterListViewItemBounds) ((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
+                subItemBounds.Offset(contentOrigin);
                 BetterListViewCheckBoxAppearance appearance = (subItem.Index == 0) ? subItem.Item.EffectiveCheckBoxAppearance : subItem.EffectiveCheckBoxAppearance;
                 if (appearance != BetterListViewCheckBoxAppearance.Hide)
                 {
-                    if (!bounds4.BoundsCheckBox.Size.IsEmpty && bounds4.BoundsCheckBox.Contains(ptMouse))
+                    if (!subItemBounds.BoundsCheckBox.Size.IsEmpty && subItemBounds.BoundsCheckBox.Contains(ptMouse))
                     {
-                        custom |= BetterListViewHitTestLocations.SubItemCheckBox;
+                        locations |= BetterListViewHitTestLocations.SubItemCheckBox;
                     }
                 }
-                if (!bounds4.BoundsImage.Size.IsEmpty && bounds4.BoundsImage.Contains(ptMouse))
+                if (!subItemBounds.BoundsImage.Size.IsEmpty && subItemBounds.BoundsImage.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.SubItemImage;
+                    locations |= BetterListViewHitTestLocations.SubItemImage;
                 }
-                Rectangle boundsText = bounds4.BoundsText;
+                Rectangle boundsText = subItemBounds.BoundsText;
                 // As with items, SubItemText is withheld when SubItemImage is already set.
-                if (!boundsText.Size.IsEmpty && subItem.HitTestText(this.CachedGraphics, contentLayout.GetMaximumTextLines(subItem), boundsText, ptMouse) && ((custom & BetterListViewHitTestLocations.SubItemImage) != BetterListViewHitTestLocations.SubItemImage))
+                if (!boundsText.Size.IsEmpty && subItem.HitTestText(this.CachedGraphics, contentLayout.GetMaximumTextLines(subItem), boundsText, ptMouse) && ((locations & BetterListViewHitTestLocations.SubItemImage) != BetterListViewHitTestLocations.SubItemImage))
                 {
-                    custom |= BetterListViewHitTestLocations.SubItemText;
+                    locations |= BetterListViewHitTestLocations.SubItemText;
                 }
             }
-            if (mouseGroup != null)
+            if (group != null)
             {
-                custom |= BetterListViewHitTestLocations.Group;
-                BetterListViewGroupBounds bounds5 = (BetterListViewGroupBounds) (((IBetterListViewLayoutElementDisplayable)mouseGroup).LayoutBounds.Clone());
-                bounds5.Offset(point2);
-                if (!bounds5.BoundsExpandButton.Size.IsEmpty && bounds5.BoundsExpandButton.Contains(ptMouse))
+                locations |= BetterListViewHitTestLocations.Group;
+                BetterListViewGroupBounds groupBounds = (BetterListViewGroupBounds) (((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.Clone());
+                groupBounds.Offset(contentOrigin);
+                if (!groupBounds.BoundsExpandButton.Size.IsEmpty && groupBounds.BoundsExpandButton.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.GroupExpandButton;
+                    locations |= BetterListViewHitTestLocations.GroupExpandButton;
                 }
-                if (!bounds5.BoundsImage.Size.IsEmpty && bounds5.BoundsImage.Contains(ptMouse))
+                if (!groupBounds.BoundsImage.Size.IsEmpty && groupBounds.BoundsImage.Contains(ptMouse))
                 {
-                    custom |= BetterListViewHitTestLocations.GroupImage;
+                    locations |= BetterListViewHitTestLocations.GroupImage;
                 }
                 // GroupText checks only the horizontal extent of the text bounds. Any point
                 // between its left and right edges counts, whatever its Y.
-                if ((!bounds5.BoundsText.Size.IsEmpty && (ptMouse.X >= bounds5.BoundsText.Left)) && (ptMouse.X < bounds5.BoundsText.Right))
+                if ((!groupBounds.BoundsText.Size.IsEmpty && (ptMouse.X >= groupBounds.BoundsText.Left)) && (ptMouse.X < groupBounds.BoundsText.Right))
                 {
-                    custom |= BetterListViewHitTestLocations.GroupText;
+                    locations |= BetterListViewHitTestLocations.GroupText;
                 }
-                groupState = this.GetGroupState(mouseGroup, custom);
+                groupState = this.GetGroupState(group, locations);
             }
-            return new BetterListViewHitTestInfo(ptMouse, custom, columnHeaderState, itemState, groupState, column, columnPart, item, itemPart, item2, item2Part, subItem, subItemPart, mouseGroup, groupPart);
+            return new BetterListViewHitTestInfo(ptMouse, locations, columnHeaderState, itemState, groupState, column, columnPart, itemDisplay, itemPartDisplay, itemSelection, itemPartSelection, subItem, subItemPart, group, groupPart);
         }
 
         /// <summary>Suppress the <see cref="E:ComponentOwl.BetterListView.BetterListView.SelectedIndexChanged" /> and <see cref="E:ComponentOwl.BetterListView.BetterListView.SelectionChanged" /> events.</summary>
