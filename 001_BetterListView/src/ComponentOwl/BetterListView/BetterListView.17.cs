@@ -515,8 +515,8 @@ namespace ComponentOwl.BetterListView {
 				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				return;
 			}
-			GetInvalidatedBounds(previous);
-			GetInvalidatedBounds(state);
+			InvalidateInteractionBounds(previous);
+			InvalidateInteractionBounds(state);
 		}
 
 		internal void ApplySelectionSnapshot(SelectionSnapshot snapshot, BetterListViewSelectionChangeMode mode) {

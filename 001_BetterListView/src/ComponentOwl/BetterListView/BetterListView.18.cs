@@ -9,76 +9,75 @@ namespace ComponentOwl.BetterListView
 
     public partial class BetterListView : BetterListViewBase, IEnumerable<BetterListViewItem>
     {
-        internal void SetFocusedElement(BetterListViewNavigationState address, BetterListViewSelectionChangeMode selectionChangeMode)
+        internal void SetFocusedElement(BetterListViewNavigationState navigation, BetterListViewSelectionChangeMode mode)
         {
-            BetterListViewNavigationState invokeBlockVariable0 = NavigationState;
-            if (address == invokeBlockVariable0)
+            if (navigation == NavigationState)
             {
                 return;
             }
-            if (selectionChangeMode == BetterListViewSelectionChangeMode.Keyboard)
+            if (mode == BetterListViewSelectionChangeMode.Keyboard)
             {
                 FocusRectangleDisplayed = true;
             }
-            BetterListViewGroup from = focusedElement.Element as BetterListViewGroup;
-            BetterListViewGroup oldObject = address.Element as BetterListViewGroup;
-            BetterListViewItem from2 = focusedElement.Element as BetterListViewItem;
-            BetterListViewItem oldObject2 = address.Element as BetterListViewItem;
+            BetterListViewGroup oldGroup = focusedElement.Element as BetterListViewGroup;
+            BetterListViewGroup newGroup = navigation.Element as BetterListViewGroup;
+            BetterListViewItem oldItem = focusedElement.Element as BetterListViewItem;
+            BetterListViewItem newItem = navigation.Element as BetterListViewItem;
             // The value paired with the element is kept only when the element is an item. For
             // groups or for no element, -1 is passed.
-            int num = (from2 != null) ? focusedElement.ColumnIndex : -1;
-            int num2 = (oldObject2 != null) ? address.ColumnIndex : -1;
-            BetterListViewFocusedItemChangedEventArgs e = new BetterListViewFocusedItemChangedEventArgs(from, from2, num, oldObject, oldObject2, num2);
+            int oldColumnIndex = (oldItem != null) ? focusedElement.ColumnIndex : -1;
+            int newColumnIndex = (newItem != null) ? navigation.ColumnIndex : -1;
+            BetterListViewFocusedItemChangedEventArgs eventArgs = new BetterListViewFocusedItemChangedEventArgs(oldGroup, oldItem, oldColumnIndex, newGroup, newItem, newColumnIndex);
             // The new focus is stored before the redraw areas are queued and before the event is
             // raised, so handlers already see the new focused element.
-            focusedElement = address;
+            focusedElement = navigation;
             bool singleBoundary = CurrentLayoutItems.SingleBoundary;
             // The previous group is redrawn only if it still belongs to this list view, since an
             // element that was removed has no valid bounds here.
-            if (from != null && object.ReferenceEquals(from.ListView, this))
+            if (oldGroup != null && object.ReferenceEquals(oldGroup.ListView, this))
             {
-                Rectangle boundsOuterExtended = ((IBetterListViewLayoutElementDisplayable)from).LayoutBounds.BoundsOuterExtended;
-                boundsOuterExtended.Offset(ContentOrigin);
-                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended);
+                Rectangle oldGroupBounds = ((IBetterListViewLayoutElementDisplayable)oldGroup).LayoutBounds.BoundsOuterExtended;
+                oldGroupBounds.Offset(ContentOrigin);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldGroupBounds);
             }
-            if (oldObject != null)
+            if (newGroup != null)
             {
-                Rectangle boundsOuterExtended2 = ((IBetterListViewLayoutElementDisplayable)oldObject).LayoutBounds.BoundsOuterExtended;
-                boundsOuterExtended2.Offset(ContentOrigin);
-                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsOuterExtended2);
+                Rectangle newGroupBounds = ((IBetterListViewLayoutElementDisplayable)newGroup).LayoutBounds.BoundsOuterExtended;
+                newGroupBounds.Offset(ContentOrigin);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, newGroupBounds);
             }
-            if (from2 != null && object.ReferenceEquals(from2.ListView, this))
+            if (oldItem != null && object.ReferenceEquals(oldItem.ListView, this))
             {
-                Rectangle rectangle = ((IBetterListViewLayoutElementDisplayable)from2).LayoutBounds.BoundsOuterExtended;
-                rectangle.Offset(ContentOrigin);
+                Rectangle oldItemBounds = ((IBetterListViewLayoutElementDisplayable)oldItem).LayoutBounds.BoundsOuterExtended;
+                oldItemBounds.Offset(ContentOrigin);
                 // With single-boundary layout, adjacent items share their border lines. The area
                 // is therefore grown by one pixel above and below. For example, bounds (0, 20,
                 // 100, 18) become (0, 19, 100, 20).
                 if (singleBoundary)
                 {
-                    rectangle = new Rectangle(rectangle.Left, rectangle.Top - 1, rectangle.Width, rectangle.Height + 2);
+                    oldItemBounds = new Rectangle(oldItemBounds.Left, oldItemBounds.Top - 1, oldItemBounds.Width, oldItemBounds.Height + 2);
                 }
-                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldItemBounds);
             }
-            if (oldObject2 != null)
+            if (newItem != null)
             {
-                Rectangle rectangle2 = ((IBetterListViewLayoutElementDisplayable)oldObject2).LayoutBounds.BoundsOuterExtended;
-                rectangle2.Offset(ContentOrigin);
+                Rectangle newItemBounds = ((IBetterListViewLayoutElementDisplayable)newItem).LayoutBounds.BoundsOuterExtended;
+                newItemBounds.Offset(ContentOrigin);
                 if (singleBoundary)
                 {
-                    rectangle2 = new Rectangle(rectangle2.Left, rectangle2.Top - 1, rectangle2.Width, rectangle2.Height + 2);
+                    newItemBounds = new Rectangle(newItemBounds.Left, newItemBounds.Top - 1, newItemBounds.Width, newItemBounds.Height + 2);
                 }
-                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
+                Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, newItemBounds);
             }
-            OnFocusedItemChanged(e);
+            OnFocusedItemChanged(eventArgs);
             // Accessibility clients are told only about a newly focused item that is still in a
             // list. In DetailsColumns view the item's paired index is sent as the child ID.
-            if (oldObject2 != null && oldObject2.ListView != null)
+            if (newItem != null && newItem.ListView != null)
             {
-                int accessibleChildIndex = BetterListViewAccessibility.a(oldObject2);
+                int accessibleChildIndex = BetterListViewAccessibility.a(newItem);
                 if (ViewInternal == BetterListViewViewInternal.DetailsColumns)
                 {
-                    AccessibilityNotifyClients(AccessibleEvents.Focus, accessibleChildIndex, num2);
+                    AccessibilityNotifyClients(AccessibleEvents.Focus, accessibleChildIndex, newColumnIndex);
                 }
                 else
                 {
@@ -96,211 +95,211 @@ namespace ComponentOwl.BetterListView
             {
                 return;
             }
-            Point point = ContentOffset;
-            Point pt = ContentOrigin;
+            Point contentOffset = ContentOffset;
+            Point contentOrigin = ContentOrigin;
             if (OptimizedInvalidation)
             {
-                BetterListViewColumnHeader columnHeader = oldValue.ColumnHeader;
-                BetterListViewColumnHeader columnHeader2 = hitInfo.ColumnHeader;
-                BetterListViewColumnHeaderStateInfo columnHeaderStateInfo2;
-                if (columnHeader != null)
+                BetterListViewColumnHeader oldColumnHeader = oldValue.ColumnHeader;
+                BetterListViewColumnHeader newColumnHeader = hitInfo.ColumnHeader;
+                BetterListViewColumnHeaderStateInfo oldColumnHeaderState;
+                if (oldColumnHeader != null)
                 {
-                    BetterListViewColumnHeaderStateInfo columnHeaderStateInfo = oldValue.ColumnHeaderStateInfo;
+                    BetterListViewColumnHeaderStateInfo oldColumnHeaderStateInfo = oldValue.ColumnHeaderStateInfo;
                     // Hot is folded into Normal before old and new header states are compared. A
                     // header that only gains or loses hot tracking is therefore redrawn only when
                     // ColumnHeaderHot is enabled. A change in pressed state or sort order still
                     // forces a redraw: Hot to Normal with the same sort order compares equal,
                     // while Hot to a pressed state does not.
-                    BetterListViewColumnHeaderState columnHeaderState = (columnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Normal || columnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Hot) ? BetterListViewColumnHeaderState.Normal : columnHeaderStateInfo.ColumnHeaderState;
-                    columnHeaderStateInfo2 = new BetterListViewColumnHeaderStateInfo(columnHeaderState, columnHeaderStateInfo.SortOrder);
+                    BetterListViewColumnHeaderState normalizedState = (oldColumnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Normal || oldColumnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Hot) ? BetterListViewColumnHeaderState.Normal : oldColumnHeaderStateInfo.ColumnHeaderState;
+                    oldColumnHeaderState = new BetterListViewColumnHeaderStateInfo(normalizedState, oldColumnHeaderStateInfo.SortOrder);
                 }
                 else
                 {
-                    columnHeaderStateInfo2 = BetterListViewColumnHeaderStateInfo.Empty;
+                    oldColumnHeaderState = BetterListViewColumnHeaderStateInfo.Empty;
                 }
-                BetterListViewColumnHeaderStateInfo columnHeaderStateInfo4;
-                if (columnHeader2 != null)
+                BetterListViewColumnHeaderStateInfo newColumnHeaderState;
+                if (newColumnHeader != null)
                 {
-                    BetterListViewColumnHeaderStateInfo columnHeaderStateInfo3 = hitInfo.ColumnHeaderStateInfo;
-                    BetterListViewColumnHeaderState columnHeaderState5 = (columnHeaderStateInfo3.ColumnHeaderState == BetterListViewColumnHeaderState.Normal || columnHeaderStateInfo3.ColumnHeaderState == BetterListViewColumnHeaderState.Hot) ? BetterListViewColumnHeaderState.Normal : columnHeaderStateInfo3.ColumnHeaderState;
-                    columnHeaderStateInfo4 = new BetterListViewColumnHeaderStateInfo(columnHeaderState5, columnHeaderStateInfo3.SortOrder);
+                    BetterListViewColumnHeaderStateInfo newColumnHeaderStateInfo = hitInfo.ColumnHeaderStateInfo;
+                    BetterListViewColumnHeaderState newNormalizedState = (newColumnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Normal || newColumnHeaderStateInfo.ColumnHeaderState == BetterListViewColumnHeaderState.Hot) ? BetterListViewColumnHeaderState.Normal : newColumnHeaderStateInfo.ColumnHeaderState;
+                    newColumnHeaderState = new BetterListViewColumnHeaderStateInfo(newNormalizedState, newColumnHeaderStateInfo.SortOrder);
                 }
                 else
                 {
-                    columnHeaderStateInfo4 = BetterListViewColumnHeaderStateInfo.Empty;
+                    newColumnHeaderState = BetterListViewColumnHeaderStateInfo.Empty;
                 }
                 // With hot tracking enabled the old and new headers are always redrawn. Otherwise
                 // they are redrawn only when the normalized states differ.
-                if ((HotTracking & BetterListViewHotTracking.ColumnHeaderHot) == BetterListViewHotTracking.ColumnHeaderHot || columnHeaderStateInfo2 != columnHeaderStateInfo4)
+                if ((HotTracking & BetterListViewHotTracking.ColumnHeaderHot) == BetterListViewHotTracking.ColumnHeaderHot || oldColumnHeaderState != newColumnHeaderState)
                 {
-                    Rectangle rectangle;
-                    if (columnHeader != null)
+                    Rectangle oldColumnHeaderBounds;
+                    if (oldColumnHeader != null)
                     {
-                        rectangle = ((IBetterListViewLayoutElementDisplayable)columnHeader).LayoutBounds.BoundsOuter;
+                        oldColumnHeaderBounds = ((IBetterListViewLayoutElementDisplayable)oldColumnHeader).LayoutBounds.BoundsOuter;
                         // Header bounds are shifted by ContentOffset, while item and group bounds
                         // below use ContentOrigin. Each kind of element must keep its own origin
                         // or the redrawn area will not line up with what is painted.
-                        rectangle.Offset(point);
+                        oldColumnHeaderBounds.Offset(contentOffset);
                     }
                     else
                     {
-                        rectangle = Rectangle.Empty;
+                        oldColumnHeaderBounds = Rectangle.Empty;
                     }
-                    Rectangle rectangle2;
-                    if (columnHeader2 != null)
+                    Rectangle newColumnHeaderBounds;
+                    if (newColumnHeader != null)
                     {
-                        rectangle2 = ((IBetterListViewLayoutElementDisplayable)columnHeader2).LayoutBounds.BoundsOuter;
-                        rectangle2.Offset(point);
+                        newColumnHeaderBounds = ((IBetterListViewLayoutElementDisplayable)newColumnHeader).LayoutBounds.BoundsOuter;
+                        newColumnHeaderBounds.Offset(contentOffset);
                     }
                     else
                     {
-                        rectangle2 = Rectangle.Empty;
+                        newColumnHeaderBounds = Rectangle.Empty;
                     }
                     // When old and new refer to the same header, only one rectangle is passed on,
                     // so the same area is not queued twice.
-                    if (!object.ReferenceEquals(columnHeader, columnHeader2))
+                    if (!object.ReferenceEquals(oldColumnHeader, newColumnHeader))
                     {
-                        if (columnHeader != null)
+                        if (oldColumnHeader != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldColumnHeaderBounds);
                         }
-                        if (columnHeader2 != null)
+                        if (newColumnHeader != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle2);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, newColumnHeaderBounds);
                         }
                     }
-                    else if (columnHeader != null)
+                    else if (oldColumnHeader != null)
                     {
-                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldColumnHeaderBounds);
                     }
                 }
                 // ItemSelection takes priority and ItemDisplay is the fallback, so the same rule
                 // picks the item for both the old and the new result.
-                BetterListViewItem betterListViewItem = oldValue.ItemSelection ?? oldValue.ItemDisplay;
-                BetterListViewItem betterListViewItem2 = hitInfo.ItemSelection ?? hitInfo.ItemDisplay;
-                BetterListViewItemStateInfo betterListViewItemStateInfo;
-                if (betterListViewItem != null)
+                BetterListViewItem oldItem = oldValue.ItemSelection ?? oldValue.ItemDisplay;
+                BetterListViewItem newItem = hitInfo.ItemSelection ?? hitInfo.ItemDisplay;
+                BetterListViewItemStateInfo oldItemState;
+                if (oldItem != null)
                 {
-                    BetterListViewItemStateInfo itemStateInfo = oldValue.ItemStateInfo;
+                    BetterListViewItemStateInfo oldItemStateInfo = oldValue.ItemStateInfo;
                     // The item state is forced to Normal but keeps the expand-button and check-box
                     // states. Moving over an item's expand button or check box therefore triggers
                     // a redraw even when ItemHot is off.
-                    betterListViewItemStateInfo = new BetterListViewItemStateInfo(BetterListViewItemState.Normal, itemStateInfo.ExpandButtonState, itemStateInfo.CheckBoxStates);
+                    oldItemState = new BetterListViewItemStateInfo(BetterListViewItemState.Normal, oldItemStateInfo.ExpandButtonState, oldItemStateInfo.CheckBoxStates);
                 }
                 else
                 {
-                    betterListViewItemStateInfo = BetterListViewItemStateInfo.Empty;
+                    oldItemState = BetterListViewItemStateInfo.Empty;
                 }
-                BetterListViewItemStateInfo betterListViewItemStateInfo2;
-                if (betterListViewItem2 != null)
+                BetterListViewItemStateInfo newItemState;
+                if (newItem != null)
                 {
-                    BetterListViewItemStateInfo itemStateInfo2 = hitInfo.ItemStateInfo;
-                    betterListViewItemStateInfo2 = new BetterListViewItemStateInfo(BetterListViewItemState.Normal, itemStateInfo2.ExpandButtonState, itemStateInfo2.CheckBoxStates);
+                    BetterListViewItemStateInfo newItemStateInfo = hitInfo.ItemStateInfo;
+                    newItemState = new BetterListViewItemStateInfo(BetterListViewItemState.Normal, newItemStateInfo.ExpandButtonState, newItemStateInfo.CheckBoxStates);
                 }
                 else
                 {
-                    betterListViewItemStateInfo2 = BetterListViewItemStateInfo.Empty;
+                    newItemState = BetterListViewItemStateInfo.Empty;
                 }
-                if ((HotTracking & BetterListViewHotTracking.ItemHot) == BetterListViewHotTracking.ItemHot || betterListViewItemStateInfo != betterListViewItemStateInfo2)
+                if ((HotTracking & BetterListViewHotTracking.ItemHot) == BetterListViewHotTracking.ItemHot || oldItemState != newItemState)
                 {
-                    Rectangle rectangle3;
-                    if (betterListViewItem != null)
+                    Rectangle oldItemBounds;
+                    if (oldItem != null)
                     {
-                        rectangle3 = de(betterListViewItem);
-                        rectangle3.Offset(pt);
+                        oldItemBounds = de(oldItem);
+                        oldItemBounds.Offset(contentOrigin);
                     }
                     else
                     {
-                        rectangle3 = Rectangle.Empty;
+                        oldItemBounds = Rectangle.Empty;
                     }
-                    Rectangle rectangle4;
-                    if (betterListViewItem2 != null)
+                    Rectangle newItemBounds;
+                    if (newItem != null)
                     {
-                        rectangle4 = de(betterListViewItem2);
-                        rectangle4.Offset(pt);
+                        newItemBounds = de(newItem);
+                        newItemBounds.Offset(contentOrigin);
                     }
                     else
                     {
-                        rectangle4 = Rectangle.Empty;
+                        newItemBounds = Rectangle.Empty;
                     }
-                    if (!object.ReferenceEquals(betterListViewItem, betterListViewItem2))
+                    if (!object.ReferenceEquals(oldItem, newItem))
                     {
-                        if (betterListViewItem != null)
+                        if (oldItem != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldItemBounds);
                         }
-                        if (betterListViewItem2 != null)
+                        if (newItem != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle4);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, newItemBounds);
                         }
                     }
-                    else if (betterListViewItem != null)
+                    else if (oldItem != null)
                     {
-                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle3);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldItemBounds);
                     }
                 }
-                BetterListViewGroup group = oldValue.Group;
-                BetterListViewGroup group2 = hitInfo.Group;
-                BetterListViewGroupStateInfo betterListViewGroupStateInfo;
-                if (group != null)
+                BetterListViewGroup oldGroup = oldValue.Group;
+                BetterListViewGroup newGroup = hitInfo.Group;
+                BetterListViewGroupStateInfo oldGroupState;
+                if (oldGroup != null)
                 {
-                    BetterListViewGroupStateInfo groupStateInfo = oldValue.GroupStateInfo;
+                    BetterListViewGroupStateInfo oldGroupStateInfo = oldValue.GroupStateInfo;
                     // Groups compare only the expand-button state after normalizing, so without
                     // GroupHot only expand-button changes cause a group redraw.
-                    betterListViewGroupStateInfo = new BetterListViewGroupStateInfo(BetterListViewGroupState.Normal, groupStateInfo.ExpandButtonState);
+                    oldGroupState = new BetterListViewGroupStateInfo(BetterListViewGroupState.Normal, oldGroupStateInfo.ExpandButtonState);
                 }
                 else
                 {
-                    betterListViewGroupStateInfo = BetterListViewGroupStateInfo.Empty;
+                    oldGroupState = BetterListViewGroupStateInfo.Empty;
                 }
-                BetterListViewGroupStateInfo betterListViewGroupStateInfo2;
-                if (group2 != null)
+                BetterListViewGroupStateInfo newGroupState;
+                if (newGroup != null)
                 {
-                    BetterListViewGroupStateInfo groupStateInfo2 = hitInfo.GroupStateInfo;
-                    betterListViewGroupStateInfo2 = new BetterListViewGroupStateInfo(BetterListViewGroupState.Normal, groupStateInfo2.ExpandButtonState);
+                    BetterListViewGroupStateInfo newGroupStateInfo = hitInfo.GroupStateInfo;
+                    newGroupState = new BetterListViewGroupStateInfo(BetterListViewGroupState.Normal, newGroupStateInfo.ExpandButtonState);
                 }
                 else
                 {
-                    betterListViewGroupStateInfo2 = BetterListViewGroupStateInfo.Empty;
+                    newGroupState = BetterListViewGroupStateInfo.Empty;
                 }
-                if ((HotTracking & BetterListViewHotTracking.GroupHot) == BetterListViewHotTracking.GroupHot || betterListViewGroupStateInfo != betterListViewGroupStateInfo2)
+                if ((HotTracking & BetterListViewHotTracking.GroupHot) == BetterListViewHotTracking.GroupHot || oldGroupState != newGroupState)
                 {
-                    Rectangle rectangle5;
-                    if (group != null)
+                    Rectangle oldGroupBounds;
+                    if (oldGroup != null)
                     {
                         // Groups use their selection bounds, not their outer bounds, so only that
                         // part of the group is redrawn.
-                        rectangle5 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds).BoundsSelection;
-                        rectangle5.Offset(pt);
+                        oldGroupBounds = ((BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)oldGroup).LayoutBounds).BoundsSelection;
+                        oldGroupBounds.Offset(contentOrigin);
                     }
                     else
                     {
-                        rectangle5 = Rectangle.Empty;
+                        oldGroupBounds = Rectangle.Empty;
                     }
-                    Rectangle rectangle6;
-                    if (group2 != null)
+                    Rectangle newGroupBounds;
+                    if (newGroup != null)
                     {
-                        rectangle6 = ((BetterListViewGroupBounds)(object)((IBetterListViewLayoutElementDisplayable)group2).LayoutBounds).BoundsSelection;
-                        rectangle6.Offset(pt);
+                        newGroupBounds = ((BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)newGroup).LayoutBounds).BoundsSelection;
+                        newGroupBounds.Offset(contentOrigin);
                     }
                     else
                     {
-                        rectangle6 = Rectangle.Empty;
+                        newGroupBounds = Rectangle.Empty;
                     }
-                    if (!object.ReferenceEquals(group, group2))
+                    if (!object.ReferenceEquals(oldGroup, newGroup))
                     {
-                        if (group != null)
+                        if (oldGroup != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldGroupBounds);
                         }
-                        if (group2 != null)
+                        if (newGroup != null)
                         {
-                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle6);
+                            Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, newGroupBounds);
                         }
                     }
-                    else if (group != null)
+                    else if (oldGroup != null)
                     {
-                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, rectangle5);
+                        Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, oldGroupBounds);
                     }
                 }
             }
@@ -341,7 +340,7 @@ namespace ComponentOwl.BetterListView
                 RebuildLayout();
             }
             IBetterListViewStateElement focusedStateElement = NavigationState.Element as IBetterListViewStateElement;
-            // A focused element that fails the y check is replaced through SetFocusedElement. This
+            // A focused element that is not active is replaced through SetFocusedElement. This
             // happens before layout, so the later steps never work with that element still
             // focused.
             if (focusedStateElement != null && !focusedStateElement.IsActive)
@@ -423,16 +422,16 @@ namespace ComponentOwl.BetterListView
             // delegate, its threshold and any arguments after the first. Only its column
             // dictionary is updated. args[0] must be a dictionary of the same type, or the cast
             // throws.
-            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> widths = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)postponedCalls[actionType].b[0];
-            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> obj3 = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)args[0];
-            foreach (KeyValuePair<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> keyValuePair in obj3)
+            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> pendingStyles = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)postponedCalls[actionType].b[0];
+            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> newStyles = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)args[0];
+            foreach (KeyValuePair<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> entry in newStyles)
             {
-                BetterListViewColumnHeader key = keyValuePair.Key;
-                BetterListViewColumnHeaderAutoResizeStyle value = keyValuePair.Value;
+                BetterListViewColumnHeader column = entry.Key;
+                BetterListViewColumnHeaderAutoResizeStyle style = entry.Value;
                 // Remove then Add lets the newer style win for a column that is already pending.
                 // For example, pending {A: X} merged with {A: Y, B: Z} becomes {A: Y, B: Z}.
-                widths.Remove(key);
-                widths.Add(key, value);
+                pendingStyles.Remove(column);
+                pendingStyles.Add(column, style);
             }
         }
 
@@ -458,15 +457,14 @@ namespace ComponentOwl.BetterListView
             {
                 return false;
             }
-            PostponedCall postponedCallInfo;
-            bool flag = postponedCalls.TryGetValue(actionType, out postponedCallInfo);
-            if (!flag)
+            PostponedCall postponedCall;
+            if (!postponedCalls.TryGetValue(actionType, out postponedCall))
             {
                 return false;
             }
             // A call runs only when its stored threshold is no greater than the one passed in.
             // Because of this, a Late caller can run Early entries, but not the other way round.
-            if (postponedCallInfo.c > executionFlags)
+            if (postponedCall.c > executionFlags)
             {
                 return false;
             }
@@ -476,11 +474,11 @@ namespace ComponentOwl.BetterListView
             postponedCalls.Remove(actionType);
             // Control.Invoke runs the delegate synchronously on the thread that owns the control's
             // handle.
-            Invoke(postponedCallInfo.a, postponedCallInfo.b);
+            Invoke(postponedCall.a, postponedCall.b);
             return true;
         }
 
-        private void GetInvalidatedBounds(InteractionState state)
+        private void InvalidateInteractionBounds(InteractionState state)
         {
             Rectangle region = Rectangle.Empty;
             // Each interaction state contributes the area its visual feedback covers. Normal
@@ -505,7 +503,7 @@ namespace ComponentOwl.BetterListView
             {
                 foreach (BetterListViewItem item in (IEnumerable<BetterListViewItem>)state.dragInfo.Items ?? SelectedItems)
                 {
-                    // Only elements that pass the y check are added to the union.
+                    // Only active elements are added to the union.
                     if (((IBetterListViewStateElement)item).IsActive)
                     {
                         Rectangle itemBounds = de(item);
@@ -571,9 +569,9 @@ namespace ComponentOwl.BetterListView
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32605), bottomItemRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), bottomItemRange.First, bottomItemRange.Last)));
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30911), focusedItemStyle.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), focusedItemStyle.First, focusedItemStyle.Last)));
             stringBuilder.AppendLine(ResourceStrings.GetString(30879));
-            foreach (BetterListViewItem current in visibleItems)
+            foreach (BetterListViewItem item in visibleItems)
             {
-                stringBuilder.AppendLine(current.ToString());
+                stringBuilder.AppendLine(item.ToString());
             }
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30971), Environment.NewLine, Columns.ToString(true)));
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30916), Environment.NewLine, Items.ToString(true)));
@@ -665,11 +663,11 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(ResourceStrings.GetString(31319));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, SelectionSnapshot.p_.ToString(true)));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31667));
-                foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> keyValuePair in SelectionSnapshot.HitTestItemMap)
+                foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in SelectionSnapshot.HitTestItemMap)
                 {
-                    BetterListViewItem key = keyValuePair.Key;
-                    BetterListViewAddress value = keyValuePair.Value;
-                    stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31676), key, value));
+                    BetterListViewItem item = entry.Key;
+                    BetterListViewAddress address = entry.Value;
+                    stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31676), item, address));
                 }
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31626), SelectionSnapshot.Anchor));
             }
