@@ -52,11 +52,11 @@ namespace ComponentOwl.BetterListView {
 			switch (searchMode) {
 			case BetterListViewSearchMode.Prefix:
 			case BetterListViewSearchMode.PrefixOrSubstring:
-				foreach (var p in parts) {
-					int i = p.Key;
-					string s = p.Value;
-					if (s.StartsWith(search)) {
-						bestMatch = new BetterListViewSearchHighlight(subItemIndex, i, search.Length);
+				foreach (var word in parts) {
+					int wordStart = word.Key;
+					string wordText = word.Value;
+					if (wordText.StartsWith(search)) {
+						bestMatch = new BetterListViewSearchHighlight(subItemIndex, wordStart, search.Length);
 						return true;
 					}
 				}
@@ -70,12 +70,12 @@ namespace ComponentOwl.BetterListView {
 				}
 				break;
 			}
-			foreach (var p in parts) {
-				int i = p.Key;
-				string s = p.Value;
-				int v = s.IndexOf(search, StringComparison.Ordinal);
-				if (v != -1) {
-					bestMatch = new BetterListViewSearchHighlight(subItemIndex, i + v, search.Length);
+			foreach (var word in parts) {
+				int wordStart = word.Key;
+				string wordText = word.Value;
+				int matchIndex = wordText.IndexOf(search, StringComparison.Ordinal);
+				if (matchIndex != -1) {
+					bestMatch = new BetterListViewSearchHighlight(subItemIndex, wordStart + matchIndex, search.Length);
 					return true;
 				}
 			}
@@ -160,7 +160,7 @@ namespace ComponentOwl.BetterListView {
 						// applied below only when they differ.
 						changed = snapshot != SelectionSnapshot || navigation != NavigationState;
 						if (changed) {
-							this.EnsureVisible((BetterListViewElementBase)foundItem);
+							this.EnsureVisible(foundItem);
 						}
 					} else {
 						changed = false;
