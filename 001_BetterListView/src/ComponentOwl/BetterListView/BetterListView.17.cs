@@ -41,7 +41,7 @@ namespace ComponentOwl.BetterListView {
 						else {
 							Rectangle rootBounds = ((IBetterListViewLayoutElementDisplayable)rootItem).LayoutBounds.BoundsOuterExtended;
 							// The target spans from the leftmost to the rightmost edge of the item
-							// and the end of its q chain, at the item's own height.
+							// and the end of its parent chain, at the item's own height.
 							int left = Math.Min(rootBounds.Left, itemBounds.Left), right = Math.Max(rootBounds.Right, itemBounds.Right);
 							targetBounds = new Rectangle(left, itemBounds.Top, right - left, itemBounds.Height);
 						}
@@ -76,7 +76,7 @@ namespace ComponentOwl.BetterListView {
 					foreach (BetterListViewItem requestedItem in request.b) {
 						if (requestedItem != null) {
 							int layoutIndex = ((IBetterListViewLayoutElementDisplayable)requestedItem).DisplayIndex;
-							// Only items whose y flag is set count toward the index range.
+							// Only active items count toward the index range.
 							if (((IBetterListViewStateElement)requestedItem).IsActive) {
 								if (layoutIndex < firstIndex) {
 									firstIndex = layoutIndex;
@@ -143,7 +143,7 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				else {
-					// The c rectangle is used as given, with no origin shift.
+					// The requested area is used as given, with no origin shift.
 					targetBounds = request.c;
 				}
 				// The item-list branch never sets targetBounds, so it always leaves here. Every
@@ -205,8 +205,8 @@ namespace ComponentOwl.BetterListView {
 
 		/// <summary>
 		/// Both ends are ordered by their x index, and a group end widens to its first or last
-		/// item. Any element that is not an item is taken as a group, and that group's d must
-		/// return at least one item.
+		/// item. Any element that is not an item is taken as a group, and that group's
+		/// GetItemsInOrder must return at least one item.
 		/// </summary>
 		private ReadOnlyCollection<BetterListViewItem> GetItemsBetween(BetterListViewElementBase fromElement, BetterListViewElementBase toElement) {
 			BetterListViewItem fromItem = fromElement as BetterListViewItem;
@@ -270,7 +270,7 @@ namespace ComponentOwl.BetterListView {
 				bool allowsExpandableGroups = CurrentLayoutGroups.AllowsExpandableGroups;
 				for (int groupIndex = ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(firstItem, false)).x; groupIndex <= ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(lastItem, false)).x; groupIndex++) {
 					BetterListViewGroup group = visibleGroups[groupIndex];
-					// A collapsed group, or one with y_ of -1, adds every item d returns, not an
+					// A collapsed group, or one with y_ of -1, adds every item GetItemsInOrder returns, not an
 					// index range from selectableItems.
 					if (allowsExpandableGroups && (!group.IsExpanded || group.y_ == -1)) {
 						items.AddRange(group.GetItemsInOrder(this));
@@ -369,8 +369,8 @@ namespace ComponentOwl.BetterListView {
 				if (showGroupHeaders) {
 					for (int groupIndex = firstGroupIndex; groupIndex <= lastGroupIndex; groupIndex++) {
 						BetterListViewGroup group = visibleGroups[groupIndex];
-						// Only collapsed groups are tested, and hitting one adds all the items d
-						// returns.
+						// Only collapsed groups are tested, and hitting one adds all the items
+						// GetItemsInOrder returns.
 						if (!group.IsExpanded) {
 							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
 							bounds.Offset(originX, originY);
@@ -524,10 +524,8 @@ namespace ComponentOwl.BetterListView {
 			if (snapshot == previous) {
 				return;
 			}
-			BetterListViewSelectedIndexCollection indexCollection = selectedIndexCollection;
-			indexCollection.ResetCache();
-			BetterListViewSelectedItemCollection itemCollection = selectedItemCollection;
-			itemCollection.ResetCache();
+			selectedIndexCollection.ResetCache();
+			selectedItemCollection.ResetCache();
 			insertionMarkRenderer = snapshot;
 			// The new snapshot is stored even when events are suspended. Events are raised only
 			// when the HitTestItemMap contents differ.
