@@ -28,10 +28,10 @@ namespace ComponentOwl.BetterListView
 					return null;
 				// When the focused element is not a BetterListViewItem, the cast yields null and
 				// so does the property.
-				var focusedElementOwner = NavigationState.Element as BetterListViewItem;
-				if (focusedElementOwner == null)
+				var focusedItem = NavigationState.Element as BetterListViewItem;
+				if (focusedItem == null)
 					return null;
-				return focusedElementOwner.SubItems[NavigationState.ColumnIndex];
+				return focusedItem.SubItems[NavigationState.ColumnIndex];
 			}
 
 			set
@@ -45,7 +45,7 @@ namespace ComponentOwl.BetterListView
 					return;
 
 				// A sub-item that is detached or owned by another control is treated the same as
-				// null and gets the ot state.
+				// null and gets the empty navigation state.
 				BetterListViewNavigationState requested;
 				if (value != null && value.OwnerCollection != null && value.OwnerCollection.OwnerControl != null && ReferenceEquals(value.OwnerCollection.OwnerControl, this))
 					requested = new BetterListViewNavigationState(value.Item, value.Index);
@@ -394,13 +394,13 @@ namespace ComponentOwl.BetterListView
 				if (altItemStyle.IsEmpty)
 					return null;
 
-				var grp = visibleGroups[altItemStyle.First];
+				var group = visibleGroups[altItemStyle.First];
 				// The default group is reported as no group, so TopGroupIndex is -1 even when the
 				// default group is at the top.
-				if (ReferenceEquals(grp, defaultGroup))
+				if (ReferenceEquals(group, defaultGroup))
 					return null;
 
-				return grp;
+				return group;
 			}
 		}
 
@@ -458,23 +458,23 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var e = bottomColumnRange;
+				var range = bottomColumnRange;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedColumns is cleared.
 				if (cachedColumns != null)
 					return cachedColumns;
-				if (e.IsEmpty)
+				if (range.IsEmpty)
 				{
 					return cachedColumns = new ReadOnlyCollection<BetterListViewColumnHeader>(new BetterListViewColumnHeader[] { });
 				}
 
-				// The range is inclusive: a = 2 and b = 5 give room for 4 columns.
-				var result = new List<BetterListViewColumnHeader>(e.Last - e.First + 1);
+				// The range is inclusive: First = 2 and Last = 5 give room for 4 columns.
+				var result = new List<BetterListViewColumnHeader>(range.Last - range.First + 1);
 
-				for (int i = e.First; i <= e.Last; i++)
+				for (int i = range.First; i <= range.Last; i++)
 				{
 					var column = columnHeaders[i];
-					// Columns with s_ unset are skipped, so the result can be shorter than the
+					// Columns that are not displayed are skipped, so the result can be shorter than the
 					// range. Groups and items below take every element in their range.
 					if (!column.IsDisplayed)
 						continue;
@@ -494,19 +494,19 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var e = altItemStyle;
+				var range = altItemStyle;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedGroups is cleared.
 				if (cachedGroups != null)
 					return cachedGroups;
-				if (e.IsEmpty)
+				if (range.IsEmpty)
 				{
 					return cachedGroups = new ReadOnlyCollection<BetterListViewGroup>(new BetterListViewGroup[] { });
 				}
 
-				var result = new List<BetterListViewGroup>(e.Last - e.First + 1);
+				var result = new List<BetterListViewGroup>(range.Last - range.First + 1);
 
-				for (int i = e.First; i <= e.Last; i++)
+				for (int i = range.First; i <= range.Last; i++)
 				{
 					var group = visibleGroups[i];
 					result.Add(group);
@@ -525,19 +525,19 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var e = bottomItemRange;
+				var range = bottomItemRange;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedItems is cleared.
 				if (cachedItems != null)
 					return cachedItems;
-				if (e.IsEmpty)
+				if (range.IsEmpty)
 				{
 					return cachedItems = new ReadOnlyCollection<BetterListViewItem>(new BetterListViewItem[] { });
 				}
 
-				var result = new List<BetterListViewItem>(e.Last - e.First + 1);
+				var result = new List<BetterListViewItem>(range.Last - range.First + 1);
 
-				for (int i = e.First; i <= e.Last; i++)
+				for (int i = range.First; i <= range.Last; i++)
 				{
 					var item = visibleItems[i];
 					result.Add(item);
@@ -665,7 +665,7 @@ namespace ComponentOwl.BetterListView
 
 				// Turning synchronization on copies the current position from the data
 				// immediately. Turning it off leaves the selection untouched.
-				if (value == true)
+				if (value)
 					if (dataManager != null)
 						SyncPositionFromData();
 			}
@@ -1032,7 +1032,7 @@ namespace ComponentOwl.BetterListView
 
 			#endregion
 
-			// startIndex moves forward past items whose y flag is unset. If this runs off the end,
+			// startIndex moves forward past items that are not active. If this runs off the end,
 			// the result is empty.
 			while ((startIndex < allItems.Count) && !((IBetterListViewStateElement)allItems[startIndex]).IsActive)
 				++startIndex;
