@@ -198,8 +198,7 @@ namespace ComponentOwl.BetterListView
 
 			if (columnHeaders.Count != 0)
 			{
-				BetterListViewLayoutColumns layoutColumns = layoutsDetailsColumns;
-				layoutColumns.e(columnHeaders, 0, columnHeaders.Count - 1);
+				layoutsDetailsColumns.e(columnHeaders, 0, columnHeaders.Count - 1);
 			}
 
 			// Grouped layout places the items itself through CurrentLayoutItems, so returning here
@@ -520,7 +519,7 @@ namespace ComponentOwl.BetterListView
 						BetterListViewItem item = visibleItems[index];
 
 						// Only items in state e are measured. The state check below then sees
-						// whatever state l left.
+						// whatever state the measuring left.
 						if (((IBetterListViewStateElement)item).State == ElementState.e)
 						{
 							bool checkBoxVisible = item.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide;
@@ -879,7 +878,7 @@ namespace ComponentOwl.BetterListView
 					continue;
 				}
 
-				// Set before the ai_ check, so an item with children counts even when those
+				// Set before the IsExpanded check, so an item with children counts even when those
 				// children are not laid out.
 				hasChildItems = true;
 
@@ -923,8 +922,7 @@ namespace ComponentOwl.BetterListView
 			// Hover and tooltip state are left unchanged while the list is updating.
 			if (!IsUpdating)
 			{
-				InteractionState interactionState = InteractionState;
-				SetInteractionState(interactionState);
+				SetInteractionState(InteractionState);
 				SetHitTestInfo(BetterListViewHitTestInfo.Empty);
 				ClearToolTip();
 				RefreshView();
