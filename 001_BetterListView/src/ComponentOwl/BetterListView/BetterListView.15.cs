@@ -376,8 +376,8 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var top = TopColumn;
-				return top == null ? -1 : top.Index;
+				var topColumn = TopColumn;
+				return topColumn == null ? NoIndex : topColumn.Index;
 			}
 		}
 
@@ -414,8 +414,8 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var top = TopGroup;
-				return top == null ? -1 : top.Index;
+				var topGroup = TopGroup;
+				return topGroup == null ? NoIndex : topGroup.Index;
 			}
 		}
 
@@ -445,7 +445,7 @@ namespace ComponentOwl.BetterListView
 			get
 			{
 				var topItem = TopItem;
-				return topItem == null ? -1 : topItem.Index;
+				return topItem == null ? NoIndex : topItem.Index;
 			}
 		}
 

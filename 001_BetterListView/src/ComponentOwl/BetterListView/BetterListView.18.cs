@@ -25,8 +25,8 @@ namespace ComponentOwl.BetterListView
             BetterListViewItem newItem = navigation.Element as BetterListViewItem;
             // The value paired with the element is kept only when the element is an item. For
             // groups or for no element, -1 is passed.
-            int oldColumnIndex = (oldItem != null) ? focusedElement.ColumnIndex : -1;
-            int newColumnIndex = (newItem != null) ? navigation.ColumnIndex : -1;
+            int oldColumnIndex = (oldItem != null) ? focusedElement.ColumnIndex : NoIndex;
+            int newColumnIndex = (newItem != null) ? navigation.ColumnIndex : NoIndex;
             BetterListViewFocusedItemChangedEventArgs eventArgs = new BetterListViewFocusedItemChangedEventArgs(oldGroup, oldItem, oldColumnIndex, newGroup, newItem, newColumnIndex);
             // The new focus is stored before the redraw areas are queued and before the event is
             // raised, so handlers already see the new focused element.
