@@ -7,14 +7,14 @@ using System.Windows.Forms;
 
 namespace ComponentOwl.BetterListView {
 	public partial class BetterListView : BetterListViewBase, IEnumerable<BetterListViewItem> {
-		private void ScrollIntoView(BetterListViewScrollRequest request, bool refresh) {
+		private void ScrollIntoView(BetterListViewScrollRequest request, bool suppressRefresh) {
 			Rectangle contentBounds = BoundsContent;
 			// A content area with no width or height has nothing to scroll into.
 			if (contentBounds.Width <= 0 || contentBounds.Height <= 0) {
 				return;
 			}
 			try {
-				// Paired with EndUpdate(refresh) in the finally.
+				// Paired with EndUpdate(suppressRefresh) in the finally.
 				BeginUpdate();
 				Rectangle targetBounds = Rectangle.Empty;
 				if (request.a != null) {
@@ -166,7 +166,7 @@ namespace ComponentOwl.BetterListView {
 				}
 			}
 			finally {
-				EndUpdate(refresh);
+				EndUpdate(suppressRefresh);
 			}
 		}
 		private void InitializeCollections() {

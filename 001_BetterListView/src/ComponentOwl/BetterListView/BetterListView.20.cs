@@ -349,7 +349,7 @@ namespace ComponentOwl.BetterListView
 
 		#region external delegates
 		private delegate void AutoResizeColumnsDelegate(Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> columns, int extraPadding, Boolean userCode);
-		private delegate void EnsureVisibleDelegate(BetterListViewScrollRequest ensureVisibleData, Boolean suppressRefresh);
+		private delegate void EnsureVisibleDelegate(BetterListViewScrollRequest request, Boolean suppressRefresh);
 		#endregion
 
 		internal static class NativeMethods
