@@ -315,8 +315,8 @@ namespace ComponentOwl.BetterListView
 		[ Category( "Behavior" ) ]
 		public event BetterListViewLabelEditEventHandler AfterLabelEdit
 		{
-			add { labelEditHandler += value; }
-			remove { labelEditHandler -= value; }
+			add { afterLabelEditHandler += value; }
+			remove { afterLabelEditHandler -= value; }
 		}
 
 		/// <summary>
@@ -326,8 +326,8 @@ namespace ComponentOwl.BetterListView
 		[ Category( "Behavior" ) ]
 		public event BetterListViewLabelEditCancelEventHandler AfterLabelEditCancel
 		{
-			add { labelEditCancelHandler += value; }
-			remove { labelEditCancelHandler -= value; }
+			add { afterLabelEditCancelHandler += value; }
+			remove { afterLabelEditCancelHandler -= value; }
 		}
 
 		/// <summary>
@@ -358,8 +358,8 @@ namespace ComponentOwl.BetterListView
 		[ Category( "Behavior" ) ]
 		public event BetterListViewLabelEditCancelEventHandler BeforeLabelEdit
 		{
-			add { labelEditAbortHandler += value; }
-			remove { labelEditAbortHandler -= value; }
+			add { beforeLabelEditHandler += value; }
+			remove { beforeLabelEditHandler -= value; }
 		}
 
 		/// <summary>
@@ -402,8 +402,8 @@ namespace ComponentOwl.BetterListView
 		[ Category( "Behavior" ) ]
 		public event EventHandler SelectedIndexChanged
 		{
-			add { layoutChangedHandler += value; }
-			remove { layoutChangedHandler -= value; }
+			add { selectedIndexChangedHandler += value; }
+			remove { selectedIndexChangedHandler -= value; }
 		}
 
 		/// <summary>
@@ -436,8 +436,8 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Event arguments.</param>
 		protected virtual void OnAfterLabelEdit( BetterListViewLabelEditEventArgs eventArgs )
 		{
-			if( this.labelEditHandler != null )
-				this.labelEditHandler( this, eventArgs );
+			if( this.afterLabelEditHandler != null )
+				this.afterLabelEditHandler( this, eventArgs );
 		}
 
 		/// <summary>
@@ -446,8 +446,8 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Event arguments.</param>
 		protected virtual void OnAfterLabelEditCancel( BetterListViewLabelEditCancelEventArgs eventArgs )
 		{
-			if( this.labelEditCancelHandler != null )
-				this.labelEditCancelHandler( this, eventArgs );
+			if( this.afterLabelEditCancelHandler != null )
+				this.afterLabelEditCancelHandler( this, eventArgs );
 		}
 
 		/// <summary>
@@ -476,8 +476,8 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Event arguments.</param>
 		protected virtual void OnBeforeLabelEdit( BetterListViewLabelEditCancelEventArgs eventArgs )
 		{
-			if( this.labelEditAbortHandler != null )
-				this.labelEditAbortHandler( this, eventArgs );
+			if( this.beforeLabelEditHandler != null )
+				this.beforeLabelEditHandler( this, eventArgs );
 		}
 
 		/// <summary>
@@ -518,8 +518,8 @@ namespace ComponentOwl.BetterListView
 		protected virtual void OnSelectedIndexChanged( object sender, EventArgs eventArgs )
 		{
 			// The sender given by the caller is passed on as is, rather than this control.
-			if( this.layoutChangedHandler != null )
-				this.layoutChangedHandler( sender, eventArgs );
+			if( this.selectedIndexChangedHandler != null )
+				this.selectedIndexChangedHandler( sender, eventArgs );
 		}
 
 		/// <summary>
@@ -542,8 +542,8 @@ namespace ComponentOwl.BetterListView
 		[ Description( "Occurs when DataSource property changes" ) ]
 		public event EventHandler DataSourceChanged
 		{
-			add { groupsChangedHandler += value; }
-			remove { groupsChangedHandler -= value; }
+			add { dataSourceChangedHandler += value; }
+			remove { dataSourceChangedHandler -= value; }
 		}
 
 		/// <summary>
@@ -553,8 +553,8 @@ namespace ComponentOwl.BetterListView
 		[ Category( "Data" ) ]
 		public event EventHandler DisplayMemberChanged
 		{
-			add { itemsChangedHandler += value; }
-			remove { itemsChangedHandler -= value; }
+			add { displayMemberChangedHandler += value; }
+			remove { displayMemberChangedHandler -= value; }
 		}
 		#endregion
 
@@ -566,8 +566,8 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Event arguments.</param>
 		protected virtual void OnDataSourceChanged( EventArgs eventArgs )
 		{
-			if( this.groupsChangedHandler != null )
-				this.groupsChangedHandler( this, eventArgs );
+			if( this.dataSourceChangedHandler != null )
+				this.dataSourceChangedHandler( this, eventArgs );
 		}
 
 		/// <summary>
@@ -576,8 +576,8 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Event arguments.</param>
 		protected virtual void OnDisplayMemberChanged( EventArgs eventArgs )
 		{
-			if( this.itemsChangedHandler != null )
-				this.itemsChangedHandler( this, eventArgs );
+			if( this.displayMemberChangedHandler != null )
+				this.displayMemberChangedHandler( this, eventArgs );
 		}
 		#endregion
 
