@@ -910,9 +910,9 @@ namespace ComponentOwl.BetterListView
       base.OnLostFocus(e);
     }
 
-    private void HandleSourceChanged(object sender, EventArgs e)
+    private void HandleScrollBarGotFocus(object sender, EventArgs e)
     {
-      // A label edit in progress is ended whenever the data source changes.
+      // A label edit in progress is ended whenever a scroll bar gets focus.
       EndLabelEdit(true);
     }
 

@@ -315,7 +315,7 @@ namespace ComponentOwl.BetterListView
 				if (!currentDataSourceInitializationNotification.IsInitialized)
 				{
 					currentDataSourceInitializationNotification.Initialized += new EventHandler(OnDataSourceInitialized);
-					isLayoutSuspended = true;
+					isDataSourceInitEventHooked = true;
 					isColumnsDirty = true;
 					return;
 				}
@@ -335,7 +335,7 @@ namespace ComponentOwl.BetterListView
 			ISupportInitializeNotification currentDataSourceInitializationNotification = this.dataSource as ISupportInitializeNotification;
 			if (currentDataSourceInitializationNotification != null)
 			{
-				if (isLayoutSuspended)
+				if (isDataSourceInitEventHooked)
 				{
 					currentDataSourceInitializationNotification.Initialized -= new EventHandler(OnDataSourceInitialized);
 					isColumnsDirty = false;
@@ -975,7 +975,7 @@ namespace ComponentOwl.BetterListView
 			{
 				BetterListViewDragDropExceptionEventArgs args = new BetterListViewDragDropExceptionEventArgs(ex);
 				OnDragDropException(args);
-				if (args.ShowExceptionDialog) InsertionMarkPainter(ex);
+				if (args.ShowExceptionDialog) ShowExceptionMessage(ex);
 			}
 		}
 
@@ -1017,7 +1017,7 @@ namespace ComponentOwl.BetterListView
 			{
 				BetterListViewDragDropExceptionEventArgs args = new BetterListViewDragDropExceptionEventArgs(ex);
 				OnDragDropException(args);
-				if (args.ShowExceptionDialog) InsertionMarkPainter(ex);
+				if (args.ShowExceptionDialog) ShowExceptionMessage(ex);
 			}
 		}
 	}

@@ -108,7 +108,7 @@ namespace ComponentOwl.BetterListView
 				OnDragDropException( eventArgs );
 
 				if ( eventArgs.ShowExceptionDialog )
-					InsertionMarkPainter( ex );
+					ShowExceptionMessage( ex );
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace ComponentOwl.BetterListView
 				OnDragDropException( eventArgs );
 
 				if ( eventArgs.ShowExceptionDialog )
-					InsertionMarkPainter( ex );
+					ShowExceptionMessage( ex );
 			}
 		}
 
@@ -191,11 +191,11 @@ namespace ComponentOwl.BetterListView
 				OnDragDropException( eventArgs );
 
 				if ( eventArgs.ShowExceptionDialog )
-					InsertionMarkPainter( ex );
+					ShowExceptionMessage( ex );
 			}
 		}
 
-		private static void InsertionMarkPainter( Exception ex )
+		private static void ShowExceptionMessage( Exception ex )
 		{
 			MessageBox.Show( ex.ToString(), ResourceStrings.GetString( 804 ), MessageBoxButtons.OK, MessageBoxIcon.Error );
 		}

@@ -98,7 +98,7 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 	private BindingMemberInfo[] bindingMembers;
 	private bool isBindingPending;
 	private bool isColumnsDirty;
-	private bool isLayoutSuspended;
+	private bool isDataSourceInitEventHooked;
 	private bool isDataUpdating;
 	private System.Windows.Forms.Timer autoExpandTimer;
 	private readonly Dictionary<BetterListViewView, ImageList> imageListsByView;
@@ -620,7 +620,7 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 			this.InitializeCollections();
 			this.InitializeDefaults();
 			// A single handler instance is shared by both scroll bars.
-			EventHandler focusEventHandler = new EventHandler(this.HandleSourceChanged);
+			EventHandler focusEventHandler = new EventHandler(this.HandleScrollBarGotFocus);
 			this.HScrollBar.GotFocus += focusEventHandler;
 			this.VScrollBar.GotFocus += focusEventHandler;
 		}
