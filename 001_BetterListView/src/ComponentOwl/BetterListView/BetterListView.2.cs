@@ -201,7 +201,7 @@ namespace ComponentOwl.BetterListView
 
           // Only changes that are not internal, and that come from the top-level Items collection
           // (not a group's item list), are applied to the bound data source.
-          if (((BetterListViewElementCollection<BetterListViewItem>)listviewItems).IsInternalChange == false && listviewItems.OwnerGroup == null)
+          if (!listviewItems.IsInternalChange && listviewItems.OwnerGroup == null)
           {
             ApplyElementCollectionChange(changeInfo);
           }
@@ -235,7 +235,7 @@ namespace ComponentOwl.BetterListView
           // Write-back is limited to top-level items and is skipped while isDataUpdating is set or
           // when nothing is bound. Only sub-items that have a column are written. For example, 5
           // sub-items with 3 columns writes indices 0 to 2.
-          if (subItems.OwnerItem.NestingLevel == 0 && isDataUpdating == false && dataManager != null)
+          if (subItems.OwnerItem.NestingLevel == 0 && !isDataUpdating && dataManager != null)
           {
             for (int index = 0; index < Math.Min(subItems.Count, Columns.Count); index++)
             {
@@ -454,7 +454,7 @@ namespace ComponentOwl.BetterListView
       {
         if (column != null)
         {
-          if (IsSortSuspended == false)
+          if (!IsSortSuspended)
           {
             ApplySort(false, false);
           }
@@ -477,12 +477,12 @@ namespace ComponentOwl.BetterListView
           }
           else
           {
-            subItemIndex = -1;
+            subItemIndex = NoIndex;
             itemLevel = 0;
           }
           // An item counts as its column 0 and a sub-item as its own column. Only a top-level
           // element in a sorted column triggers a re-sort; any other change just re-lays out.
-          if (subItemIndex != -1 && itemLevel == 0 && sortList.Contains(subItemIndex) && IsSortSuspended == false)
+          if (subItemIndex != NoIndex && itemLevel == 0 && sortList.Contains(subItemIndex) && !IsSortSuspended)
           {
             ApplySort(false, false);
           }
@@ -494,7 +494,7 @@ namespace ComponentOwl.BetterListView
 
         // Only SortingChanging on a bound, top-level sub-item that has a column is written back to
         // the data source.
-        if (elementPropertyType == ElementPropertyKind.SortingChanging && subItem != null && subItem.Item.NestingLevel == 0 && subItem.Index < Columns.Count && isDataUpdating == false && dataManager != null)
+        if (elementPropertyType == ElementPropertyKind.SortingChanging && subItem != null && subItem.Item.NestingLevel == 0 && subItem.Index < Columns.Count && !isDataUpdating && dataManager != null)
         {
           DataUpdateSubItemToSource(dataManager, bindingMembers, subItem);
         }
@@ -553,14 +553,14 @@ namespace ComponentOwl.BetterListView
         if (subItem != null)
         {
           subItemDisplayIndex = subItem.DisplayIndex;
-          if (subItemDisplayIndex == -1)
+          if (subItemDisplayIndex == NoIndex)
           {
             return;
           }
         }
         else
         {
-          subItemDisplayIndex = -1;
+          subItemDisplayIndex = NoIndex;
         }
 
         ImageList imageListCurrent = this.ImageListCurrent;
@@ -579,7 +579,7 @@ namespace ComponentOwl.BetterListView
           if (oldValue is Image)
           {
             imageOldNoKey = (Image)oldValue;
-            imageIndexOld = -1;
+            imageIndexOld = NoIndex;
             imageKeyOld = string.Empty;
           }
           else if (oldValue is int)
@@ -591,7 +591,7 @@ namespace ComponentOwl.BetterListView
           else if (oldValue is string)
           {
             imageOldNoKey = null;
-            imageIndexOld = -1;
+            imageIndexOld = NoIndex;
             imageKeyOld = (string)oldValue;
           }
           else
@@ -606,26 +606,26 @@ namespace ComponentOwl.BetterListView
         Size imageNewSize = imageNewNoKey != null ? imageNewNoKey.Size : Size.Empty;
         bool autoSizeImages;
         BetterListViewImageSize imageSize;
-        IBetterListViewStateElement element2;
-        IBetterListViewLayoutElementDisplayable element2WithLayout;
+        IBetterListViewStateElement stateElement;
+        IBetterListViewLayoutElementDisplayable layoutElement;
         bool emptyBoundsImage;
         if (item != null)
         {
           BetterListViewLayoutItems layout = CurrentLayoutItems;
           autoSizeImages = layout.AutoSizeImages;
           imageSize = layout.ImageSize;
-          element2 = item;
-          element2WithLayout = item;
-          emptyBoundsImage = ((BetterListViewItemBounds)element2WithLayout.LayoutBounds).SubItemBounds[0].BoundsImageFrame.IsEmpty;
+          stateElement = item;
+          layoutElement = item;
+          emptyBoundsImage = ((BetterListViewItemBounds)layoutElement.LayoutBounds).SubItemBounds[0].BoundsImageFrame.IsEmpty;
         }
         else if (subItem != null)
         {
           BetterListViewLayoutItems layout = CurrentLayoutItems;
           autoSizeImages = layout.AutoSizeImages;
           imageSize = layout.GetImageSize(subItem.Index);
-          element2 = subItem.Item;
-          element2WithLayout = subItem.Item;
-          ReadOnlyCollection<BetterListViewSubItemBounds> subItemBounds = ((BetterListViewItemBounds)element2WithLayout.LayoutBounds).SubItemBounds;
+          stateElement = subItem.Item;
+          layoutElement = subItem.Item;
+          ReadOnlyCollection<BetterListViewSubItemBounds> subItemBounds = ((BetterListViewItemBounds)layoutElement.LayoutBounds).SubItemBounds;
           // A display index beyond the laid-out sub-item bounds counts as having no image frame,
           // which forces re-measuring.
           emptyBoundsImage = subItemDisplayIndex < subItemBounds.Count ? subItemBounds[subItemDisplayIndex].BoundsImageFrame.IsEmpty : true;
@@ -635,18 +635,18 @@ namespace ComponentOwl.BetterListView
           BetterListViewLayoutColumns layout = this.LayoutColumns;
           autoSizeImages = layout.AutoSizeImages;
           imageSize = layout.ImageSize;
-          element2 = column;
-          element2WithLayout = column;
-          emptyBoundsImage = ((BetterListViewColumnHeaderBounds)element2WithLayout.LayoutBounds).BoundsImageFrame.IsEmpty;
+          stateElement = column;
+          layoutElement = column;
+          emptyBoundsImage = ((BetterListViewColumnHeaderBounds)layoutElement.LayoutBounds).BoundsImageFrame.IsEmpty;
         }
         else if (group != null)
         {
           BetterListViewLayoutGroups layout = this.CurrentLayoutGroups;
           autoSizeImages = layout.AutoSizeImages;
           imageSize = layout.ImageSize;
-          element2 = group;
-          element2WithLayout = group;
-          emptyBoundsImage = ((BetterListViewGroupBounds)element2WithLayout.LayoutBounds).BoundsImageFrame.IsEmpty;
+          stateElement = group;
+          layoutElement = group;
+          emptyBoundsImage = ((BetterListViewGroupBounds)layoutElement.LayoutBounds).BoundsImageFrame.IsEmpty;
         }
         else
         {
@@ -655,9 +655,9 @@ namespace ComponentOwl.BetterListView
 
         if (imageOldNoKeySize == imageNewSize)
         {
-          if (element2.State == ElementState.Positioned)
+          if (stateElement.State == ElementState.Positioned)
           {
-            Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
+            Rectangle boundsInvalidation = layoutElement.LayoutBounds.BoundsSpacing;
             // Bounds are shifted by ContentOrigin before being passed to Invalidate.
             boundsInvalidation.Offset(ContentOrigin);
             Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
@@ -665,42 +665,42 @@ namespace ComponentOwl.BetterListView
         }
         else
         {
-          if (autoSizeImages == true || imageSize.IsFixed == false || emptyBoundsImage == true)
+          if (autoSizeImages || !imageSize.IsFixed || emptyBoundsImage)
           {
-            element2.ChangeState(ElementState2.Undefined);
+            stateElement.ChangeState(ElementState2.Undefined);
             Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
           }
           else
           {
             // Bounds are patched only in these two states; in any other state they are left
             // untouched.
-            if (element2.State == ElementState.LayoutMeasureOnly || element2.State == ElementState.Positioned)
+            if (stateElement.State == ElementState.LayoutMeasureOnly || stateElement.State == ElementState.Positioned)
             {
               if (item != null)
               {
-                BetterListViewItemBounds bounds = (BetterListViewItemBounds)element2WithLayout.LayoutBounds;
+                BetterListViewItemBounds bounds = (BetterListViewItemBounds)layoutElement.LayoutBounds;
                 BetterListViewSubItemBounds subItemBounds = bounds.SubItemBounds[0];
                 subItemBounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(subItemBounds.BoundsImageFrame, imageNewSize, item.AlignHorizontalImage, item.AlignVerticalImage);
               }
               else if (subItem != null)
               {
-                BetterListViewItemBounds bounds = (BetterListViewItemBounds)element2WithLayout.LayoutBounds;
+                BetterListViewItemBounds bounds = (BetterListViewItemBounds)layoutElement.LayoutBounds;
                 BetterListViewSubItemBounds subItemBounds = bounds.SubItemBounds[subItemDisplayIndex];
                 subItemBounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(subItemBounds.BoundsImageFrame, imageNewSize, subItem.AlignHorizontalImage, subItem.AlignVerticalImage);
               }
               else if (column != null)
               {
-                BetterListViewColumnHeaderBounds bounds = (BetterListViewColumnHeaderBounds)element2WithLayout.LayoutBounds;
+                BetterListViewColumnHeaderBounds bounds = (BetterListViewColumnHeaderBounds)layoutElement.LayoutBounds;
                 bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(bounds.BoundsImageFrame, imageNewSize, column.AlignHorizontalImage, column.AlignVerticalImage);
               }
               else
               {
-                BetterListViewGroupBounds bounds = (BetterListViewGroupBounds)element2WithLayout.LayoutBounds;
+                BetterListViewGroupBounds bounds = (BetterListViewGroupBounds)layoutElement.LayoutBounds;
                 bounds.BoundsImage = BetterListViewImageSize.CreateImageBounds(bounds.BoundsImageFrame, imageNewSize, group.HeaderAlignmentHorizontalImage, group.HeaderAlignmentVerticalImage);
               }
-              if (element2.State == ElementState.Positioned)
+              if (stateElement.State == ElementState.Positioned)
               {
-                Rectangle boundsInvalidation = element2WithLayout.LayoutBounds.BoundsSpacing;
+                Rectangle boundsInvalidation = layoutElement.LayoutBounds.BoundsSpacing;
                 boundsInvalidation.Offset(ContentOrigin);
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, boundsInvalidation);
               }
@@ -961,11 +961,11 @@ namespace ComponentOwl.BetterListView
       // The column's own ValueMember wins. If it is missing, column 0 falls back to the control's
       // ValueMember. Without either, column 0 returns the whole list object and any other column
       // returns null.
-      if (column < Columns.Count && string.IsNullOrEmpty(Columns[column].ValueMember) == false)
+      if (column < Columns.Count && !string.IsNullOrEmpty(Columns[column].ValueMember))
       {
         valueMemberUsed = Columns[column].ValueMember;
       }
-      else if (column == 0 && string.IsNullOrEmpty(ValueMember) == false)
+      else if (column == 0 && !string.IsNullOrEmpty(ValueMember))
       {
         valueMemberUsed = ValueMember;
       }
@@ -985,13 +985,13 @@ namespace ComponentOwl.BetterListView
       }
 
       // A member name that the list's item properties do not contain gives null, not an exception.
-      PropertyDescriptor pd = dataManager.GetItemProperties().Find(valueMemberUsed, false);
-      if (pd == null)
+      PropertyDescriptor propertyDescriptor = dataManager.GetItemProperties().Find(valueMemberUsed, false);
+      if (propertyDescriptor == null)
       {
         return null;
       }
 
-      return pd.GetValue(itemDataSource);
+      return propertyDescriptor.GetValue(itemDataSource);
     }
   }
 }
