@@ -35,7 +35,7 @@ namespace ComponentOwl.BetterListView
 			if (dataManager == null)
 				throw new InvalidOperationException("Cannot update column data when currentDataManager == null.");
 
-			object items = dataManager.List[item];
+			object row = dataManager.List[item];
 			PropertyDescriptorCollection propertyDescriptors = dataManager.GetItemProperties();
 			BindingMemberInfo bindingMemberInfo = bindingMembers[column];
 			PropertyDescriptor propertyDescriptor = !string.IsNullOrEmpty(bindingMemberInfo.BindingField)
@@ -44,10 +44,10 @@ namespace ComponentOwl.BetterListView
 			if (propertyDescriptor == null)
 				throw new InvalidOperationException(string.Format("Property \"{0}\" does not exist.", bindingMemberInfo.BindingField));
 
-			propertyDescriptor.SetValue(items, newValue);
+			propertyDescriptor.SetValue(row, newValue);
 			// Returns the stored value formatted back to text, so the cell shows what the source
 			// kept rather than what was typed.
-			return GetCellText(items, column, propertyDescriptor);
+			return GetCellText(row, column, propertyDescriptor);
 		}
 
 		#region Data binding
@@ -173,32 +173,27 @@ namespace ComponentOwl.BetterListView
 
 			bool dataSourceChanged = !object.ReferenceEquals(this.dataSource, dataSource);
 
-			bool displayMemberChanged;
+			bool displayMemberChanged = false;
+			// The binding members are compared element by element and replaced only on a
+			// change, even when no rebind follows.
+			BindingMemberInfo[] newBindingMembers = this.GetBindingMembers(displayMember);
+			if (this.bindingMembers.Length != newBindingMembers.Length)
 			{
-				bool tmpDisplayMemberChanged = false;
-				// The binding members are compared element by element and replaced only on a
-				// change, even when no rebind follows.
-				BindingMemberInfo[] tmpCurrentDisplayMembers = this.GetBindingMembers(displayMember);
-				if (this.bindingMembers.Length != tmpCurrentDisplayMembers.Length)
+				displayMemberChanged = true;
+			}
+			else
+			{
+				for (int i = 0; i < newBindingMembers.Length; i++)
 				{
-					tmpDisplayMemberChanged = true;
-				}
-				else
-				{
-					for (int i = 0; i < tmpCurrentDisplayMembers.Length; i++)
+					if (this.bindingMembers[i] != newBindingMembers[i])
 					{
-						if (this.bindingMembers[i] != tmpCurrentDisplayMembers[i])
-						{
-							tmpDisplayMemberChanged = true;
-							break;
-						}
+						displayMemberChanged = true;
+						break;
 					}
 				}
-				if (tmpDisplayMemberChanged)
-					this.bindingMembers = tmpCurrentDisplayMembers;
-
-				displayMemberChanged = tmpDisplayMemberChanged;
 			}
+			if (displayMemberChanged)
+				this.bindingMembers = newBindingMembers;
 
 			try
 			{
@@ -209,7 +204,7 @@ namespace ComponentOwl.BetterListView
 					// The old list and whether a manager existed are captured before the switch,
 					// so a first bind or a new list under the same source still forces a rebuild.
 					IList oldList = this.dataManager != null ? this.dataManager.List : null;
-					bool first = this.dataManager == null;
+					bool isFirstBind = this.dataManager == null;
 
 					// clean up old manager state
 					this.UnhookDataSourceEvents();
@@ -257,7 +252,7 @@ namespace ComponentOwl.BetterListView
 								// PropertyDescriptorChanged falls into the default branch of
 								// OnDataListChanged, which rebuilds the columns (when
 								// DataBindColumns is set) and all items.
-								if (dataSourceChanged || displayMemberChanged || findDataManager && (!object.ReferenceEquals(oldList, this.dataManager.List) || first))
+								if (dataSourceChanged || displayMemberChanged || findDataManager && (!object.ReferenceEquals(oldList, this.dataManager.List) || isFirstBind))
 									this.OnDataListChanged(ListChangedType.PropertyDescriptorChanged, -1);
 							}
 						}
@@ -477,14 +472,14 @@ namespace ComponentOwl.BetterListView
 
 				int count = this.dataManager.Count;
 				// All items are created before Clear, so the view is replaced in one step.
-				BetterListViewItem[] items = new BetterListViewItem[count];
+				BetterListViewItem[] newItems = new BetterListViewItem[count];
 				for (int i = 0; i < this.dataManager.Count; i++)
 				{
-					items[i] = this.DataCreateItem(this.dataManager, this.bindingMembers, i);
+					newItems[i] = this.DataCreateItem(this.dataManager, this.bindingMembers, i);
 				}
 
 				Items.Clear();
-				Items.AddRange(items);
+				Items.AddRange(newItems);
 			}
 			finally
 			{
@@ -517,14 +512,14 @@ namespace ComponentOwl.BetterListView
 						// leaves the lower pending indices valid. Example: removing 1 and 3 from
 						// five rows removes 3 first, then 1. The view has already removed its
 						// items, so the flag makes OnDataListChanged ignore the deletions.
-						List<int> list = new List<int>(changeInfo.Elements.Values);
-						list.Sort();
+						List<int> removedIndices = new List<int>(changeInfo.Elements.Values);
+						removedIndices.Sort();
 						try
 						{
 							isDataUpdating = true;
-							for (int k = list.Count - 1; k >= 0; k--)
+							for (int i = removedIndices.Count - 1; i >= 0; i--)
 							{
-								this.dataManager.RemoveAt(list[k]);
+								this.dataManager.RemoveAt(removedIndices[i]);
 							}
 						}
 						finally
@@ -560,11 +555,11 @@ namespace ComponentOwl.BetterListView
 								else
 									valuesCopy[i] = list[i];
 							}
-							for (int l = 0; l < list.Count; l++)
+							for (int i = 0; i < list.Count; i++)
 							{
-								list[l] = valuesCopy[l];
+								list[i] = valuesCopy[i];
 							}
-							if (currentDataManagerPosition != -1)
+							if (currentDataManagerPosition != NoIndex)
 							{
 								if (oldIndexNewIndex.ContainsKey(currentDataManagerPosition))
 								{
@@ -594,7 +589,7 @@ namespace ComponentOwl.BetterListView
 			if (!DataBindPosition) return;
 			if (isDataUpdating) return;
 			if (this.dataManager == null) return;
-			if (this.dataManager.Position == -1) return;
+			if (this.dataManager.Position == NoIndex) return;
 			if (Items.Count == 0) return;
 
 			try
@@ -606,13 +601,13 @@ namespace ComponentOwl.BetterListView
 				// The position is clamped to the item range. Example: position 7 with five items
 				// selects item 4.
 				int currentDataManagerPosition = Math.Min(Math.Max(this.dataManager.Position, 0), Items.Count - 1);
-				BetterListViewItem[] displayItems = new BetterListViewItem[] { Items[currentDataManagerPosition] };
+				BetterListViewItem[] selectedItems = new BetterListViewItem[] { Items[currentDataManagerPosition] };
 
-				SelectionSnapshot itemStates = new SelectionSnapshot(this.GetItemGroups(displayItems), displayItems, displayItems[0]);
-				SetFocusedElement(new BetterListViewNavigationState(displayItems[0], 0), BetterListViewSelectionChangeMode.DataBinding);
-				ApplySelectionSnapshot(itemStates, BetterListViewSelectionChangeMode.DataBinding);
+				SelectionSnapshot selectionSnapshot = new SelectionSnapshot(this.GetItemGroups(selectedItems), selectedItems, selectedItems[0]);
+				SetFocusedElement(new BetterListViewNavigationState(selectedItems[0], 0), BetterListViewSelectionChangeMode.DataBinding);
+				ApplySelectionSnapshot(selectionSnapshot, BetterListViewSelectionChangeMode.DataBinding);
 
-				EnsureVisible(displayItems[0].Index);
+				EnsureVisible(selectedItems[0].Index);
 			}
 			finally
 			{
@@ -942,8 +937,8 @@ namespace ComponentOwl.BetterListView
 
 			try
 			{
-				InteractionState operationInfo = this.InteractionState;
-				operationInfo.State = BetterListViewState.ItemDrag;
+				InteractionState interactionState = this.InteractionState;
+				interactionState.State = BetterListViewState.ItemDrag;
 				BetterListViewItemDragData itemDragData;
 				// Only a DataObject carrying item drag data counts; any other payload is treated
 				// as external with an empty item collection.
@@ -952,19 +947,19 @@ namespace ComponentOwl.BetterListView
 				else
 					itemDragData = null;
 				bool sameSource = itemDragData != null && itemDragData.DragSourceID.Equals(DragSourceID, StringComparison.Ordinal);
-				BetterListViewDragMode direction;
+				BetterListViewDragMode dragMode;
 				// Reorder needs a non-zero ItemReorderMode and a drag from this same control,
 				// matched by DragSourceID with ordinal comparison.
-				if (ItemReorderMode != 0 && itemDragData != null && sameSource)
-					direction = BetterListViewDragMode.Reorder;
+				if (ItemReorderMode != BetterListViewItemReorderMode.Disabled && itemDragData != null && sameSource)
+					dragMode = BetterListViewDragMode.Reorder;
 				else
-					direction = sameSource
+					dragMode = sameSource
 						? BetterListViewDragMode.Internal
 						: BetterListViewDragMode.External;
-				operationInfo.dragInfo = itemDragData != null
-					? new BetterListViewDragSource(direction, itemDragData.Items)
-					: new BetterListViewDragSource(direction, new BetterListViewItemCollection());
-				SetInteractionState(operationInfo);
+				interactionState.dragInfo = itemDragData != null
+					? new BetterListViewDragSource(dragMode, itemDragData.Items)
+					: new BetterListViewDragSource(dragMode, new BetterListViewItemCollection());
+				SetInteractionState(interactionState);
 				SetHitTestInfo(HitTest());
 				HandleDragOver(drgevent);
 				RefreshView();
@@ -1003,9 +998,9 @@ namespace ComponentOwl.BetterListView
 				// item under the pointer is preferred over a group.
 				if (!object.ReferenceEquals(dragOverElement, this.InteractionState.dragInfo.DragOverElement))
 				{
-					InteractionState operationInfo = this.InteractionState;
-					operationInfo.dragInfo = new BetterListViewDragSource(operationInfo.dragInfo.Direction, operationInfo.dragInfo.Items, dragOverElement);
-					SetInteractionState(operationInfo);
+					InteractionState interactionState = this.InteractionState;
+					interactionState.dragInfo = new BetterListViewDragSource(interactionState.dragInfo.Direction, interactionState.dragInfo.Items, dragOverElement);
+					SetInteractionState(interactionState);
 					StartAutoExpandTimer();
 				}
 				SetHitTestInfo(HitTest());
