@@ -28,7 +28,7 @@ namespace ComponentOwl.BetterListView
 			{
 				// Captured before OnItemDrop runs, so the selection restored at the end is the one
 				// from before the drop handlers ran.
-				SelectionSnapshot dragInfo = SelectionSnapshot;
+				SelectionSnapshot selectionSnapshot = SelectionSnapshot;
 				// This first pass only finds the item under the pointer. The second pass depends
 				// on that item's drop display, because an item may override the control-wide
 				// setting.
@@ -62,31 +62,31 @@ namespace ComponentOwl.BetterListView
 
 					// The drag state ends only after OnItemDrop, so drop handlers still see
 					// ItemDrag.
-					InteractionState newControlState = InteractionState;
-					newControlState.State = BetterListViewState.Normal;
+					InteractionState interactionState = InteractionState;
+					interactionState.State = BetterListViewState.Normal;
 
-					BetterListViewItem firstReorderedItem = null;
+					BetterListViewItem firstSnapshotItem = null;
 
-					// The first key enumerated from dragInfo.HitTestItemMap becomes the focused item. With an
+					// The first key enumerated from selectionSnapshot.HitTestItemMap becomes the focused item. With an
 					// empty snapshot, focus uses BetterListViewNavigationState.Empty.
-					if ( dragInfo.HitTestItemMap.Count != 0 )
+					if ( selectionSnapshot.HitTestItemMap.Count != 0 )
 					{
-						foreach ( BetterListViewItem item in dragInfo.HitTestItemMap.Keys )
+						foreach ( BetterListViewItem item in selectionSnapshot.HitTestItemMap.Keys )
 						{
-							firstReorderedItem = item;
+							firstSnapshotItem = item;
 							break;
 						}
 					}
 
-					BetterListViewNavigationState newAnchor = firstReorderedItem != null
-						? new BetterListViewNavigationState( firstReorderedItem, 0 )
+					BetterListViewNavigationState navigationState = firstSnapshotItem != null
+						? new BetterListViewNavigationState( firstSnapshotItem, 0 )
 						: BetterListViewNavigationState.Empty;
 
 					// State, then focus, then the snapshot are applied, with focus and snapshot
 					// both using the DragDrop change mode.
-					this.SetInteractionState( newControlState );
-					this.SetFocusedElement( newAnchor, BetterListViewSelectionChangeMode.DragDrop );
-					this.ApplySelectionSnapshot( dragInfo, BetterListViewSelectionChangeMode.DragDrop );
+					this.SetInteractionState( interactionState );
+					this.SetFocusedElement( navigationState, BetterListViewSelectionChangeMode.DragDrop );
+					this.ApplySelectionSnapshot( selectionSnapshot, BetterListViewSelectionChangeMode.DragDrop );
 				}
 				finally
 				{
@@ -133,15 +133,13 @@ namespace ComponentOwl.BetterListView
 					this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
 				}
 
-				InteractionState newControlState = InteractionState;
-				BetterListViewHitTestInfo newHoveredObjectInfo = HitTestResult;
+				InteractionState interactionState = InteractionState;
 
-				newControlState.State = BetterListViewState.Normal;
+				interactionState.State = BetterListViewState.Normal;
+
+				this.SetInteractionState( interactionState );
 				// Hover info is cleared so no element stays hot after the pointer leaves.
-				newHoveredObjectInfo = BetterListViewHitTestInfo.Empty;
-
-				this.SetInteractionState( newControlState );
-				this.SetHitTestInfo( newHoveredObjectInfo );
+				this.SetHitTestInfo( BetterListViewHitTestInfo.Empty );
 				RefreshView();
 
 				base.OnDragLeave( e );
@@ -175,10 +173,10 @@ namespace ComponentOwl.BetterListView
 					// Escape, or any button state other than the left button alone, ends the drag.
 					if ( qcdevent.EscapePressed || MouseButtons != MouseButtons.Left )
 					{
-						InteractionState newControlState = InteractionState;
-						newControlState.State = BetterListViewState.Normal;
+						InteractionState interactionState = InteractionState;
+						interactionState.State = BetterListViewState.Normal;
 
-						this.SetInteractionState( newControlState );
+						this.SetInteractionState( interactionState );
 						RefreshView();
 					}
 				}
@@ -285,8 +283,8 @@ namespace ComponentOwl.BetterListView
 
 		/// <summary>
 		/// Outside an item drag the result is always None. An item's own setting wins unless it is
-		/// Default. Mode a uses the external settings, b and c the internal ones, and any other
-		/// mode throws.
+		/// Default. External drags use the external settings, Internal and Reorder drags the
+		/// internal ones, and any other mode throws.
 		/// </summary>
 		private BetterListViewDragDropDisplay GetDropDisplay( BetterListViewItem dropItem )
 		{
@@ -337,17 +335,17 @@ namespace ComponentOwl.BetterListView
 		{
 			InteractionState currentControlState = InteractionState;
 
-			// Only drag mode c falls back to Move, and only when the handler leaves the effect at
+			// Only a Reorder drag falls back to Move, and only when the handler leaves the effect at
 			// None and item reordering is enabled.
 			bool allowCopyModifier = ( currentControlState.dragInfo.Direction == BetterListViewDragMode.Reorder );
-			BetterListViewDragDropEffectSettingEventArgs e2 = new BetterListViewDragDropEffectSettingEventArgs( e.Data, e.KeyState, e.X, e.Y, e.AllowedEffect, e.Effect, allowCopyModifier, true );
+			BetterListViewDragDropEffectSettingEventArgs effectSettingArgs = new BetterListViewDragDropEffectSettingEventArgs( e.Data, e.KeyState, e.X, e.Y, e.AllowedEffect, e.Effect, allowCopyModifier, true );
 
-			OnDragDropEffectSetting( e2 );
+			OnDragDropEffectSetting( effectSettingArgs );
 
-			if ( e2.Effect == DragDropEffects.None && allowCopyModifier && ItemReorderMode == BetterListViewItemReorderMode.Enabled )
+			if ( effectSettingArgs.Effect == DragDropEffects.None && allowCopyModifier && ItemReorderMode == BetterListViewItemReorderMode.Enabled )
 				e.Effect = DragDropEffects.Move;
 			else
-				e.Effect = e2.Effect;
+				e.Effect = effectSettingArgs.Effect;
 
 			BetterListViewInsertionLocation location = GetDropInfo( e.X, e.Y, true );
 			BetterListViewItem dropItem = !location.IsEmpty ? GetItemFromAddress( location.Address ) : null;
@@ -355,13 +353,11 @@ namespace ComponentOwl.BetterListView
 			// The mark is shown only for a non-empty location with a real effect and
 			// insertion-mark display. Otherwise it is cleared only when UpdateInsertionMark is
 			// true after the handler.
-			if ( e.Effect != DragDropEffects.None && this.GetDropDisplay( dropItem ) == BetterListViewDragDropDisplay.InsertionMark && location.IsEmpty == false )
+			if ( e.Effect != DragDropEffects.None && this.GetDropDisplay( dropItem ) == BetterListViewDragDropDisplay.InsertionMark && !location.IsEmpty )
 			{
-				bool updateInvalidationFlags = true;
-				BetterListViewInsertionMark fromEventMark = new BetterListViewInsertionMark( location, Color.Empty, updateInvalidationFlags );
-				this.SetInsertionMark( fromEventMark );
+				this.SetInsertionMark( new BetterListViewInsertionMark( location, Color.Empty, true ) );
 			}
-			else if ( e2.UpdateInsertionMark )
+			else if ( effectSettingArgs.UpdateInsertionMark )
 			{
 				this.SetInsertionMark( BetterListViewInsertionMark.Empty );
 			}
@@ -383,22 +379,16 @@ namespace ComponentOwl.BetterListView
 			}
 		}
 
-		private BetterListViewDropPart GetDropPart( bool rightToLeft, BetterListViewHitPart visibleHitPart )
+		private BetterListViewDropPart GetDropPart( bool directionVertical, BetterListViewHitPart visibleHitPart )
 		{
-			int dropPartOffset;
-
-			if ( !rightToLeft )
+			if ( !directionVertical )
 			{
-				dropPartOffset = ( visibleHitPart & BetterListViewHitPart.Right ) == BetterListViewHitPart.Right ? 1 : 0;
+				return ( visibleHitPart & BetterListViewHitPart.Right ) == BetterListViewHitPart.Right ? BetterListViewDropPart.After : BetterListViewDropPart.Before;
 			}
 			else
 			{
-				int dropPart = ( int ) visibleHitPart & 1;
-				dropPartOffset = dropPart == 1 ? 1 : 0;
+				return ( visibleHitPart & BetterListViewHitPart.Bottom ) == BetterListViewHitPart.Bottom ? BetterListViewDropPart.After : BetterListViewDropPart.Before;
 			}
-
-			// The result is always 0 or 1, cast straight to BetterListViewDropPart.
-			return ( BetterListViewDropPart ) dropPartOffset;
 		}
 
 		private void StartAutoExpandTimer()
@@ -486,9 +476,9 @@ namespace ComponentOwl.BetterListView
 		/// as the first. A disabled control gets the Normal image, and an unknown state leaves
 		/// ColumnHeaderImage2.m.
 		/// </summary>
-		private void GetColumnHeaderImage( int columnIndex, BetterListViewColumnHeaderStateInfo stateInfo, out ColumnHeaderImage2 columnHeaderStyle )
+		private void GetColumnHeaderImage( int columnIndex, BetterListViewColumnHeaderStateInfo stateInfo, out ColumnHeaderImage2 headerImage )
 		{
-			columnHeaderStyle = ColumnHeaderImage2.m;
+			headerImage = ColumnHeaderImage2.m;
 
 			if ( columnIndex == 0 )
 			{
@@ -497,19 +487,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						columnHeaderStyle = ColumnHeaderImage2.b;
+						headerImage = ColumnHeaderImage2.b;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						columnHeaderStyle = ColumnHeaderImage2.a;
+						headerImage = ColumnHeaderImage2.a;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						columnHeaderStyle = ColumnHeaderImage2.c;
+						headerImage = ColumnHeaderImage2.c;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						columnHeaderStyle = ColumnHeaderImage2.d;
+						headerImage = ColumnHeaderImage2.d;
 						break;
 
 					default:
@@ -518,7 +508,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					columnHeaderStyle = ColumnHeaderImage2.a;
+					headerImage = ColumnHeaderImage2.a;
 				}
 			}
 			else if ( columnIndex != Columns.Count - 1 )
@@ -528,19 +518,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						columnHeaderStyle = ColumnHeaderImage2.f;
+						headerImage = ColumnHeaderImage2.f;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						columnHeaderStyle = ColumnHeaderImage2.e;
+						headerImage = ColumnHeaderImage2.e;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						columnHeaderStyle = ColumnHeaderImage2.g;
+						headerImage = ColumnHeaderImage2.g;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						columnHeaderStyle = ColumnHeaderImage2.h;
+						headerImage = ColumnHeaderImage2.h;
 						break;
 
 					default:
@@ -549,7 +539,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					columnHeaderStyle = ColumnHeaderImage2.e;
+					headerImage = ColumnHeaderImage2.e;
 				}
 			}
 			else
@@ -559,19 +549,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						columnHeaderStyle = ColumnHeaderImage2.j;
+						headerImage = ColumnHeaderImage2.j;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						columnHeaderStyle = ColumnHeaderImage2.i;
+						headerImage = ColumnHeaderImage2.i;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						columnHeaderStyle = ColumnHeaderImage2.k;
+						headerImage = ColumnHeaderImage2.k;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						columnHeaderStyle = ColumnHeaderImage2.l;
+						headerImage = ColumnHeaderImage2.l;
 						break;
 
 					default:
@@ -580,7 +570,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					columnHeaderStyle = ColumnHeaderImage2.i;
+					headerImage = ColumnHeaderImage2.i;
 				}
 			}
 		}
@@ -766,7 +756,7 @@ namespace ComponentOwl.BetterListView
 					}
 				}
 
-				// When the column range is flagged d, the filler starts at 0. The filler covers
+				// When the column range is empty, the filler starts at 0. The filler covers
 				// the header right of the last column, widened by 2 pixels.
 				int columnsRight = bottomColumnRange.IsEmpty ? 0 : ( ( IBetterListViewLayoutElementDisplayable ) columnHeaders[ bottomColumnRange.Last ] ).LayoutBounds.BoundsOuter.Right;
 				columnsRight += contentOffset.X;
@@ -879,10 +869,8 @@ namespace ComponentOwl.BetterListView
 		/// </summary>
 		public void RedrawItems()
 		{
-			int itemCount = Items.Count;
-
 			// Does nothing when there are neither items nor groups.
-			if ( itemCount == 0 && Groups.Count == 0 )
+			if ( Items.Count == 0 && Groups.Count == 0 )
 				return;
 
 			this.Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
@@ -916,7 +904,7 @@ namespace ComponentOwl.BetterListView
 
 		private bool ShowColumnHeaders
 		{
-			// False with no columns or when the column range is flagged d. HasRows and ShowItems
+			// False with no columns or when the column range is empty. HasRows and ShowItems
 			// follow the same rule.
 			get { return columnHeaders.Count != 0 && !bottomColumnRange.IsEmpty; }
 		}
@@ -935,9 +923,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				int numItems = visibleGroups.Count;
-
-				if ( numItems == 0 )
+				if ( visibleGroups.Count == 0 )
 					return false;
 
 				if ( altItemStyle.IsEmpty )
