@@ -33,7 +33,7 @@ namespace ComponentOwl.BetterListView
 							// Image, or with no index and an empty key, are skipped.
 							if (item.Image != null)
 								continue;
-							if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
+							if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 								continue;
 							item.ResetCache();
 							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
@@ -56,7 +56,7 @@ namespace ComponentOwl.BetterListView
 						{
 							if (item.Image != null)
 								continue;
-							if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
+							if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 								continue;
 							item.ResetCache();
 							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
@@ -75,7 +75,7 @@ namespace ComponentOwl.BetterListView
 					{
 						if (item.Image != null)
 							continue;
-						if (item.ImageIndex == -1 && item.ImageKey.Length == 0)
+						if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 							continue;
 						item.ResetCache();
 						((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
@@ -416,15 +416,15 @@ namespace ComponentOwl.BetterListView
 
 			// Columns, items, groups and sub-items are all reset before the layout is remeasured
 			// with the new font.
-			foreach (BetterListViewColumnHeader info in Columns)
-				info.ResetCache();
+			foreach (BetterListViewColumnHeader column in Columns)
+				column.ResetCache();
 
 			foreach (BetterListViewItem item in this)
 				item.ResetCache();
 			defaultGroup.ResetCache();
 
-			foreach (BetterListViewGroup item in Groups)
-				item.ResetCache();
+			foreach (BetterListViewGroup group in Groups)
+				group.ResetCache();
 
 			foreach (BetterListViewItem item in this)
 			{
@@ -453,8 +453,8 @@ namespace ComponentOwl.BetterListView
 			if (ListViewPainter.g() || BetterListViewImageUtil.a())
 			{
 				// invalidate whole control
-				foreach (BetterListViewItem i in this)
-					((IBetterListViewStateElement)i).ChangeState(ElementState2.b);
+				foreach (BetterListViewItem item in this)
+					((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 				return;
@@ -470,61 +470,61 @@ namespace ComponentOwl.BetterListView
 			base.OnVisibleChanged(eventArgs);
 		}
 
-		private void PaintGroupBackground(Graphics dc, BetterListViewGroup group, BetterListViewGroupBounds bounds)
+		private void PaintGroupBackground(Graphics graphics, BetterListViewGroup group, BetterListViewGroupBounds bounds)
 		{
-			OnDrawGroupBackground(new BetterListViewDrawGroupBackgroundEventArgs(dc, group, bounds));
+			OnDrawGroupBackground(new BetterListViewDrawGroupBackgroundEventArgs(graphics, group, bounds));
 		}
 
-		private void PaintGroup(Graphics dc, BetterListViewGroup group, BetterListViewGroupBounds bounds)
+		private void PaintGroup(Graphics graphics, BetterListViewGroup group, BetterListViewGroupBounds bounds)
 		{
 			// Hit locations go only to the group under the hit test; other groups get None.
 			BetterListViewGroupStateInfo stateData = GetGroupState(group, ReferenceEquals(HitTestResult.Group, group) ? HitTestResult.Locations : BetterListViewHitTestLocations.None);
 
-			OnDrawGroup(new BetterListViewDrawGroupEventArgs(dc, group, bounds, stateData));
+			OnDrawGroup(new BetterListViewDrawGroupEventArgs(graphics, group, bounds, stateData));
 		}
 
-		private void GetGroupVisualStates(BetterListViewGroup item, BetterListViewGroupStateInfo itemState, out GroupBackgroundStyle overlayState, out GroupExpandButtonImage buttonState)
+		private void GetGroupVisualStates(BetterListViewGroup group, BetterListViewGroupStateInfo stateInfo, out GroupBackgroundStyle backgroundStyle, out GroupExpandButtonImage expandButtonImage)
 		{
-			bool focused = (itemState.GroupState & BetterListViewGroupState.Focused) == BetterListViewGroupState.Focused;
-			bool hot = (itemState.GroupState & BetterListViewGroupState.Hot) == BetterListViewGroupState.Hot;
+			bool focused = (stateInfo.GroupState & BetterListViewGroupState.Focused) == BetterListViewGroupState.Focused;
+			bool hot = (stateInfo.GroupState & BetterListViewGroupState.Hot) == BetterListViewGroupState.Hot;
 			// Layouts without expandable groups treat every group as expanded.
-			bool expanded = CurrentLayoutGroups.AllowsExpandableGroups ? item.IsExpanded : true;
+			bool expanded = CurrentLayoutGroups.AllowsExpandableGroups ? group.IsExpanded : true;
 
-			bool selected = SelectionSnapshot.p_.Contains(item);
+			bool selected = SelectionSnapshot.p_.Contains(group);
 			bool enabled = Enabled;
 
 			// Later assignments override earlier ones, so selection outranks hot and hot outranks
 			// focus. In collapsed groups a selected style ignores focus, while in expanded groups
 			// an enabled selected style still splits on it.
-			overlayState = GroupBackgroundStyle.p;
+			backgroundStyle = GroupBackgroundStyle.p;
 			if (focused)
 			{
-				overlayState = GroupBackgroundStyle.a;
+				backgroundStyle = GroupBackgroundStyle.a;
 			}
 			if (!expanded)
 			{
 				if (hot)
 				{
 					if (!focused)
-						overlayState = GroupBackgroundStyle.b;
+						backgroundStyle = GroupBackgroundStyle.b;
 					if (focused)
-						overlayState = GroupBackgroundStyle.c;
+						backgroundStyle = GroupBackgroundStyle.c;
 				}
 				if (selected)
 				{
 					if (!enabled)
 					{
 						if (!hot)
-							overlayState = GroupBackgroundStyle.d;
+							backgroundStyle = GroupBackgroundStyle.d;
 						if (hot)
-							overlayState = GroupBackgroundStyle.e;
+							backgroundStyle = GroupBackgroundStyle.e;
 					}
 					if (enabled)
 					{
 						if (!hot)
-							overlayState = GroupBackgroundStyle.f;
+							backgroundStyle = GroupBackgroundStyle.f;
 						if (hot)
-							overlayState = GroupBackgroundStyle.g;
+							backgroundStyle = GroupBackgroundStyle.g;
 					}
 				}
 			}
@@ -533,34 +533,34 @@ namespace ComponentOwl.BetterListView
 				if (hot)
 				{
 					if (!focused)
-						overlayState = GroupBackgroundStyle.h;
+						backgroundStyle = GroupBackgroundStyle.h;
 					if (focused)
-						overlayState = GroupBackgroundStyle.i;
+						backgroundStyle = GroupBackgroundStyle.i;
 				}
 				if (selected)
 				{
 					if (!enabled)
 					{
 						if (!hot)
-							overlayState = GroupBackgroundStyle.j;
+							backgroundStyle = GroupBackgroundStyle.j;
 						if (hot)
-							overlayState = GroupBackgroundStyle.k;
+							backgroundStyle = GroupBackgroundStyle.k;
 					}
 					if (enabled)
 					{
 						if (!hot)
 						{
 							if (!focused)
-								overlayState = GroupBackgroundStyle.l;
+								backgroundStyle = GroupBackgroundStyle.l;
 							if (focused)
-								overlayState = GroupBackgroundStyle.m;
+								backgroundStyle = GroupBackgroundStyle.m;
 						}
 						if (hot)
 						{
 							if (!focused)
-								overlayState = GroupBackgroundStyle.n;
+								backgroundStyle = GroupBackgroundStyle.n;
 							if (focused)
-								overlayState = GroupBackgroundStyle.o;
+								backgroundStyle = GroupBackgroundStyle.o;
 						}
 					}
 				}
@@ -568,30 +568,30 @@ namespace ComponentOwl.BetterListView
 
 			// Only collapsed buttons change image with selection; expanded buttons look the same
 			// whether selected or not.
-			buttonState = GroupExpandButtonImage.j;
-			switch (itemState.ExpandButtonState)
+			expandButtonImage = GroupExpandButtonImage.j;
+			switch (stateInfo.ExpandButtonState)
 			{
 				case BetterListViewGroupExpandButtonState.CollapsedNormal:
-					buttonState = selected ? GroupExpandButtonImage.g : GroupExpandButtonImage.a;
+					expandButtonImage = selected ? GroupExpandButtonImage.g : GroupExpandButtonImage.a;
 					break;
 				case BetterListViewGroupExpandButtonState.CollapsedHot:
-					buttonState = selected ? GroupExpandButtonImage.h : GroupExpandButtonImage.b;
+					expandButtonImage = selected ? GroupExpandButtonImage.h : GroupExpandButtonImage.b;
 					break;
 				case BetterListViewGroupExpandButtonState.CollapsedPressed:
-					buttonState = selected ? GroupExpandButtonImage.i : GroupExpandButtonImage.c;
+					expandButtonImage = selected ? GroupExpandButtonImage.i : GroupExpandButtonImage.c;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedNormal:
-					buttonState = GroupExpandButtonImage.d;
+					expandButtonImage = GroupExpandButtonImage.d;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedHot:
-					buttonState = GroupExpandButtonImage.e;
+					expandButtonImage = GroupExpandButtonImage.e;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedPressed:
-					buttonState = GroupExpandButtonImage.f;
+					expandButtonImage = GroupExpandButtonImage.f;
 					break;
 				// Any new ExpandButtonState value needs a case here, otherwise painting throws.
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.GetString(894), itemState.ExpandButtonState));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(894), stateInfo.ExpandButtonState));
 			}
 		}
 
@@ -607,7 +607,7 @@ namespace ComponentOwl.BetterListView
 			if (insertionMark.InsertionLocation.IsEmpty || insertionMark.InsertionLocation.DropPart == BetterListViewDropPart.On)
 				return;
 
-			Point xy;
+			Point location;
 			int width;
 			bool directionY;
 
@@ -626,7 +626,7 @@ namespace ComponentOwl.BetterListView
 
 				// The mark sits on the last pixel row of the group's selection bounds, shifted
 				// right by the group's horizontal padding and shortened by the same amount.
-				xy = new Point(groupBounds.BoundsSelection.Left, groupBounds.BoundsSelection.Bottom - 1);
+				location = new Point(groupBounds.BoundsSelection.Left, groupBounds.BoundsSelection.Bottom - 1);
 				width = groupBounds.BoundsSelection.Width - offset;
 				directionY = true;
 			}
@@ -634,7 +634,7 @@ namespace ComponentOwl.BetterListView
 			{
 				BetterListViewItem item = GetItemFromAddress(insertionMark.InsertionLocation.Address);
 
-				// Items not in state g get no mark.
+				// Items that are not displayed get no mark.
 				if (((IBetterListViewStateElement)item).State != ElementState.Displayed)
 					return;
 
@@ -657,7 +657,7 @@ namespace ComponentOwl.BetterListView
 					BetterListViewItemBounds extendedItemBounds = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)extendedItem).LayoutBounds.Clone();
 					extendedItemBounds.Offset(scrollPosition);
 
-					xy = new Point(extendedItemBounds.BoundsOuterExtended.Left, insertionMark.ShowAfterItem ? itemBounds.BoundsSpacing.Bottom : itemBounds.BoundsOuterExtended.Top);
+					location = new Point(extendedItemBounds.BoundsOuterExtended.Left, insertionMark.ShowAfterItem ? itemBounds.BoundsSpacing.Bottom : itemBounds.BoundsOuterExtended.Top);
 					width = extendedItemBounds.BoundsOuterExtended.Width;
 				}
 				else if (detailsView && insertionMark.InsertionLocation.DropPart == BetterListViewDropPart.Inside)
@@ -665,19 +665,19 @@ namespace ComponentOwl.BetterListView
 					// Dropping inside indents the mark to the child level, one deeper than the
 					// item. The length is clamped to zero when the indent passes the item's width.
 					int x = CurrentLayoutItems.GetChildItemOffset(graphics, ItemIndent, item.NestingLevel + 1);
-					xy = new Point(x, itemBounds.BoundsSpacing.Bottom);
+					location = new Point(x, itemBounds.BoundsSpacing.Bottom);
 					width = Math.Max(itemBounds.BoundsOuterExtended.Width - x, 0);
 				}
 				else if (CurrentLayoutItems.DirectionVertical)
 				{
-					xy = (insertionMark.ShowAfterItem) ? new Point(itemBounds.BoundsOuterExtended.Left, itemBounds.BoundsSpacing.Bottom) : itemBounds.BoundsOuterExtended.Location;
+					location = (insertionMark.ShowAfterItem) ? new Point(itemBounds.BoundsOuterExtended.Left, itemBounds.BoundsSpacing.Bottom) : itemBounds.BoundsOuterExtended.Location;
 					width = itemBounds.BoundsOuterExtended.Width;
 				}
 				else
 				{
 					// In a horizontal layout the mark is a vertical line at the item's right or
 					// left edge, so its length is the item height.
-					xy = (insertionMark.ShowAfterItem) ? new Point(itemBounds.BoundsSpacing.Right, itemBounds.BoundsOuterExtended.Top) : itemBounds.BoundsOuterExtended.Location;
+					location = (insertionMark.ShowAfterItem) ? new Point(itemBounds.BoundsSpacing.Right, itemBounds.BoundsOuterExtended.Top) : itemBounds.BoundsOuterExtended.Location;
 					width = itemBounds.BoundsOuterExtended.Height;
 				}
 
@@ -691,9 +691,9 @@ namespace ComponentOwl.BetterListView
 			if (layoutOffset != 0)
 			{
 				if (directionY)
-					xy = new Point(xy.X + layoutOffset, xy.Y);
+					location = new Point(location.X + layoutOffset, location.Y);
 				else
-					xy = new Point(xy.X, xy.Y + layoutOffset);
+					location = new Point(location.X, location.Y + layoutOffset);
 				width -= layoutOffset;
 			}
 
@@ -705,7 +705,7 @@ namespace ComponentOwl.BetterListView
 			if (color.IsEmpty)
 				color = BetterListViewInsertionMark.DefaultColor;
 
-			BetterListViewDrawInsertionMarkEventArgs eventArgs = new BetterListViewDrawInsertionMarkEventArgs(graphics, insertionMark.InsertionLocation, xy, width, directionY, color, insertionMark.Enabled);
+			BetterListViewDrawInsertionMarkEventArgs eventArgs = new BetterListViewDrawInsertionMarkEventArgs(graphics, insertionMark.InsertionLocation, location, width, directionY, color, insertionMark.Enabled);
 			OnDrawInsertionMark(eventArgs);
 		}
 
@@ -719,7 +719,7 @@ namespace ComponentOwl.BetterListView
 			BetterListViewSubItem subItem;
 			BetterListViewHitTestLocations locations;
 			// Only the item under the display hit test gets the full hit locations. An item whose
-			// r matches the selection hit gets just ItemSelection with the sub-item, or Custom
+			// SelectableItem matches the selection hit gets just ItemSelection with the sub-item, or Custom
 			// when the hit lies outside selection. All other items get Custom with no sub-item.
 			if (!ReferenceEquals(HitTestResult.ItemDisplay, item))
 			{
@@ -761,7 +761,7 @@ namespace ComponentOwl.BetterListView
 			OnDrawItem(new BetterListViewDrawItemEventArgs(graphics, Enabled, Focused, item, itemBounds, stateData));
 		}
 
-		void GetItemVisualStates(bool activeState, bool controlFocused, BetterListViewItem item, BetterListViewItemStateInfo itemState, out ItemDrawState buttonState, out ItemDrawContext overlayState)
+		void GetItemVisualStates(bool activeState, bool controlFocused, BetterListViewItem item, BetterListViewItemStateInfo itemState, out ItemDrawState drawState, out ItemDrawContext drawContext)
 		{
 			BetterListViewItemState state = itemState.ItemState;
 			// In Hide mode an unfocused control draws no selection or focus.
@@ -776,20 +776,20 @@ namespace ComponentOwl.BetterListView
 					state &= ~(BetterListViewItemState.DropHighlight);
 			}
 
-			buttonState = ItemDrawState.k;
+			drawState = ItemDrawState.k;
 
 			bool selected = (state & BetterListViewItemState.Selected) == BetterListViewItemState.Selected;
 			bool hot = (state & BetterListViewItemState.Hot) == BetterListViewItemState.Hot;
 			bool focused = (state & BetterListViewItemState.Focused) == BetterListViewItemState.Focused;
-			bool inserted = InteractionState.State == BetterListViewState.ItemDrag && (state & BetterListViewItemState.DropHighlight) == BetterListViewItemState.DropHighlight;
+			bool dropHighlighted = InteractionState.State == BetterListViewState.ItemDrag && (state & BetterListViewItemState.DropHighlight) == BetterListViewItemState.DropHighlight;
 
 			if (activeState)
 			{
-				if (inserted)
+				if (dropHighlighted)
 				{
 					// A drop target takes the states of a selected, non-hot item in a focused
 					// control: f if selected, else e.
-					buttonState = (selected) ? ItemDrawState.f : ItemDrawState.e;
+					drawState = (selected) ? ItemDrawState.f : ItemDrawState.e;
 				}
 				else
 				{
@@ -798,24 +798,24 @@ namespace ComponentOwl.BetterListView
 						if (hot)
 						{
 							if (controlFocused)
-								buttonState = (focused) ? ItemDrawState.i : ItemDrawState.h;
+								drawState = (focused) ? ItemDrawState.i : ItemDrawState.h;
 							else
-								buttonState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.h : ItemDrawState.j;
+								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.h : ItemDrawState.j;
 						}
 						else
 						{
 							if (controlFocused)
-								buttonState = (focused) ? ItemDrawState.f : ItemDrawState.e;
+								drawState = (focused) ? ItemDrawState.f : ItemDrawState.e;
 							else
-								buttonState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.e : ItemDrawState.g;
+								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.e : ItemDrawState.g;
 						}
 					}
 					else
 					{
 						if (hot)
-							buttonState = (focused) ? ItemDrawState.d : ItemDrawState.c;
+							drawState = (focused) ? ItemDrawState.d : ItemDrawState.c;
 						else if (focused)
-							buttonState = ItemDrawState.b;
+							drawState = ItemDrawState.b;
 					}
 				}
 			}
@@ -823,11 +823,11 @@ namespace ComponentOwl.BetterListView
 			{
 				// Without activeState only selection is shown; every other case stays k.
 				if (selected)
-					buttonState = ItemDrawState.a;
+					drawState = ItemDrawState.a;
 			}
 
 			// The overlay is always e, whatever the item state.
-			overlayState = ItemDrawContext.e;
+			drawContext = ItemDrawContext.e;
 		}
 	}
 }
