@@ -173,8 +173,7 @@ namespace ComponentOwl.BetterListView
 			// current state.
 			GetGroupVisualStates( group, stateInfo, out GroupBackgroundStyle backgroundStyle, out GroupExpandButtonImage expandButtonImage );
 
-			BetterListViewLayoutGroups layoutGroup = CurrentLayoutGroups;
-			BetterListViewLayoutGroups layout = layoutGroup;
+			BetterListViewLayoutGroups layout = CurrentLayoutGroups;
 
 			ListViewPainter.DrawGroup( eventArgs, this.ImageListGroups, layout.DefaultTextAlignmentHorizontal, layout.DefaultImageAlignmentHorizontal, backgroundStyle, expandButtonImage, this.BackColor, this.Enabled );
 
@@ -205,16 +204,9 @@ namespace ComponentOwl.BetterListView
 		/// <param name="eventArgs">Draw insertion mark event arguments.</param>
 		protected virtual void OnDrawInsertionMark( BetterListViewDrawInsertionMarkEventArgs eventArgs )
 		{
-			Graphics graphics = eventArgs.Graphics;
-			Point insertion_mark_location = eventArgs.Location;
-			int insertion_mark_length = eventArgs.Length;
-			bool insertion_mark_horizontal = eventArgs.IsHorizontal;
-			Color insertion_mark_color = eventArgs.Color;
-			bool insertion_mark_enabled = eventArgs.IsEnabled;
-
 			// The mark is drawn purely from the argument values, so whoever builds the arguments
 			// decides position, length, direction, color and enabled look.
-			BetterListViewImageUtil.DrawInsertionMark( graphics, insertion_mark_location, insertion_mark_length, insertion_mark_horizontal, insertion_mark_color, insertion_mark_enabled );
+			BetterListViewImageUtil.DrawInsertionMark( eventArgs.Graphics, eventArgs.Location, eventArgs.Length, eventArgs.IsHorizontal, eventArgs.Color, eventArgs.IsEnabled );
 
 			if ( this.drawInsertionMarkHandler != null )
 				this.drawInsertionMarkHandler( this, eventArgs );
@@ -244,36 +236,36 @@ namespace ComponentOwl.BetterListView
 				// item skips the highlight and still draws its content below.
 				if( object.ReferenceEquals( eventArgs.Item, eventArgs.Item.SelectableItem ) )
 				{
-					ItemDrawFlags itemMode = ItemDrawFlags.Default;
+					ItemDrawFlags drawFlags = ItemDrawFlags.Default;
 
 					if( FocusRectangleDisplayed )
-						itemMode |= ItemDrawFlags.FocusRectangle;
+						drawFlags |= ItemDrawFlags.FocusRectangle;
 
 					// The single-boundary flag is dropped while the item carries the DropHighlight
 					// state, so a drop target is drawn without it even in a single-boundary
 					// layout.
 					if( CurrentLayoutItems.SingleBoundary && ( eventArgs.ItemStateInfo.ItemState & BetterListViewItemState.DropHighlight ) != BetterListViewItemState.DropHighlight )
-						itemMode |= ItemDrawFlags.SingleBoundary;
+						drawFlags |= ItemDrawFlags.SingleBoundary;
 
 					// -1 means no focused cell. A column index is passed only when the control has
 					// input focus, keyboard navigation is not suspended and the navigated item is
 					// this item by reference.
 					int focusedArea = -1;
-					if( this.Focused && NavigationState.IsEmpty == false && object.ReferenceEquals( NavigationState.Element, eventArgs.Item ) )
+					if( this.Focused && !NavigationState.IsEmpty && object.ReferenceEquals( NavigationState.Element, eventArgs.Item ) )
 						focusedArea = NavigationState.ColumnIndex;
 
-					ListViewPainter.DrawItemSelection( eventArgs.Graphics, eventArgs.ItemBounds, drawState, this.BackColor, itemMode, focusedArea );
+					ListViewPainter.DrawItemSelection( eventArgs.Graphics, eventArgs.ItemBounds, drawState, this.BackColor, drawFlags, focusedArea );
 				}
 			}
 
-			BetterListViewLayoutItems layoutItem = CurrentLayoutItems;
+			BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
 
 			// The sub-item count passed is the column count in details view (1 when headers are
 			// hidden, so only the main label is drawn), and the item's own sub-item count in other
 			// views. Full-row drawing is forced on outside details view. The label-edit index is
 			// the edited sub-item only while label edit is running on this very item; otherwise
 			// -1, so no cell is left blank for an editor.
-			ListViewPainter.DrawItem( eventArgs, this.ImageListCurrent, layoutItem.ImageBorderType, layoutItem.ImageBorderThickness, layoutItem.ImageBorderColor, this.ColorSearchHighlight, this.ColorSearchHighlightBorder, this.ColorSearchHighlightText, layoutItem.DefaultTextAlignmentHorizontal, layoutItem.DefaultTextAlignmentVertical, drawState, drawContext, eventArgs.ItemStateInfo.CheckBoxStates, ( View == BetterListViewView.Details ? ( ColumnsVisible ? Columns.Count : 1 ) : eventArgs.Item.SubItems.Count ), this.Enabled, View != BetterListViewView.Details || FullRowSelect, ( InteractionState.State == BetterListViewState.LabelEdit && object.ReferenceEquals( eventArgs.Item, InteractionState.LabelEditInfo.Target.Item ) ) ? InteractionState.LabelEditInfo.Target.Index : -1, this.CacheImages );
+			ListViewPainter.DrawItem( eventArgs, this.ImageListCurrent, layoutItems.ImageBorderType, layoutItems.ImageBorderThickness, layoutItems.ImageBorderColor, this.ColorSearchHighlight, this.ColorSearchHighlightBorder, this.ColorSearchHighlightText, layoutItems.DefaultTextAlignmentHorizontal, layoutItems.DefaultTextAlignmentVertical, drawState, drawContext, eventArgs.ItemStateInfo.CheckBoxStates, ( View == BetterListViewView.Details ? ( ColumnsVisible ? Columns.Count : 1 ) : eventArgs.Item.SubItems.Count ), this.Enabled, View != BetterListViewView.Details || FullRowSelect, ( InteractionState.State == BetterListViewState.LabelEdit && object.ReferenceEquals( eventArgs.Item, InteractionState.LabelEditInfo.Target.Item ) ) ? InteractionState.LabelEditInfo.Target.Index : -1, this.CacheImages );
 
 			if( this.drawItemHandler != null )
 				this.drawItemHandler( this, eventArgs );
@@ -660,7 +652,7 @@ namespace ComponentOwl.BetterListView
 			// The default effect is Move only for an item reorder whose source allows Move; every
 			// other drag gets None. Example: AllowedEffect Copy|Move on a reorder gives Move, Copy
 			// alone gives None. Handlers run afterwards and can set any effect.
-			if( eventArgs.IsItemReorder == true && ( eventArgs.AllowedEffect & DragDropEffects.Move ) == DragDropEffects.Move )
+			if( eventArgs.IsItemReorder && ( eventArgs.AllowedEffect & DragDropEffects.Move ) == DragDropEffects.Move )
 				eventArgs.Effect = DragDropEffects.Move;
 			else
 				eventArgs.Effect = DragDropEffects.None;
@@ -834,7 +826,7 @@ namespace ComponentOwl.BetterListView
 			// false a null item still gets a result.
 			BetterListViewGroup group;
 
-			if( ShowGroups == false )
+			if( !ShowGroups )
 			{
 				if( visibleOnly )
 					return null;
@@ -853,7 +845,7 @@ namespace ComponentOwl.BetterListView
 			// set an item that falls back to it yields null even while groups are shown. Example:
 			// ShowGroups true, item.Group null, ShowDefaultGroupHeader false and visibleOnly true
 			// gives null; the same call with visibleOnly false gives the default group.
-			if( visibleOnly && object.ReferenceEquals( group, defaultGroup ) && ShowDefaultGroupHeader == false )
+			if( visibleOnly && object.ReferenceEquals( group, defaultGroup ) && !ShowDefaultGroupHeader )
 				return null;
 
 			return group;
