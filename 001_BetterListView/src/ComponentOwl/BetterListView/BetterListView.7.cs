@@ -11,33 +11,33 @@ namespace ComponentOwl.BetterListView
 		/// <summary>
 		/// Gets the groups that had any of the items in the given collection assigned to.
 		/// </summary>
-		/// <param name="arg_ici">ItemCollection or SubsetCollection of items.</param>
+		/// <param name="items">ItemCollection or SubsetCollection of items.</param>
 		/// <returns></returns>
-		private IEnumerable<BetterListViewGroup> GetItemGroups(IEnumerable<BetterListViewItem> arg_ici)
+		private IEnumerable<BetterListViewGroup> GetItemGroups(IEnumerable<BetterListViewItem> items)
 		{
-			Collections.SortedSet<BetterListViewGroup> bgc = new Collections.SortedSet<BetterListViewGroup>(OrderingComparer<BetterListViewGroup>.Instance);
-			foreach (BetterListViewItem bli in arg_ici)
+			Collections.SortedSet<BetterListViewGroup> groups = new Collections.SortedSet<BetterListViewGroup>(OrderingComparer<BetterListViewGroup>.Instance);
+			foreach (BetterListViewItem item in items)
 			{
 				// Items without a group count as members of the default group; each group is
 				// returned once, in OrderingComparer order.
-				BetterListViewGroup blg = bli.Group == null ? defaultGroup : bli.Group;
-				if (bgc.Contains(blg)) continue;
-				bgc.Add(blg);
+				BetterListViewGroup group = item.Group == null ? defaultGroup : item.Group;
+				if (groups.Contains(group)) continue;
+				groups.Add(group);
 			}
-			return bgc;
+			return groups;
 		}
 
 		/// <summary>
 		/// Determines whether the header of the given group should be displayed.
 		/// </summary>
-		/// <param name="bg">The group.</param>
+		/// <param name="group">The group.</param>
 		/// <returns></returns>
-		private bool ShouldShowGroupHeader(BetterListViewGroup bg)
+		private bool ShouldShowGroupHeader(BetterListViewGroup group)
 		{
 			if (!this.ShowGroups) return false; //Return false if groups are disabled.
 			// Headers show only when the MouseFocus flag is set in the header behavior.
 			if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.MouseFocus) != BetterListViewGroupHeaderBehavior.MouseFocus) return false;
-			if (ReferenceEquals(bg, this.defaultGroup) && !this.ShowDefaultGroupHeader) return false; //If the group is the default group and ShowDefaultGroupHeader is set to false.
+			if (ReferenceEquals(group, this.defaultGroup) && !this.ShowDefaultGroupHeader) return false; //If the group is the default group and ShowDefaultGroupHeader is set to false.
 
 			return true;
 		}
@@ -84,7 +84,7 @@ namespace ComponentOwl.BetterListView
 			Guard.InRange<int>(columnIndex, 0, Columns.Count - 1, ResourceStrings.GetString(8352));
 			// Unlike SortByColumn, this keeps the column's current direction: ascending unless the
 			// column is already descending.
-			bool ascendingOrder = Columns[columnIndex].SortOrder == BetterListViewSortOrder.Descending ? false : true;
+			bool ascendingOrder = Columns[columnIndex].SortOrder != BetterListViewSortOrder.Descending;
 			UpdateSortList(columnIndex, BetterListViewSortOptions.None, ascendingOrder);
 
 			RefreshView();
@@ -118,15 +118,15 @@ namespace ComponentOwl.BetterListView
 			OnItemActivate(new BetterListViewItemActivateEventArgs(item, BetterListViewItemActivationSource.Accessibility));
 		}
 
-		private static CheckState GetNextCheckState(CheckState arg_state, bool arg_thirdState)
+		private static CheckState GetNextCheckState(CheckState state, bool threeState)
 		{
 			// Two-state cycle: Checked becomes Unchecked, and both Unchecked and Indeterminate
 			// become Checked.
-			if (!arg_thirdState)
-				return arg_state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
+			if (!threeState)
+				return state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
 
 			// Three-state cycle: Checked, Indeterminate, Unchecked, then Checked again.
-			switch (arg_state)
+			switch (state)
 			{
 				case CheckState.Checked: return CheckState.Indeterminate;
 				case CheckState.Indeterminate: return CheckState.Unchecked;
@@ -134,7 +134,7 @@ namespace ComponentOwl.BetterListView
 			}
 
 			// Reached only for values outside the CheckState enumeration.
-			return arg_state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
+			return state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
 		}
 
 		private void ChangeCheckState(BetterListViewSubItem modifiedSubItem, IEnumerable<BetterListViewItem> enabledItems, BetterListViewCheckStateChangeMode changeMode)
@@ -147,12 +147,12 @@ namespace ComponentOwl.BetterListView
 			/* collect enabled items to work on */
 			BetterListViewItemCollection items = new BetterListViewItemCollection();
 			if (!subItemCheck) {
-				foreach (BetterListViewItem i in enabledItems) {
-					if (i.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide && i.IsCheckBoxEnabled)
-						((BetterListViewElementCollection<BetterListViewItem>)items).Add(i);
+				foreach (BetterListViewItem enabledItem in enabledItems) {
+					if (enabledItem.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide && enabledItem.IsCheckBoxEnabled)
+						items.Add(enabledItem);
 				}
 			} else
-				((BetterListViewElementCollection<BetterListViewItem>)items).Add(item);
+				items.Add(item);
 
 			// Nothing is raised when no enabled item shows a check box.
 			if (items.Count == 0) return;
@@ -161,25 +161,25 @@ namespace ComponentOwl.BetterListView
 			items.Sort(BetterListViewItemComparer2.Instance);
 
 			/* determine reference check state */
-			CheckState refState;
+			CheckState referenceState;
 			if (subItemCheck) {
-				refState = modifiedSubItem.CheckState;
+				referenceState = modifiedSubItem.CheckState;
 			} else {
-				refState = item.CheckState;
+				referenceState = item.CheckState;
 			}
 
 			// Keyboard and mouse toggles never produce Indeterminate: a checked box becomes
 			// unchecked and any other state becomes checked.
-			CheckState checkState = GetNextCheckState(refState, false);
+			CheckState checkState = GetNextCheckState(referenceState, false);
 
 			/* collect proposed states */
 			List<CheckState> proposedStates = new List<CheckState>();
 			if ((!subItemCheck) && GroupItemCheck) {
-				foreach (BetterListViewItem modif in items) {
-					proposedStates.Add(modif.CheckState);
+				foreach (BetterListViewItem checkItem in items) {
+					proposedStates.Add(checkItem.CheckState);
 				}
 			} else {
-				proposedStates.Add(refState);
+				proposedStates.Add(referenceState);
 			}
 
 			BetterListViewItemCheckEventArgs checkEvent = new BetterListViewItemCheckEventArgs(item, modifiedSubItem, items, proposedStates.AsReadOnly(), checkState, changeMode);
@@ -195,8 +195,8 @@ namespace ComponentOwl.BetterListView
 					modifiedSubItem.UpdateCheckState(checkState, changeMode, false);
 				} else {
 					if (GroupItemCheck) {
-						foreach (BetterListViewItem _item in enabledItems) {
-							_item.UpdateCheckState((checkState == CheckState.Checked ? CheckState.Checked : CheckState.Unchecked), changeMode, false);
+						foreach (BetterListViewItem enabledItem in enabledItems) {
+							enabledItem.UpdateCheckState((checkState == CheckState.Checked ? CheckState.Checked : CheckState.Unchecked), changeMode, false);
 						}
 					} else {
 						item.UpdateCheckState((checkState == CheckState.Checked ? CheckState.Checked : CheckState.Unchecked), changeMode, false);
@@ -224,7 +224,7 @@ namespace ComponentOwl.BetterListView
 
 			// This toggles the column's current direction: a column sorted ascending becomes
 			// descending, and a descending or unsorted column becomes ascending.
-			bool ascendingOrder = Columns[columnIndex].SortOrder == BetterListViewSortOrder.Ascending ? false : true;
+			bool ascendingOrder = Columns[columnIndex].SortOrder != BetterListViewSortOrder.Ascending;
 			UpdateSortList(columnIndex, sortOptions, ascendingOrder);
 		}
 
@@ -234,7 +234,7 @@ namespace ComponentOwl.BetterListView
 		/// <param name="columnIndex"></param>
 		/// <param name="sortOptions"></param>
 		/// <param name="ascendingOrder"></param>
-		private void UpdateSortList(int columnIndex, BetterListViewSortOptions sortOptions, bool @ascendingOrder)
+		private void UpdateSortList(int columnIndex, BetterListViewSortOptions sortOptions, bool ascendingOrder)
 		{
 			/* determine insert option */
 			bool addColumn = (sortOptions & BetterListViewSortOptions.AddColumn) == BetterListViewSortOptions.AddColumn;
@@ -250,11 +250,11 @@ namespace ComponentOwl.BetterListView
 
 			// AddColumn takes precedence over RemoveColumn when both flags are set.
 			if (addColumn) {
-				sortList.Add(columnIndex, @ascendingOrder);
+				sortList.Add(columnIndex, ascendingOrder);
 			} else if (removeColumn) {
 				sortList.Remove(columnIndex);
 			} else {
-				sortList.Set(columnIndex, @ascendingOrder);
+				sortList.Set(columnIndex, ascendingOrder);
 			}
 
 			ApplySort(columnClicked, false);
@@ -263,15 +263,11 @@ namespace ComponentOwl.BetterListView
 		/// <summary>
 		/// Applies current sorting colum to items collection.
 		/// </summary>
-		private void ApplySort(bool @columnClicked, bool bypartOf)
+		private void ApplySort(bool columnClicked, bool partOfSort)
 		{
-			BetterListViewItemComparer  sc = itemComparer;
-			BetterListViewSortList      sl = sortList;
-			BetterListViewColumnHeaderCollection cl = Columns;
-
 			// The comparer must receive the current sort list before any sorting or redraw uses
 			// it.
-			sc.SetSortList(sl, cl, bypartOf);
+			itemComparer.SetSortList(sortList, Columns, partOfSort);
 
 			// Virtual sorting and empty lists reorder nothing; layout and header drawing are
 			// refreshed to show the new sort state whether or not any item moved.
@@ -284,20 +280,20 @@ namespace ComponentOwl.BetterListView
 			this.RefreshView();
 
 			// Raised even when no items were reordered.
-			OnAfterItemSort(new BetterListViewAfterItemSortEventArgs(@columnClicked, sortList));
+			OnAfterItemSort(new BetterListViewAfterItemSortEventArgs(columnClicked, sortList));
 		}
 
 		private bool TypeAheadAllowed
 		{
 			get
 			{
-				BetterListViewSearchSettings s = SearchSettings;
-				if (s.Mode == BetterListViewSearchMode.None) return false;
+				BetterListViewSearchSettings settings = SearchSettings;
+				if (settings.Mode == BetterListViewSearchMode.None) return false;
 
 				// Case-sensitive search also accepts Shift so capital letters can be typed;
 				// case-insensitive search takes only unmodified keys, leaving Ctrl and Alt
 				// shortcuts alone.
-				if ((s.Options & BetterListViewSearchOptions.CaseSensitive) == BetterListViewSearchOptions.CaseSensitive) {
+				if ((settings.Options & BetterListViewSearchOptions.CaseSensitive) == BetterListViewSearchOptions.CaseSensitive) {
 					if (ModifierKeys == Keys.None) return true;
 					return ModifierKeys == Keys.Shift;
 				} else { ////CaseInsensitive
@@ -315,8 +311,8 @@ namespace ComponentOwl.BetterListView
 
 		protected override void OnKeyPress(KeyPressEventArgs e)
 		{
-			if (!(IsUpdating)) {
-				if (!(ReadOnly)) {
+			if (!IsUpdating) {
+				if (!ReadOnly) {
 					if (TypeAheadAllowed) {
 						if (ProcessSearchKey(e.KeyChar)) {
 							e.Handled = true;
@@ -333,16 +329,16 @@ namespace ComponentOwl.BetterListView
 		{
 			bool callBase = true;
 
-			if (!(IsUpdating)) {
-				if (!(ReadOnly)) {
+			if (!IsUpdating) {
+				if (!ReadOnly) {
 					// An already handled key returns before the base call, so KeyDown handlers
 					// further down are not raised.
 					if (e.Handled) return;
 
 					/* initialize and assign some objects to speedup code */
 					InteractionState state = InteractionState;
-					BetterListViewNavigationState ai = NavigationState;
-					SelectionSnapshot si = SelectionSnapshot;
+					BetterListViewNavigationState navigationState = NavigationState;
+					SelectionSnapshot selectionSnapshot = SelectionSnapshot;
 
 					/* handle user cancellation */
 					if (state.State == BetterListViewState.ColumnReorder && e.KeyCode == Keys.Escape) {
@@ -364,16 +360,16 @@ namespace ComponentOwl.BetterListView
 					bool altModified = e.Alt;
 
 					if (e.KeyCode == Keys.PageUp) {
-						ai = FindNavigationTarget(ai, BetterListViewTargetElement.PageUp);
+						navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.PageUp);
 						e.Handled = true;
 					} else if (e.KeyCode == Keys.PageDown) {
-						ai = FindNavigationTarget(ai, BetterListViewTargetElement.PageDown);
+						navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.PageDown);
 						e.Handled = true;
 					} else if (e.KeyCode == Keys.Home) {
-						ai = FindNavigationTarget(ai, BetterListViewTargetElement.Home);
+						navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.Home);
 						e.Handled = true;
 					} else if (e.KeyCode == Keys.End) {
-						ai = FindNavigationTarget(ai, BetterListViewTargetElement.End);
+						navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.End);
 						e.Handled = true;
 					} else if (e.KeyCode == Keys.Enter) {
 
@@ -389,17 +385,17 @@ namespace ComponentOwl.BetterListView
 							// Activation handlers may change focus, selection or state, so the
 							// cached copies are reloaded before they are written back below.
 							state = InteractionState;
-							ai = NavigationState;
-							si = SelectionSnapshot;
+							navigationState = NavigationState;
+							selectionSnapshot = SelectionSnapshot;
 							e.Handled = true;
 						}
 
 					} else if (e.KeyCode == Keys.F2 && (this.LabelEditActivation & BetterListViewLabelEditActivation.Keyboard) == BetterListViewLabelEditActivation.Keyboard) {
 						/* storing and discarding old state since entering edit mode discards previous state */
 						SetInteractionState(state);
-						BetterListViewSubItem fsi = FocusedSubItem;
-						if (fsi != null) {
-							StartSubItemEdit(fsi, true);
+						BetterListViewSubItem focusedSubItem = FocusedSubItem;
+						if (focusedSubItem != null) {
+							StartSubItemEdit(focusedSubItem, true);
 							state = InteractionState;
 							e.Handled = true;
 							e.SuppressKeyPress = true;
@@ -408,9 +404,9 @@ namespace ComponentOwl.BetterListView
 					} else if (e.KeyCode == Keys.Space && !altModified) {
 						/* check current item and skip rest */
 						BetterListViewItem item; BetterListViewSubItem subItem;
-						if (!ai.IsEmpty) {
-							item = ai.Element as BetterListViewItem;
-							subItem = (item != null && ai.ColumnIndex != 0) ? item.SubItems[ai.ColumnIndex] : null;
+						if (!navigationState.IsEmpty) {
+							item = navigationState.Element as BetterListViewItem;
+							subItem = (item != null && navigationState.ColumnIndex != 0) ? item.SubItems[navigationState.ColumnIndex] : null;
 						} else {
 							item = null; subItem = null;
 						}
@@ -430,29 +426,29 @@ namespace ComponentOwl.BetterListView
 							if (subItem != null) {
 								items = new BetterListViewReadOnlyItemSet(new BetterListViewItem[] { item });
 							} else {
-								BetterListViewItemCollection bic = new BetterListViewItemCollection();
-								foreach (BetterListViewItem i in SelectedItemKeys) {
-									if (i.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide && i.IsCheckBoxEnabled)
-										((BetterListViewElementCollection<BetterListViewItem>)bic).Add(i);
+								BetterListViewItemCollection checkableItems = new BetterListViewItemCollection();
+								foreach (BetterListViewItem selectedItem in SelectedItemKeys) {
+									if (selectedItem.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide && selectedItem.IsCheckBoxEnabled)
+										checkableItems.Add(selectedItem);
 								}
 
-								bic.Sort(BetterListViewItemComparer2.Instance);
+								checkableItems.Sort(BetterListViewItemComparer2.Instance);
 
 								if (item != null) {
 									// Group checking applies only when the focused item is among
 									// the checkable selected items; otherwise only the focused
 									// item is checked.
-									if (GroupItemCheck && (bic.Contains(item))) {
-										items = new BetterListViewReadOnlyItemSet(bic);
+									if (GroupItemCheck && (checkableItems.Contains(item))) {
+										items = new BetterListViewReadOnlyItemSet(checkableItems);
 									} else if (item.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide && item.IsCheckBoxEnabled) {
 										items = new BetterListViewReadOnlyItemSet(new BetterListViewItem[] { item });
 									}
-								} else if (bic.Count != 0) {
+								} else if (checkableItems.Count != 0) {
 									// With no focused item, the first checkable selected item in
 									// sorted order becomes the reference item.
-									item = bic[0];
+									item = checkableItems[0];
 									if (GroupItemCheck) {
-										items = new BetterListViewReadOnlyItemSet(bic);
+										items = new BetterListViewReadOnlyItemSet(checkableItems);
 									} else {
 										items = new BetterListViewReadOnlyItemSet(new BetterListViewItem[] { item });
 									}
@@ -469,24 +465,24 @@ namespace ComponentOwl.BetterListView
 								state.State = BetterListViewState.ItemBeforeCheckKeyboard;
 								state.CheckPressInfo = new CheckPressState(subItem ?? item.SubItems[0], items);
 							}
-						} else if (!ai.IsEmpty && ai.Element is BetterListViewItem) {
+						} else if (!navigationState.IsEmpty && navigationState.Element is BetterListViewItem) {
 							e.Handled = true;
 							e.SuppressKeyPress = true;
 
-							UpdateSelection(ai.Element, controlModified, shiftModified, SelectionOptions.Select, BetterListViewSelectionChangeMode.Keyboard, ref si, ref ai);
+							UpdateSelection(navigationState.Element, controlModified, shiftModified, SelectionOptions.Select, BetterListViewSelectionChangeMode.Keyboard, ref selectionSnapshot, ref navigationState);
 						}
 					}
 
 					/* we need to check for anchor as pressing the space key in the cases above may not have availability of an active item */
-					if (!ai.IsEmpty && ai != NavigationState) {
+					if (!navigationState.IsEmpty && navigationState != NavigationState) {
 						try {
 							BeginUpdate();
 
 							// Ctrl with an arrow or page key moves the focus without changing the
 							// selection; adding Shift extends the selection from the anchor.
-							if (!controlModified || shiftModified) UpdateSelection(ai.Element, controlModified, shiftModified, SelectionOptions.Select | SelectionOptions.Anchor, BetterListViewSelectionChangeMode.Keyboard, ref si, ref ai);
+							if (!controlModified || shiftModified) UpdateSelection(navigationState.Element, controlModified, shiftModified, SelectionOptions.Select | SelectionOptions.Anchor, BetterListViewSelectionChangeMode.Keyboard, ref selectionSnapshot, ref navigationState);
 
-							EnsureElementVisible(ai, false);
+							EnsureElementVisible(navigationState, false);
 						} finally {
 							EndUpdate(true);
 						}
@@ -494,8 +490,8 @@ namespace ComponentOwl.BetterListView
 					SetInteractionState(state);
 
 					/* anchor/current item notify */
-					SetFocusedElement(ai, BetterListViewSelectionChangeMode.Keyboard);
-					ApplySelectionSnapshot(si, BetterListViewSelectionChangeMode.Keyboard);
+					SetFocusedElement(navigationState, BetterListViewSelectionChangeMode.Keyboard);
+					ApplySelectionSnapshot(selectionSnapshot, BetterListViewSelectionChangeMode.Keyboard);
 
 					SetHitTestInfo(HitTest());
 					RefreshView();
@@ -507,21 +503,21 @@ namespace ComponentOwl.BetterListView
 
 		protected override void OnKeyUp(KeyEventArgs e)
 		{
-			if (!(IsUpdating)) {
-				if (!(ReadOnly)) {
+			if (!IsUpdating) {
+				if (!ReadOnly) {
 					InteractionState state = InteractionState;
 					// Releasing any key ends a pending keyboard check, but only a Space release
 					// actually toggles the check boxes.
 					if (state.State == BetterListViewState.ItemBeforeCheckKeyboard) {
-						CheckPressState cis = state.CheckPressInfo;
+						CheckPressState checkPress = state.CheckPressInfo;
 						if (e.KeyCode == Keys.Space) {
 							BetterListViewItemCollection items = new BetterListViewItemCollection();
-							foreach (BetterListViewItem i in cis.Items)
-								((BetterListViewElementCollection<BetterListViewItem>)items).Add(i);
+							foreach (BetterListViewItem item in checkPress.Items)
+								items.Add(item);
 
 							try {
 								BeginUpdate();
-								ChangeCheckState(cis.SubItem, items, BetterListViewCheckStateChangeMode.Keyboard);
+								ChangeCheckState(checkPress.SubItem, items, BetterListViewCheckStateChangeMode.Keyboard);
 							} finally {
 								EndUpdate(true);
 							}
@@ -554,14 +550,14 @@ namespace ComponentOwl.BetterListView
 			}
 
 			/* if any key was handled, the message is consumed */
-			bool invalidate = false;
+			bool handled = false;
 
-			if (!(IsUpdating)) {
-				if (!(ReadOnly)) {
+			if (!IsUpdating) {
+				if (!ReadOnly) {
 					/* initialize and assign some objects to speedup code */
 					InteractionState state = InteractionState;
-					BetterListViewNavigationState ai = NavigationState;
-					SelectionSnapshot si = SelectionSnapshot;
+					BetterListViewNavigationState navigationState = NavigationState;
+					SelectionSnapshot selectionSnapshot = SelectionSnapshot;
 
 					/* determine if any key result in navigation */
 					bool navigate = false;
@@ -585,18 +581,18 @@ namespace ComponentOwl.BetterListView
 								 * Pressing Up key - Moves the current item up
 								 */
 							case Keys.Up:
-								ai = FindNavigationTarget(ai, BetterListViewTargetElement.Up);
+								navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.Up);
 								// The flag is passed to EnsureElementVisible and is true only when
 								// a sub item past the first column has focus.
-								navigate = ai.ColumnIndex > 0; invalidate = true;
+								navigate = navigationState.ColumnIndex > 0; handled = true;
 								break;
 
 								/*
 								 * Pressing Down key - Moves the current item down
 								 */
 							case Keys.Down:
-								ai = FindNavigationTarget(ai, BetterListViewTargetElement.Down);
-								navigate = ai.ColumnIndex > 0; invalidate = true;
+								navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.Down);
+								navigate = navigationState.ColumnIndex > 0; handled = true;
 								break;
 
 								/* 
@@ -607,22 +603,22 @@ namespace ComponentOwl.BetterListView
 								/* if group, pressing the left arrow key collapses the group
 								 * if no group is collapsable or visible, pressing moves the horizontal slider
 								 * to the left by the amount of one line */
-								BetterListViewGroup activeGroup = ai.Element as BetterListViewGroup;
+								BetterListViewGroup leftKeyGroup = navigationState.Element as BetterListViewGroup;
 								// Left first collapses an expanded group; a group that cannot
 								// collapse scrolls left by one small step in vertical group
 								// layout.
-								if (activeGroup != null && ShowGroupExpandButtons && CurrentLayoutGroups.AllowsExpandableGroups && activeGroup.AllowShowExpandButton && activeGroup.IsExpanded) {
+								if (leftKeyGroup != null && ShowGroupExpandButtons && CurrentLayoutGroups.AllowsExpandableGroups && leftKeyGroup.AllowShowExpandButton && leftKeyGroup.IsExpanded) {
 									try {
 										BeginUpdate();
-										activeGroup.IsExpanded = false;
+										leftKeyGroup.IsExpanded = false;
 									} finally {
 										EndUpdate(true);
 									}
 
-									invalidate = true;
+									handled = true;
 								}
 
-								if (!invalidate && activeGroup != null && CurrentLayoutGroups.OrientationVertical) {
+								if (!handled && leftKeyGroup != null && CurrentLayoutGroups.OrientationVertical) {
 									int oldPos = ScrollPositionHorizontal;
 									// The step is clamped at the scroll bar minimum.
 									int newPos = Math.Max(ScrollPositionHorizontal - HScrollBar.SmallChange, HScrollBar.Minimum);
@@ -635,17 +631,16 @@ namespace ComponentOwl.BetterListView
 										}
 									}
 
-									invalidate = true;
+									handled = true;
 								}
 
 								/* if sub-items are available, pressing the left arrow key moves the focus between items and between
 								 * subitems and scrolls horizontal if available or determined */
-								BetterListViewItem aitem = ai.Element as BetterListViewItem;
-								if (!(invalidate) && aitem != null && View == BetterListViewView.Details) {
-									if (ai.ColumnIndex != 0) //if last item was focussed and subitem isnt first one
+								BetterListViewItem leftKeyItem = navigationState.Element as BetterListViewItem;
+								if (!handled && leftKeyItem != null && View == BetterListViewView.Details) {
+									if (navigationState.ColumnIndex != 0) //if last item was focussed and subitem isnt first one
 									{
-										BetterListViewItem aia = (BetterListViewItem)ai.Element;
-										int iat = ai.ColumnIndex - 1;
+										int columnIndex = navigationState.ColumnIndex - 1;
 
 										bool useSubItemFocus;
 										switch (this.SubItemFocusBehavior)
@@ -657,7 +652,7 @@ namespace ComponentOwl.BetterListView
 												useSubItemFocus = true;
 												break;
 											case BetterListViewSubItemFocusBehavior.Auto:
-												useSubItemFocus = aia.HasFocusableSubItems;
+												useSubItemFocus = leftKeyItem.HasFocusableSubItems;
 												break;
 											default:
 												throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), SubItemFocusBehavior));
@@ -665,21 +660,21 @@ namespace ComponentOwl.BetterListView
 
 										if (useSubItemFocus) {
 											/* if action was accepted, move focus to eligible sub item */
-											while (iat > 0 && !Columns[iat].IsDisplayed) {
-												iat--;
+											while (columnIndex > 0 && !Columns[columnIndex].IsDisplayed) {
+												columnIndex--;
 											}
-											ai = new BetterListViewNavigationState(aia, iat);
+											navigationState = new BetterListViewNavigationState(leftKeyItem, columnIndex);
 											navigate = true;
-											invalidate = true;
+											handled = true;
 										}
 									}
 
-									if (!(invalidate)) { //if it wasnt handled because of another circumstances e.g. scroll bar is able to scroll
+									if (!handled) { //if it wasnt handled because of another circumstances e.g. scroll bar is able to scroll
 										// On the first column, Left moves focus to the item's
 										// group header; without a group it scrolls left.
-										BetterListViewGroup aiaGroup = ResolveItemGroup(aitem, true);
-										if (aiaGroup != null) {
-											ai = new BetterListViewNavigationState(aiaGroup);
+										BetterListViewGroup itemGroup = ResolveItemGroup(leftKeyItem, true);
+										if (itemGroup != null) {
+											navigationState = new BetterListViewNavigationState(itemGroup);
 											navigate = false;
 										} else {
 											int oldPos = ScrollPositionHorizontal;
@@ -694,14 +689,14 @@ namespace ComponentOwl.BetterListView
 											}
 										}
 
-										invalidate = true;
+										handled = true;
 									}
 								}
 
-								if (!(invalidate)) {
-									ai = FindNavigationTarget(ai, BetterListViewTargetElement.Left);
+								if (!handled) {
+									navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.Left);
 									navigate = false;
-									invalidate = true;
+									handled = true;
 								}
 
 								break;
@@ -711,20 +706,20 @@ namespace ComponentOwl.BetterListView
 							case Keys.Right:
 
 								/* if group, pressing the right arrow key expands the group (if collapsed) */
-								BetterListViewGroup activeGroup2 = ai.Element as BetterListViewGroup;
-								if (activeGroup2 != null && ShowGroupExpandButtons && CurrentLayoutGroups.AllowsExpandableGroups && activeGroup2.AllowShowExpandButton && !activeGroup2.IsExpanded) {
+								BetterListViewGroup rightKeyGroup = navigationState.Element as BetterListViewGroup;
+								if (rightKeyGroup != null && ShowGroupExpandButtons && CurrentLayoutGroups.AllowsExpandableGroups && rightKeyGroup.AllowShowExpandButton && !rightKeyGroup.IsExpanded) {
 									try {
 										BeginUpdate();
-										activeGroup2.IsExpanded = true;
+										rightKeyGroup.IsExpanded = true;
 									} finally {
 										EndUpdate(true);
 									}
-									invalidate = true;
+									handled = true;
 								}
 
 								/* if group, pressing the right arrow key moves the horizontal scroll bar
 								 * to the right by the amount of one line */
-								if (!(invalidate) && activeGroup2 != null && CurrentLayoutGroups.OrientationVertical) {
+								if (!handled && rightKeyGroup != null && CurrentLayoutGroups.OrientationVertical) {
 									int oldPos = ScrollPositionHorizontal;
 									// The largest position a scroll bar reaches is Maximum -
 									// LargeChange + 1, so the step is clamped there; with Maximum
@@ -739,20 +734,19 @@ namespace ComponentOwl.BetterListView
 											EndUpdate(true);
 										}
 									}
-									invalidate = true;
+									handled = true;
 								}
 
 								/* if sub-items are available, pressing the right arrow key moves the focus between items and between
 								 * subitems and scrolls horizontal if available or determined */
-								BetterListViewItem ait = ai.Element as BetterListViewItem;
-								if (!(invalidate) && ait != null && View == BetterListViewView.Details) {
+								BetterListViewItem rightKeyItem = navigationState.Element as BetterListViewItem;
+								if (!handled && rightKeyItem != null && View == BetterListViewView.Details) {
 									// A collapsed expandable item with children, shown while
 									// ShowHiddenItems is on, does not move focus to sub items;
 									// Right scrolls instead.
-									if (!ShowHiddenItems || ait.ChildItems.Count == 0 || !ait.IsExpandable || ait.IsExpanded) {
-										if (ai.ColumnIndex < ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)ait).LayoutBounds).SubItemBounds.Count - 1) {
-											BetterListViewItem aiaa = (BetterListViewItem)ai.Element;
-											int iat = ai.ColumnIndex + 1;
+									if (!ShowHiddenItems || rightKeyItem.ChildItems.Count == 0 || !rightKeyItem.IsExpandable || rightKeyItem.IsExpanded) {
+										if (navigationState.ColumnIndex < ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)rightKeyItem).LayoutBounds).SubItemBounds.Count - 1) {
+											int columnIndex = navigationState.ColumnIndex + 1;
 
 											bool useSubItemFocus;
 											switch (this.SubItemFocusBehavior)
@@ -764,7 +758,7 @@ namespace ComponentOwl.BetterListView
 													useSubItemFocus = true;
 													break;
 												case BetterListViewSubItemFocusBehavior.Auto:
-													useSubItemFocus = aiaa.HasFocusableSubItems;
+													useSubItemFocus = rightKeyItem.HasFocusableSubItems;
 													break;
 												default:
 													throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), SubItemFocusBehavior));
@@ -773,17 +767,17 @@ namespace ComponentOwl.BetterListView
 											if (useSubItemFocus) {
 												// The search stops at the last column even if that
 												// column is inaccessible.
-												while (iat < Columns.Count - 1 && !Columns[iat].IsDisplayed) {
-													iat++;
+												while (columnIndex < Columns.Count - 1 && !Columns[columnIndex].IsDisplayed) {
+													columnIndex++;
 												}
-												ai = new BetterListViewNavigationState(aiaa, iat);
+												navigationState = new BetterListViewNavigationState(rightKeyItem, columnIndex);
 												navigate = true;
-												invalidate = true;
+												handled = true;
 											}
 										}
 									}
 
-									if (!(invalidate)) {
+									if (!handled) {
 										int oldPos = ScrollPositionHorizontal;
 										int newPos = Math.Min(ScrollPositionHorizontal + HScrollBar.SmallChange, (HScrollBar.Maximum - HScrollBar.LargeChange) + 1);
 										if (newPos != oldPos) {
@@ -794,14 +788,14 @@ namespace ComponentOwl.BetterListView
 												EndUpdate(true);
 											}
 										}
-										invalidate = true;
+										handled = true;
 									}
 								}
 
-								if (!(invalidate)) {
-									ai = FindNavigationTarget(ai, BetterListViewTargetElement.Right);
+								if (!handled) {
+									navigationState = FindNavigationTarget(navigationState, BetterListViewTargetElement.Right);
 									navigate = false;
-									invalidate = true;
+									handled = true;
 								}
 
 								break;
@@ -809,19 +803,19 @@ namespace ComponentOwl.BetterListView
 						#endregion
 
 						// Selection and scrolling run only when the navigation target changed.
-						if (!ai.IsEmpty && ai != NavigationState) {
+						if (!navigationState.IsEmpty && navigationState != NavigationState) {
 							try {
 								BeginUpdate();
 								/* if there was any change to the anchor, and no control key was pressed and/or shift key was pressed */
 								if (!controlModified || shiftModified) {
 
 									/* BetterListViewGroup selectability */
-									if (!(ai.Element is BetterListViewGroup) || (this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardSelectAndFocus) == BetterListViewGroupHeaderBehavior.KeyboardSelectAndFocus) {
-										UpdateSelection(ai.Element, controlModified, shiftModified, SelectionOptions.Select | SelectionOptions.Anchor, BetterListViewSelectionChangeMode.Keyboard, ref si, ref ai);
+									if (!(navigationState.Element is BetterListViewGroup) || (this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardSelectAndFocus) == BetterListViewGroupHeaderBehavior.KeyboardSelectAndFocus) {
+										UpdateSelection(navigationState.Element, controlModified, shiftModified, SelectionOptions.Select | SelectionOptions.Anchor, BetterListViewSelectionChangeMode.Keyboard, ref selectionSnapshot, ref navigationState);
 									}
 								}
 
-								EnsureElementVisible(ai, navigate);
+								EnsureElementVisible(navigationState, navigate);
 							} finally {
 								EndUpdate(true);
 							}
@@ -830,14 +824,14 @@ namespace ComponentOwl.BetterListView
 
 					/* anchor/current item notify */
 					SetInteractionState(state);
-					ApplySelectionSnapshot(si, BetterListViewSelectionChangeMode.Keyboard);
-					SetFocusedElement(ai, BetterListViewSelectionChangeMode.Keyboard);
+					ApplySelectionSnapshot(selectionSnapshot, BetterListViewSelectionChangeMode.Keyboard);
+					SetFocusedElement(navigationState, BetterListViewSelectionChangeMode.Keyboard);
 					SetHitTestInfo(HitTest());
 					RefreshView();
 
 					// Returning true consumes the message; unhandled keys fall through to the base
 					// processing.
-					if (invalidate) return true;
+					if (handled) return true;
 				}
 			}
 
