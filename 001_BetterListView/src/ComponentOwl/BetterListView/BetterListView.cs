@@ -370,13 +370,13 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 				foreach (BetterListViewSortInfo info in this.sortList)
 					columnSortDirections.Add(new KeyValuePair<BetterListViewColumnHeader, bool>(Columns[info.ColumnIndex], info.OrderAscending));
 			}
-			BetterListViewColumnHeader colHeader = Columns[indexSource];
+			BetterListViewColumnHeader column = Columns[indexSource];
 			Columns.RemoveAt(indexSource);
 			// After the removal, every index above the source shifts down by one. For example,
 			// source 1 and target 4 remove at 1 and insert at 3; source 4 and target 1 insert at
 			// 1.
 			int insertionIndex = indexTarget < indexSource ? indexTarget : indexTarget - 1;
-			Columns.Insert(insertionIndex, colHeader);
+			Columns.Insert(insertionIndex, column);
 			if (reorderItems)
 			{
 				// Bound items are regenerated from the data source rather than having their
@@ -406,16 +406,14 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 				}
 				// Sort order and direction are kept, but each entry now points at the column's
 				// position after the move.
-				List<BetterListViewSortInfo> sortSynchronizer = new List<BetterListViewSortInfo>();
-				foreach (KeyValuePair<BetterListViewColumnHeader, bool> colSortDir in columnSortDirections)
+				List<BetterListViewSortInfo> sortInfos = new List<BetterListViewSortInfo>();
+				foreach (KeyValuePair<BetterListViewColumnHeader, bool> columnSortDirection in columnSortDirections)
 				{
-					BetterListViewColumnHeader col = colSortDir.Key;
-					bool sortAsc = colSortDir.Value;
-					sortSynchronizer.Add(new BetterListViewSortInfo(col.Index, sortAsc));
+					sortInfos.Add(new BetterListViewSortInfo(columnSortDirection.Key.Index, columnSortDirection.Value));
 				}
 				// columnSortDirections is only filled when reorderItems is set, and it is only
 				// read inside this branch.
-				this.sortList = new BetterListViewSortList(sortSynchronizer);
+				this.sortList = new BetterListViewSortList(sortInfos);
 			}
 		}
 		finally
