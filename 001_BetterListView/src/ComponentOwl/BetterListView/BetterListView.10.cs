@@ -224,7 +224,7 @@ namespace ComponentOwl.BetterListView
                   }
                   // The minimum item size is refreshed only after a non-empty item layout. An
                   // empty result leaves the previous value in place.
-                  PostponedCallbackHelper();
+                  UpdateMinimumItemSize();
                }
             }
 
@@ -245,7 +245,7 @@ namespace ComponentOwl.BetterListView
       /// <summary>
       /// Computes the size of the smallest laid out item, at least the size of the empty text.
       /// </summary>
-      private void PostponedCallbackHelper()
+      private void UpdateMinimumItemSize()
       {
          // Width and height minima are taken independently and may come from different items. For
          // items of 100x20 and 80x24 the result is 80x20. If no visible item is Layouted,

@@ -8,42 +8,40 @@ namespace ComponentOwl.BetterListView {
 	public partial class BetterListView:BetterListViewBase,IEnumerable<BetterListViewItem> {
 		#region Methods: elements
 		/// <summary>
-		/// With on set, a.Element must be an item with a subitem column. Otherwise either an item or a
+		/// With focusSubItem set, target.Element must be an item with a subitem column. Otherwise either an item or a
 		/// group is accepted.
 		/// </summary>
-		private void EnsureElementVisible(BetterListViewNavigationState a, bool on) {
-			if (on) {
-				BetterListViewItem item = a.Element as BetterListViewItem;
-				Guard.Requires(item != null && a.ColumnIndex != -1, ResourceStrings.GetString(31941));
+		private void EnsureElementVisible(BetterListViewNavigationState target, bool focusSubItem) {
+			if (focusSubItem) {
+				BetterListViewItem item = target.Element as BetterListViewItem;
+				Guard.Requires(item != null && target.ColumnIndex != -1, ResourceStrings.GetString(31941));
 			}
 			else {
-				BetterListViewItem item = a.Element as BetterListViewItem;
-				Guard.Requires(item != null || a.Element is BetterListViewGroup, ResourceStrings.GetString(31860));
+				BetterListViewItem item = target.Element as BetterListViewItem;
+				Guard.Requires(item != null || target.Element is BetterListViewGroup, ResourceStrings.GetString(31860));
 			}
-			if (on) {
-				BetterListViewNavigationState betterListViewElementPointer = a;
-				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.Element).SubItems[betterListViewElementPointer.ColumnIndex];
+			if (focusSubItem) {
+				BetterListViewElementBase element = ((BetterListViewItem)target.Element).SubItems[target.ColumnIndex];
 				this.EnsureVisible(element);
 			}
 			else {
-				this.EnsureVisible(a.Element);
+				this.EnsureVisible(target.Element);
 			}
-			if (a.ColumnIndex == -1 || (a.ColumnIndex == 0 && !on)) {
-				this.EnsureVisible(a.Element);
+			if (target.ColumnIndex == -1 || (target.ColumnIndex == 0 && !focusSubItem)) {
+				this.EnsureVisible(target.Element);
 				return;
 			}
 			else {
-				BetterListViewNavigationState betterListViewElementPointer = a;
-				BetterListViewElementBase element = ((BetterListViewItem)betterListViewElementPointer.Element).SubItems[betterListViewElementPointer.ColumnIndex];
+				BetterListViewElementBase element = ((BetterListViewItem)target.Element).SubItems[target.ColumnIndex];
 				this.EnsureVisible(element);
 				return;
 			}
 		}
-		private BetterListViewNavigationState FindNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			// When a.IsEmpty is set, any key goes to the first selectable item at column 0. With no
+		private BetterListViewNavigationState FindNavigationTarget(BetterListViewNavigationState current, BetterListViewTargetElement direction) {
+			// When current.IsEmpty is set, any key goes to the first selectable item at column 0. With no
 			// selectable items it goes to the first visible group header, unless that group is the
 			// default group.
-			if (a.IsEmpty) {
+			if (current.IsEmpty) {
 				if (this.selectableItems.Count == 0) {
 					if (this.ShowGroups && this.visibleGroups.Count != 0 && !object.ReferenceEquals(this.visibleGroups[0], this.defaultGroup)) {
 						return new BetterListViewNavigationState(this.visibleGroups[0]);
@@ -56,18 +54,18 @@ namespace ComponentOwl.BetterListView {
 					return new BetterListViewNavigationState(this.selectableItems[0], 0);
 				}
 			}
-			if (a.Element is BetterListViewItem) {
-				return this.FindItemNavigationTarget(a, on);
+			if (current.Element is BetterListViewItem) {
+				return this.FindItemNavigationTarget(current, direction);
 			}
-			if (!(a.Element is BetterListViewGroup)) {
+			if (!(current.Element is BetterListViewGroup)) {
 				// Only items and groups can hold focus; any other element type throws.
-				throw new ApplicationException(string.Format(ResourceStrings.GetString(277), a.Element.GetType().FullName));
+				throw new ApplicationException(string.Format(ResourceStrings.GetString(277), current.Element.GetType().FullName));
 			}
-			return this.FindGroupNavigationTarget(a, on);
+			return this.FindGroupNavigationTarget(current, direction);
 		}
-		private BetterListViewNavigationState FindGroupNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			BetterListViewGroup group = (BetterListViewGroup)a.Element;
-			switch (on) {
+		private BetterListViewNavigationState FindGroupNavigationTarget(BetterListViewNavigationState current, BetterListViewTargetElement direction) {
+			BetterListViewGroup group = (BetterListViewGroup)current.Element;
+			switch (direction) {
 				case BetterListViewTargetElement.Up: {
 					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
 					int index;
@@ -86,19 +84,19 @@ namespace ComponentOwl.BetterListView {
 					// index != currentIndex keeps a wrap from returning the same group when only
 					// one is visible.
 					if (index >= 0 && index != currentIndex) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
-						if (betterListViewGroup.IsExpanded && betterListViewGroup.z_ != -1) {
-							return new BetterListViewNavigationState(this.selectableItems[betterListViewGroup.z_], 0);
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
+						if (targetGroup.IsExpanded && targetGroup.z_ != -1) {
+							return new BetterListViewNavigationState(this.selectableItems[targetGroup.z_], 0);
 						}
-						else if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-							return new BetterListViewNavigationState(betterListViewGroup);
+						else if (this.ShouldShowGroupHeader(targetGroup)) {
+							return new BetterListViewNavigationState(targetGroup);
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 					else {
-						return a;
+						return current;
 					}
 				}
 				case BetterListViewTargetElement.Down: {
@@ -111,18 +109,18 @@ namespace ComponentOwl.BetterListView {
 						index = currentIndex + 1;
 					}
 					if (index < this.visibleGroups.Count && index != currentIndex) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
 						// This tests the current group, not the target. Down from the header of an
 						// expanded group with items enters that group's first item; only otherwise
 						// does focus go to the next header.
 						if (group.IsExpanded && group.y_ != -1) {
 							return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
 						}
-						else if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-							return new BetterListViewNavigationState(betterListViewGroup);
+						else if (this.ShouldShowGroupHeader(targetGroup)) {
+							return new BetterListViewNavigationState(targetGroup);
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 					// Also reached from the last group when there is no wrap, so Down from its
@@ -130,13 +128,13 @@ namespace ComponentOwl.BetterListView {
 					if (group.IsExpanded && group.y_ != -1) {
 						return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
 					}
-					return a;
+					return current;
 				}
 				case BetterListViewTargetElement.Left: {
 					// Left and Right move between group headers only when groups are laid out
 					// horizontally. In vertical layout the focus stays put.
 					if (this.CurrentLayoutGroups.OrientationVertical) {
-						return a;
+						return current;
 					}
 					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
 					int index;
@@ -147,21 +145,21 @@ namespace ComponentOwl.BetterListView {
 						index = currentIndex - 1;
 					}
 					if (index >= 0 && index != currentIndex) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
-						if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-							return new BetterListViewNavigationState(betterListViewGroup);
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
+						if (this.ShouldShowGroupHeader(targetGroup)) {
+							return new BetterListViewNavigationState(targetGroup);
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 					else {
-						return a;
+						return current;
 					}
 				}
 				case BetterListViewTargetElement.Right: {
 					if (this.CurrentLayoutGroups.OrientationVertical) {
-						return a;
+						return current;
 					}
 					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
 					int index;
@@ -172,25 +170,25 @@ namespace ComponentOwl.BetterListView {
 						index = currentIndex + 1;
 					}
 					if (index < this.visibleGroups.Count && index != currentIndex) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
-						if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-							return new BetterListViewNavigationState(betterListViewGroup);
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
+						if (this.ShouldShowGroupHeader(targetGroup)) {
+							return new BetterListViewNavigationState(targetGroup);
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 					else {
-						return a;
+						return current;
 					}
 				}
 				case BetterListViewTargetElement.PageUp: {
 					BetterListViewGroup previousGroup = null;
 					// Only groups that have items and a shown header count as paging anchors.
 					for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
-						if (betterListViewGroup.y_ != -1 && this.ShouldShowGroupHeader(betterListViewGroup)) {
-							previousGroup = betterListViewGroup;
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
+						if (targetGroup.y_ != -1 && this.ShouldShowGroupHeader(targetGroup)) {
+							previousGroup = targetGroup;
 							break;
 						}
 					}
@@ -204,25 +202,25 @@ namespace ComponentOwl.BetterListView {
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the first visible group.
-							BetterListViewGroup betterListViewGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
-							if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-								return new BetterListViewNavigationState(betterListViewGroup);
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
+							if (this.ShouldShowGroupHeader(targetGroup)) {
+								return new BetterListViewNavigationState(targetGroup);
 							}
 							else {
-								return a;
+								return current;
 							}
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 				}
 				case BetterListViewTargetElement.PageDown: {
 					BetterListViewGroup nextGroup = null;
 					for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
-						BetterListViewGroup betterListViewGroup = this.visibleGroups[index];
-						if (betterListViewGroup.y_ != -1 && this.ShouldShowGroupHeader(betterListViewGroup)) {
-							nextGroup = betterListViewGroup;
+						BetterListViewGroup targetGroup = this.visibleGroups[index];
+						if (targetGroup.y_ != -1 && this.ShouldShowGroupHeader(targetGroup)) {
+							nextGroup = targetGroup;
 							break;
 						}
 					}
@@ -233,16 +231,16 @@ namespace ComponentOwl.BetterListView {
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the last visible group.
-							BetterListViewGroup betterListViewGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
-							if (this.ShouldShowGroupHeader(betterListViewGroup)) {
-								return new BetterListViewNavigationState(betterListViewGroup);
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
+							if (this.ShouldShowGroupHeader(targetGroup)) {
+								return new BetterListViewNavigationState(targetGroup);
 							}
 							else {
-								return a;
+								return current;
 							}
 						}
 						else {
-							return a;
+							return current;
 						}
 					}
 				}
@@ -255,7 +253,7 @@ namespace ComponentOwl.BetterListView {
 						return new BetterListViewNavigationState(firstGroup);
 					}
 					else {
-						return a;
+						return current;
 					}
 				}
 				case BetterListViewTargetElement.End: {
@@ -267,15 +265,15 @@ namespace ComponentOwl.BetterListView {
 						return new BetterListViewNavigationState(lastGroup);
 					}
 					else {
-						return a;
+						return current;
 					}
 				}
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), on));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), direction));
 			}
 		}
-		private BetterListViewNavigationState FindItemNavigationTarget(BetterListViewNavigationState a, BetterListViewTargetElement on) {
-			BetterListViewItem item = (BetterListViewItem)a.Element;
+		private BetterListViewNavigationState FindItemNavigationTarget(BetterListViewNavigationState current, BetterListViewTargetElement direction) {
+			BetterListViewItem item = (BetterListViewItem)current.Element;
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
 			BetterListViewLayoutItems layoutItems = this.CurrentLayoutItems;
 			int pageSize;
@@ -290,27 +288,27 @@ namespace ComponentOwl.BetterListView {
 				pageSize = 0;
 			// The in-group search through d runs only when the group has both y_ and z_ set.
 			// Otherwise navigation falls through to the cross-group cases below.
-			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.BoundsCache.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, on) : null;
+			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.BoundsCache.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, direction) : null;
 			if (target != null) {
-				int num;
+				int columnIndex;
 				switch (this.SubItemFocusBehavior) {
 					case BetterListViewSubItemFocusBehavior.None:
-						num = 0;
+						columnIndex = 0;
 						break;
 					case BetterListViewSubItemFocusBehavior.All:
-						num = a.ColumnIndex;
+						columnIndex = current.ColumnIndex;
 						break;
 					case BetterListViewSubItemFocusBehavior.Auto:
 						// Auto keeps the column only when the target's am_ is set.
-						num = target.am_ ? a.ColumnIndex : 0;
+						columnIndex = target.am_ ? current.ColumnIndex : 0;
 						break;
 					default:
 						throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), this.SubItemFocusBehavior));
 				}
 				// Example: keeping column 3 on a target with 2 subitem bounds yields column 1.
-				return new BetterListViewNavigationState(target, Math.Min(num, ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)target).LayoutBounds).SubItemBounds.Count - 1));
+				return new BetterListViewNavigationState(target, Math.Min(columnIndex, ((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)target).LayoutBounds).SubItemBounds.Count - 1));
 			}
-			switch (on) {
+			switch (direction) {
 				case BetterListViewTargetElement.Up: {
 					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
 					int index;
@@ -326,14 +324,14 @@ namespace ComponentOwl.BetterListView {
 						}
 						else {
 							if (index == 0)
-								return a;
+								return current;
 							index--;
 						}
 						group = this.visibleGroups[index];
 						if (group.z_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.z_], a.ColumnIndex);
+							return new BetterListViewNavigationState(this.selectableItems[group.z_], current.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
-					return a;
+					return current;
 				}
 				case BetterListViewTargetElement.Down: {
 					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
@@ -346,180 +344,180 @@ namespace ComponentOwl.BetterListView {
 						}
 						else {
 							if (index == this.visibleGroups.Count - 1)
-								return a;
+								return current;
 							index++;
 						}
 						group = this.visibleGroups[index];
 						if (this.ShouldShowGroupHeader(group))
 							return new BetterListViewNavigationState(group);
 						if (group.y_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.y_], a.ColumnIndex);
+							return new BetterListViewNavigationState(this.selectableItems[group.y_], current.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
-					return a;
+					return current;
 				}
 				case BetterListViewTargetElement.Left: {
 					BetterListViewGroup previousGroup = null;
 					if (this.CircularSelection) {
-						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x - 1; index1 >= 0; --index1) {
-							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-							if (betterListViewGroup.y_ != -1) {
-								previousGroup = betterListViewGroup;
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+							BetterListViewGroup candidate = this.visibleGroups[index];
+							if (candidate.y_ != -1) {
+								previousGroup = candidate;
 								break;
 							}
 						}
 						if (previousGroup == null) {
 							// The wrap search runs down to the current group's own index, so it
 							// can end on the item's own group.
-							for (int index1 = this.visibleGroups.Count - 1; index1 >= ((IBetterListViewLayoutElementSelectable)group).x; --index1) {
-								BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-								if (betterListViewGroup.y_ != -1) {
-									previousGroup = betterListViewGroup;
+							for (int index = this.visibleGroups.Count - 1; index >= ((IBetterListViewLayoutElementSelectable)group).x; --index) {
+								BetterListViewGroup candidate = this.visibleGroups[index];
+								if (candidate.y_ != -1) {
+									previousGroup = candidate;
 									break;
 								}
 							}
 						}
 					}
 					else {
-						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x - 1; index1 >= 0; --index1) {
-							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-							if (betterListViewGroup.y_ != -1) {
-								previousGroup = betterListViewGroup;
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+							BetterListViewGroup candidate = this.visibleGroups[index];
+							if (candidate.y_ != -1) {
+								previousGroup = candidate;
 								break;
 							}
 						}
 					}
 					if (previousGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], a.ColumnIndex);
+							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], current.ColumnIndex);
 						// Worked example: previousGroup w_=10, x_=21, aa_.a=4 gives 21 - (11 % 4)
 						// = 18. An item at 13 in a group with w_=5 and aa_.a=4 adds (13 - 5) % 4 =
-						// 0, so num = 18. The result is capped at x_ and then stepped back past
-						// entries whose s is false.
-						int num = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.BoundsCache.a + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
-						num = Math.Min(num, previousGroup.x_);
-						while (num >= 0 && !this.visibleItems[num].IsSelectable)
-							--num;
-						if (num >= 0)
-							return new BetterListViewNavigationState(this.visibleItems[num], 0);
+						// 0, so targetIndex = 18. The result is capped at x_ and then stepped back past
+						// entries whose IsSelectable is false.
+						int targetIndex = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.BoundsCache.a + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
+						targetIndex = Math.Min(targetIndex, previousGroup.x_);
+						while (targetIndex >= 0 && !this.visibleItems[targetIndex].IsSelectable)
+							--targetIndex;
+						if (targetIndex >= 0)
+							return new BetterListViewNavigationState(this.visibleItems[targetIndex], 0);
 						else
-							return a;
+							return current;
 					}
 					else
-						return a;
+						return current;
 				}
 				case BetterListViewTargetElement.Right: {
 					BetterListViewGroup nextGroup = null;
 					if (this.CircularSelection) {
-						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x + 1; index1 < this.visibleGroups.Count; ++index1) {
-							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-							if (betterListViewGroup.y_ != -1) {
-								nextGroup = betterListViewGroup;
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+							BetterListViewGroup candidate = this.visibleGroups[index];
+							if (candidate.y_ != -1) {
+								nextGroup = candidate;
 								break;
 							}
 						}
 						if (nextGroup == null) {
-							for (int index1 = 0; index1 <= ((IBetterListViewLayoutElementSelectable)group).x; ++index1) {
-								BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-								if (betterListViewGroup.y_ != -1) {
-									nextGroup = betterListViewGroup;
+							for (int index = 0; index <= ((IBetterListViewLayoutElementSelectable)group).x; ++index) {
+								BetterListViewGroup candidate = this.visibleGroups[index];
+								if (candidate.y_ != -1) {
+									nextGroup = candidate;
 									break;
 								}
 							}
 						}
 					}
 					else {
-						for (int index1 = ((IBetterListViewLayoutElementSelectable)group).x + 1; index1 < this.visibleGroups.Count; ++index1) {
-							BetterListViewGroup betterListViewGroup = this.visibleGroups[index1];
-							if (betterListViewGroup.y_ != -1) {
-								nextGroup = betterListViewGroup;
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+							BetterListViewGroup candidate = this.visibleGroups[index];
+							if (candidate.y_ != -1) {
+								nextGroup = candidate;
 								break;
 							}
 						}
 					}
 					if (nextGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], a.ColumnIndex);
+							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], current.ColumnIndex);
 						// This applies the same offset toward the next group. With nextGroup.w_=30
-						// and an offset of 3, num is 33, which is then capped at nextGroup.x_ and
-						// stepped forward past entries whose s is false.
-						int num = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
-						num = Math.Min(num, nextGroup.x_);
-						while (num < this.visibleItems.Count && !this.visibleItems[num].IsSelectable)
-							++num;
-						if (num < this.visibleItems.Count)
-							return new BetterListViewNavigationState(this.visibleItems[num], 0);
+						// and an offset of 3, targetIndex is 33, which is then capped at nextGroup.x_ and
+						// stepped forward past entries whose IsSelectable is false.
+						int targetIndex = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
+						targetIndex = Math.Min(targetIndex, nextGroup.x_);
+						while (targetIndex < this.visibleItems.Count && !this.visibleItems[targetIndex].IsSelectable)
+							++targetIndex;
+						if (targetIndex < this.visibleItems.Count)
+							return new BetterListViewNavigationState(this.visibleItems[targetIndex], 0);
 						else
-							return a;
+							return current;
 					}
 					else
-						return a;
+						return current;
 				}
 				case BetterListViewTargetElement.PageUp: {
-					int w = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
-					// Example: an item at 25 with pageSize 10 aims at 15. If that entry's s is
+					int displayIndex = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
+					// Example: an item at 25 with pageSize 10 aims at 15. If that entry's IsSelectable is
 					// false, the search goes back toward 0, then forward up to but excluding 25.
-					int length = Math.Max(w - pageSize, 0);
-					bool flag1 = this.visibleItems[length].IsSelectable;
-					if (!flag1) {
-						for (int index = length - 1; index >= 0; --index) {
+					int targetIndex = Math.Max(displayIndex - pageSize, 0);
+					bool found = this.visibleItems[targetIndex].IsSelectable;
+					if (!found) {
+						for (int index = targetIndex - 1; index >= 0; --index) {
 							if (this.visibleItems[index].IsSelectable) {
-								length = index;
-								flag1 = true;
+								targetIndex = index;
+								found = true;
 								break;
 							}
 						}
 					}
-					if (!flag1) {
-						for (int index = length + 1; index < w; ++index) {
+					if (!found) {
+						for (int index = targetIndex + 1; index < displayIndex; ++index) {
 							if (this.visibleItems[index].IsSelectable) {
-								length = index;
-								flag1 = true;
+								targetIndex = index;
+								found = true;
 								break;
 							}
 						}
 					}
-					if (flag1)
-						return new BetterListViewNavigationState(this.visibleItems[length], a.ColumnIndex);
+					if (found)
+						return new BetterListViewNavigationState(this.visibleItems[targetIndex], current.ColumnIndex);
 					else
-						return a;
+						return current;
 				}
 				case BetterListViewTargetElement.PageDown: {
-					int w1 = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
-					// The target is clamped to the last index. If its s is false, later entries
-					// are searched first, then earlier ones down to but excluding w1.
-					int length1 = Math.Min(w1 + pageSize, this.visibleItems.Count - 1);
-					bool flag2 = this.visibleItems[length1].IsSelectable;
-					if (!flag2) {
-						for (int index = length1 + 1; index < this.visibleItems.Count; ++index) {
+					int displayIndex = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
+					// The target is clamped to the last index. If its IsSelectable is false, later entries
+					// are searched first, then earlier ones down to but excluding displayIndex.
+					int targetIndex = Math.Min(displayIndex + pageSize, this.visibleItems.Count - 1);
+					bool found = this.visibleItems[targetIndex].IsSelectable;
+					if (!found) {
+						for (int index = targetIndex + 1; index < this.visibleItems.Count; ++index) {
 							if (this.visibleItems[index].IsSelectable) {
-								length1 = index;
-								flag2 = true;
+								targetIndex = index;
+								found = true;
 								break;
 							}
 						}
 					}
-					if (!flag2) {
-						for (int index = length1 - 1; index > w1; --index) {
+					if (!found) {
+						for (int index = targetIndex - 1; index > displayIndex; --index) {
 							if (this.visibleItems[index].IsSelectable) {
-								length1 = index;
-								flag2 = true;
+								targetIndex = index;
+								found = true;
 								break;
 							}
 						}
 					}
-					if (flag2)
-						return new BetterListViewNavigationState(this.visibleItems[length1], a.ColumnIndex);
+					if (found)
+						return new BetterListViewNavigationState(this.visibleItems[targetIndex], current.ColumnIndex);
 					else
-						return a;
+						return current;
 				}
 				// Home and End go to the first and last selectable item overall and keep the
 				// column.
 				case BetterListViewTargetElement.Home:
-					return new BetterListViewNavigationState(this.selectableItems[0], a.ColumnIndex);
+					return new BetterListViewNavigationState(this.selectableItems[0], current.ColumnIndex);
 				case BetterListViewTargetElement.End:
-					return new BetterListViewNavigationState(this.selectableItems[this.selectableItems.Count - 1], a.ColumnIndex);
+					return new BetterListViewNavigationState(this.selectableItems[this.selectableItems.Count - 1], current.ColumnIndex);
 				default:
-					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), on));
+					throw new ApplicationException(string.Format(ResourceStrings.GetString(9731), direction));
 			}
 		}
 		#endregion
@@ -549,19 +547,19 @@ namespace ComponentOwl.BetterListView {
 		public void EndEdit(bool accept) {
 			this.EndLabelEditCore(true, accept);
 		}
-		private void StartSubItemEdit(BetterListViewSubItem a, bool on) {
+		private void StartSubItemEdit(BetterListViewSubItem subItem, bool immediate) {
 			InteractionState state = this.InteractionState;
 			EditSession session = state.LabelEditInfo;
 			// Ignored while a deferred start is pending or an edit is starting or active, so only
 			// one edit runs at a time.
 			if (this.hoverTimer.Enabled || state.State == BetterListViewState.LabelEditInit || state.State == BetterListViewState.LabelEdit)
 				return;
-			session.Target = a;
+			session.Target = subItem;
 			state.State = BetterListViewState.LabelEditInit;
 			state.LabelEditInfo = session;
 			this.SetInteractionState(state);
-			// With on set, the editor opens now. Otherwise it opens after one hoverTimer interval.
-			if (on)
+			// With immediate set, the editor opens now. Otherwise it opens after one hoverTimer interval.
+			if (immediate)
 				this.ShowLabelEditor();
 			else
 				this.hoverTimer.Start();
@@ -571,78 +569,78 @@ namespace ComponentOwl.BetterListView {
 			// One double-click time is the delay before a deferred edit opens.
 			this.hoverTimer.Interval = SystemInformation.DoubleClickTime;
 			this.hoverTimer.Tick += new EventHandler(this.OnEditTimerTick);
-			this.editLeaveHandler = new EventHandler(this.HandleViewChanged);
-			this.editLostFocusHandler = new EventHandler(this.HandleLabelEditChanged);
-			this.editAcceptHandler = new EventHandler(this.HandleGroupsChanged);
-			this.editCancelHandler = new EventHandler(this.HandleItemsChanged);
+			this.editLeaveHandler = new EventHandler(this.OnEditorLeave);
+			this.editLostFocusHandler = new EventHandler(this.OnEditorLostFocus);
+			this.editAcceptHandler = new EventHandler(this.OnEditorRequestAccept);
+			this.editCancelHandler = new EventHandler(this.OnEditorRequestCancel);
 		}
-		private bool EndLabelEdit(bool a) {
-			// Uses LabelEditDefaultAccept. Passing a as true skips the editor's refusal check.
-			return this.EndLabelEditCore(a, this.LabelEditDefaultAccept);
+		private bool EndLabelEdit(bool force) {
+			// Uses LabelEditDefaultAccept. Passing force as true skips the editor's refusal check.
+			return this.EndLabelEditCore(force, this.LabelEditDefaultAccept);
 		}
-		private bool EndLabelEditCore(bool a, bool on) {
+		private bool EndLabelEditCore(bool force, bool accept) {
 			// A pending deferred start is cancelled along with the edit.
 			if (this.hoverTimer.Enabled)
 				this.hoverTimer.Stop();
 			if (this.InteractionState.State == BetterListViewState.LabelEditInit || this.InteractionState.State == BetterListViewState.LabelEdit) {
-				InteractionState op1 = this.InteractionState;
-				EditSession i = op1.LabelEditInfo;
-				IBetterListViewEmbeddedControl b1 = i.b;
-				IBetterListViewEmbeddedControlExtended op2 = i.b as IBetterListViewEmbeddedControlExtended;
+				InteractionState state = this.InteractionState;
+				EditSession session = state.LabelEditInfo;
+				IBetterListViewEmbeddedControl editor = session.b;
+				IBetterListViewEmbeddedControlExtended extendedEditor = session.b as IBetterListViewEmbeddedControlExtended;
 				// Only an editor already in LabelEdit state can refuse, and only when the end is
 				// not forced. Returning false leaves the edit open and the state unchanged.
-				if (this.InteractionState.State == BetterListViewState.LabelEdit && !a && op2 != null && !op2.RequestEndEdit())
+				if (this.InteractionState.State == BetterListViewState.LabelEdit && !force && extendedEditor != null && !extendedEditor.RequestEndEdit())
 					return false;
-				op1.State = BetterListViewState.Normal;
-				op1.LabelEditInfo = EditSession.tx;
-				if (b1 != null) {
+				state.State = BetterListViewState.Normal;
+				state.LabelEditInfo = EditSession.tx;
+				if (editor != null) {
 					try {
 						this.BeginUpdate();
-						bool flag = object.ReferenceEquals(i.Target.ListView, this);
-						if (flag)
-							((IBetterListViewStateElement)i.Target.Item).ChangeState(ElementState2.b);
+						bool isOwnTarget = object.ReferenceEquals(session.Target.ListView, this);
+						if (isOwnTarget)
+							((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementState2.b);
 						this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						// The state is set back to Normal before the after-edit events are raised,
 						// so their handlers run with no edit active.
-						this.SetInteractionState(op1);
+						this.SetInteractionState(state);
 						// The cancel flag is the inverse of accept.
-						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!on, i.b.LabelText, i.Target);
+						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!accept, session.b.LabelText, session.Target);
 						this.OnAfterLabelEditCancel(e);
 						// This is checked again because AfterLabelEditCancel handlers run in
 						// between and may have taken the subitem out of this list view.
-						flag = object.ReferenceEquals(i.Target.ListView, this);
-						int index1;
-						int index2;
-						if (flag) {
+						isOwnTarget = object.ReferenceEquals(session.Target.ListView, this);
+						int itemIndex;
+						int subItemIndex;
+						if (isOwnTarget) {
 							this.SuspendSort();
-							index1 = i.Target.Item.Index;
-							index2 = i.Target.Index;
+							itemIndex = session.Target.Item.Index;
+							subItemIndex = session.Target.Index;
 							if (!e.CancelEdit) {
-								i.b.SetData(i.Target, e.Label);
+								session.b.SetData(session.Target, e.Label);
 								// Item and subitem are looked up again by the indexes taken before
 								// SetData. When either index is now out of range, the session
 								// subitem becomes null.
-								if (index1 < this.Items.Count) {
-									BetterListViewItem betterListViewItem = this.Items[index1];
-									if (index2 < betterListViewItem.SubItems.Count)
-										i.Target = betterListViewItem.SubItems[index2];
+								if (itemIndex < this.Items.Count) {
+									BetterListViewItem item = this.Items[itemIndex];
+									if (subItemIndex < item.SubItems.Count)
+										session.Target = item.SubItems[subItemIndex];
 									else
-										i.Target = null;
+										session.Target = null;
 								}
 								else
-									i.Target = null;
+									session.Target = null;
 							}
 							// && binds tighter than ||, so column 0 follows LabelEditModeItems and
 							// every other column follows LabelEditModeSubItems.
-							if (index2 == 0 && this.LabelEditModeItems == BetterListViewLabelEditMode.CustomControl || index2 != 0 && this.LabelEditModeSubItems == BetterListViewLabelEditMode.CustomControl)
-								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, i.Target, i.b));
+							if (subItemIndex == 0 && this.LabelEditModeItems == BetterListViewLabelEditMode.CustomControl || subItemIndex != 0 && this.LabelEditModeSubItems == BetterListViewLabelEditMode.CustomControl)
+								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, session.Target, session.b));
 						}
 						else {
-							index1 = 0;
-							index2 = 0;
+							itemIndex = 0;
+							subItemIndex = 0;
 						}
 						this.OnAfterLabelEdit(e);
-						Control control = (Control) i.b;
+						Control control = (Control) session.b;
 						// The keyboard goes back to the list when its editor had it.
 						if (control.ContainsFocus) this.Focus();
 						this.Controls.Remove(control);
@@ -650,11 +648,11 @@ namespace ComponentOwl.BetterListView {
 						// links into this list view.
 						control.Leave -= this.editLeaveHandler;
 						control.LostFocus -= this.editLostFocusHandler;
-						i.b.RequestAccept -= this.editAcceptHandler;
-						i.b.RequestCancel -= this.editCancelHandler;
+						session.b.RequestAccept -= this.editAcceptHandler;
+						session.b.RequestCancel -= this.editCancelHandler;
 						control.Dispose();
-						if (flag)
-							this.ResumeSort(!this.sortList.Contains(index2));
+						if (isOwnTarget)
+							this.ResumeSort(!this.sortList.Contains(subItemIndex));
 					}
 					finally {
 						// This is in finally so updates resume even if an event handler throws.
@@ -662,17 +660,17 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				else {
-					((IBetterListViewStateElement)i.Target.Item).ChangeState(ElementState2.b);
+					((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementState2.b);
 					// No editor exists yet, because the edit never left LabelEditInit, so only the
 					// item state and layout are reset.
 					this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
-					this.SetInteractionState(op1);
+					this.SetInteractionState(state);
 				}
 				this.RefreshView();
 			}
 			return true;
 		}
-		private void OnEditTimerTick(object a, EventArgs on) {
+		private void OnEditTimerTick(object sender, EventArgs e) {
 			// The timer is stopped first so it fires only once per request.
 			this.hoverTimer.Stop();
 			this.ShowLabelEditor();
@@ -681,9 +679,9 @@ namespace ComponentOwl.BetterListView {
 			InteractionState state = this.InteractionState;
 			EditSession session = state.LabelEditInfo;
 			BetterListViewSubItem subItem = session.Target;
-			Rectangle rect1;
-			Rectangle rect2;
-			if (this.TryGetSubItemBounds(subItem, out rect1, out rect2)) {
+			Rectangle boundsText;
+			Rectangle boundsCell;
+			if (this.TryGetSubItemBounds(subItem, out boundsText, out boundsCell)) {
 				BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(false, session.Target.Text, session.Target);
 				this.OnBeforeLabelEdit(e);
 				if (!e.CancelEdit) {
@@ -697,9 +695,9 @@ namespace ComponentOwl.BetterListView {
 						contentAlignment = ContentAlignment.TopRight;
 					else
 						contentAlignment = ContentAlignment.TopLeft;
-					BetterListViewEmbeddedControlPlacement controlPlacement = new BetterListViewEmbeddedControlPlacement(rect1, rect2, true, contentAlignment);
-					BetterListViewRequestEmbeddedControlEventArgs e1 = new BetterListViewRequestEmbeddedControlEventArgs(subItem, controlPlacement);
-					IBetterListViewEmbeddedControl embeddedControl = this.OnRequestEmbeddedControl(e1);
+					BetterListViewEmbeddedControlPlacement controlPlacement = new BetterListViewEmbeddedControlPlacement(boundsText, boundsCell, true, contentAlignment);
+					BetterListViewRequestEmbeddedControlEventArgs requestArgs = new BetterListViewRequestEmbeddedControlEventArgs(subItem, controlPlacement);
+					IBetterListViewEmbeddedControl embeddedControl = this.OnRequestEmbeddedControl(requestArgs);
 					// When no editor is supplied, the pending edit is ended as forced, so no
 					// refusal is possible.
 					if (embeddedControl != null) {
@@ -719,7 +717,7 @@ namespace ComponentOwl.BetterListView {
 						// shows up here.
 						embeddedControl.GetData(subItem, e.Label);
 						int offsetX;
-						switch (e1.ControlPlacement.Alignment) {
+						switch (requestArgs.ControlPlacement.Alignment) {
 							case ContentAlignment.TopLeft:
 							case ContentAlignment.MiddleLeft:
 							case ContentAlignment.BottomLeft:
@@ -730,19 +728,19 @@ namespace ComponentOwl.BetterListView {
 							case ContentAlignment.BottomCenter:
 								// Example: with bounds 100 wide and a control 60 wide, center
 								// gives 20 and right gives 40.
-								offsetX = (e1.ControlPlacement.Bounds.Width - control.Width) / 2;
+								offsetX = (requestArgs.ControlPlacement.Bounds.Width - control.Width) / 2;
 								break;
 							case ContentAlignment.TopRight:
 							case ContentAlignment.MiddleRight:
 							case ContentAlignment.BottomRight:
-								offsetX = e1.ControlPlacement.Bounds.Width - control.Width;
+								offsetX = requestArgs.ControlPlacement.Bounds.Width - control.Width;
 								break;
 							default:
 								offsetX = 0;
 								break;
 						}
 						int offsetY;
-						switch (e1.ControlPlacement.Alignment) {
+						switch (requestArgs.ControlPlacement.Alignment) {
 							case ContentAlignment.TopLeft:
 							case ContentAlignment.TopCenter:
 							case ContentAlignment.TopRight:
@@ -751,12 +749,12 @@ namespace ComponentOwl.BetterListView {
 							case ContentAlignment.MiddleLeft:
 							case ContentAlignment.MiddleCenter:
 							case ContentAlignment.MiddleRight:
-								offsetY = (e1.ControlPlacement.Bounds.Height - control.Height) / 2;
+								offsetY = (requestArgs.ControlPlacement.Bounds.Height - control.Height) / 2;
 								break;
 							case ContentAlignment.BottomLeft:
 							case ContentAlignment.BottomCenter:
 							case ContentAlignment.BottomRight:
-								offsetY = e1.ControlPlacement.Bounds.Height - control.Height;
+								offsetY = requestArgs.ControlPlacement.Bounds.Height - control.Height;
 								break;
 							default:
 								offsetY = 0;
@@ -764,15 +762,15 @@ namespace ComponentOwl.BetterListView {
 						}
 						// Scrolls the editor area into view first. Placement goes ahead only if
 						// the subitem still has bounds afterwards.
-						this.EnsureVisible(new Rectangle(e1.ControlPlacement.Bounds.Left + offsetX, e1.ControlPlacement.Bounds.Top + offsetY, control.Width, control.Height));
-						if (this.TryGetSubItemBounds(session.Target, out rect1, out rect2)) {
-							Rectangle rect = this.BoundsContent;
+						this.EnsureVisible(new Rectangle(requestArgs.ControlPlacement.Bounds.Left + offsetX, requestArgs.ControlPlacement.Bounds.Top + offsetY, control.Width, control.Height));
+						if (this.TryGetSubItemBounds(session.Target, out boundsText, out boundsCell)) {
+							Rectangle boundsContent = this.BoundsContent;
 							// This clamps the editor into BoundsContent. Min is applied before
 							// Max, so when the control is wider or taller than the content area
 							// its left or top edge wins. Example: with content 0..200 wide and a
 							// control 80 wide, a wanted left of 150 gives 120, while a 250-wide
 							// control gives 0.
-							control.Location = new Point(Math.Max(Math.Min(e1.ControlPlacement.Bounds.Left + offsetX, rect.Right - control.Width), rect.Left), Math.Max(Math.Min(e1.ControlPlacement.Bounds.Top + offsetY, rect.Bottom - control.Height), rect.Top));
+							control.Location = new Point(Math.Max(Math.Min(requestArgs.ControlPlacement.Bounds.Left + offsetX, boundsContent.Right - control.Width), boundsContent.Left), Math.Max(Math.Min(requestArgs.ControlPlacement.Bounds.Top + offsetY, boundsContent.Bottom - control.Height), boundsContent.Top));
 							session.Target = subItem;
 							session.b = embeddedControl;
 							state.State = BetterListViewState.LabelEdit;

@@ -51,12 +51,12 @@ namespace ComponentOwl.BetterListView
 			return true;
 		}
 
-		private void HandleViewChanged(object sender, EventArgs e)
+		private void OnEditorLeave(object sender, EventArgs e)
 		{
 			EndLabelEdit(false);
 		}
 
-		private void HandleLabelEditChanged(object sender, EventArgs e)
+		private void OnEditorLostFocus(object sender, EventArgs e)
 		{
 			if (InteractionState.State == BetterListViewState.LabelEdit)
 			{
@@ -64,20 +64,19 @@ namespace ComponentOwl.BetterListView
 			}
 		}
 
-		private void HandleGroupsChanged(object sender, EventArgs e)
+		private void OnEditorRequestAccept(object sender, EventArgs e)
 		{
 			EndLabelEditCore(true, true);
 		}
 
-		private void HandleItemsChanged(object sender, EventArgs e)
+		private void OnEditorRequestCancel(object sender, EventArgs e)
 		{
 			EndLabelEditCore(true, false);
 		}
 
 		private void ApplyScrollLayout()
 		{
-			Rectangle boundsContent = BoundsContent;
-			Size contentSize = boundsContent.Size;
+			Size contentSize = BoundsContent.Size;
 
 			Size maximumContentSize;
 			BetterListViewColumnState itemsSize;
@@ -87,7 +86,7 @@ namespace ComponentOwl.BetterListView
 			int hScrollBarValue;
 			int hClientWidth;
 			int vScrollBarValue;
-			int vClientWidth;
+			int vClientHeight;
 			switch (View)
 			{
 				case BetterListViewView.Details:
@@ -187,14 +186,14 @@ namespace ComponentOwl.BetterListView
 				{
 					VScrollBar.Bounds = new Rectangle(hScrollBarBounds.Right - VScrollBarWidth, hScrollBarBounds.Top, VScrollBarWidth, (HScrollBarVisible ? (hScrollBarBounds.Height - HScrollBarHeight) : hScrollBarBounds.Height));
 					vScrollBarValue = VScrollBar.Value;
-					vClientWidth = columnLayoutSettings.SizeMaximumContent.Height;
-					if (HScrollBarVisible && vClientWidth > HScrollBarHeight)
+					vClientHeight = columnLayoutSettings.SizeMaximumContent.Height;
+					if (HScrollBarVisible && vClientHeight > HScrollBarHeight)
 					{
-						vClientWidth -= HScrollBarHeight;
+						vClientHeight -= HScrollBarHeight;
 					}
-					VScrollBar.Maximum = maximumContentHeight + vClientWidth - 1;
+					VScrollBar.Maximum = maximumContentHeight + vClientHeight - 1;
 					VScrollBar.SmallChange = !CurrentLayoutItems.DirectionVertical && !CurrentLayoutItems.OrientationVertical ? cachedSize.Width : cachedSize.Height;
-					VScrollBar.LargeChange = vClientWidth;
+					VScrollBar.LargeChange = vClientHeight;
 					VScrollBar.Value = Math.Min(Math.Max(vScrollBarValue, VScrollBar.Minimum), VScrollBar.Maximum - VScrollBar.LargeChange + 1);
 					OnVScrollPropertiesChanged(new BetterListViewScrollPropertiesChangedEventArgs(VScrollProperties));
 				}
@@ -240,7 +239,7 @@ namespace ComponentOwl.BetterListView
 				{
 					BeginUpdate();
 
-					bool flag = Focused;
+					bool wasFocused = Focused;
 
 					//
 					//	Calculate InvalidationInfo
@@ -273,7 +272,7 @@ namespace ComponentOwl.BetterListView
 					// The level is reset to None after processing, but the flags are kept.
 					InvalidationInfo = new BetterListViewInvalidationInfo(BetterListViewInvalidationLevel.None, InvalidationInfo.Flags, Rectangle.Empty);
 					// Focus is set again if the control was focused before layout processing.
-					if (flag)
+					if (wasFocused)
 					{
 						Focus();
 					}
@@ -325,11 +324,11 @@ namespace ComponentOwl.BetterListView
 			{
 				BetterListViewColumnHeader columnHeader = entry.Key;
 				BetterListViewColumnHeaderAutoResizeStyle style = entry.Value;
-				AutoResizeColumn2(columnHeader, style, additionalSpace, fromEvent);
+				AutoResizeColumnCore(columnHeader, style, additionalSpace, fromEvent);
 			}
 		}
 
-		private void AutoResizeColumn2(BetterListViewColumnHeader columnHeader, BetterListViewColumnHeaderAutoResizeStyle style, int additionalSpace, bool fromEvent)
+		private void AutoResizeColumnCore(BetterListViewColumnHeader columnHeader, BetterListViewColumnHeaderAutoResizeStyle style, int additionalSpace, bool fromEvent)
 		{
 			#region Preconditions
 			// Columns owned by another list, not in Normal state, or not displayed are left
@@ -356,9 +355,9 @@ namespace ComponentOwl.BetterListView
 			#endregion Preconditions
 
 			Graphics graphics = CachedGraphics;
-			DetailsColumnsLayout viewInfo = (DetailsColumnsLayout)layoutItemsByView[BetterListViewViewInternal.DetailsColumns];
-			int rowHeight = viewInfo.MeasureRowHeight(graphics, ItemIndent);
-			int groupOffset = viewInfo.LayoutPadding.Left;
+			DetailsColumnsLayout detailsLayout = (DetailsColumnsLayout)layoutItemsByView[BetterListViewViewInternal.DetailsColumns];
+			int rowHeight = detailsLayout.MeasureRowHeight(graphics, ItemIndent);
+			int groupOffset = detailsLayout.LayoutPadding.Left;
 			if (visibleGroups.Count != 0 && ShowGroups)
 			{
 				groupOffset += CurrentLayoutGroups.LayoutPadding.Left;
@@ -381,8 +380,8 @@ namespace ComponentOwl.BetterListView
 				{
 					if (columnHeader.Index < item.SubItems.Count)
 					{
-						int offsetX = groupOffset + viewInfo.OffsetItemX(item.NestingLevel, rowHeight);
-						width = Math.Max(width, viewInfo.ItemCellAutoSize(graphics, item, imageList, columnHeader.Index, ShowHiddenItems, CheckBoxesVisible, MaximumAutoSizeWidth) + offsetX);
+						int offsetX = groupOffset + detailsLayout.OffsetItemX(item.NestingLevel, rowHeight);
+						width = Math.Max(width, detailsLayout.ItemCellAutoSize(graphics, item, imageList, columnHeader.Index, ShowHiddenItems, CheckBoxesVisible, MaximumAutoSizeWidth) + offsetX);
 					}
 				}
 			}
@@ -463,8 +462,7 @@ namespace ComponentOwl.BetterListView
 			bool heightHeaderExceeded = false;
 			bool widthExceeded = false;
 			bool heightExceeded = false;
-			Rectangle contentBounds = GetContentBounds(false, false);
-			Size maximumContentSize = contentBounds.Size;
+			Size maximumContentSize = GetContentBounds(false, false).Size;
 			if ((columnHeaders.Count != 0 || visibleItems.Count != 0 || visibleGroups.Count != 0) && maximumContentSize.Width > 0 && maximumContentSize.Height > 0)
 			{
 				// Up to three overflow passes run because a bar that appears takes space from the
@@ -473,8 +471,7 @@ namespace ComponentOwl.BetterListView
 				if (UpdateOverflowState(maximumContentSize, ref widthHeaderExceeded, ref heightHeaderExceeded, ref widthExceeded, ref heightExceeded))
 				{
 					#region Reevaluate content
-					Rectangle contentBounds2 = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded);
-					maximumContentSize = contentBounds2.Size;
+					maximumContentSize = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded).Size;
 					if (maximumContentSize.Width > 0 && maximumContentSize.Height > 0)
 					{
 						#region LayoutMainHeight optimizer fix
@@ -492,13 +489,11 @@ namespace ComponentOwl.BetterListView
 						#endregion LayoutMainHeight optimizer fix
 						UpdateOverflowState(maximumContentSize, ref widthHeaderExceeded, ref heightHeaderExceeded, ref widthExceeded, ref heightExceeded);
 					}
-					Rectangle contentBounds3 = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded);
-					maximumContentSize = contentBounds3.Size;
+					maximumContentSize = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded).Size;
 					if (maximumContentSize.Width > 0 && maximumContentSize.Height > 0)
 					{
 						UpdateOverflowState(maximumContentSize, ref widthHeaderExceeded, ref heightHeaderExceeded, ref widthExceeded, ref heightExceeded);
-						Rectangle contentBounds4 = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded);
-						maximumContentSize = contentBounds4.Size;
+						maximumContentSize = GetContentBounds(widthHeaderExceeded || widthExceeded, heightHeaderExceeded || heightExceeded).Size;
 					}
 					else
 					{
@@ -532,8 +527,7 @@ namespace ComponentOwl.BetterListView
 			//
 			//	Process scroll bars
 			//
-			Size layoutMaximumContentSize = columnLayoutSettings.SizeMaximumContent;
-			if (layoutMaximumContentSize.Width > 0)
+			if (columnLayoutSettings.SizeMaximumContent.Width > 0)
 			{
 				switch (HScrollBarDisplayMode)
 				{
@@ -556,8 +550,7 @@ namespace ComponentOwl.BetterListView
 				HScrollBarVisible = false;
 			}
 
-			Size layoutSizeMaximumContent = columnLayoutSettings.SizeMaximumContent;
-			if (layoutSizeMaximumContent.Height > 0)
+			if (columnLayoutSettings.SizeMaximumContent.Height > 0)
 			{
 				switch (VScrollBarDisplayMode)
 				{
