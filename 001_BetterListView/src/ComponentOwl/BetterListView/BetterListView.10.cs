@@ -13,10 +13,9 @@ namespace ComponentOwl.BetterListView
       /// <summary>
       /// Layouts the visible parts of the control.
       /// </summary>
-      /// <param name="updateScrollBars">Specifies whether scroll bars should be updated after control is layouted.</param>
-      /// <param name="on">A value indicating whether the control is visible on screen (<b>true</b>)
-      /// or not (<b>false</b>).  You can get this value by calling <see cref="Control.Visible"/> property or by other means.</param>
-      private void UpdateLayout(bool updateScrollBars, bool on)
+      /// <param name="widthExceeded">Specifies whether the content area leaves room for a horizontal scroll bar.</param>
+      /// <param name="heightExceeded">Specifies whether the content area leaves room for a vertical scroll bar.</param>
+      private void UpdateLayout(bool widthExceeded, bool heightExceeded)
       {
          Graphics graphics = CachedGraphics;
          BetterListViewLayoutColumns layoutColumns = LayoutColumns;
@@ -28,7 +27,7 @@ namespace ComponentOwl.BetterListView
          // Text heights are cached by font hash code and shared by headers, groups and items in
          // this pass. The same dictionary is also handed to MeasureItem, so one font is measured
          // at most once per layout.
-         Dictionary<int, int> dictionary = new Dictionary<int, int>();
+         Dictionary<int, int> textHeights = new Dictionary<int, int>();
          try {
             BeginUpdate();
 
@@ -53,9 +52,9 @@ namespace ComponentOwl.BetterListView
                      Font font = columnHeader.Font;
                      int fontKey = font.GetHashCode();
                      int textHeight;
-                     if (!dictionary.TryGetValue(fontKey, out textHeight)) {
+                     if (!textHeights.TryGetValue(fontKey, out textHeight)) {
                         textHeight = BetterListViewTextMeasure.GetTextHeight(graphics, font, 1);
-                        dictionary.Add(fontKey, textHeight);
+                        textHeights.Add(fontKey, textHeight);
                      }
                      maximumTextHeight = Math.Max(maximumTextHeight, textHeight);
                   }
@@ -112,9 +111,9 @@ namespace ComponentOwl.BetterListView
                      Font font = group.Font;
                      int fontKey = font.GetHashCode();
                      int textHeight;
-                     if (!dictionary.TryGetValue(fontKey, out textHeight)) {
+                     if (!textHeights.TryGetValue(fontKey, out textHeight)) {
                         textHeight = BetterListViewTextMeasure.GetTextHeight(graphics, font, 1);
-                        dictionary.Add(fontKey, textHeight);
+                        textHeights.Add(fontKey, textHeight);
                      }
                      maximumTextHeight = Math.Max(maximumTextHeight, textHeight);
                   }
@@ -125,7 +124,7 @@ namespace ComponentOwl.BetterListView
             // it, and items are measured against groupLayoutSize, which is the groups' content
             // size only when groups are shown and their result is non-empty. In every other case
             // it is the viewport.
-            Size viewportSize = GetContentBounds( updateScrollBars, on ).Size;
+            Size viewportSize = GetContentBounds( widthExceeded, heightExceeded ).Size;
             Size groupLayoutSize;
             if (ShowGroups) {
                BetterListViewGroupLayoutResult layoutGroupsResult = layoutGroups.MeasureGroups(visibleGroups, graphics, viewportSize, ShowGroupExpandButtons);
@@ -160,13 +159,13 @@ namespace ComponentOwl.BetterListView
                // visible columns, an item with 5 sub-items contributes slots 0 to 2. An item with
                // 1 sub-item fills only slot 0, and the other slots stay Size.Empty. With visible
                // columns but none defined, the arrays have length 0.
-               int sub_itemCount = ColumnsVisible ? Columns.Count : 1;
+               int subItemCount = ColumnsVisible ? Columns.Count : 1;
                if (layoutItems.AutoSizeImages) {
-                  Size[] maximumImageSubItemSizes = new Size[sub_itemCount];
+                  Size[] maximumImageSubItemSizes = new Size[subItemCount];
                   for (int i = 0; i < maximumImageSubItemSizes.Length; i++)
                      maximumImageSubItemSizes[i] = Size.Empty;
                   foreach (BetterListViewItem item in this) {
-                     for (int i = 0; i < Math.Min(item.SubItems.Count, sub_itemCount); i++) {
+                     for (int i = 0; i < Math.Min(item.SubItems.Count, subItemCount); i++) {
                         Image image = BetterListViewImageUtil.GetElementImage(item.SubItems[i], imageListCurrent);
                         if (image != null) {
                            Size size = maximumImageSubItemSizes[i];
@@ -174,21 +173,21 @@ namespace ComponentOwl.BetterListView
                         }
                      }
                   }
-                  BetterListViewImageSize[] sizes = new BetterListViewImageSize[sub_itemCount];
-                  for (int i = 0; i < sub_itemCount; i++)
+                  BetterListViewImageSize[] sizes = new BetterListViewImageSize[subItemCount];
+                  for (int i = 0; i < subItemCount; i++)
                      sizes[i] = new BetterListViewImageSize(Size.Empty, maximumImageSubItemSizes[i]);
                   layoutItems.SubItemImageSizes = sizes;
                }
                if (layoutItems.AutoSizeText) {
                   int maximumSubItemTextHeight = 0;
                   foreach (BetterListViewItem item in this)
-                     for (int i = 0, s = Math.Min(item.SubItems.Count, sub_itemCount); i < s; i++) {
+                     for (int i = 0, count = Math.Min(item.SubItems.Count, subItemCount); i < count; i++) {
                         Font font = item.SubItems[i].Font;
                         int fontKey = font.GetHashCode();
                         int textHeight;
-                        if (!dictionary.TryGetValue(fontKey, out textHeight)) {
+                        if (!textHeights.TryGetValue(fontKey, out textHeight)) {
                            textHeight = BetterListViewTextMeasure.GetTextHeight(graphics, font, 1);
-                           dictionary.Add(fontKey, textHeight);
+                           textHeights.Add(fontKey, textHeight);
                         }
                         maximumSubItemTextHeight = Math.Max(maximumSubItemTextHeight, textHeight);
                      }
@@ -219,7 +218,7 @@ namespace ComponentOwl.BetterListView
                      // item to be expanded and to have child items. The first check box flag
                      // reserves space for every item when CheckBoxesAlign is set, and otherwise
                      // only for items whose check box is not hidden.
-                     layoutItems.MeasureItem(item, graphics, imageListItems, columnHeaders, FullRowSelect, hasSelectableItems && ShowHiddenItems, ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0, CheckBoxesVisible && (CheckBoxesAlign || checkBoxShown), CheckBoxesVisible && checkBoxShown, GroupPaddingSize, checkStates, checkedIndices, dictionary, mouseTrackingColumnHeader);
+                     layoutItems.MeasureItem(item, graphics, imageListItems, columnHeaders, FullRowSelect, hasSelectableItems && ShowHiddenItems, ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0, CheckBoxesVisible && (CheckBoxesAlign || checkBoxShown), CheckBoxesVisible && checkBoxShown, GroupPaddingSize, checkStates, checkedIndices, textHeights, mouseTrackingColumnHeader);
                      ((IBetterListViewStateElement)item).ChangeState(ElementState2.Layout);
                   }
                   // The minimum item size is refreshed only after a non-empty item layout. An
@@ -292,10 +291,10 @@ namespace ComponentOwl.BetterListView
       {
          // Validation runs before the None check, so an empty column list or a bad index is
          // rejected even when nothing would be resized.
-         Guard.Requires( ( ( Columns.Count == 0 ) ? false : true ), "Columns is empty." );
+         Guard.Requires( Columns.Count != 0, "Columns is empty." );
          const string error = "Specified columnIndex is out of range.";
          Guard.InRange( columnIndex, 0, Columns.Count - 1, error );
-         Guard.Requires( ( ( extraPadding < 0 ) ? false : true ), "extraPadding is negative." );
+         Guard.Requires( extraPadding >= 0, "extraPadding is negative." );
          if ( columnHeaderAutoResizeStyle == BetterListViewColumnHeaderAutoResizeStyle.None )
             return;
          Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> columnsAutoResizeStyles = new Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>();
@@ -342,7 +341,7 @@ namespace ComponentOwl.BetterListView
          if ( columnHeaderAutoResizeStyle == BetterListViewColumnHeaderAutoResizeStyle.None )
             return;
          Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> columnsAutoResizeStyles = new Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>();
-         // Each header becomes a dictionary key. The same header instance appearing twice would
+         // Each header becomes a textHeights key. The same header instance appearing twice would
          // make Add throw.
          foreach (BetterListViewColumnHeader columnHeader in Columns)
             columnsAutoResizeStyles.Add( columnHeader, columnHeaderAutoResizeStyle );
@@ -427,17 +426,17 @@ namespace ComponentOwl.BetterListView
          // zero-width header stops the scan first.
          bool passed = false;
          for ( int i = bottomColumnRange.Last; i >= 0; i-- ) {
-            BetterListViewColumnHeader columnHeader2 = columnHeaders[ i ];
-            BetterListViewColumnHeaderBounds boundsState = (BetterListViewColumnHeaderBounds)( (IBetterListViewLayoutElementDisplayable)columnHeader2 ).LayoutBounds;
+            BetterListViewColumnHeader candidate = columnHeaders[ i ];
+            BetterListViewColumnHeaderBounds boundsState = (BetterListViewColumnHeaderBounds)( (IBetterListViewLayoutElementDisplayable)candidate ).LayoutBounds;
             // Headers that are not displayed are skipped without ending a run of hits, so a hidden
             // header between two overlapping ones does not split them.
-            if ( !columnHeader2.IsDisplayed )
+            if ( !candidate.IsDisplayed )
                continue;
             Rectangle boundsOuter = boundsState.BoundsOuter;
             Rectangle outerBoundsBorder = boundsState.BoundsBorder;
             // When borders count, only resizable headers widen to the right edge of their border
             // strip. A non-resizable header's border stays outside its hit area.
-            if ( includeBorders && columnHeader2.AllowResize )
+            if ( includeBorders && candidate.AllowResize )
                boundsOuter = new Rectangle( boundsOuter.Left, boundsOuter.Top, outerBoundsBorder.Right - boundsOuter.Left, boundsOuter.Height );
             // Header bounds are shifted by ContentOffset, while items, sub-items and groups use
             // ContentOrigin.
@@ -445,7 +444,7 @@ namespace ComponentOwl.BetterListView
             boundsOuter.Offset( offset );
             outerBoundsBorder.Offset( offset );
             if ( boundsOuter.Contains( location ) ) {
-               columnHeader = columnHeader2;
+               columnHeader = candidate;
                columnHeaderPart = BetterListViewHitPart.Other;
                //
                if ( location.Y >= ( boundsOuter.Top + boundsOuter.Bottom ) >> 1 )
@@ -675,16 +674,16 @@ namespace ComponentOwl.BetterListView
          }
          BetterListViewLayoutGroups groupLayout = CurrentLayoutGroups;
          Point hitOffset = HitOffset;
-         BetterListViewGroup group2;
+         BetterListViewGroup foundGroup;
          // With an empty altItemStyle range, no group lookup is made and the result is null.
          if (altItemStyle.IsEmpty)
-            group2 = null;
+            foundGroup = null;
          else
-            group2 = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), altItemStyle.First, altItemStyle.Last, true);
-         if (group2 != null) {
-            group = group2;
+            foundGroup = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), altItemStyle.First, altItemStyle.Last, true);
+         if (foundGroup != null) {
+            group = foundGroup;
             Point offset = ContentOrigin;
-            BetterListViewGroupBounds bounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group2).LayoutBounds;
+            BetterListViewGroupBounds bounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)foundGroup).LayoutBounds;
             Rectangle boundsSelection = new Rectangle(
                bounds.BoundsSelection.Left + offset.X,
                bounds.BoundsSelection.Top + offset.Y,
@@ -748,7 +747,7 @@ namespace ComponentOwl.BetterListView
       public Rectangle GetColumnHeaderRect( int indexColumn )
       {
          // The empty check comes first, so the range check never sees the range 0 to -1.
-         Guard.Requires( ( Columns.Count == 0 ) ? false : true, "Columns is empty" );
+         Guard.Requires( Columns.Count != 0, "Columns is empty" );
          const string error = "Specified value is outside the range of valid Columns.";
          Guard.InRange( indexColumn, 0, Columns.Count - 1, error );
          // Any null from GetColumnHeaderBounds, for example during an update or with headers
@@ -798,7 +797,7 @@ namespace ComponentOwl.BetterListView
       /// <exception cref="ArgumentOutOfRangeException"><paramref name="indexGroup"/> is outside the range of valid groups since the BetterlistView does not contain any groups.</exception> 
       public Rectangle GetGroupRect( int indexGroup )
       {
-         Guard.Requires( ( Groups.Count == 0 ) ? false : true, "Groups is empty" );
+         Guard.Requires( Groups.Count != 0, "Groups is empty" );
          const string error = "Specified value is outside the range of valid Groups.";
          Guard.InRange( indexGroup, 0, Groups.Count - 1, error );
          BetterListViewGroupBounds bounds = GetGroupBounds( Groups[ indexGroup ] );
@@ -849,7 +848,7 @@ namespace ComponentOwl.BetterListView
       /// <exception cref="ArgumentOutOfRangeException"><paramref name="indexItem"/> is outside the range of valid items since the BetterlistView does not contain any items.</exception> 
       public Rectangle GetItemRect( int indexItem )
       {
-         Guard.Requires( ( Items.Count == 0 ) ? false : true, "Items is empty" );
+         Guard.Requires( Items.Count != 0, "Items is empty" );
          const string error = "Specified value is outside the range of valid Items.";
          Guard.InRange( indexItem, 0, Items.Count - 1, error );
          BetterListViewItemBounds bounds = GetItemBounds( Items[ indexItem ] );

@@ -212,7 +212,7 @@ namespace ComponentOwl.BetterListView {
 
                             // The sort glyph is drawn on the dragged image only for columns in the
                             // sort list.
-                            Bitmap columnImage = ListViewPainter.CreateColumnHeaderImage(ImageListColumns, column, columnBounds, sortList.Contains(column.Index) ? (BetterListViewSortOrder)column.SortOrder : BetterListViewSortOrder.None, LayoutColumns.MaximumTextLines, Columns.Count);
+                            Bitmap columnImage = ListViewPainter.CreateColumnHeaderImage(ImageListColumns, column, columnBounds, sortList.Contains(column.Index) ? column.SortOrder : BetterListViewSortOrder.None, LayoutColumns.MaximumTextLines, Columns.Count);
 
                             state.State = BetterListViewState.ColumnReorder;
                             state.ColumnDragInfo = new ColumnDragState(e.Location, ScrollPositionHorizontal, column, columnImage);

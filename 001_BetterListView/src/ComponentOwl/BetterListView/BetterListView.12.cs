@@ -74,13 +74,13 @@ namespace ComponentOwl.BetterListView
                     // pressed. Otherwise the header is only redrawn.
                     if (ReferenceEquals(hitTest.ColumnHeader, state.ColumnSelectionInfo.ColumnHeader))
                     {
-                        var columnHeaderCheckBoxStyle = hitTest.ColumnHeader.GetEffectiveStyle(this);
+                        var columnHeaderStyle = hitTest.ColumnHeader.GetEffectiveStyle(this);
 
                         // The Clickable, Sortable and Unsortable styles run the header's default
                         // action; any other style only redraws.
-                        if (columnHeaderCheckBoxStyle == BetterListViewColumnHeaderStyle.Clickable
-                            || columnHeaderCheckBoxStyle == BetterListViewColumnHeaderStyle.Sortable
-                            || columnHeaderCheckBoxStyle == BetterListViewColumnHeaderStyle.Unsortable)
+                        if (columnHeaderStyle == BetterListViewColumnHeaderStyle.Clickable
+                            || columnHeaderStyle == BetterListViewColumnHeaderStyle.Sortable
+                            || columnHeaderStyle == BetterListViewColumnHeaderStyle.Unsortable)
                         {
                             DoDefaultAction(state.ColumnSelectionInfo.ColumnHeader);
                         }
@@ -150,13 +150,13 @@ namespace ComponentOwl.BetterListView
                     var reorderedColumn = columnReorder.Column;
                     var columnHeaderLayout = (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)reorderedColumn).LayoutBounds;
 
-                    var location = ContentOffset;
+                    var contentOffset = ContentOffset;
 
                     BetterListViewColumnHeader newLocationColumn;
                     BetterListViewHitPart newLocationHitPart;
 
                     //Проверяет была ли колонка отпущена над хедером и запоминает хит-объекты
-                    GetColumnHeaderAt(new Point(Math.Min(Math.Max(e.X, bounds.Left), bounds.Left + columnDisplayState.Width - 1), columnHeaderLayout.BoundsOuter.Top + location.Y), out newLocationColumn, out newLocationHitPart);
+                    GetColumnHeaderAt(new Point(Math.Min(Math.Max(e.X, bounds.Left), bounds.Left + columnDisplayState.Width - 1), columnHeaderLayout.BoundsOuter.Top + contentOffset.Y), out newLocationColumn, out newLocationHitPart);
 
                     if (newLocationColumn != null)
                     {
@@ -361,7 +361,7 @@ namespace ComponentOwl.BetterListView
                             //кооринаты выделения
                             var selectionRect = GetSelectionRectangle(e.Location);
 
-                            var foundItem = (BetterListViewItem)null;
+                            BetterListViewItem foundItem = null;
                             var foundCount = 0;
 
                             // The loop counts items from selectableItems in the range First..Last
@@ -370,7 +370,7 @@ namespace ComponentOwl.BetterListView
                             // last match, and it is used only when exactly one item matched.
                             if (HasRows)
                             {
-                                var visibilityOffset = ContentOrigin;
+                                var contentOrigin = ContentOrigin;
 
                                 //проходим по выборке
                                 for (int index = focusedItemStyle.First; index <= focusedItemStyle.Last; index++)
@@ -379,7 +379,7 @@ namespace ComponentOwl.BetterListView
                                     var item = selectableItems[index];
 
                                     var itemBounds = ((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.BoundsOuterExtended;
-                                    itemBounds.Offset(visibilityOffset);
+                                    itemBounds.Offset(contentOrigin);
 
                                     //if Intersects
                                     if (selectionRect.IntersectsWith(itemBounds))
@@ -403,7 +403,7 @@ namespace ComponentOwl.BetterListView
                             else if (foundCount == 1 && (hitTest.Locations & BetterListViewHitTestLocations.ColumnHeader) != BetterListViewHitTestLocations.ColumnHeader && (hitTest.Locations & BetterListViewHitTestLocations.SubItemCheckBox) != BetterListViewHitTestLocations.SubItemCheckBox)
                             {
                                 var editOnSingleClick = (LabelEditActivation & BetterListViewLabelEditActivation.SingleClick) == BetterListViewLabelEditActivation.SingleClick;
-                                var doNotDeselectOnClickThrough = (LabelEditActivation & BetterListViewLabelEditActivation.ClickThrough) == BetterListViewLabelEditActivation.ClickThrough;
+                                var editOnClickThrough = (LabelEditActivation & BetterListViewLabelEditActivation.ClickThrough) == BetterListViewLabelEditActivation.ClickThrough;
                                 var shouldResetState = false;
                                 bool canEdit;
 
@@ -428,7 +428,7 @@ namespace ComponentOwl.BetterListView
                                     // Without ClickThrough, a failed click-mouse-up recorded in
                                     // the interaction state blocks editing. With ClickThrough it
                                     // never does.
-                                    if (doNotDeselectOnClickThrough || !doNotDeselectOnClickThrough && !InteractionState.WasUnfocused)
+                                    if (editOnClickThrough || !editOnClickThrough && !InteractionState.WasUnfocused)
                                     {
                                         //копия его layout
                                         var layout = (BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)subItem.Item).LayoutBounds.Clone();
@@ -751,7 +751,7 @@ namespace ComponentOwl.BetterListView
                         // The upper clamp is Maximum - LargeChange + 1, the highest value a scroll
                         // bar reaches by user input. With Maximum 1000 and LargeChange 201 that is
                         // 800.
-                        newValue = Math.Min(Math.Max(ScrollPositionVertical + (int)Math.Round((double)(VScrollBar.SmallChange * delta)), VScrollBar.Minimum), VScrollBar.Maximum - VScrollBar.LargeChange + 1);
+                        newValue = Math.Min(Math.Max(ScrollPositionVertical + (int)Math.Round(VScrollBar.SmallChange * delta), VScrollBar.Minimum), VScrollBar.Maximum - VScrollBar.LargeChange + 1);
 
                         // At either end the clamped value equals the current one, and the setter
                         // is skipped.
@@ -764,7 +764,7 @@ namespace ComponentOwl.BetterListView
                     else
                     {
                         currentValue = ScrollPositionHorizontal;
-                        newValue = Math.Min(Math.Max(ScrollPositionHorizontal + (int)Math.Round((double)(HScrollBar.SmallChange * delta)), HScrollBar.Minimum), HScrollBar.Maximum - HScrollBar.LargeChange + 1);
+                        newValue = Math.Min(Math.Max(ScrollPositionHorizontal + (int)Math.Round(HScrollBar.SmallChange * delta), HScrollBar.Minimum), HScrollBar.Maximum - HScrollBar.LargeChange + 1);
 
                         if (newValue != currentValue)
                         {
@@ -819,7 +819,7 @@ namespace ComponentOwl.BetterListView
                     base.Cursor = cursor;
                     break;
                 case CursorKind.Hand:
-                    NativeMethods.SetCursor(NativeMethods.LoadCursor(0, 32649));
+                    NativeMethods.SetCursor(NativeMethods.LoadCursor(0, NativeMethods.IDC_HAND));
                     break;
             }
         }

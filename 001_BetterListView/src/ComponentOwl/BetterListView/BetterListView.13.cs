@@ -361,14 +361,14 @@ namespace ComponentOwl.BetterListView {
             get {
                 // TileSize has no field of its own; it reads and writes the Tile entry of
                 // layoutItemsByView.
-                var lew = layoutItemsByView[BetterListViewViewInternal.Tile];
-                return new Size( lew.ItemWidth, lew.ItemHeight );
+                var tileLayout = layoutItemsByView[BetterListViewViewInternal.Tile];
+                return new Size( tileLayout.ItemWidth, tileLayout.ItemHeight );
             }
 
             set {
-                var lew = layoutItemsByView[BetterListViewViewInternal.Tile];
+                var tileLayout = layoutItemsByView[BetterListViewViewInternal.Tile];
 
-                if ( lew.ItemWidth == value.Width && lew.ItemHeight == value.Height ) {
+                if ( tileLayout.ItemWidth == value.Width && tileLayout.ItemHeight == value.Height ) {
                     return;
                 }
 
@@ -376,8 +376,8 @@ namespace ComponentOwl.BetterListView {
                 // finally, so it runs even if a setter throws.
                 try {
                     BeginUpdate();
-                    lew.ItemWidth = value.Width;
-                    lew.ItemHeight = value.Height;
+                    tileLayout.ItemWidth = value.Width;
+                    tileLayout.ItemHeight = value.Height;
                 } finally {
                     EndUpdate();
                 }
@@ -405,7 +405,7 @@ namespace ComponentOwl.BetterListView {
                 }
 
                 // Kept only for the ViewChanged event arguments.
-                var old = currentView;
+                var oldView = currentView;
 
                 currentView = value;
 
@@ -444,7 +444,7 @@ namespace ComponentOwl.BetterListView {
 
                 // Raised last, after RefreshView, so handlers see the new view already laid out;
                 // old and new are passed in the event args.
-                OnViewChanged( new BetterListViewViewChangedEventArgs( old, value ) );
+                OnViewChanged( new BetterListViewViewChangedEventArgs( oldView, value ) );
             }
         }
 
@@ -564,8 +564,8 @@ namespace ComponentOwl.BetterListView {
             // fontItems is a non-public instance field of BetterListViewBase, reached by name. If
             // that field is renamed, GetField returns null and SetValue throws
             // NullReferenceException.
-            var fi = typeof( BetterListViewBase ).GetField( "fontItems", BindingFlags.Instance | BindingFlags.NonPublic );
-            fi.SetValue( this, null );
+            var fontItemsField = typeof( BetterListViewBase ).GetField( "fontItems", BindingFlags.Instance | BindingFlags.NonPublic );
+            fontItemsField.SetValue( this, null );
         }
 
         private void ResetForeColorColumns () {
@@ -619,7 +619,7 @@ namespace ComponentOwl.BetterListView {
 
         private bool ShouldSerializeBackgroundImageOpacity () {
             // An opacity of 255 counts as the default and is not written.
-            return BackgroundImageOpacity != 255;
+            return BackgroundImageOpacity != DefaultAlpha;
         }
 
         private bool ShouldSerializeCheckBoxes () {
@@ -668,8 +668,8 @@ namespace ComponentOwl.BetterListView {
         private bool ShouldSerializeFontItems () {
             // Uses the same by-name field lookup as ResetFontItems, so a renamed field makes this
             // throw as well. A null field means FontItems was never set, and nothing is written.
-            var fi = typeof( BetterListViewBase ).GetField( "fontItems", BindingFlags.Instance | BindingFlags.NonPublic );
-            return fi.GetValue( this ) != null;
+            var fontItemsField = typeof( BetterListViewBase ).GetField( "fontItems", BindingFlags.Instance | BindingFlags.NonPublic );
+            return fontItemsField.GetValue( this ) != null;
         }
 
         private bool ShouldSerializeForeColorColumns () {
@@ -993,10 +993,8 @@ namespace ComponentOwl.BetterListView {
                 return headerStyle;
             }
             set {
-                var old = headerStyle;
-                // @ is needed because new is a C# keyword.
-                var @new = value;
-                if ( old == @new ) {
+                var oldStyle = headerStyle;
+                if ( oldStyle == value ) {
                     return;
                 }
 
@@ -1004,7 +1002,7 @@ namespace ComponentOwl.BetterListView {
 
                 // Switching to or from None requires a Setup-level invalidation. A change between
                 // two other styles only remeasures elements.
-                if ( old == BetterListViewHeaderStyle.None || @new == BetterListViewHeaderStyle.None ) {
+                if ( oldStyle == BetterListViewHeaderStyle.None || value == BetterListViewHeaderStyle.None ) {
                     Invalidate( BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
                 } else {
                     Invalidate( BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );

@@ -48,16 +48,16 @@ namespace ComponentOwl.BetterListView {
 		public BetterListViewDragDropDisplay ItemDropDisplayExternal {
 			get { return dragDropDisplay; }
 			set {
-				BetterListViewDragDropDisplay _gt;
+				BetterListViewDragDropDisplay display;
 				
 				if (value == dragDropDisplay) return;
 				// This setter never stores Default; it becomes Highlight. The early return
 				// compares before this mapping, so assigning Default while Highlight is set still
 				// clears the insertion mark and redraws.
-				if (value != BetterListViewDragDropDisplay.Default) _gt = value;
-				else _gt = BetterListViewDragDropDisplay.Highlight;
+				if (value != BetterListViewDragDropDisplay.Default) display = value;
+				else display = BetterListViewDragDropDisplay.Highlight;
 				
-				dragDropDisplay = _gt;
+				dragDropDisplay = display;
 				// Any insertion mark left from the previous display mode is discarded before the
 				// redraw.
 				insertionMark = BetterListViewInsertionMark.Empty;
@@ -71,15 +71,15 @@ namespace ComponentOwl.BetterListView {
 		public BetterListViewDragDropDisplay ItemDropDisplayInternal {
 			get { return dragInsertDisplay; }
 			set {
-				BetterListViewDragDropDisplay _gu;
+				BetterListViewDragDropDisplay display;
 				
 				if (value == dragInsertDisplay) return;
 				// Default becomes InsertionMark. As in the external setter, assigning Default
 				// while InsertionMark is set still clears the mark and redraws.
-				if (value != BetterListViewDragDropDisplay.Default) _gu = value;
-				else _gu = BetterListViewDragDropDisplay.InsertionMark;
+				if (value != BetterListViewDragDropDisplay.Default) display = value;
+				else display = BetterListViewDragDropDisplay.InsertionMark;
 				
-				dragInsertDisplay = _gu;
+				dragInsertDisplay = display;
 				insertionMark = BetterListViewInsertionMark.Empty;
 				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				RefreshView();
@@ -112,10 +112,10 @@ namespace ComponentOwl.BetterListView {
 				// value still closes an open editor.
 				EndLabelEdit(true);
 				
-				BetterListViewLabelEditMode blt = (value ? BetterListViewLabelEditMode.Text : BetterListViewLabelEditMode.None);
+				BetterListViewLabelEditMode itemMode = (value ? BetterListViewLabelEditMode.Text : BetterListViewLabelEditMode.None);
 				
-				if (labelEditMode == blt && (value || labelEditModeAlt == BetterListViewLabelEditMode.None)) return;
-				labelEditMode = blt;
+				if (labelEditMode == itemMode && (value || labelEditModeAlt == BetterListViewLabelEditMode.None)) return;
+				labelEditMode = itemMode;
 				// Turning editing on only sets the item mode to Text and leaves the sub-item mode
 				// as it was. Turning it off clears both.
 				if (!value) labelEditModeAlt = BetterListViewLabelEditMode.None;
@@ -195,10 +195,10 @@ namespace ComponentOwl.BetterListView {
 				// selection is left alone.
 				if (!value && SelectedItemKeys.Count > 1)
 				{
-					BetterListViewItem[] bli_ = new BetterListViewItem[1];
-					bli_[0] = selectedItemCollection[0];
+					BetterListViewItem[] firstItemOnly = new BetterListViewItem[1];
+					firstItemOnly[0] = selectedItemCollection[0];
 					
-					SelectedItemKeys = bli_; //Select only the first item
+					SelectedItemKeys = firstItemOnly; //Select only the first item
 				}
 			}
 		}
@@ -238,7 +238,7 @@ namespace ComponentOwl.BetterListView {
 				showDefaultGroupHeader = value;
 				
 
-				if (value == false)
+				if (!value)
 				{
 					// Focus on the default group is cleared when its header is hidden, so focus
 					// does not stay on a header that is no longer drawn.
@@ -248,7 +248,7 @@ namespace ComponentOwl.BetterListView {
 
 				// The default group and every group in Groups get the same state reset, followed
 				// by a remeasure and reposition.
-				foreach (BetterListViewGroup igp in Groups) ((IBetterListViewStateElement)igp).ChangeState(ElementState2.b);
+				foreach (BetterListViewGroup group in Groups) ((IBetterListViewStateElement)group).ChangeState(ElementState2.b);
 				
 				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
@@ -290,7 +290,7 @@ namespace ComponentOwl.BetterListView {
 
 				// Every item enumerated by this control gets its state reset before the layout is
 				// rebuilt at the Setup level.
-				foreach (BetterListViewItem _Item in this) ((IBetterListViewStateElement)_Item).ChangeState(ElementState2.b);
+				foreach (BetterListViewItem item in this) ((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
 
 				Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
@@ -355,20 +355,20 @@ namespace ComponentOwl.BetterListView {
 				// false.
 				if (NavigationState.ColumnIndex > 0)
 				{
-					bool _focusedItem;
+					bool resetColumn;
 					
 					switch (SubItemFocusBehavior)
 					{
 						case BetterListViewSubItemFocusBehavior.None:
-							_focusedItem = true;
+							resetColumn = true;
 							break;
 							
 						case BetterListViewSubItemFocusBehavior.All:
-							_focusedItem = false;
+							resetColumn = false;
 							break;
 							
 						case BetterListViewSubItemFocusBehavior.Auto:
-							_focusedItem = !((BetterListViewItem)NavigationState.Element).am_;
+							resetColumn = !((BetterListViewItem)NavigationState.Element).am_;
 							break;
 							
 						default:
@@ -376,7 +376,7 @@ namespace ComponentOwl.BetterListView {
 							// integer, throws here after the field has already been stored.
 							throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), SubItemFocusBehavior));
 					}
-					if (_focusedItem)
+					if (resetColumn)
 					{
 						// Moves focus back to column 0 of the same item. RefreshView runs only in
 						// this case.
@@ -458,11 +458,11 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public int BottomColumnIndex {
 			get {
-				BetterListViewColumnHeader bottomcolumn = BottomColumn;
+				BetterListViewColumnHeader bottomColumn = BottomColumn;
 				
-				if (bottomcolumn != null) //Null if column header list is empty
+				if (bottomColumn != null) //Null if column header list is empty
 				{
-					return bottomcolumn.Index;
+					return bottomColumn.Index;
 				}
 				return -1;
 			}
@@ -477,29 +477,29 @@ namespace ComponentOwl.BetterListView {
 					return null;
 				}
 				
-				BetterListViewGroup b = visibleGroups[altItemStyle.Last];
+				BetterListViewGroup group = visibleGroups[altItemStyle.Last];
 				
 				// The default group is never reported as the bottom group, so this returns null
 				// even when groups are visible.
-				if (object.ReferenceEquals(b, defaultGroup))
+				if (object.ReferenceEquals(group, defaultGroup))
 				{
 					return null;
 				}
 				
-				return b;
+				return group;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]
 		public int BottomGroupIndex {
 			get {
-				// bottomgroup is also null when the last visible group is the default group, so
+				// bottomGroup is also null when the last visible group is the default group, so
 				// the result is -1 then too.
-				BetterListViewGroup bottomgroup = BottomGroup;
+				BetterListViewGroup bottomGroup = BottomGroup;
 				
-				if (bottomgroup != null) //Null if Group list is empty
+				if (bottomGroup != null) //Null if Group list is empty
 				{
-					return bottomgroup.Index;
+					return bottomGroup.Index;
 				}
 				return -1;
 			}
@@ -520,11 +520,11 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public int BottomItemIndex {
 			get {
-				BetterListViewItem bottomitem = BottomItem;
+				BetterListViewItem bottomItem = BottomItem;
 				
-				if (bottomitem != null) //Null if Items list is empty
+				if (bottomItem != null) //Null if Items list is empty
 				{
-					return bottomitem.Index;
+					return bottomItem.Index;
 				}
 				return -1;
 			}
@@ -594,21 +594,21 @@ namespace ComponentOwl.BetterListView {
 					return;
 				}
 				
-				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.Empty;
+				BetterListViewNavigationState newFocus = BetterListViewNavigationState.Empty;
 				
 				// A null group, or one owned by another control or by no collection, clears the
 				// focus instead of throwing.
 				if (value != null && value.OwnerCollection != null)
 				{
-					BetterListViewBase _collOwner = value.OwnerCollection.OwnerControl;
+					BetterListViewBase owner = value.OwnerCollection.OwnerControl;
 					
-					if (_collOwner != null && object.ReferenceEquals(_collOwner, this))
+					if (owner != null && object.ReferenceEquals(owner, this))
 					{
-						_newfocus = new BetterListViewNavigationState(value);
+						newFocus = new BetterListViewNavigationState(value);
 					}
 				}
 				
-				SetFocusedElement(_newfocus, BetterListViewSelectionChangeMode.UserCode);
+				SetFocusedElement(newFocus, BetterListViewSelectionChangeMode.UserCode);
 				RefreshView();
 			}
 		}
@@ -632,21 +632,21 @@ namespace ComponentOwl.BetterListView {
 					return;
 				}
 				
-				BetterListViewNavigationState _newfocus = BetterListViewNavigationState.Empty;
+				BetterListViewNavigationState newFocus = BetterListViewNavigationState.Empty;
 				
-				// The item also needs its s flag set. Otherwise, or when it belongs to another
+				// The item also needs its IsSelectable flag set. Otherwise, or when it belongs to another
 				// control, focus is cleared. A new focus always starts at column 0.
 				if (value != null && value.OwnerCollection != null && value.IsSelectable)
 				{
-					BetterListViewBase _collOwner = value.OwnerCollection.OwnerControl;
+					BetterListViewBase owner = value.OwnerCollection.OwnerControl;
 					
-					if (_collOwner != null && object.ReferenceEquals(_collOwner, this))
+					if (owner != null && object.ReferenceEquals(owner, this))
 					{
-						_newfocus = new BetterListViewNavigationState(value, 0);
+						newFocus = new BetterListViewNavigationState(value, 0);
 					}
 				}
 				
-				SetFocusedElement(_newfocus, BetterListViewSelectionChangeMode.UserCode);
+				SetFocusedElement(newFocus, BetterListViewSelectionChangeMode.UserCode);
 				RefreshView();
 			}
 		}
