@@ -51,7 +51,7 @@ namespace ComponentOwl.BetterListView {
 
                         try {
                             BeginUpdate();
-                            EnsureVisible((BetterListViewElementBase)hitInfo.Group);
+                            EnsureVisible(hitInfo.Group);
                         } finally {
                             EndUpdate();
                         }
@@ -119,7 +119,7 @@ namespace ComponentOwl.BetterListView {
 
                             try {
                                 BeginUpdate();
-                                EnsureVisible((BetterListViewElementBase)hitInfo.ItemSelection);
+                                EnsureVisible(hitInfo.ItemSelection);
                             } finally {
                                 EndUpdate();
                             }

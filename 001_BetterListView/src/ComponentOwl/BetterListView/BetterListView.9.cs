@@ -82,7 +82,7 @@ namespace ComponentOwl.BetterListView
 			BetterListViewColumnState itemsSize;
 			int maximumContentWidth;
 			int maximumContentHeight;
-			Rectangle hScrollBarBounds;
+			Rectangle clientBounds;
 			int hScrollBarValue;
 			int hClientWidth;
 			int vScrollBarValue;
@@ -156,10 +156,10 @@ namespace ComponentOwl.BetterListView
 			try
 			{
 				BeginUpdate();
-				hScrollBarBounds = ClientRectangleInner;
+				clientBounds = ClientRectangleInner;
 				if (HScrollBarVisible)
 				{
-					HScrollBar.Bounds = new Rectangle(hScrollBarBounds.Left, hScrollBarBounds.Bottom - HScrollBarHeight, (VScrollBarVisible ? (hScrollBarBounds.Width - VScrollBarWidth) : hScrollBarBounds.Width), HScrollBarHeight);
+					HScrollBar.Bounds = new Rectangle(clientBounds.Left, clientBounds.Bottom - HScrollBarHeight, (VScrollBarVisible ? (clientBounds.Width - VScrollBarWidth) : clientBounds.Width), HScrollBarHeight);
 					hScrollBarValue = HScrollBar.Value;
 					hClientWidth = columnLayoutSettings.SizeMaximumContent.Width;
 					// The vertical bar's width is subtracted only while the page is larger than
@@ -184,7 +184,7 @@ namespace ComponentOwl.BetterListView
 				}
 				if (VScrollBarVisible)
 				{
-					VScrollBar.Bounds = new Rectangle(hScrollBarBounds.Right - VScrollBarWidth, hScrollBarBounds.Top, VScrollBarWidth, (HScrollBarVisible ? (hScrollBarBounds.Height - HScrollBarHeight) : hScrollBarBounds.Height));
+					VScrollBar.Bounds = new Rectangle(clientBounds.Right - VScrollBarWidth, clientBounds.Top, VScrollBarWidth, (HScrollBarVisible ? (clientBounds.Height - HScrollBarHeight) : clientBounds.Height));
 					vScrollBarValue = VScrollBar.Value;
 					vClientHeight = columnLayoutSettings.SizeMaximumContent.Height;
 					if (HScrollBarVisible && vClientHeight > HScrollBarHeight)
