@@ -206,9 +206,9 @@ namespace ComponentOwl.BetterListView
                foreach (BetterListViewItem item in visibleItems)
                   if (((IBetterListViewStateElement)item).State == ElementState.Measured)
                      itemsToLayout.Add(item);
-               BetterListViewItemLayoutResult layoutItemsResult = layoutItems.MeasureItems(itemsToLayout, graphics, groupLayoutSize, columnHeaders, hasSelectableItems, CheckBoxesVisible, ItemIndent);
+               BetterListViewItemLayoutResult layoutItemsResult = layoutItems.MeasureItems(itemsToLayout, graphics, groupLayoutSize, columnHeaders, this.hasChildItems, CheckBoxesVisible, ItemIndent);
                if (!layoutItemsResult.IsEmpty) {
-                  checkStates = layoutItemsResult;
+                  itemLayoutResult = layoutItemsResult;
                   // During a column resize, the index of the header being dragged is passed on. In
                   // every other state it is -1.
                   int mouseTrackingColumnHeader = InteractionState.State == BetterListViewState.ColumnResize ? InteractionState.ColumnResizeInfo.ColumnHeader.Index : -1;
@@ -218,7 +218,7 @@ namespace ComponentOwl.BetterListView
                      // item to be expanded and to have child items. The first check box flag
                      // reserves space for every item when CheckBoxesAlign is set, and otherwise
                      // only for items whose check box is not hidden.
-                     layoutItems.MeasureItem(item, graphics, imageListItems, columnHeaders, FullRowSelect, hasSelectableItems && ShowHiddenItems, ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0, CheckBoxesVisible && (CheckBoxesAlign || checkBoxShown), CheckBoxesVisible && checkBoxShown, GroupPaddingSize, checkStates, checkedIndices, textHeights, mouseTrackingColumnHeader);
+                     layoutItems.MeasureItem(item, graphics, imageListItems, columnHeaders, FullRowSelect, this.hasChildItems && ShowHiddenItems, ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0, CheckBoxesVisible && (CheckBoxesAlign || checkBoxShown), CheckBoxesVisible && checkBoxShown, GroupPaddingSize, itemLayoutResult, checkedIndices, textHeights, mouseTrackingColumnHeader);
                      ((IBetterListViewStateElement)item).ChangeState(ElementState2.Layout);
                   }
                   // The minimum item size is refreshed only after a non-empty item layout. An
@@ -261,7 +261,7 @@ namespace ComponentOwl.BetterListView
          }
          // Each dimension is raised to at least the empty text size. With a minimum of 80x20 and
          // an empty text size of 0x18, the stored size is 80x20.
-         cachedSize = new Size(Math.Max(width, CurrentLayoutItems.EmptyTextSize.Width), Math.Max(height, CurrentLayoutItems.EmptyTextSize.Height));
+         minimumItemSize = new Size(Math.Max(width, CurrentLayoutItems.EmptyTextSize.Width), Math.Max(height, CurrentLayoutItems.EmptyTextSize.Height));
       }
 
       #endregion
@@ -420,12 +420,12 @@ namespace ComponentOwl.BetterListView
          // bounds, so points left or right of all headers fall through with null.
          if ( !ShowColumnHeaders || bounds.Height == 0 || location.Y < bounds.Top || location.Y >= bounds.Bottom )
             return;
-         // Headers are scanned from bottomColumnRange.Last down to 0. Once one header is hit, each
+         // Headers are scanned from visibleColumnRange.Last down to 0. Once one header is hit, each
          // later hit overwrites the result, and the first miss after that ends the scan. So within
          // a run of overlapping (border-widened) headers, the lowest index wins unless a
          // zero-width header stops the scan first.
          bool passed = false;
-         for ( int i = bottomColumnRange.Last; i >= 0; i-- ) {
+         for ( int i = visibleColumnRange.Last; i >= 0; i-- ) {
             BetterListViewColumnHeader candidate = columnHeaders[ i ];
             BetterListViewColumnHeaderBounds boundsState = (BetterListViewColumnHeaderBounds)( (IBetterListViewLayoutElementDisplayable)candidate ).LayoutBounds;
             // Headers that are not displayed are skipped without ending a run of hits, so a hidden
@@ -675,11 +675,11 @@ namespace ComponentOwl.BetterListView
          BetterListViewLayoutGroups groupLayout = CurrentLayoutGroups;
          Point hitOffset = HitOffset;
          BetterListViewGroup foundGroup;
-         // With an empty altItemStyle range, no group lookup is made and the result is null.
-         if (altItemStyle.IsEmpty)
+         // With an empty visibleGroupRange, no group lookup is made and the result is null.
+         if (visibleGroupRange.IsEmpty)
             foundGroup = null;
          else
-            foundGroup = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), altItemStyle.First, altItemStyle.Last, true);
+            foundGroup = groupLayout.FindGroup(visibleGroups, new Point(location.X + hitOffset.X, location.Y + hitOffset.Y), visibleGroupRange.First, visibleGroupRange.Last, true);
          if (foundGroup != null) {
             group = foundGroup;
             Point offset = ContentOrigin;

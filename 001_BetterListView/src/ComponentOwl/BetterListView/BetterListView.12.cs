@@ -373,7 +373,7 @@ namespace ComponentOwl.BetterListView
                                 var contentOrigin = ContentOrigin;
 
                                 //проходим по выборке
-                                for (int index = focusedItemStyle.First; index <= focusedItemStyle.Last; index++)
+                                for (int index = visibleSelectableItemRange.First; index <= visibleSelectableItemRange.Last; index++)
                                 {
                                     //находим item с нужными координатами
                                     var item = selectableItems[index];
@@ -892,16 +892,16 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return textAlignment;
+                return backgroundImageAlignment;
             }
             set
             {
                 // Setters return early on an equal value to avoid a redraw.
-                if (textAlignment == value)
+                if (backgroundImageAlignment == value)
                 {
                     return;
                 }
-                textAlignment = value;
+                backgroundImageAlignment = value;
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 RefreshView();
             }
@@ -933,15 +933,15 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return itemAlpha;
+                return backgroundImageOpacity;
             }
             set
             {
-                if (itemAlpha == value)
+                if (backgroundImageOpacity == value)
                 {
                     return;
                 }
-                itemAlpha = value;
+                backgroundImageOpacity = value;
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
                 RefreshView();
             }
@@ -995,15 +995,15 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return isVisualStyled;
+                return checkBoxesAlign;
             }
             set
             {
-                if (isVisualStyled == value)
+                if (checkBoxesAlign == value)
                 {
                     return;
                 }
-                isVisualStyled = value;
+                checkBoxesAlign = value;
 
                 foreach (var item in this)
                 {
@@ -1022,12 +1022,12 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return itemBackColor;
+                return colorColumnResizeLine;
             }
             set
             {
-                // An empty color falls back to DefaultBackColor.
-                itemBackColor = value.IsEmpty ? DefaultBackColor : value;
+                // An empty color falls back to DefaultColorColumnResizeLine.
+                colorColumnResizeLine = value.IsEmpty ? DefaultColorColumnResizeLine : value;
             }
         }
 
@@ -1037,16 +1037,16 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return itemForeColor;
+                return colorGridLines;
             }
             set
             {
-                if (itemForeColor == value)
+                if (colorGridLines == value)
                 {
                     return;
                 }
-                // An empty color falls back to DefaultForeColor.
-                itemForeColor = (value.IsEmpty ? DefaultForeColor : value);
+                // An empty color falls back to DefaultColorGridLines.
+                colorGridLines = (value.IsEmpty ? DefaultColorGridLines : value);
 
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
@@ -1079,16 +1079,16 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return selectionBackColor;
+                return colorSearchHighlight;
             }
             set
             {
-                if (selectionBackColor == value)
+                if (colorSearchHighlight == value)
                 {
                     return;
                 }
-                // An empty color falls back to DefaultHeaderBackColor.
-                selectionBackColor = (value.IsEmpty ? DefaultHeaderBackColor : value);
+                // An empty color falls back to DefaultColorSearchHighlight.
+                colorSearchHighlight = (value.IsEmpty ? DefaultColorSearchHighlight : value);
 
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 
@@ -1102,16 +1102,16 @@ namespace ComponentOwl.BetterListView
         {
             get
             {
-                return selectionForeColor;
+                return colorSearchHighlightBorder;
             }
             set
             {
-                if (selectionForeColor == value)
+                if (colorSearchHighlightBorder == value)
                 {
                     return;
                 }
-                // An empty color falls back to DefaultHeaderForeColor.
-                selectionForeColor = (value.IsEmpty ? DefaultHeaderForeColor : value);
+                // An empty color falls back to DefaultColorSearchHighlightBorder.
+                colorSearchHighlightBorder = (value.IsEmpty ? DefaultColorSearchHighlightBorder : value);
 
                 Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 

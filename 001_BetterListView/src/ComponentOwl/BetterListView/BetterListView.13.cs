@@ -19,18 +19,18 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Color of the label text within highlight rectangle.")]
         public Color ColorSearchHighlightText {
             get {
-                return hotBackColor;
+                return colorSearchHighlightText;
             }
 
             set {
-                if ( hotBackColor == value ) {
+                if ( colorSearchHighlightText == value ) {
                     return;
                 }
 
-                // Assigning Color.Empty stores DefaultGroupBackColor instead. This is the same
+                // Assigning Color.Empty stores DefaultColorSearchHighlightText instead. This is the same
                 // default that ResetColorSearchHighlightText assigns and that
                 // ShouldSerializeColorSearchHighlightText compares against.
-                hotBackColor = value.IsEmpty ? DefaultGroupBackColor : value;
+                colorSearchHighlightText = value.IsEmpty ? DefaultColorSearchHighlightText : value;
 
                 // Colour changes only redraw; no measurement level is invalidated.
                 Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
@@ -44,17 +44,17 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Color of the sorted column background")]
         public Color ColorSortedColumn {
             get {
-                return hotForeColor;
+                return colorSortedColumn;
             }
 
             set {
-                if ( hotForeColor == value ) {
+                if ( colorSortedColumn == value ) {
                     return;
                 }
 
-                // Color.Empty is replaced by DefaultGroupForeColor, matching
+                // Color.Empty is replaced by DefaultColorSortedColumn, matching
                 // ResetColorSortedColumn and its ShouldSerialize check.
-                hotForeColor = value.IsEmpty ? DefaultGroupForeColor : value;
+                colorSortedColumn = value.IsEmpty ? DefaultColorSortedColumn : value;
 
                 Invalidate( BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw );
                 RefreshView();
@@ -91,20 +91,20 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Font of column headers texts")]
         public Font FontColumns {
             get {
-                // A null itemFont makes this follow the control Font. ShouldSerializeFontColumns
+                // A null fontColumns makes this follow the control Font. ShouldSerializeFontColumns
                 // tests the field rather than this getter, so an inherited font is never written
                 // by the designer.
-                return itemFont ?? Font;
+                return fontColumns ?? Font;
             }
 
             set {
                 // Reference comparison: a different Font instance with identical properties still
                 // counts as a change and raises FontChanged.
-                if ( object.ReferenceEquals( itemFont, value ) ) {
+                if ( object.ReferenceEquals( fontColumns, value ) ) {
                     return;
                 }
 
-                itemFont = value;
+                fontColumns = value;
                 // No invalidation happens here; any re-layout depends on the FontChanged handling.
                 OnFontChanged( EventArgs.Empty );
             }
@@ -116,15 +116,15 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Font of group texts")]
         public Font FontGroups {
             get {
-                return headerFont ?? BetterListViewGroup.DefaultFont;
+                return fontGroups ?? BetterListViewGroup.DefaultFont;
             }
 
             set {
-                if ( object.ReferenceEquals( headerFont, value ) ) {
+                if ( object.ReferenceEquals( fontGroups, value ) ) {
                     return;
                 }
 
-                headerFont = value;
+                fontGroups = value;
                 OnFontChanged( EventArgs.Empty );
             }
         }
@@ -157,17 +157,17 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Foreground color of column headers texts")]
         public Color ForeColorColumns {
             get {
-                // An empty headerBackColor means this follows the control ForeColor;
+                // An empty foreColorColumns means this follows the control ForeColor;
                 // ResetForeColorColumns restores that by clearing the field.
-                return headerBackColor.IsEmpty ? ForeColor : headerBackColor;
+                return foreColorColumns.IsEmpty ? ForeColor : foreColorColumns;
             }
 
             set {
-                if ( headerBackColor == value ) {
+                if ( foreColorColumns == value ) {
                     return;
                 }
 
-                headerBackColor = value;
+                foreColorColumns = value;
                 OnForeColorChanged( EventArgs.Empty );
             }
         }
@@ -178,16 +178,16 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Foreground color of group texts")]
         public Color ForeColorGroups {
             get {
-                // An empty headerForeColor falls back to BetterListViewGroup.DefaultForeColor.
-                return headerForeColor.IsEmpty ? BetterListViewGroup.DefaultForeColor : headerForeColor;
+                // An empty foreColorGroups falls back to BetterListViewGroup.DefaultForeColor.
+                return foreColorGroups.IsEmpty ? BetterListViewGroup.DefaultForeColor : foreColorGroups;
             }
 
             set {
-                if ( headerForeColor == value ) {
+                if ( foreColorGroups == value ) {
                     return;
                 }
 
-                headerForeColor = value;
+                foreColorGroups = value;
                 OnForeColorChanged( EventArgs.Empty );
             }
         }
@@ -198,15 +198,15 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), DefaultValue(true), Description("Allow selection across all columns (Details view)")]
         public bool FullRowSelect {
             get {
-                return isShowingHeaders;
+                return fullRowSelect;
             }
 
             set {
-                if ( isShowingHeaders == value ) {
+                if ( fullRowSelect == value ) {
                     return;
                 }
 
-                isShowingHeaders = value;
+                fullRowSelect = value;
 
                 // Only in Details view with columns visible are items invalidated and remeasured.
                 // In other cases only the field changes, with no refresh.
@@ -248,15 +248,15 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Display of the horizontal scroll bar")]
         public BetterListViewScrollBarDisplayMode HScrollBarDisplayMode {
             get {
-                return scrollBarMode;
+                return hScrollBarDisplayMode;
             }
 
             set {
-                if ( scrollBarMode == value ) {
+                if ( hScrollBarDisplayMode == value ) {
                     return;
                 }
 
-                scrollBarMode = value;
+                hScrollBarDisplayMode = value;
 
                 if ( View == BetterListViewView.Details ) {
                     // In Details view with autoSizeItems set, scroll bar visibility changes the
@@ -305,18 +305,18 @@ namespace ComponentOwl.BetterListView {
 
         internal int ItemIndent {
             get {
-                return anchorIndex;
+                return itemIndent;
             }
 
             set {
                 // Accepts zero and above, plus -1; -2 and lower fail the check.
                 Guard.Requires( value >= 0 || value == -1, ResourceStrings.GetString( 32039 ) );
 
-                if ( anchorIndex == value ) {
+                if ( itemIndent == value ) {
                     return;
                 }
 
-                anchorIndex = value;
+                itemIndent = value;
 
                 // Outside Details view the value is stored with no invalidation or refresh.
                 if ( View == BetterListViewView.Details ) {
@@ -454,15 +454,15 @@ namespace ComponentOwl.BetterListView {
         [Category("Appearance"), Description("Display of the vertical scroll bar")]
         public BetterListViewScrollBarDisplayMode VScrollBarDisplayMode {
             get {
-                return scrollBarVisibility;
+                return vScrollBarDisplayMode;
             }
 
             set {
-                if ( scrollBarVisibility == value ) {
+                if ( vScrollBarDisplayMode == value ) {
                     return;
                 }
 
-                scrollBarVisibility = value;
+                vScrollBarDisplayMode = value;
 
                 if ( View == BetterListViewView.Details ) {
                     // Same rule as HScrollBarDisplayMode: item remeasure only for Details with
@@ -521,11 +521,11 @@ namespace ComponentOwl.BetterListView {
         }
 
         private void ResetColorColumnResizeLine () {
-            ColorColumnResizeLine = DefaultBackColor;
+            ColorColumnResizeLine = DefaultColorColumnResizeLine;
         }
 
         private void ResetColorGridLines () {
-            ColorGridLines = DefaultForeColor;
+            ColorGridLines = DefaultColorGridLines;
         }
 
         private void ResetColorInsertionMark () {
@@ -533,31 +533,31 @@ namespace ComponentOwl.BetterListView {
         }
 
         private void ResetColorSearchHighlight () {
-            ColorSearchHighlight = DefaultHeaderBackColor;
+            ColorSearchHighlight = DefaultColorSearchHighlight;
         }
 
         private void ResetColorSearchHighlightBorder () {
-            ColorSearchHighlightBorder = DefaultHeaderForeColor;
+            ColorSearchHighlightBorder = DefaultColorSearchHighlightBorder;
         }
 
         private void ResetColorSearchHighlightText () {
-            ColorSearchHighlightText = DefaultGroupBackColor;
+            ColorSearchHighlightText = DefaultColorSearchHighlightText;
         }
 
         private void ResetColorSortedColumn () {
-            ColorSortedColumn = DefaultGroupForeColor;
+            ColorSortedColumn = DefaultColorSortedColumn;
         }
 
         private void ResetFontColumns () {
             // Clears the field directly without raising FontChanged; the getter then returns the
             // control Font.
-            itemFont = null;
+            fontColumns = null;
         }
 
         private void ResetFontGroups () {
             // Clears the field without raising FontChanged; the getter then returns
             // BetterListViewGroup.DefaultFont.
-            headerFont = null;
+            fontGroups = null;
         }
 
         private void ResetFontItems () {
@@ -569,11 +569,11 @@ namespace ComponentOwl.BetterListView {
         }
 
         private void ResetForeColorColumns () {
-            headerBackColor = Color.Empty;
+            foreColorColumns = Color.Empty;
         }
 
         private void ResetForeColorGroups () {
-            headerForeColor = Color.Empty;
+            foreColorGroups = Color.Empty;
         }
 
         private void ResetGridLines () {
@@ -619,7 +619,7 @@ namespace ComponentOwl.BetterListView {
 
         private bool ShouldSerializeBackgroundImageOpacity () {
             // An opacity of 255 counts as the default and is not written.
-            return BackgroundImageOpacity != DefaultAlpha;
+            return BackgroundImageOpacity != DefaultBackgroundImageOpacity;
         }
 
         private bool ShouldSerializeCheckBoxes () {
@@ -627,11 +627,11 @@ namespace ComponentOwl.BetterListView {
         }
 
         private bool ShouldSerializeColorColumnResizeLine () {
-            return ColorColumnResizeLine != DefaultBackColor;
+            return ColorColumnResizeLine != DefaultColorColumnResizeLine;
         }
 
         private bool ShouldSerializeColorGridLines () {
-            return ColorGridLines != DefaultForeColor;
+            return ColorGridLines != DefaultColorGridLines;
         }
 
         private bool ShouldSerializeColorInsertionMark () {
@@ -639,30 +639,30 @@ namespace ComponentOwl.BetterListView {
         }
 
         private bool ShouldSerializeColorSearchHighlight () {
-            return ColorSearchHighlight != DefaultHeaderBackColor;
+            return ColorSearchHighlight != DefaultColorSearchHighlight;
         }
 
         private bool ShouldSerializeColorSearchHighlightBorder () {
-            return ColorSearchHighlightBorder != DefaultHeaderForeColor;
+            return ColorSearchHighlightBorder != DefaultColorSearchHighlightBorder;
         }
 
         private bool ShouldSerializeColorSearchHighlightText () {
-            return ColorSearchHighlightText != DefaultGroupBackColor;
+            return ColorSearchHighlightText != DefaultColorSearchHighlightText;
         }
 
         private bool ShouldSerializeColorSortedColumn () {
-            return ColorSortedColumn != DefaultGroupForeColor;
+            return ColorSortedColumn != DefaultColorSortedColumn;
         }
 
         private bool ShouldSerializeFontColumns () {
-            return itemFont != null;
+            return fontColumns != null;
         }
 
         private bool ShouldSerializeFontGroups () {
-            // A non-null headerFont is still left out when it equals
+            // A non-null fontGroups is still left out when it equals
             // BetterListViewGroup.DefaultFont by value. The setter, by contrast, compares
             // references.
-            return headerFont != null && !object.Equals( headerFont, BetterListViewGroup.DefaultFont );
+            return fontGroups != null && !object.Equals( fontGroups, BetterListViewGroup.DefaultFont );
         }
 
         private bool ShouldSerializeFontItems () {
@@ -673,13 +673,13 @@ namespace ComponentOwl.BetterListView {
         }
 
         private bool ShouldSerializeForeColorColumns () {
-            return !headerBackColor.IsEmpty;
+            return !foreColorColumns.IsEmpty;
         }
 
         private bool ShouldSerializeForeColorGroups () {
             // An explicit value equal to BetterListViewGroup.DefaultForeColor is treated like an
             // empty one and is not written.
-            return !headerForeColor.IsEmpty && headerForeColor != BetterListViewGroup.DefaultForeColor;
+            return !foreColorGroups.IsEmpty && foreColorGroups != BetterListViewGroup.DefaultForeColor;
         }
 
         private bool ShouldSerializeGridLines () {
@@ -741,11 +741,11 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), DefaultValue(true), Description("Allow automatic scrolling of content when mouse is outside client area on some actions")]
         public bool AllowAutoScroll {
             get {
-                return allowSelection;
+                return allowAutoScroll;
             }
 
             set {
-                allowSelection = value;
+                allowAutoScroll = value;
             }
         }
 
@@ -755,27 +755,27 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), DefaultValue(true), Description("Allow automatic ToolTips to be displayed on items")]
         public bool AllowAutoToolTips {
             get {
-                return allowMultiSelect;
+                return allowAutoToolTips;
             }
 
             set {
-                allowMultiSelect = value;
+                allowAutoToolTips = value;
             }
         }
 
-        internal bool SupportsDragImage {
+        internal bool AutoToolTipsColumns {
             get {
                 return false;
             }
         }
 
-        internal bool SupportsLargeIcons {
+        internal bool AutoToolTipsGroups {
             get {
                 return false;
             }
         }
 
-        internal bool SupportsGroupHeaders {
+        internal bool AutoToolTipsSubItems {
             get {
                 return false;
             }
@@ -801,11 +801,11 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), DefaultValue( false ), Description("Allow Drag and Drop operation to be initiated")]
         public bool AllowDrag {
             get {
-                return isFocusRectShown;
+                return allowDrag;
             }
 
             set {
-                isFocusRectShown = value;
+                allowDrag = value;
             }
         }
 
@@ -843,12 +843,12 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), DefaultValue(1000), Description("Time period (in milliseconds) before group or item is expanded when dragging data over it")]
         public int AutoExpandDelay {
             get {
-                return hoverDelay;
+                return autoExpandDelay;
             }
             set {
                 // Zero is accepted; negative delays fail the check. The value is in milliseconds.
                 Guard.Requires( value >= 0, ResourceStrings.GetString( 11156 ) );
-                hoverDelay = value;
+                autoExpandDelay = value;
             }
         }
 
@@ -858,10 +858,10 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), DefaultValue(false), Description("Allow jumping to item on another side of the list by moving selection")]
         public bool CircularSelection {
             get {
-                return allowDrop;
+                return circularSelection;
             }
             set {
-                allowDrop = value;
+                circularSelection = value;
             }
         }
 
@@ -940,10 +940,10 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), Description("Allow item selection inversion by holding Control key while drag selecting items"), DefaultValue(false)]
         public bool DragSelectionInversion {
             get {
-                return isVirtualMode;
+                return dragSelectionInversion;
             }
             set {
-                isVirtualMode = value;
+                dragSelectionInversion = value;
             }
         }
 
@@ -966,10 +966,10 @@ namespace ComponentOwl.BetterListView {
         [Category("Behavior"), Description("Check all selected items when a single selected item is checked"), DefaultValue(true)]
         public bool GroupItemCheck {
             get {
-                return isHeaderDragAllowed;
+                return groupItemCheck;
             }
             set {
-                isHeaderDragAllowed = value;
+                groupItemCheck = value;
             }
         }
 

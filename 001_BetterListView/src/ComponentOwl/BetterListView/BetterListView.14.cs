@@ -106,7 +106,7 @@ namespace ComponentOwl.BetterListView {
 		[Description("Enable in-place item label editing")]
 		public bool LabelEdit {
 			// True if either items or sub-items can be edited.
-			get { return labelEditMode != BetterListViewLabelEditMode.None || labelEditModeAlt != BetterListViewLabelEditMode.None; }
+			get { return labelEditModeItems != BetterListViewLabelEditMode.None || labelEditModeSubItems != BetterListViewLabelEditMode.None; }
 			set {
 				// Any running edit is ended before the early return, so assigning the current
 				// value still closes an open editor.
@@ -114,11 +114,11 @@ namespace ComponentOwl.BetterListView {
 				
 				BetterListViewLabelEditMode itemMode = (value ? BetterListViewLabelEditMode.Text : BetterListViewLabelEditMode.None);
 				
-				if (labelEditMode == itemMode && (value || labelEditModeAlt == BetterListViewLabelEditMode.None)) return;
-				labelEditMode = itemMode;
+				if (labelEditModeItems == itemMode && (value || labelEditModeSubItems == BetterListViewLabelEditMode.None)) return;
+				labelEditModeItems = itemMode;
 				// Turning editing on only sets the item mode to Text and leaves the sub-item mode
 				// as it was. Turning it off clears both.
-				if (!value) labelEditModeAlt = BetterListViewLabelEditMode.None;
+				if (!value) labelEditModeSubItems = BetterListViewLabelEditMode.None;
 				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
 			}
 		}
@@ -135,27 +135,27 @@ namespace ComponentOwl.BetterListView {
 			}
 		}
 		[DefaultValue(true), Description("Gets or sets default label editing action when label editing is ended by the control"), Category("Behavior")]
-		public bool LabelEditDefaultAccept { get { return isItemEditAllowed; } set { isItemEditAllowed = value; } }
+		public bool LabelEditDefaultAccept { get { return labelEditDefaultAccept; } set { labelEditDefaultAccept = value; } }
 
 		[Category("Behavior")]
 		[RefreshProperties(RefreshProperties.All)]
 		[Description("Label editing mode for items")]
 		public BetterListViewLabelEditMode LabelEditModeItems {
-			get { return labelEditMode; }
+			get { return labelEditModeItems; }
 			set {
 				// An open edit is ended before the mode changes, even when the value is the same.
 				EndLabelEdit(true);
-				labelEditMode = value;
+				labelEditModeItems = value;
 				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
 			}
 		}
 		[Category("Behavior")]
 		[Description("Label editing mode for sub-items")]
 		public BetterListViewLabelEditMode LabelEditModeSubItems {
-			get { return labelEditModeAlt; }
+			get { return labelEditModeSubItems; }
 			set {
 				EndLabelEdit(true);
-				labelEditModeAlt = value;
+				labelEditModeSubItems = value;
 				AccessibilityNotifyClients(AccessibleEvents.StateChange, 0);
 			}
 		}
@@ -163,11 +163,11 @@ namespace ComponentOwl.BetterListView {
 		[Category("Behavior"), DefaultValue(1024)]
 		[Description("Maximum allowed automatic size of the column")]
 		public int MaximumAutoSizeWidth {
-			get { return maxTextLength; }
+			get { return maximumAutoSizeWidth; }
 			set {
 				// Zero is accepted; negative widths are rejected.
 				Guard.Requires(value >= 0, ResourceStrings.GetString(11156));
-				maxTextLength = value;
+				maximumAutoSizeWidth = value;
 			}
 		}
 
@@ -185,10 +185,10 @@ namespace ComponentOwl.BetterListView {
 
 		[DefaultValue(true), Description("Allow multiple items to be selected"), Category("Behavior")]
 		public bool MultiSelect {
-			get { return isAutoArrange; }
+			get { return multiSelect; }
 			set {
-				if (isAutoArrange == value) return;
-				isAutoArrange = value;
+				if (multiSelect == value) return;
+				multiSelect = value;
 				
 				// With two or more items selected, only the item at index 0 of
 				// selectedItemCollection stays selected. With zero or one selected item the
@@ -205,10 +205,10 @@ namespace ComponentOwl.BetterListView {
 
 		[DefaultValue(false), Category("Behavior"), Description("The control does not accept keyboard and mouse input")]
 		public bool ReadOnly {
-			get { return isFullRowSelect; }
+			get { return readOnly; }
 			set {
-				if (isFullRowSelect == value) return;
-				isFullRowSelect = value;
+				if (readOnly == value) return;
+				readOnly = value;
 				Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
@@ -257,10 +257,10 @@ namespace ComponentOwl.BetterListView {
 		[Category("Behavior"), DefaultValue(false)]
 		[Description("Show all groups (including the groups without items)")]
 		public bool ShowEmptyGroups {
-			get { return allowColumnHide; }
+			get { return showEmptyGroups; }
 			set {
-				if (allowColumnHide == value) return;
-				allowColumnHide = value;
+				if (showEmptyGroups == value) return;
+				showEmptyGroups = value;
 				// Uses the Setup level, like ShowGroups, rather than the MeasureElements level
 				// used by the header settings.
 				Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
@@ -271,10 +271,10 @@ namespace ComponentOwl.BetterListView {
 		[Category("Behavior"), DefaultValue(true)]
 		[Description("Show expand buttons on groups")]
 		public bool ShowGroupExpandButtons {
-			get { return enableTooltips; }
+			get { return showGroupExpandButtons; }
 			set {
-				if (enableTooltips == value) return;
-				enableTooltips = value;
+				if (showGroupExpandButtons == value) return;
+				showGroupExpandButtons = value;
 				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 			}
@@ -283,10 +283,10 @@ namespace ComponentOwl.BetterListView {
 		[Description("Show groups containing items")]
 		[Category("Behavior")]
 		public bool ShowGroups {
-			get { return isMultiLine; }
+			get { return showGroups; }
 			set {
-				if (isMultiLine == value) return;
-				isMultiLine = value;
+				if (showGroups == value) return;
+				showGroups = value;
 
 				// Every item enumerated by this control gets its state reset before the layout is
 				// rebuilt at the Setup level.
@@ -298,42 +298,42 @@ namespace ComponentOwl.BetterListView {
 		}
 
 		internal bool ShowHiddenItems {
-			get { return allowSort; }
+			get { return showHiddenItems; }
 		}
 
 		[Category("Behavior"), DefaultValue(false)]
 		[Description("Show ToolTips on items")]
 		public bool ShowToolTips {
-			get { return showNodeLines; }
+			get { return showToolTips; }
 			// The tooltip flags are only stored; no redraw is requested.
-			set { showNodeLines = value; }
+			set { showToolTips = value; }
 		}
 		[DefaultValue(false), Category("Behavior")]
 		[Description("Show ToolTips on column headers")]
 		public bool ShowToolTipsColumns {
-			get { return allowDoubleClick; }
-			set { allowDoubleClick = value; }
+			get { return showToolTipsColumns; }
+			set { showToolTipsColumns = value; }
 		}
 
 		[Category("Behavior"), DefaultValue(false)]
 		[Description("Show ToolTips on groups")]
 		public bool ShowToolTipsGroups {
-			get { return showCheckAll; }
-			set { showCheckAll = value; }
+			get { return showToolTipsGroups; }
+			set { showToolTipsGroups = value; }
 		}
 		[Category("Behavior"), DefaultValue(false)]
 		[Description("Show ToolTips on sub-items")]
 		public bool ShowToolTipsSubItems {
-			get { return isDoubleBuffered; }
-			set { isDoubleBuffered = value; }
+			get { return showToolTipsSubItems; }
+			set { showToolTipsSubItems = value; }
 		}
 
 		[Description("Show sorted state, but do not physically sort items"), DefaultValue(false), Category("Behavior")]
 		public bool SortVirtual {
-			get { return isRightToLeftLayout; }
+			get { return sortVirtual; }
 			set {
-				if (isRightToLeftLayout == value) return;
-				isRightToLeftLayout = value;
+				if (sortVirtual == value) return;
+				sortVirtual = value;
 				
 				// Switching virtual sorting off while sort columns exist physically reorders the
 				// items once. Switching it on leaves the current order as it is.
@@ -446,12 +446,12 @@ namespace ComponentOwl.BetterListView {
 		[Browsable(false)]
 		public BetterListViewColumnHeader BottomColumn {
 			get {
-				if (bottomColumnRange.IsEmpty) //ColumnHeader list is empty
+				if (visibleColumnRange.IsEmpty) //ColumnHeader list is empty
 				{
 					return null;
 				}
 				
-				return columnHeaders[bottomColumnRange.Last];
+				return columnHeaders[visibleColumnRange.Last];
 			}
 		}
 		[Browsable(false)]
@@ -472,12 +472,12 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewGroup BottomGroup {
 			get {
-				if (altItemStyle.IsEmpty) //Group list is empty
+				if (visibleGroupRange.IsEmpty) //Group list is empty
 				{
 					return null;
 				}
 				
-				BetterListViewGroup group = visibleGroups[altItemStyle.Last];
+				BetterListViewGroup group = visibleGroups[visibleGroupRange.Last];
 				
 				// The default group is never reported as the bottom group, so this returns null
 				// even when groups are visible.
@@ -508,12 +508,12 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public BetterListViewItem BottomItem {
 			get {
-				if (bottomItemRange.IsEmpty) //Items list is empty
+				if (visibleItemRange.IsEmpty) //Items list is empty
 				{
 					return null;
 				}
 				
-				return visibleItems[bottomItemRange.Last];
+				return visibleItems[visibleItemRange.Last];
 			}
 		}
 		[Browsable(false)]
@@ -538,7 +538,7 @@ namespace ComponentOwl.BetterListView {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]
 		public BetterListViewCheckedIndexCollection CheckedIndices {
-			get { return checkedIndices2; }
+			get { return checkedIndexCollection; }
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden), Browsable(false)]
 		public BetterListViewCheckedItemCollection CheckedItems { get { return checkedItems; } }

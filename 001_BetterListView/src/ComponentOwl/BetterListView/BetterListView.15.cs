@@ -120,7 +120,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// This is a counter, so notifications stay suspended until every pending update has
 			// ended.
-			get { return pendingUpdateCount != 0; }
+			get { return selectionChangedSuspendCount != 0; }
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace ComponentOwl.BetterListView
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public bool IsSortSuspended
 		{
-			get { return pendingLayoutCount != 0; }
+			get { return sortSuspendCount != 0; }
 		}
 
 		/// <summary>
@@ -360,9 +360,9 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (bottomColumnRange.IsEmpty)
+				if (visibleColumnRange.IsEmpty)
 					return null;
-				return columnHeaders[bottomColumnRange.First];
+				return columnHeaders[visibleColumnRange.First];
 			}
 		}
 
@@ -391,10 +391,10 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (altItemStyle.IsEmpty)
+				if (visibleGroupRange.IsEmpty)
 					return null;
 
-				var group = visibleGroups[altItemStyle.First];
+				var group = visibleGroups[visibleGroupRange.First];
 				// The default group is reported as no group, so TopGroupIndex is -1 even when the
 				// default group is at the top.
 				if (ReferenceEquals(group, defaultGroup))
@@ -428,9 +428,9 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				if (bottomItemRange.IsEmpty)
+				if (visibleItemRange.IsEmpty)
 					return null;
-				return visibleItems[bottomItemRange.First];
+				return visibleItems[visibleItemRange.First];
 			}
 		}
 
@@ -458,7 +458,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var range = bottomColumnRange;
+				var range = visibleColumnRange;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedColumns is cleared.
 				if (cachedColumns != null)
@@ -494,7 +494,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var range = altItemStyle;
+				var range = visibleGroupRange;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedGroups is cleared.
 				if (cachedGroups != null)
@@ -525,7 +525,7 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				var range = bottomItemRange;
+				var range = visibleItemRange;
 				// The cached collection is returned as is, so a new range shows up only after
 				// cachedItems is cleared.
 				if (cachedItems != null)
@@ -641,7 +641,7 @@ namespace ComponentOwl.BetterListView
 				// Data is rebound only when the flag is turned on and a data source exists.
 				// Turning it off leaves the current columns as they are.
 				if ((dataSource != null) && (value))
-					BindToDataSource(dataSource, dataMember, true);
+					BindToDataSource(dataSource, this.displayMember, true);
 			}
 		}
 
@@ -697,7 +697,7 @@ namespace ComponentOwl.BetterListView
 
 				try
 				{
-					BindToDataSource(value, dataMember, false);
+					BindToDataSource(value, this.displayMember, false);
 					if (value == null)
 						DisplayMember = string.Empty;
 				}
@@ -719,12 +719,12 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return dataMember.BindingMember ?? string.Empty;
+				return this.displayMember.BindingMember ?? string.Empty;
 			}
 
 			set
 			{
-				// dataMember is not assigned here. The getter reflects whatever BindToDataSource
+				// displayMember is not assigned here. The getter reflects whatever BindToDataSource
 				// stores.
 				BindToDataSource(this.dataSource, new BindingMemberInfo(value), false);
 			}
@@ -739,13 +739,13 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return displayMemberInfo.BindingMember ?? string.Empty;
+				return valueMember.BindingMember ?? string.Empty;
 			}
 			set
 			{
-				// The value is kept in displayMemberInfo, and null is stored as an empty string.
-				displayMemberInfo = new BindingMemberInfo(value ?? string.Empty);
-				BindToDataSource(this.dataSource, this.dataMember, false);
+				// The value is kept in valueMember, and null is stored as an empty string.
+				valueMember = new BindingMemberInfo(value ?? string.Empty);
+				BindToDataSource(this.dataSource, this.displayMember, false);
 			}
 		}
 
@@ -844,14 +844,14 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return pendingIndex;
+				return maximumToolTipTextLength;
 			}
 
 			set
 			{
 				// Values of 1 or less are rejected, so the smallest allowed length is 2.
 				Guard.Requires((value > 1), ResourceStrings.GetString(32104));
-				pendingIndex = value;
+				maximumToolTipTextLength = value;
 			}
 		}
 
@@ -867,13 +867,13 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return allowSortByHeader;
+				return optimizedInvalidation;
 			}
 
 			set
 			{
 				// The setter only stores the flag. Nothing is invalidated or redrawn here.
-				allowSortByHeader = value;
+				optimizedInvalidation = value;
 			}
 		}
 
@@ -887,13 +887,13 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return this.showSortArrows;
+				return this.smoothScroll;
 			}
 
 			set
 			{
 				// The setter only stores the flag. Nothing is invalidated or redrawn here.
-				this.showSortArrows = value;
+				this.smoothScroll = value;
 			}
 		}
 
@@ -908,14 +908,14 @@ namespace ComponentOwl.BetterListView
 		{
 			get
 			{
-				return allowReorderColumns;
+				return sortOnCollectionChange;
 			}
 
 			set
 			{
 				// The setter only stores the flag. Existing items are not sorted again when it is
 				// turned on.
-				allowReorderColumns = value;
+				sortOnCollectionChange = value;
 			}
 		}
 

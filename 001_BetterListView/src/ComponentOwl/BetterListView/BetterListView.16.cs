@@ -119,14 +119,14 @@ namespace ComponentOwl.BetterListView {
 				SelectionSnapshot snapshot = SelectionSnapshot;
 				bool changed;
 				// Whitespace cannot start a typed search. It is ignored and reported as no change.
-				if (emptyText.Length == 0 && char.IsWhiteSpace(keyChar)) {
+				if (typedSearchText.Length == 0 && char.IsWhiteSpace(keyChar)) {
 					changed = false;
 				} else {
-					emptyText += keyChar;
-					char firstChar = emptyText[0];
+					typedSearchText += keyChar;
+					char firstChar = typedSearchText[0];
 					bool sameChars = true;
-					for (int i = 1; i < emptyText.Length; i++) {
-						if (emptyText[i] != firstChar) {
+					for (int i = 1; i < typedSearchText.Length; i++) {
+						if (typedSearchText[i] != firstChar) {
 							sameChars = false;
 							break;
 						}
@@ -142,16 +142,16 @@ namespace ComponentOwl.BetterListView {
 					if (sameChars) {
 						// Only a single keystroke may land on an item that is not selectable.
 						// Repeats and longer text keep SelectableItemsOnly.
-						if (emptyText.Length == 1) {
+						if (typedSearchText.Length == 1) {
 							options &= ~BetterListViewSearchOptions.SelectableItemsOnly;
 						}
 						BetterListViewSearchSettings prefixSettings = new BetterListViewSearchSettings(BetterListViewSearchMode.Prefix, options, searchSettings.SubItemIndices);
-						results = this.SearchItems(emptyText[0].ToString(System.Globalization.CultureInfo.InvariantCulture), (startIndex + 1) % visibleItems.Count, prefixSettings, 1);
+						results = this.SearchItems(typedSearchText[0].ToString(System.Globalization.CultureInfo.InvariantCulture), (startIndex + 1) % visibleItems.Count, prefixSettings, 1);
 					} else {
 						BetterListViewSearchSettings textSettings = new BetterListViewSearchSettings(searchSettings.Mode, options, searchSettings.SubItemIndices);
 						// Mixed text searches from the focused item itself, so typing more letters
 						// keeps the current item while it still matches.
-						results = this.SearchItems(emptyText, startIndex, textSettings, 1);
+						results = this.SearchItems(typedSearchText, startIndex, textSettings, 1);
 					}
 					if (results.Count != 0) {
 						BetterListViewItem foundItem = results[0];
@@ -165,7 +165,7 @@ namespace ComponentOwl.BetterListView {
 					} else {
 						changed = false;
 					}
-					BetterListViewItemSearchEventArgs eventArgs = new BetterListViewItemSearchEventArgs(results, emptyText, changed, BetterListViewItemSearchSource.Keyboard);
+					BetterListViewItemSearchEventArgs eventArgs = new BetterListViewItemSearchEventArgs(results, typedSearchText, changed, BetterListViewItemSearchSource.Keyboard);
 					this.OnItemSearch(eventArgs);
 				}
 				// The timeout is measured from the end of the previous keystroke, including
@@ -181,7 +181,7 @@ namespace ComponentOwl.BetterListView {
 		}
 
 		private void ClearTypedSearch() {
-			emptyText = string.Empty;
+			typedSearchText = string.Empty;
 		}
 
 		private BetterListViewItemCollection SearchItems(string search, int startIndex, BetterListViewSearchSettings settings, int maxCount) {

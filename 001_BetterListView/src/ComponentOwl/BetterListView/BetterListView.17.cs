@@ -172,7 +172,7 @@ namespace ComponentOwl.BetterListView {
 		private void InitializeCollections() {
 			selectedIndexCollection = new BetterListViewSelectedIndexCollection(this);
 			selectedItemCollection = new BetterListViewSelectedItemCollection(this);
-			checkedIndices2 = new BetterListViewCheckedIndexCollection(this);
+			checkedIndexCollection = new BetterListViewCheckedIndexCollection(this);
 			checkedItems = new BetterListViewCheckedItemCollection(this);
 		}
 		/// <summary>
@@ -475,7 +475,7 @@ namespace ComponentOwl.BetterListView {
 		}
 		internal SelectionSnapshot SelectionSnapshot {
 			get {
-				return insertionMarkRenderer;
+				return this.selectionSnapshot;
 			}
 		}
 		internal BetterListViewNavigationState NavigationState {
@@ -526,7 +526,7 @@ namespace ComponentOwl.BetterListView {
 			}
 			selectedIndexCollection.ResetCache();
 			selectedItemCollection.ResetCache();
-			insertionMarkRenderer = snapshot;
+			this.selectionSnapshot = snapshot;
 			// The new snapshot is stored even when events are suspended. Events are raised only
 			// when the HitTestItemMap contents differ.
 			if (!snapshot.HitTestItemMap.EqualsContent(previous.HitTestItemMap) && !IsSelectionChangedSuspended) {

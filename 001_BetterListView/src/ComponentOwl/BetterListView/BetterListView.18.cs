@@ -560,14 +560,14 @@ namespace ComponentOwl.BetterListView
             stringBuilder.AppendLine(ResourceStrings.GetString(8234));
             stringBuilder.AppendLine(ResourceStrings.GetString(32739));
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32748), IsUpdating));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32764), pendingUpdateCount));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32546), pendingLayoutCount));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32764), selectionChangedSuspendCount));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32546), sortSuspendCount));
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32564), VScrollBarVisible));
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32525), HScrollBarVisible));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32614), bottomColumnRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), bottomColumnRange.First, bottomColumnRange.Last)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32581), altItemStyle.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), altItemStyle.First, altItemStyle.Last)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32605), bottomItemRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), bottomItemRange.First, bottomItemRange.Last)));
-            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30911), focusedItemStyle.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), focusedItemStyle.First, focusedItemStyle.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32614), visibleColumnRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), visibleColumnRange.First, visibleColumnRange.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32581), visibleGroupRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), visibleGroupRange.First, visibleGroupRange.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(32605), visibleItemRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), visibleItemRange.First, visibleItemRange.Last)));
+            stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30911), visibleSelectableItemRange.IsEmpty ? ResourceStrings.GetString(14198) : string.Format(ResourceStrings.GetString(32637), visibleSelectableItemRange.First, visibleSelectableItemRange.Last)));
             stringBuilder.AppendLine(ResourceStrings.GetString(30879));
             foreach (BetterListViewItem item in visibleItems)
             {

@@ -466,7 +466,7 @@ namespace ComponentOwl.BetterListView
         public void SuppressSelectionChanged()
         {
             // Calls nest; each SuppressSelectionChanged needs a matching ResumeSelectionChanged.
-            this.pendingUpdateCount++;
+            this.selectionChangedSuspendCount++;
         }
 
         /// <summary>Resume the <see cref="E:ComponentOwl.BetterListView.BetterListView.SelectedIndexChanged" /> and <see cref="E:ComponentOwl.BetterListView.BetterListView.SelectionChanged" /> events.</summary>
@@ -474,14 +474,14 @@ namespace ComponentOwl.BetterListView
         {
             // The count is clamped at zero, so extra resumes are ignored; for example 1 becomes 0,
             // then stays 0.
-            this.pendingUpdateCount = Math.Max(this.pendingUpdateCount - 1, 0);
+            this.selectionChangedSuspendCount = Math.Max(this.selectionChangedSuspendCount - 1, 0);
         }
 
         /// <summary>Suppresses sorting of the items and determination of group membership.</summary>
         public void SuspendSort()
         {
             // Calls nest; sorting resumes only after the same number of ResumeSort calls.
-            this.pendingLayoutCount++;
+            this.sortSuspendCount++;
         }
 
         /// <summary>Resumes suppressed sorting of the items and determination of group membership.</summary>
@@ -496,15 +496,15 @@ namespace ComponentOwl.BetterListView
         public void ResumeSort(bool suppressSort)
         {
             // A resume without a matching suspend does nothing and never triggers a sort.
-            if (this.pendingLayoutCount == 0)
+            if (this.sortSuspendCount == 0)
             {
                 return;
             }
-            this.pendingLayoutCount = this.pendingLayoutCount - 1;
+            this.sortSuspendCount = this.sortSuspendCount - 1;
             // Only the outermost resume sorts, and only when not suppressed and the sort list is
             // non-empty. Example: two suspends, then the first resume takes the count from 2 to 1
             // with no sort; the second takes it to 0 and sorts.
-            if ((this.pendingLayoutCount == 0) && !suppressSort && (this.sortList.Count != 0))
+            if ((this.sortSuspendCount == 0) && !suppressSort && (this.sortList.Count != 0))
             {
                 this.ApplySort(false, false);
             }

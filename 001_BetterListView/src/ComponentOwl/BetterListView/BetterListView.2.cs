@@ -83,7 +83,7 @@ namespace ComponentOwl.BetterListView
 
           // Cached checked collections depend on how items are grouped. Setting the hit-test map
           // to null makes it be rebuilt on next use.
-          checkedIndices2.ResetCache();
+          checkedIndexCollection.ResetCache();
           checkedItems.ResetCache();
           selectionSnapshot.hitTestItemMap = null;
 
@@ -142,10 +142,10 @@ namespace ComponentOwl.BetterListView
             selectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
           }
 
-          // When added items carry nested items while hasSelectableItems is false, or removed
+          // When added items carry nested items while hasChildItems is false, or removed
           // items carry them while it is true, every item's state is reset. Otherwise the items
           // are left as they are.
-          if (elementsToRead.Count != 0 && ShowHiddenItems && !hasSelectableItems)
+          if (elementsToRead.Count != 0 && ShowHiddenItems && !this.hasChildItems)
           {
             bool hasSubItems = false;
             foreach (BetterListViewItem listviewItem in elementsToRead)
@@ -164,7 +164,7 @@ namespace ComponentOwl.BetterListView
               }
             }
           }
-          if (elementsToUnRead.Count != 0 && ShowHiddenItems && hasSelectableItems)
+          if (elementsToUnRead.Count != 0 && ShowHiddenItems && this.hasChildItems)
           {
             bool hasSubItems = false;
             foreach (BetterListViewItem listviewItem in elementsToUnRead)
@@ -188,7 +188,7 @@ namespace ComponentOwl.BetterListView
           // content. The default group is reset separately from the groups in Groups.
           selectedIndexCollection.ResetCache();
           selectedItemCollection.ResetCache();
-          checkedIndices2.ResetCache();
+          checkedIndexCollection.ResetCache();
           checkedItems.ResetCache();
           defaultGroup.ResetItemCache();
           foreach (BetterListViewGroup g in Groups)
@@ -416,7 +416,7 @@ namespace ComponentOwl.BetterListView
         // otherwise.
         BetterListViewItemCheckedEventArgs eventArgsStronglyTyped = (BetterListViewItemCheckedEventArgs)eventArgs;
 
-        checkedIndices2.ResetCache();
+        checkedIndexCollection.ResetCache();
         checkedItems.ResetCache();
 
         if (((IBetterListViewStateElement)eventArgsStronglyTyped.Item).State == ElementState.Positioned)

@@ -16,12 +16,12 @@ namespace ComponentOwl.BetterListView
 		/// </summary>
 		static BetterListView()
 		{
-			DefaultBackColor = Color.FromArgb(128, SystemColors.ControlDark);
-			DefaultForeColor = SystemColors.Control;
-			DefaultHeaderBackColor = Color.FromArgb(254, 228, 101);
-			DefaultHeaderForeColor = Color.FromArgb(255, 171, 0);
-			DefaultGroupBackColor = SystemColors.ControlText;
-			DefaultGroupForeColor = Color.FromArgb(64, SystemColors.Control);
+			DefaultColorColumnResizeLine = Color.FromArgb(128, SystemColors.ControlDark);
+			DefaultColorGridLines = SystemColors.Control;
+			DefaultColorSearchHighlight = Color.FromArgb(254, 228, 101);
+			DefaultColorSearchHighlightBorder = Color.FromArgb(255, 171, 0);
+			DefaultColorSearchHighlightText = SystemColors.ControlText;
+			DefaultColorSortedColumn = Color.FromArgb(64, SystemColors.Control);
 			DefaultSearchSettings = new BetterListViewSearchSettings(BetterListViewSearchMode.StartsWith, BetterListViewSearchOptions.IgnoreCase | BetterListViewSearchOptions.PrefixPreference | BetterListViewSearchOptions.SelectableItemsOnly | BetterListViewSearchOptions.PlaySound, new ReadOnlySet<int>(new int[] { 0 }));
 		}
 
@@ -64,7 +64,7 @@ namespace ComponentOwl.BetterListView
 				// shifted by ContentOrigin.
 				columnBounds.Offset(this.ContentOffset);
 				toolTips = (BetterListViewToolTipInfoCollection)column.ToolTips.Clone();
-				if (this.SupportsDragImage && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+				if (this.AutoToolTipsColumns && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
 					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(column.Text), true));
 				// Client entries with their own bounds are placed relative to the element's inner
 				// bounds. The first one that contains the mouse wins over any part-based entry.
@@ -115,7 +115,7 @@ namespace ComponentOwl.BetterListView
 				subItemBounds = (BetterListViewSubItemBounds)((BetterListViewItemBounds)((IBetterListViewLayoutElementDisplayable)item).LayoutBounds).SubItemBounds[subItem.Index].Clone();
 				subItemBounds.Offset(this.ContentOrigin);
 				toolTips = (BetterListViewToolTipInfoCollection)subItem.ToolTips.Clone();
-				if (this.SupportsGroupHeaders && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+				if (this.AutoToolTipsSubItems && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
 					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(subItem.Text), true));
 				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
 					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)
@@ -202,7 +202,7 @@ namespace ComponentOwl.BetterListView
 				groupBounds = (BetterListViewGroupBounds)((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.Clone();
 				groupBounds.Offset(this.ContentOrigin);
 				toolTips = (BetterListViewToolTipInfoCollection)group.ToolTips.Clone();
-				if (this.SupportsLargeIcons && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
+				if (this.AutoToolTipsGroups && !toolTips.ContainsLocation(BetterListViewToolTipLocation.Client))
 					toolTips.Add(new BetterListViewToolTipInfo(BetterListViewToolTipLocation.Client, this.TruncateToolTipText(group.Header), true));
 				foreach (BetterListViewToolTipInfo toolTipInfo in toolTips)
 					if (toolTipInfo.Location == BetterListViewToolTipLocation.Client)

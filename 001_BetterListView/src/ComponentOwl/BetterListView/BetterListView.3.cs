@@ -153,7 +153,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// The binding context decides which currency manager serves the source, so the manager
 			// is looked up again.
-			BindToDataSource(this.dataSource, this.dataMember, true);
+			BindToDataSource(this.dataSource, this.displayMember, true);
 			base.OnBindingContextChanged(e);
 		}
 
@@ -211,7 +211,7 @@ namespace ComponentOwl.BetterListView
 
 					// next, set data source to new values
 					this.dataSource = dataSource;
-					this.dataMember = displayMember;
+					this.displayMember = displayMember;
 
 					// hook up the events
 					this.HookDataSourceEvents();

@@ -660,7 +660,7 @@ namespace ComponentOwl.BetterListView
 			// group loops cannot be merged.
 			if ( ShowGroupHeaders && Enabled )
 			{
-				for ( int groupIndex = altItemStyle.First; groupIndex <= altItemStyle.Last; groupIndex++ )
+				for ( int groupIndex = visibleGroupRange.First; groupIndex <= visibleGroupRange.Last; groupIndex++ )
 				{
 					BetterListViewGroup group = visibleGroups[ groupIndex ];
 
@@ -679,7 +679,7 @@ namespace ComponentOwl.BetterListView
 			{
 				if ( Enabled )
 				{
-					for ( int itemIndex = bottomItemRange.First; itemIndex <= bottomItemRange.Last; itemIndex++ )
+					for ( int itemIndex = visibleItemRange.First; itemIndex <= visibleItemRange.Last; itemIndex++ )
 					{
 						BetterListViewItem item = visibleItems[ itemIndex ];
 						BetterListViewItemBounds itemBounds = ( BetterListViewItemBounds ) ( ( IBetterListViewLayoutElementDisplayable ) item ).LayoutBounds.Clone();
@@ -691,9 +691,9 @@ namespace ComponentOwl.BetterListView
 				}
 
 				if ( GridLines != BetterListViewGridLines.None && View == BetterListViewView.Details && contentBounds.Width > 0 && contentBounds.Height > 0 )
-					ListViewPainter.ab( graphics, GridLines, columnHeaders, bottomColumnRange, selectableItems, focusedItemStyle, contentBounds, ContentOrigin, ColorGridLines );
+					ListViewPainter.ab( graphics, GridLines, columnHeaders, visibleColumnRange, selectableItems, visibleSelectableItemRange, contentBounds, ContentOrigin, ColorGridLines );
 
-				for ( int itemIndex = bottomItemRange.First; itemIndex <= bottomItemRange.Last; itemIndex++ )
+				for ( int itemIndex = visibleItemRange.First; itemIndex <= visibleItemRange.Last; itemIndex++ )
 				{
 					BetterListViewItem item = visibleItems[ itemIndex ];
 
@@ -711,7 +711,7 @@ namespace ComponentOwl.BetterListView
 
 			if ( ShowGroupHeaders )
 			{
-				for ( int groupIndex = altItemStyle.First; groupIndex <= altItemStyle.Last; groupIndex++ )
+				for ( int groupIndex = visibleGroupRange.First; groupIndex <= visibleGroupRange.Last; groupIndex++ )
 				{
 					BetterListViewGroup group = visibleGroups[ groupIndex ];
 
@@ -743,7 +743,7 @@ namespace ComponentOwl.BetterListView
 				graphics.FillRectangle( backgroundBrush, headerBounds );
 				backgroundBrush.Dispose();
 
-				for ( int columnIndex = bottomColumnRange.First; columnIndex <= bottomColumnRange.Last; columnIndex++ )
+				for ( int columnIndex = visibleColumnRange.First; columnIndex <= visibleColumnRange.Last; columnIndex++ )
 				{
 					BetterListViewColumnHeader column = columnHeaders[ columnIndex ];
 					BetterListViewColumnHeaderBounds columnBounds = ( BetterListViewColumnHeaderBounds ) ( ( IBetterListViewLayoutElementDisplayable ) column ).LayoutBounds.Clone();
@@ -758,7 +758,7 @@ namespace ComponentOwl.BetterListView
 
 				// When the column range is empty, the filler starts at 0. The filler covers
 				// the header right of the last column, widened by 2 pixels.
-				int columnsRight = bottomColumnRange.IsEmpty ? 0 : ( ( IBetterListViewLayoutElementDisplayable ) columnHeaders[ bottomColumnRange.Last ] ).LayoutBounds.BoundsOuter.Right;
+				int columnsRight = visibleColumnRange.IsEmpty ? 0 : ( ( IBetterListViewLayoutElementDisplayable ) columnHeaders[ visibleColumnRange.Last ] ).LayoutBounds.BoundsOuter.Right;
 				columnsRight += contentOffset.X;
 
 				if ( columnsRight < headerBounds.Right )
@@ -906,17 +906,17 @@ namespace ComponentOwl.BetterListView
 		{
 			// False with no columns or when the column range is empty. HasRows and ShowItems
 			// follow the same rule.
-			get { return columnHeaders.Count != 0 && !bottomColumnRange.IsEmpty; }
+			get { return columnHeaders.Count != 0 && !visibleColumnRange.IsEmpty; }
 		}
 
 		private bool HasRows
 		{
-			get { return selectableItems.Count != 0 && !focusedItemStyle.IsEmpty; }
+			get { return selectableItems.Count != 0 && !visibleSelectableItemRange.IsEmpty; }
 		}
 
 		private bool ShowItems
 		{
-			get { return visibleItems.Count != 0 && !bottomItemRange.IsEmpty; }
+			get { return visibleItems.Count != 0 && !visibleItemRange.IsEmpty; }
 		}
 
 		private bool ShowGroupHeaders
@@ -926,7 +926,7 @@ namespace ComponentOwl.BetterListView
 				if ( visibleGroups.Count == 0 )
 					return false;
 
-				if ( altItemStyle.IsEmpty )
+				if ( visibleGroupRange.IsEmpty )
 					return false;
 
 				// Even with visible groups, headers show only when ShowGroups is on.

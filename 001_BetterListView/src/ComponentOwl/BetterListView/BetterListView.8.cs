@@ -202,7 +202,7 @@ namespace ComponentOwl.BetterListView {
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the first visible group.
-							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.visibleGroupRange.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
 							if (this.ShouldShowGroupHeader(targetGroup)) {
 								return new BetterListViewNavigationState(targetGroup);
 							}
@@ -231,7 +231,7 @@ namespace ComponentOwl.BetterListView {
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the last visible group.
-							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.altItemStyle.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.visibleGroupRange.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
 							if (this.ShouldShowGroupHeader(targetGroup)) {
 								return new BetterListViewNavigationState(targetGroup);
 							}
@@ -277,13 +277,13 @@ namespace ComponentOwl.BetterListView {
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
 			BetterListViewLayoutItems layoutItems = this.CurrentLayoutItems;
 			int pageSize;
-			// The page size is bottomItemRange.c when items are shown, altItemStyle.c when only
+			// The page size is visibleItemRange.c when items are shown, visibleGroupRange.c when only
 			// headers are shown, and 0 otherwise. For the in-group search it is capped at
 			// selectableItems.Count.
 			if (this.ShowItems)
-				pageSize = this.bottomItemRange.c;
+				pageSize = this.visibleItemRange.c;
 			else if (this.ShowGroupHeaders)
-				pageSize = this.altItemStyle.c;
+				pageSize = this.visibleGroupRange.c;
 			else
 				pageSize = 0;
 			// The in-group search through d runs only when the group has both y_ and z_ set.
@@ -552,23 +552,23 @@ namespace ComponentOwl.BetterListView {
 			EditSession session = state.LabelEditInfo;
 			// Ignored while a deferred start is pending or an edit is starting or active, so only
 			// one edit runs at a time.
-			if (this.hoverTimer.Enabled || state.State == BetterListViewState.LabelEditInit || state.State == BetterListViewState.LabelEdit)
+			if (this.labelEditTimer.Enabled || state.State == BetterListViewState.LabelEditInit || state.State == BetterListViewState.LabelEdit)
 				return;
 			session.Target = subItem;
 			state.State = BetterListViewState.LabelEditInit;
 			state.LabelEditInfo = session;
 			this.SetInteractionState(state);
-			// With immediate set, the editor opens now. Otherwise it opens after one hoverTimer interval.
+			// With immediate set, the editor opens now. Otherwise it opens after one labelEditTimer interval.
 			if (immediate)
 				this.ShowLabelEditor();
 			else
-				this.hoverTimer.Start();
+				this.labelEditTimer.Start();
 		}
 		private void InitializeEditComponents() {
-			this.hoverTimer = new System.Windows.Forms.Timer();
+			this.labelEditTimer = new System.Windows.Forms.Timer();
 			// One double-click time is the delay before a deferred edit opens.
-			this.hoverTimer.Interval = SystemInformation.DoubleClickTime;
-			this.hoverTimer.Tick += new EventHandler(this.OnEditTimerTick);
+			this.labelEditTimer.Interval = SystemInformation.DoubleClickTime;
+			this.labelEditTimer.Tick += new EventHandler(this.OnEditTimerTick);
 			this.editLeaveHandler = new EventHandler(this.OnEditorLeave);
 			this.editLostFocusHandler = new EventHandler(this.OnEditorLostFocus);
 			this.editAcceptHandler = new EventHandler(this.OnEditorRequestAccept);
@@ -580,8 +580,8 @@ namespace ComponentOwl.BetterListView {
 		}
 		private bool EndLabelEditCore(bool force, bool accept) {
 			// A pending deferred start is cancelled along with the edit.
-			if (this.hoverTimer.Enabled)
-				this.hoverTimer.Stop();
+			if (this.labelEditTimer.Enabled)
+				this.labelEditTimer.Stop();
 			if (this.InteractionState.State == BetterListViewState.LabelEditInit || this.InteractionState.State == BetterListViewState.LabelEdit) {
 				InteractionState state = this.InteractionState;
 				EditSession session = state.LabelEditInfo;
@@ -672,7 +672,7 @@ namespace ComponentOwl.BetterListView {
 		}
 		private void OnEditTimerTick(object sender, EventArgs e) {
 			// The timer is stopped first so it fires only once per request.
-			this.hoverTimer.Stop();
+			this.labelEditTimer.Stop();
 			this.ShowLabelEditor();
 		}
 		private void ShowLabelEditor() {

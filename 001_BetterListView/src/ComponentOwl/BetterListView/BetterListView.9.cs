@@ -31,9 +31,9 @@ namespace ComponentOwl.BetterListView
 			}
 
 			BetterListViewItem item = subItem.Item;
-			// The item must be active and its DisplayIndex must fall within bottomItemRange, with
+			// The item must be active and its DisplayIndex must fall within visibleItemRange, with
 			// both ends inclusive.
-			if (!((IBetterListViewStateElement)item).IsActive || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex < bottomItemRange.First || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex > bottomItemRange.Last)
+			if (!((IBetterListViewStateElement)item).IsActive || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex < visibleItemRange.First || ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex > visibleItemRange.Last)
 			{
 				EndLabelEdit(true);
 				boundsText = Rectangle.Empty;
@@ -173,9 +173,9 @@ namespace ComponentOwl.BetterListView
 					// overflow. For example, an overflow of 400 with a page of 600 gives Maximum
 					// 999 and a top Value of 400.
 					HScrollBar.Maximum = maximumContentWidth + hClientWidth - 1;
-					// The small step uses cachedSize height when the item layout is vertical in
+					// The small step uses minimumItemSize height when the item layout is vertical in
 					// both direction and orientation, and its width otherwise.
-					HScrollBar.SmallChange = CurrentLayoutItems.DirectionVertical && CurrentLayoutItems.OrientationVertical ? cachedSize.Height : cachedSize.Width;
+					HScrollBar.SmallChange = CurrentLayoutItems.DirectionVertical && CurrentLayoutItems.OrientationVertical ? minimumItemSize.Height : minimumItemSize.Width;
 					HScrollBar.LargeChange = hClientWidth;
 					// After the range changes, the previous position is kept if it is still
 					// reachable; otherwise it is clamped into Minimum..Maximum - LargeChange + 1.
@@ -192,7 +192,7 @@ namespace ComponentOwl.BetterListView
 						vClientHeight -= HScrollBarHeight;
 					}
 					VScrollBar.Maximum = maximumContentHeight + vClientHeight - 1;
-					VScrollBar.SmallChange = !CurrentLayoutItems.DirectionVertical && !CurrentLayoutItems.OrientationVertical ? cachedSize.Width : cachedSize.Height;
+					VScrollBar.SmallChange = !CurrentLayoutItems.DirectionVertical && !CurrentLayoutItems.OrientationVertical ? minimumItemSize.Width : minimumItemSize.Height;
 					VScrollBar.LargeChange = vClientHeight;
 					VScrollBar.Value = Math.Min(Math.Max(vScrollBarValue, VScrollBar.Minimum), VScrollBar.Maximum - VScrollBar.LargeChange + 1);
 					OnVScrollPropertiesChanged(new BetterListViewScrollPropertiesChangedEventArgs(VScrollProperties));
@@ -369,7 +369,7 @@ namespace ComponentOwl.BetterListView
 			// additionalSpace.
 			if ((style & BetterListViewColumnHeaderAutoResizeStyle.HeaderSize) == BetterListViewColumnHeaderAutoResizeStyle.HeaderSize)
 			{
-				width = Math.Max(width, layoutsDetailsColumns.ColumnHeaderAutoSize(columnHeader, graphics, ImageListColumns, showSortArrows && sortList.Contains(columnHeader.Index)));
+				width = Math.Max(width, layoutsDetailsColumns.ColumnHeaderAutoSize(columnHeader, graphics, ImageListColumns, smoothScroll && sortList.Contains(columnHeader.Index)));
 			}
 			// Cells are measured only in the DetailsColumns internal view, and items whose
 			// SubItems.Count does not reach this column's index are skipped.

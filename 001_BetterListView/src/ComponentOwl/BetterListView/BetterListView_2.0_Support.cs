@@ -99,9 +99,9 @@ namespace ComponentOwl.BetterListView
 
 		private void HitTestItem(Point point, bool selectableOnly, bool searchAll, out BetterListViewItem item, out BetterListViewHitPart hitPart)
 		{
-			// Each search is gated by the same range it is given below: focusedItemStyle for
-			// selectable items and bottomItemRange for the rest.
-			if (!ShowItems || (selectableOnly && focusedItemStyle.IsEmpty) || (!selectableOnly && bottomItemRange.IsEmpty))
+			// Each search is gated by the same range it is given below: visibleSelectableItemRange for
+			// selectable items and visibleItemRange for the rest.
+			if (!ShowItems || (selectableOnly && visibleSelectableItemRange.IsEmpty) || (!selectableOnly && visibleItemRange.IsEmpty))
 			{
 				item = null;
 				hitPart = BetterListViewHitPart.Undefined;
@@ -130,7 +130,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					foundItem = layoutItems.a(selectableItems, layoutPoint, focusedItemStyle.First, focusedItemStyle.Last, true);
+					foundItem = layoutItems.a(selectableItems, layoutPoint, visibleSelectableItemRange.First, visibleSelectableItemRange.Last, true);
 				}
 			}
 			else if (searchAll)
@@ -139,7 +139,7 @@ namespace ComponentOwl.BetterListView
 			}
 			else
 			{
-				foundItem = layoutItems.a(visibleItems, layoutPoint, bottomItemRange.First, bottomItemRange.Last, true);
+				foundItem = layoutItems.a(visibleItems, layoutPoint, visibleItemRange.First, visibleItemRange.Last, true);
 			}
 
 			if (foundItem == null)
@@ -370,7 +370,7 @@ namespace ComponentOwl.BetterListView
 			// thumb tracking happens here.
 			if (e.Type == ScrollEventType.EndScroll)
 			{
-				isHitTestCached = false;
+				isThumbTracking = false;
 
 				if (!SmoothScroll)
 				{
@@ -382,7 +382,7 @@ namespace ComponentOwl.BetterListView
 				// During ThumbTrack the flag is set, so OnScrollBarValueChanged skips the refresh
 				// while the thumb is dragged unless SmoothScroll is on. Every other non-end event
 				// clears it.
-				isHitTestCached = e.Type == ScrollEventType.ThumbTrack;
+				isThumbTracking = e.Type == ScrollEventType.ThumbTrack;
 			}
 
 			base.OnScrollBarScroll(sender, e);
@@ -390,7 +390,7 @@ namespace ComponentOwl.BetterListView
 
 		protected override void OnScrollBarValueChanged(object sender, EventArgs e)
 		{
-			if (SmoothScroll || !isHitTestCached)
+			if (SmoothScroll || !isThumbTracking)
 			{
 				RefreshLayoutAndHover();
 			}
@@ -441,7 +441,7 @@ namespace ComponentOwl.BetterListView
 				int firstColumn;
 				int lastColumn;
 
-				if (bottomColumnRange.IsEmpty)
+				if (visibleColumnRange.IsEmpty)
 				{
 					firstColumn = 0;
 					lastColumn = 0;
@@ -451,8 +451,8 @@ namespace ComponentOwl.BetterListView
 					// Clamps the previous range into the current column count. An inverted result
 					// collapses to its middle, so 6..2 becomes 4..4. The range is only a seed, and
 					// layoutsDetailsColumns.j's result replaces it.
-					firstColumn = Math.Min(Math.Max(bottomColumnRange.First, 0), columnHeaders.Count - 1);
-					lastColumn = Math.Min(Math.Max(bottomColumnRange.Last, 0), columnHeaders.Count - 1);
+					firstColumn = Math.Min(Math.Max(visibleColumnRange.First, 0), columnHeaders.Count - 1);
+					lastColumn = Math.Min(Math.Max(visibleColumnRange.Last, 0), columnHeaders.Count - 1);
 
 					if (firstColumn > lastColumn)
 					{
@@ -461,30 +461,30 @@ namespace ComponentOwl.BetterListView
 						lastColumn = middle;
 					}
 
-					bottomColumnRange = new VisibleRange(firstColumn, lastColumn);
+					visibleColumnRange = new VisibleRange(firstColumn, lastColumn);
 				}
 
-				bottomColumnRange = layoutsDetailsColumns.j(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
+				visibleColumnRange = layoutsDetailsColumns.j(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
 			}
 			else
 			{
-				bottomColumnRange = VisibleRange.Empty;
+				visibleColumnRange = VisibleRange.Empty;
 			}
 
-			if (!checkStates.IsEmpty && visibleItems.Count != 0)
+			if (!itemLayoutResult.IsEmpty && visibleItems.Count != 0)
 			{
 				int firstItem;
 				int lastItem;
 
-				if (bottomItemRange.IsEmpty)
+				if (visibleItemRange.IsEmpty)
 				{
 					firstItem = 0;
 					lastItem = 0;
 				}
 				else
 				{
-					firstItem = Math.Min(Math.Max(bottomItemRange.First, 0), visibleItems.Count - 1);
-					lastItem = Math.Min(Math.Max(bottomItemRange.Last, 0), visibleItems.Count - 1);
+					firstItem = Math.Min(Math.Max(visibleItemRange.First, 0), visibleItems.Count - 1);
+					lastItem = Math.Min(Math.Max(visibleItemRange.Last, 0), visibleItems.Count - 1);
 
 					// Marking runs before the inversion collapse, so an inverted range marks no
 					// item.
@@ -501,12 +501,12 @@ namespace ComponentOwl.BetterListView
 					}
 				}
 
-				bottomItemRange = new VisibleRange(firstItem, lastItem);
+				visibleItemRange = new VisibleRange(firstItem, lastItem);
 
 				BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
-				bottomItemRange = layoutItems.j(visibleItems, BoundsContent, ContentOrigin, firstItem, lastItem);
+				visibleItemRange = layoutItems.j(visibleItems, BoundsContent, ContentOrigin, firstItem, lastItem);
 
-				if (!bottomItemRange.IsEmpty)
+				if (!visibleItemRange.IsEmpty)
 				{
 					Graphics graphics = CachedGraphics;
 					ImageList imageList = ImageListCurrent;
@@ -514,7 +514,7 @@ namespace ComponentOwl.BetterListView
 					int maxSelectionIndex = int.MinValue;
 					bool hasSelectable = false;
 
-					for (int index = bottomItemRange.First; index <= bottomItemRange.Last; index++)
+					for (int index = visibleItemRange.First; index <= visibleItemRange.Last; index++)
 					{
 						BetterListViewItem item = visibleItems[index];
 
@@ -530,12 +530,12 @@ namespace ComponentOwl.BetterListView
 								imageList,
 								columnHeaders,
 								FullRowSelect,
-								hasSelectableItems && ShowHiddenItems,
+								this.hasChildItems && ShowHiddenItems,
 								ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0,
 								CheckBoxesVisible && (CheckBoxesAlign || checkBoxVisible),
 								CheckBoxesVisible && checkBoxVisible,
 								GroupPaddingSize,
-								checkStates,
+								itemLayoutResult,
 								checkedIndices);
 
 							((IBetterListViewStateElement)item).ChangeState(ElementState2.f);
@@ -558,17 +558,17 @@ namespace ComponentOwl.BetterListView
 						}
 					}
 
-					focusedItemStyle = hasSelectable ? new VisibleRange(minSelectionIndex, maxSelectionIndex) : VisibleRange.Empty;
+					visibleSelectableItemRange = hasSelectable ? new VisibleRange(minSelectionIndex, maxSelectionIndex) : VisibleRange.Empty;
 				}
 				else
 				{
-					focusedItemStyle = VisibleRange.Empty;
+					visibleSelectableItemRange = VisibleRange.Empty;
 				}
 			}
 			else
 			{
-				bottomItemRange = VisibleRange.Empty;
-				focusedItemStyle = VisibleRange.Empty;
+				visibleItemRange = VisibleRange.Empty;
+				visibleSelectableItemRange = VisibleRange.Empty;
 			}
 
 			if (visibleGroups.Count != 0)
@@ -576,15 +576,15 @@ namespace ComponentOwl.BetterListView
 				int firstGroup;
 				int lastGroup;
 
-				if (altItemStyle.IsEmpty)
+				if (visibleGroupRange.IsEmpty)
 				{
 					firstGroup = 0;
 					lastGroup = 0;
 				}
 				else
 				{
-					firstGroup = Math.Min(Math.Max(altItemStyle.First, 0), visibleGroups.Count - 1);
-					lastGroup = Math.Min(Math.Max(altItemStyle.Last, 0), visibleGroups.Count - 1);
+					firstGroup = Math.Min(Math.Max(visibleGroupRange.First, 0), visibleGroups.Count - 1);
+					lastGroup = Math.Min(Math.Max(visibleGroupRange.Last, 0), visibleGroups.Count - 1);
 
 					for (int index = firstGroup; index <= lastGroup; index++)
 					{
@@ -599,12 +599,12 @@ namespace ComponentOwl.BetterListView
 					}
 				}
 
-				altItemStyle = new VisibleRange(firstGroup, lastGroup);
-				altItemStyle = CurrentLayoutGroups.j(visibleGroups, BoundsContent, ContentOrigin, firstGroup, lastGroup);
+				visibleGroupRange = new VisibleRange(firstGroup, lastGroup);
+				visibleGroupRange = CurrentLayoutGroups.j(visibleGroups, BoundsContent, ContentOrigin, firstGroup, lastGroup);
 
-				if (!altItemStyle.IsEmpty)
+				if (!visibleGroupRange.IsEmpty)
 				{
-					for (int index = altItemStyle.First; index <= altItemStyle.Last; index++)
+					for (int index = visibleGroupRange.First; index <= visibleGroupRange.Last; index++)
 					{
 						BetterListViewGroup group = visibleGroups[index];
 
@@ -617,15 +617,15 @@ namespace ComponentOwl.BetterListView
 			}
 			else
 			{
-				altItemStyle = VisibleRange.Empty;
+				visibleGroupRange = VisibleRange.Empty;
 			}
 
 			cachedColumns = null;
 			cachedGroups = null;
 			cachedItems = null;
 
-			// Runs after all ranges are rebuilt, because HitTestItem reads bottomItemRange and
-			// focusedItemStyle.
+			// Runs after all ranges are rebuilt, because HitTestItem reads visibleItemRange and
+			// visibleSelectableItemRange.
 			SetHitTestInfo(HitTest());
 		}
 
@@ -662,8 +662,8 @@ namespace ComponentOwl.BetterListView
 
 			// Ranges indexing the old collections are dropped before those collections are
 			// replaced.
-			bottomItemRange = VisibleRange.Empty;
-			focusedItemStyle = VisibleRange.Empty;
+			visibleItemRange = VisibleRange.Empty;
+			visibleSelectableItemRange = VisibleRange.Empty;
 
 			// Everything is first marked with d. Only the columns, groups and items placed below
 			// are re-marked with c.
@@ -806,11 +806,11 @@ namespace ComponentOwl.BetterListView
 			selectableItems = new ReadOnlyCollection<BetterListViewItem>(layoutSelectableItems);
 			contentExtent = BetterListViewColumnState.Empty;
 
-			// hasSelectableItems feeds the measurement in ResetLayoutCaches, so when it flips,
+			// hasChildItems feeds the measurement in ResetLayoutCaches, so when it flips,
 			// every item is marked in Details view to be measured again.
-			if (hasSelectableItems != hasChildItems)
+			if (this.hasChildItems != hasChildItems)
 			{
-				hasSelectableItems = hasChildItems;
+				this.hasChildItems = hasChildItems;
 
 				if (View == BetterListViewView.Details)
 				{

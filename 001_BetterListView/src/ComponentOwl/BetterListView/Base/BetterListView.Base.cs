@@ -63,8 +63,8 @@ namespace ComponentOwl.BetterListView
             itemActivation = DefaultItemActivation;
             itemReorderMode = DefaultItemReorderMode;
             itemReorderOptions = DefaultItemReorderOptions;
-            labelEditMode = DefaultLabelEditMode;
-            labelEditModeAlt = DefaultLabelEditModeAlt;
+            labelEditModeItems = DefaultLabelEditModeItems;
+            labelEditModeSubItems = DefaultLabelEditModeSubItems;
         }
 
         /// <summary>
