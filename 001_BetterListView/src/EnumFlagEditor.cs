@@ -27,9 +27,7 @@ sealed class EnumFlagEditor : System.Drawing.Design.UITypeEditor
 			IWindowsFormsEditorService service = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 			if (service != null)
 			{
-				Enum e = (Enum)System.Convert.ChangeType(value, context.PropertyDescriptor.PropertyType);
-
-				this.listBox.EnumValue = e;
+				this.listBox.EnumValue = (Enum)System.Convert.ChangeType(value, context.PropertyDescriptor.PropertyType);
 				service.DropDownControl(this.listBox);
 				return this.listBox.EnumValue;
 			}

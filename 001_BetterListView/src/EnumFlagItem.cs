@@ -15,32 +15,32 @@ sealed class EnumFlagItem
 	{
 		get
 		{
-			return this.flagInt32;
+			return this.flag;
 		}
 	}
 
-	private readonly String nameString;
-	private readonly Int32 flagInt32;
+	private readonly String name;
+	private readonly Int32 flag;
 
 	public EnumFlagItem(String name, Int32 flag)
 	{
-		Guard.ar(name, ResourceStrings.GetString(29710));
+		Guard.NotNullOrEmpty(name, ResourceStrings.GetString(29710));
 
-		this.nameString = name;
-		this.flagInt32 = flag;
+		this.name = name;
+		this.flag = flag;
 	}
 
 	public Boolean ContainsFlag(EnumFlagItem item)
 	{
 		Guard.RequiresNot(Object.ReferenceEquals(this, item), ResourceStrings.GetString(29718));
 
-		if (this.IsSingleFlag == false)
+		if (!this.IsSingleFlag)
 			return false;
 
-		return (this.flagInt32 & item.flagInt32) == this.flagInt32;
+		return (this.flag & item.flag) == this.flag;
 	}
 	public override string ToString()
 	{
-		return this.nameString;
+		return this.name;
 	}
 }

@@ -18,8 +18,7 @@ sealed class EnumFlagListBox : CheckedListBox
 		}
 		set
 		{
-			Enum e = value;
-			Guard.NotNull(e, ResourceStrings.GetString(13878));
+			Guard.NotNull(value, ResourceStrings.GetString(13878));
 
 			// The type is set first because PopulateList reads it. Enum values must fit in Int32,
 			// or the conversions throw.
@@ -32,10 +31,10 @@ sealed class EnumFlagListBox : CheckedListBox
 	{
 		get
 		{
-			Int32 f = 0;
+			Int32 combined = 0;
 			foreach (EnumFlagItem item in this.CheckedItems)
-				f |= item.Flag;
-			return f;
+				combined |= item.Flag;
+			return combined;
 		}
 	}
 
@@ -56,7 +55,7 @@ sealed class EnumFlagListBox : CheckedListBox
 	{
 		base.OnItemCheck(eventArgs);
 
-		if (this.suppressCheckEvents == true)
+		if (this.suppressCheckEvents)
 			return;
 
 		this.SelectItem((EnumFlagItem)this.Items[eventArgs.Index], eventArgs.NewValue);
@@ -71,10 +70,10 @@ sealed class EnumFlagListBox : CheckedListBox
 			String[] names = Enum.GetNames(this.type);
 			for (Int32 i = 0; i < names.Length; ++i)
 			{
-				String nameAsString = names[i];
-				Object nameAsObject = Enum.Parse(this.type, nameAsString);
-				Int32 nameAsInt32 = (Int32)System.Convert.ChangeType(nameAsObject, typeof(Int32));
-				this.Items.Add(new EnumFlagItem(nameAsString, nameAsInt32));
+				String name = names[i];
+				Object enumValue = Enum.Parse(this.type, name);
+				Int32 flag = (Int32)System.Convert.ChangeType(enumValue, typeof(Int32));
+				this.Items.Add(new EnumFlagItem(name, flag));
 			}
 		}
 		finally
@@ -91,7 +90,7 @@ sealed class EnumFlagListBox : CheckedListBox
 		{
 			EnumFlagItem item = (EnumFlagItem)this.Items[i];
 			if (item.Flag == 0)
-				this.SetItemChecked(i, (flags == 0 ? true : false));
+				this.SetItemChecked(i, (flags == 0));
 			else
 				this.SetItemChecked(i, ((item.Flag & flags) == item.Flag && item.Flag != 0));
 		}

@@ -33,7 +33,7 @@ internal static class Guard
     }
 
     /// <summary>Throws when the string is null or empty.</summary>
-    public static void ar(string value, string message)
+    public static void NotNullOrEmpty(string value, string message)
     {
         if (string.IsNullOrEmpty(value))
         {
