@@ -48,7 +48,7 @@ namespace ComponentOwl.BetterListView
             x_ = -1;
             y_ = -1;
             z_ = -1;
-            aa_ = new BetterListViewGroupLayoutInfo();
+            LayoutInfo = new BetterListViewGroupLayoutInfo();
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Arrangement of the group's items in rows, set by the layout.
         /// </summary>
-        internal BetterListViewGroupLayoutInfo aa_;
+        internal BetterListViewGroupLayoutInfo LayoutInfo;
 
         /// <summary>
         /// Size of the group's content from the last flat (ungrouped) layout.
@@ -322,11 +322,11 @@ namespace ComponentOwl.BetterListView
     }
 
     /// <summary>
-    /// Arrangement of a group's items in rows, filled in by the layout; <c>a</c> is the number of
+    /// Arrangement of a group's items in rows, filled in by the layout; <c>ItemsPerRow</c> is the number of
     /// items in one row (at least 1).
     /// </summary>
     internal sealed class BetterListViewGroupLayoutInfo
     {
-        internal int a = 1;
+        internal int ItemsPerRow = 1;
     }
 }
