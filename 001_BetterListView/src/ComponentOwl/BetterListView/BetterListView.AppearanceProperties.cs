@@ -76,7 +76,7 @@ namespace ComponentOwl.BetterListView {
                 // Every item is marked invalid so that it is remeasured under the new header mode,
                 // and a Setup-level invalidation follows.
                 foreach ( var item in this ) {
-                    ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                    ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                 }
 
                 Invalidate( BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
@@ -212,7 +212,7 @@ namespace ComponentOwl.BetterListView {
                 // In other cases only the field changes, with no refresh.
                 if ( View == BetterListViewView.Details && ColumnsVisible ) {
                     foreach ( var item in this ) {
-                        ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                        ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                     }
 
                     Invalidate( BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
@@ -264,7 +264,7 @@ namespace ComponentOwl.BetterListView {
                     // content measurement is redone.
                     if ( autoSizeItems ) {
                         foreach ( var item in this ) {
-                            ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                            ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                         }
                         Invalidate( BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
                     } else {
@@ -322,7 +322,7 @@ namespace ComponentOwl.BetterListView {
                 if ( View == BetterListViewView.Details ) {
 
                     foreach ( var item in this ) {
-                        ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                        ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                     }
 
                     Invalidate( BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
@@ -418,17 +418,17 @@ namespace ComponentOwl.BetterListView {
                 }
 
                 foreach ( var column in Columns ) {
-                    ( (IBetterListViewStateElement)column ).ChangeState( ElementState2.Invalid );
+                    ( (IBetterListViewStateElement)column ).ChangeState( ElementStateChange.Invalid );
                 }
 
                 foreach ( var item in this ) {
-                    ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                    ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                 }
 
-                ( (IBetterListViewStateElement)defaultGroup ).ChangeState( ElementState2.Invalid );
+                ( (IBetterListViewStateElement)defaultGroup ).ChangeState( ElementStateChange.Invalid );
 
                 foreach ( var group in Groups ) {
-                    ( (IBetterListViewStateElement)group ).ChangeState( ElementState2.Invalid );
+                    ( (IBetterListViewStateElement)group ).ChangeState( ElementStateChange.Invalid );
                 }
 
                 Invalidate( BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
@@ -469,7 +469,7 @@ namespace ComponentOwl.BetterListView {
                     // autoSizeItems, content remeasure otherwise.
                     if ( autoSizeItems ) {
                         foreach ( var item in this ) {
-                            ( (IBetterListViewStateElement)item ).ChangeState( ElementState2.Invalid );
+                            ( (IBetterListViewStateElement)item ).ChangeState( ElementStateChange.Invalid );
                         }
                         Invalidate( BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw );
                     } else {

@@ -244,11 +244,11 @@ namespace ComponentOwl.BetterListView {
 					// does not stay on a header that is no longer drawn.
 					if (object.ReferenceEquals(NavigationState.Element, defaultGroup)) SetFocusedElement(BetterListViewNavigationState.Empty, BetterListViewSelectionChangeMode.UserCode);
 				}
-				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.b);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Remeasure);
 
 				// The default group and every group in Groups get the same state reset, followed
 				// by a remeasure and reposition.
-				foreach (BetterListViewGroup group in Groups) ((IBetterListViewStateElement)group).ChangeState(ElementState2.b);
+				foreach (BetterListViewGroup group in Groups) ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Remeasure);
 				
 				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
@@ -290,7 +290,7 @@ namespace ComponentOwl.BetterListView {
 
 				// Every item enumerated by this control gets its state reset before the layout is
 				// rebuilt at the Setup level.
-				foreach (BetterListViewItem item in this) ((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+				foreach (BetterListViewItem item in this) ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 
 				Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();

@@ -56,7 +56,7 @@ namespace ComponentOwl.BetterListView
 
           foreach (BetterListViewItem listviewItem in this)
           {
-            ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Undefined);
           }
 
           Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
@@ -160,7 +160,7 @@ namespace ComponentOwl.BetterListView
             {
               foreach (BetterListViewItem listviewItem in this)
               {
-                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Undefined);
               }
             }
           }
@@ -179,7 +179,7 @@ namespace ComponentOwl.BetterListView
             {
               foreach (BetterListViewItem listviewItem in this)
               {
-                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Undefined);
               }
             }
           }
@@ -224,7 +224,7 @@ namespace ComponentOwl.BetterListView
             }
           }
 
-          ((IBetterListViewStateElement)subItems.OwnerItem).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItems.OwnerItem).ChangeState(ElementStateChange.Undefined);
           if (elementsInSortedColumn && SortOnCollectionChange && !IsSortSuspended)
           {
             ApplySort(false, false);
@@ -252,12 +252,12 @@ namespace ComponentOwl.BetterListView
           {
             if (listviewItems.OwnerGroup != null)
             {
-              ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementState2.Undefined);
+              ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementStateChange.Undefined);
             }
 
             foreach (BetterListViewItem listviewItem in changeInfo.Elements.Keys)
             {
-              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Measure);
+              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Measure);
               listviewItem.ResetCache();
             }
           }
@@ -272,7 +272,7 @@ namespace ComponentOwl.BetterListView
           {
             foreach (BetterListViewElement element in changeInfo.Elements.Keys)
             {
-              ((IBetterListViewStateElement)element).ChangeState(ElementState2.Measure);
+              ((IBetterListViewStateElement)element).ChangeState(ElementStateChange.Measure);
             }
           }
         }
@@ -280,7 +280,7 @@ namespace ComponentOwl.BetterListView
         {
           if (listviewItems != null && listviewItems.OwnerGroup != null)
           {
-             ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementState2.Undefined);
+             ((IBetterListViewStateElement)listviewItems.OwnerGroup).ChangeState(ElementStateChange.Undefined);
           }
         }
         else if (changeInfo.ChangeType == BetterListViewElementCollectionChangeType.Set)
@@ -293,7 +293,7 @@ namespace ComponentOwl.BetterListView
               // owned by this control are re-measured.
               if (object.ReferenceEquals(listviewItem.ListView, this))
               {
-                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Measure);
+                ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Measure);
               }
             }
           }
@@ -305,7 +305,7 @@ namespace ComponentOwl.BetterListView
               // this control is skipped.
               if (object.ReferenceEquals(element.OwnerCollection.OwnerControl, this))
               {
-                ((IBetterListViewStateElement)element).ChangeState(ElementState2.Measure);
+                ((IBetterListViewStateElement)element).ChangeState(ElementStateChange.Measure);
               }
             }
           }
@@ -433,7 +433,7 @@ namespace ComponentOwl.BetterListView
         BetterListViewItem currentItem = !navigationState.IsEmpty ? navigationState.Element as BetterListViewItem : null;
         if (item != null)
         {
-          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
         }
         else if (group != null && currentItem != null)
         {
@@ -467,13 +467,13 @@ namespace ComponentOwl.BetterListView
           {
             subItemIndex = 0;
             itemLevel = item.NestingLevel;
-            ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
           }
           else if (subItem != null)
           {
             subItemIndex = subItem.Index;
             itemLevel = subItem.Item.NestingLevel;
-            ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementStateChange.Undefined);
           }
           else
           {
@@ -507,7 +507,7 @@ namespace ComponentOwl.BetterListView
       }
       else if (elementPropertyType == ElementPropertyKind.ItemLayoutChanging)
       {
-        ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+        ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
         Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
       else if (elementPropertyType == ElementPropertyKind.FontOrColorChanged)
@@ -518,27 +518,27 @@ namespace ComponentOwl.BetterListView
       {
         if (column != null)
         {
-          ((IBetterListViewStateElement)column).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)column).ChangeState(ElementStateChange.Undefined);
           // In Details view a column font or colour change also resets every item's state.
           if (View == BetterListViewView.Details)
           {
             foreach (BetterListViewItem listviewItem in this)
             {
-              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementState2.Undefined);
+              ((IBetterListViewStateElement)listviewItem).ChangeState(ElementStateChange.Undefined);
             }
           }
         }
         else if (item != null)
         {
-          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
         }
         else if (subItem != null)
         {
-          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementStateChange.Undefined);
         }
         else if (group != null)
         {
-          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Undefined);
         }
         Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
@@ -667,7 +667,7 @@ namespace ComponentOwl.BetterListView
         {
           if (autoSizeImages || !imageSize.IsFixed || emptyBoundsImage)
           {
-            stateElement.ChangeState(ElementState2.Undefined);
+            stateElement.ChangeState(ElementStateChange.Undefined);
             Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
           }
           else
@@ -712,19 +712,19 @@ namespace ComponentOwl.BetterListView
       {
         if (column != null)
         {
-          ((IBetterListViewStateElement)column).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)column).ChangeState(ElementStateChange.Undefined);
         }
         else if (item != null)
         {
-          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
         }
         else if (subItem != null)
         {
-          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)subItem.Item).ChangeState(ElementStateChange.Undefined);
         }
         else if (group != null)
         {
-          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Undefined);
         }
         else
         {
@@ -741,7 +741,7 @@ namespace ComponentOwl.BetterListView
       {
         if (item != null)
         {
-          ((IBetterListViewStateElement)item).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Undefined);
         }
         this.Invalidate(BetterListViewInvalidationLevel.Setup, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
       }
@@ -809,7 +809,7 @@ namespace ComponentOwl.BetterListView
         {
           foreach (BetterListViewColumnHeader element in this.Columns)
           {
-            ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)element).ChangeState(ElementStateChange.Undefined);
             element.ResetCache();
           }
         }
@@ -817,18 +817,18 @@ namespace ComponentOwl.BetterListView
         {
           foreach (BetterListViewItem element in this)
           {
-            ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)element).ChangeState(ElementStateChange.Undefined);
             element.ResetCache();
           }
         }
         else if(layoutGroups != null)
         {
-          ((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Undefined);
           defaultGroup.ResetCache();
 
           foreach (BetterListViewGroup group in this.Groups)
           {
-            ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
+            ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Undefined);
             group.ResetCache();
           }
         }
@@ -838,12 +838,12 @@ namespace ComponentOwl.BetterListView
       {
         foreach (BetterListViewGroup group in this.Groups)
         {
-          ((IBetterListViewStateElement)group).ChangeState(ElementState2.Undefined);
+          ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Undefined);
         }
       }
       foreach (BetterListViewItem element in this)
       {
-        ((IBetterListViewStateElement)element).ChangeState(ElementState2.Undefined);
+        ((IBetterListViewStateElement)element).ChangeState(ElementStateChange.Undefined);
       }
       #endregion
 

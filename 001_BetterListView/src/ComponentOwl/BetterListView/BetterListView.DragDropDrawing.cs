@@ -474,11 +474,11 @@ namespace ComponentOwl.BetterListView
 		/// <summary>
 		/// The first, last and middle columns use separate image sets, and a single column counts
 		/// as the first. A disabled control gets the Normal image, and an unknown state leaves
-		/// ColumnHeaderImage2.m.
+		/// ColumnHeaderImage.None.
 		/// </summary>
-		private void GetColumnHeaderImage( int columnIndex, BetterListViewColumnHeaderStateInfo stateInfo, out ColumnHeaderImage2 headerImage )
+		private void GetColumnHeaderImage( int columnIndex, BetterListViewColumnHeaderStateInfo stateInfo, out ColumnHeaderImage headerImage )
 		{
-			headerImage = ColumnHeaderImage2.m;
+			headerImage = ColumnHeaderImage.None;
 
 			if ( columnIndex == 0 )
 			{
@@ -487,19 +487,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						headerImage = ColumnHeaderImage2.b;
+						headerImage = ColumnHeaderImage.FirstHot;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						headerImage = ColumnHeaderImage2.a;
+						headerImage = ColumnHeaderImage.FirstNormal;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						headerImage = ColumnHeaderImage2.c;
+						headerImage = ColumnHeaderImage.FirstPressed;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						headerImage = ColumnHeaderImage2.d;
+						headerImage = ColumnHeaderImage.FirstSorted;
 						break;
 
 					default:
@@ -508,7 +508,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					headerImage = ColumnHeaderImage2.a;
+					headerImage = ColumnHeaderImage.FirstNormal;
 				}
 			}
 			else if ( columnIndex != Columns.Count - 1 )
@@ -518,19 +518,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						headerImage = ColumnHeaderImage2.f;
+						headerImage = ColumnHeaderImage.MiddleHot;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						headerImage = ColumnHeaderImage2.e;
+						headerImage = ColumnHeaderImage.MiddleNormal;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						headerImage = ColumnHeaderImage2.g;
+						headerImage = ColumnHeaderImage.MiddlePressed;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						headerImage = ColumnHeaderImage2.h;
+						headerImage = ColumnHeaderImage.MiddleSorted;
 						break;
 
 					default:
@@ -539,7 +539,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					headerImage = ColumnHeaderImage2.e;
+					headerImage = ColumnHeaderImage.MiddleNormal;
 				}
 			}
 			else
@@ -549,19 +549,19 @@ namespace ComponentOwl.BetterListView
 					switch ( stateInfo.ColumnHeaderState )
 					{
 					case BetterListViewColumnHeaderState.Hot:
-						headerImage = ColumnHeaderImage2.j;
+						headerImage = ColumnHeaderImage.LastHot;
 						break;
 
 					case BetterListViewColumnHeaderState.Normal:
-						headerImage = ColumnHeaderImage2.i;
+						headerImage = ColumnHeaderImage.LastNormal;
 						break;
 
 					case BetterListViewColumnHeaderState.Pressed:
-						headerImage = ColumnHeaderImage2.k;
+						headerImage = ColumnHeaderImage.LastPressed;
 						break;
 
 					case BetterListViewColumnHeaderState.Sorted:
-						headerImage = ColumnHeaderImage2.l;
+						headerImage = ColumnHeaderImage.LastSorted;
 						break;
 
 					default:
@@ -570,7 +570,7 @@ namespace ComponentOwl.BetterListView
 				}
 				else
 				{
-					headerImage = ColumnHeaderImage2.i;
+					headerImage = ColumnHeaderImage.LastNormal;
 				}
 			}
 		}
@@ -766,7 +766,7 @@ namespace ComponentOwl.BetterListView
 					Rectangle remainingBounds = new Rectangle( columnsRight, headerBounds.Top, headerBounds.Width - columnsRight + 2, headerBounds.Height );
 
 					if ( redrawRectangle.IntersectsWith( remainingBounds ) )
-						ListViewPainter.DrawColumnHeaderBackground( graphics, remainingBounds, ColumnHeaderImage2.e );
+						ListViewPainter.DrawColumnHeaderBackground( graphics, remainingBounds, ColumnHeaderImage.MiddleNormal );
 				}
 			}
 

@@ -132,7 +132,7 @@ namespace ComponentOwl.BetterListView
 		{
 			int index = eventArgs.ColumnHeader.Index;
 			BetterListViewColumnHeaderStateInfo stateInfo = eventArgs.ColumnHeaderStateInfo;
-			ColumnHeaderImage2 headerImage;
+			ColumnHeaderImage headerImage;
 
 			// The header image is chosen from the column index and its current state before the
 			// outer bounds are filled.

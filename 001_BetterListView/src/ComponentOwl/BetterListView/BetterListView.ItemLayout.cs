@@ -490,7 +490,7 @@ namespace ComponentOwl.BetterListView
 					// item.
 					for (int index = firstItem; index <= lastItem; index++)
 					{
-						((IBetterListViewStateElement)visibleItems[index]).ChangeState(ElementState2.h);
+						((IBetterListViewStateElement)visibleItems[index]).ChangeState(ElementStateChange.MarkVisible);
 					}
 
 					if (firstItem > lastItem)
@@ -518,9 +518,9 @@ namespace ComponentOwl.BetterListView
 					{
 						BetterListViewItem item = visibleItems[index];
 
-						// Only items in state e are measured. The state check below then sees
+						// Only items in state MeasurePending are measured. The state check below then sees
 						// whatever state the measuring left.
-						if (((IBetterListViewStateElement)item).State == ElementState.e)
+						if (((IBetterListViewStateElement)item).State == ElementState.MeasurePending)
 						{
 							bool checkBoxVisible = item.EffectiveCheckBoxAppearance != BetterListViewCheckBoxAppearance.Hide;
 
@@ -538,12 +538,12 @@ namespace ComponentOwl.BetterListView
 								itemLayoutResult,
 								checkedIndices);
 
-							((IBetterListViewStateElement)item).ChangeState(ElementState2.f);
+							((IBetterListViewStateElement)item).ChangeState(ElementStateChange.ContentMeasured);
 						}
 
-						if (((IBetterListViewStateElement)item).State == ElementState.f)
+						if (((IBetterListViewStateElement)item).State == ElementState.ContentMeasured)
 						{
-							((IBetterListViewStateElement)item).ChangeState(ElementState2.g);
+							((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Display);
 						}
 
 						// For selection indexes 7, 3 and 9 the range becomes 3..9. The
@@ -588,7 +588,7 @@ namespace ComponentOwl.BetterListView
 
 					for (int index = firstGroup; index <= lastGroup; index++)
 					{
-						((IBetterListViewStateElement)visibleGroups[index]).ChangeState(ElementState2.h);
+						((IBetterListViewStateElement)visibleGroups[index]).ChangeState(ElementStateChange.MarkVisible);
 					}
 
 					if (firstGroup > lastGroup)
@@ -608,9 +608,9 @@ namespace ComponentOwl.BetterListView
 					{
 						BetterListViewGroup group = visibleGroups[index];
 
-						if (((IBetterListViewStateElement)group).State == ElementState.f)
+						if (((IBetterListViewStateElement)group).State == ElementState.ContentMeasured)
 						{
-							((IBetterListViewStateElement)group).ChangeState(ElementState2.g);
+							((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Display);
 						}
 					}
 				}
@@ -638,7 +638,7 @@ namespace ComponentOwl.BetterListView
 				foreach (BetterListViewColumnHeader column in Columns)
 				{
 					((IBetterListViewLayoutElementDisplayable)column).DisplayIndex = column.Index;
-					((IBetterListViewStateElement)column).ChangeState(ElementState2.c);
+					((IBetterListViewStateElement)column).ChangeState(ElementStateChange.Activate);
 					columns.Add(column);
 				}
 			}
@@ -646,7 +646,7 @@ namespace ComponentOwl.BetterListView
 			{
 				foreach (BetterListViewColumnHeader column in Columns)
 				{
-					((IBetterListViewStateElement)column).ChangeState(ElementState2.d);
+					((IBetterListViewStateElement)column).ChangeState(ElementStateChange.Deactivate);
 				}
 			}
 
@@ -671,17 +671,17 @@ namespace ComponentOwl.BetterListView
 			{
 				foreach (BetterListViewItem item in this)
 				{
-					((IBetterListViewStateElement)item).ChangeState(ElementState2.d);
+					((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Deactivate);
 				}
 			}
 
 			if (Groups.Count != 0)
 			{
-				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.d);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Deactivate);
 
 				foreach (BetterListViewGroup group in Groups)
 				{
-					((IBetterListViewStateElement)group).ChangeState(ElementState2.d);
+					((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Deactivate);
 				}
 			}
 
@@ -737,7 +737,7 @@ namespace ComponentOwl.BetterListView
 
 					((IBetterListViewLayoutElementDisplayable)group).DisplayIndex = groupIndex;
 					((IBetterListViewLayoutElementSelectable)group).x = groupIndex;
-					((IBetterListViewStateElement)group).ChangeState(ElementState2.c);
+					((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Activate);
 					layoutGroups.Add(group);
 
 					if (group.IsExpanded && groupContent.Count != 0)
@@ -789,7 +789,7 @@ namespace ComponentOwl.BetterListView
 			{
 				((IBetterListViewLayoutElementDisplayable)defaultGroup).DisplayIndex = 0;
 				((IBetterListViewLayoutElementSelectable)defaultGroup).x = 0;
-				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.c);
+				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Activate);
 				layoutGroups.Add(defaultGroup);
 
 				LayoutItemsRecursive(defaultGroup, Items, View == BetterListViewView.Details, true, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
@@ -816,7 +816,7 @@ namespace ComponentOwl.BetterListView
 				{
 					foreach (BetterListViewItem item in this)
 					{
-						((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+						((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 					}
 				}
 			}
@@ -858,7 +858,7 @@ namespace ComponentOwl.BetterListView
 				}
 
 				displayable.DisplayIndex = itemIndex++;
-				stateElement.ChangeState(ElementState2.c);
+				stateElement.ChangeState(ElementStateChange.Activate);
 				layoutItems.Add(item);
 
 				// Items that are not selectable get -1, so selection indexes stay dense over
@@ -893,7 +893,7 @@ namespace ComponentOwl.BetterListView
 
 		public override void ResetCursor()
 		{
-			ApplyCursor(CursorKind.c);
+			ApplyCursor(CursorKind.Default);
 		}
 
 		protected override void OnMouseEnter(EventArgs e)

@@ -75,7 +75,7 @@ namespace ComponentOwl.BetterListView
                if (!layoutColumnsResult.IsEmpty) {
                   foreach (BetterListViewColumnHeader columnHeader in columnHeaders) {
                      layoutColumns.MeasureColumn(columnHeader, graphics, imageListColumns, sortList, layoutColumnsResult);
-                     ((IBetterListViewStateElement)columnHeader).ChangeState(ElementState2.Position);
+                     ((IBetterListViewStateElement)columnHeader).ChangeState(ElementStateChange.Position);
                   }
                   // The column state covers the full index range 0 to Count - 1, read at the
                   // current scroll index.
@@ -83,7 +83,7 @@ namespace ComponentOwl.BetterListView
                }
                else {
                   foreach (BetterListViewColumnHeader columnHeader in columnHeaders)
-                     ((IBetterListViewStateElement)columnHeader).ChangeState(ElementState2.Reset);
+                     ((IBetterListViewStateElement)columnHeader).ChangeState(ElementStateChange.Reset);
                   columnDisplayState = BetterListViewColumnState.Empty;
                }
             }
@@ -136,14 +136,14 @@ namespace ComponentOwl.BetterListView
                         // The header flag is always true for non-default groups. The default group
                         // gets a header only when ShowDefaultGroupHeader is set.
                         layoutGroups.MeasureGroup(group, graphics, layoutGroupsResult, imageListGroups, !ReferenceEquals(group, defaultGroup) || ShowDefaultGroupHeader);
-                        ((IBetterListViewStateElement)group).ChangeState(ElementState2.Position);
+                        ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Position);
                      }
                   }
                   groupLayoutSize = layoutGroupsResult.ContentSize;
                }
                else {
                   foreach (BetterListViewGroup group in visibleGroups)
-                     ((IBetterListViewStateElement)group).ChangeState(ElementState2.Reset);
+                     ((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Reset);
                   groupLayoutSize = viewportSize;
                }
             }
@@ -219,7 +219,7 @@ namespace ComponentOwl.BetterListView
                      // reserves space for every item when CheckBoxesAlign is set, and otherwise
                      // only for items whose check box is not hidden.
                      layoutItems.MeasureItem(item, graphics, imageListItems, columnHeaders, FullRowSelect, this.hasChildItems && ShowHiddenItems, ShowHiddenItems && item.IsExpanded && item.ChildItems.Count != 0, CheckBoxesVisible && (CheckBoxesAlign || checkBoxShown), CheckBoxesVisible && checkBoxShown, GroupPaddingSize, itemLayoutResult, checkedIndices, textHeights, mouseTrackingColumnHeader);
-                     ((IBetterListViewStateElement)item).ChangeState(ElementState2.Layout);
+                     ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Layout);
                   }
                   // The minimum item size is refreshed only after a non-empty item layout. An
                   // empty result leaves the previous value in place.

@@ -270,7 +270,7 @@ namespace ComponentOwl.BetterListView {
 
                                 if(View == BetterListViewView.Details) {
                                     foreach(BetterListViewItem item in this) {
-                                        ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
+                                        ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Invalidated);
                                     }
                                 }
 
@@ -355,7 +355,7 @@ namespace ComponentOwl.BetterListView {
                                 navigation = NavigationState;
 
                                 foreach(BetterListViewItem item in this) {
-                                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
+                                    ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Invalidated);
                                 }
 
                                 Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);

@@ -122,7 +122,7 @@ namespace ComponentOwl.BetterListView
                                 foreach (var item in this)
                                 {
                                     //invalidate item
-                                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
+                                    ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Invalidated);
                                 }
                                 Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
                             }
@@ -979,7 +979,7 @@ namespace ComponentOwl.BetterListView
                 // The check box mode affects item measurement, so every item is measured again.
                 foreach (var item in this)
                 {
-                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
+                    ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Invalidated);
                 }
 
                 Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
@@ -1007,7 +1007,7 @@ namespace ComponentOwl.BetterListView
 
                 foreach (var item in this)
                 {
-                    ((IBetterListViewStateElement)item).ChangeState(ElementState2.Invalidated);
+                    ((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Invalidated);
                 }
 
                 Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);

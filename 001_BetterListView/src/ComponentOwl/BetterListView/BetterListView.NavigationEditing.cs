@@ -598,7 +598,7 @@ namespace ComponentOwl.BetterListView {
 						this.BeginUpdate();
 						bool isOwnTarget = object.ReferenceEquals(session.Target.ListView, this);
 						if (isOwnTarget)
-							((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementState2.b);
+							((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementStateChange.Remeasure);
 						this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						// The state is set back to Normal before the after-edit events are raised,
 						// so their handlers run with no edit active.
@@ -660,7 +660,7 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				else {
-					((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementState2.b);
+					((IBetterListViewStateElement)session.Target.Item).ChangeState(ElementStateChange.Remeasure);
 					// No editor exists yet, because the edit never left LabelEditInit, so only the
 					// item state and layout are reset.
 					this.Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);

@@ -36,7 +36,7 @@ namespace ComponentOwl.BetterListView
 							if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 								continue;
 							item.ResetCache();
-							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+							((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 						}
 						// Item sizes can change with the list, so the layout is remeasured, not
 						// just redrawn.
@@ -59,7 +59,7 @@ namespace ComponentOwl.BetterListView
 							if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 								continue;
 							item.ResetCache();
-							((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+							((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 						}
 						Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 						RefreshView();
@@ -78,7 +78,7 @@ namespace ComponentOwl.BetterListView
 						if (item.ImageIndex == NoIndex && item.ImageKey.Length == 0)
 							continue;
 						item.ResetCache();
-						((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+						((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 					}
 					Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 					RefreshView();
@@ -433,7 +433,7 @@ namespace ComponentOwl.BetterListView
 			}
 
 			foreach (BetterListViewItem item in this)
-				((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+				((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 			Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 
 			RefreshView();
@@ -454,7 +454,7 @@ namespace ComponentOwl.BetterListView
 			{
 				// invalidate whole control
 				foreach (BetterListViewItem item in this)
-					((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+					((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 				Invalidate(BetterListViewInvalidationLevel.MeasureElements, BetterListViewInvalidationFlags.Position | BetterListViewInvalidationFlags.Draw);
 				RefreshView();
 				return;
@@ -496,35 +496,35 @@ namespace ComponentOwl.BetterListView
 			// Later assignments override earlier ones, so selection outranks hot and hot outranks
 			// focus. In collapsed groups a selected style ignores focus, while in expanded groups
 			// an enabled selected style still splits on it.
-			backgroundStyle = GroupBackgroundStyle.p;
+			backgroundStyle = GroupBackgroundStyle.Normal;
 			if (focused)
 			{
-				backgroundStyle = GroupBackgroundStyle.a;
+				backgroundStyle = GroupBackgroundStyle.Focused;
 			}
 			if (!expanded)
 			{
 				if (hot)
 				{
 					if (!focused)
-						backgroundStyle = GroupBackgroundStyle.b;
+						backgroundStyle = GroupBackgroundStyle.CollapsedHot;
 					if (focused)
-						backgroundStyle = GroupBackgroundStyle.c;
+						backgroundStyle = GroupBackgroundStyle.CollapsedHotFocused;
 				}
 				if (selected)
 				{
 					if (!enabled)
 					{
 						if (!hot)
-							backgroundStyle = GroupBackgroundStyle.d;
+							backgroundStyle = GroupBackgroundStyle.CollapsedSelectedDisabled;
 						if (hot)
-							backgroundStyle = GroupBackgroundStyle.e;
+							backgroundStyle = GroupBackgroundStyle.CollapsedSelectedHotDisabled;
 					}
 					if (enabled)
 					{
 						if (!hot)
-							backgroundStyle = GroupBackgroundStyle.f;
+							backgroundStyle = GroupBackgroundStyle.CollapsedSelected;
 						if (hot)
-							backgroundStyle = GroupBackgroundStyle.g;
+							backgroundStyle = GroupBackgroundStyle.CollapsedSelectedHot;
 					}
 				}
 			}
@@ -533,34 +533,34 @@ namespace ComponentOwl.BetterListView
 				if (hot)
 				{
 					if (!focused)
-						backgroundStyle = GroupBackgroundStyle.h;
+						backgroundStyle = GroupBackgroundStyle.ExpandedHot;
 					if (focused)
-						backgroundStyle = GroupBackgroundStyle.i;
+						backgroundStyle = GroupBackgroundStyle.ExpandedHotFocused;
 				}
 				if (selected)
 				{
 					if (!enabled)
 					{
 						if (!hot)
-							backgroundStyle = GroupBackgroundStyle.j;
+							backgroundStyle = GroupBackgroundStyle.ExpandedSelectedDisabled;
 						if (hot)
-							backgroundStyle = GroupBackgroundStyle.k;
+							backgroundStyle = GroupBackgroundStyle.ExpandedSelectedHotDisabled;
 					}
 					if (enabled)
 					{
 						if (!hot)
 						{
 							if (!focused)
-								backgroundStyle = GroupBackgroundStyle.l;
+								backgroundStyle = GroupBackgroundStyle.ExpandedSelected;
 							if (focused)
-								backgroundStyle = GroupBackgroundStyle.m;
+								backgroundStyle = GroupBackgroundStyle.ExpandedSelectedFocused;
 						}
 						if (hot)
 						{
 							if (!focused)
-								backgroundStyle = GroupBackgroundStyle.n;
+								backgroundStyle = GroupBackgroundStyle.ExpandedSelectedHot;
 							if (focused)
-								backgroundStyle = GroupBackgroundStyle.o;
+								backgroundStyle = GroupBackgroundStyle.ExpandedSelectedHotFocused;
 						}
 					}
 				}
@@ -568,26 +568,26 @@ namespace ComponentOwl.BetterListView
 
 			// Only collapsed buttons change image with selection; expanded buttons look the same
 			// whether selected or not.
-			expandButtonImage = GroupExpandButtonImage.j;
+			expandButtonImage = GroupExpandButtonImage.None;
 			switch (stateInfo.ExpandButtonState)
 			{
 				case BetterListViewGroupExpandButtonState.CollapsedNormal:
-					expandButtonImage = selected ? GroupExpandButtonImage.g : GroupExpandButtonImage.a;
+					expandButtonImage = selected ? GroupExpandButtonImage.CollapsedNormalSelected : GroupExpandButtonImage.CollapsedNormal;
 					break;
 				case BetterListViewGroupExpandButtonState.CollapsedHot:
-					expandButtonImage = selected ? GroupExpandButtonImage.h : GroupExpandButtonImage.b;
+					expandButtonImage = selected ? GroupExpandButtonImage.CollapsedHotSelected : GroupExpandButtonImage.CollapsedHot;
 					break;
 				case BetterListViewGroupExpandButtonState.CollapsedPressed:
-					expandButtonImage = selected ? GroupExpandButtonImage.i : GroupExpandButtonImage.c;
+					expandButtonImage = selected ? GroupExpandButtonImage.CollapsedPressedSelected : GroupExpandButtonImage.CollapsedPressed;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedNormal:
-					expandButtonImage = GroupExpandButtonImage.d;
+					expandButtonImage = GroupExpandButtonImage.ExpandedNormal;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedHot:
-					expandButtonImage = GroupExpandButtonImage.e;
+					expandButtonImage = GroupExpandButtonImage.ExpandedHot;
 					break;
 				case BetterListViewGroupExpandButtonState.ExpandedPressed:
-					expandButtonImage = GroupExpandButtonImage.f;
+					expandButtonImage = GroupExpandButtonImage.ExpandedPressed;
 					break;
 				// Any new ExpandButtonState value needs a case here, otherwise painting throws.
 				default:
@@ -776,7 +776,7 @@ namespace ComponentOwl.BetterListView
 					state &= ~(BetterListViewItemState.DropHighlight);
 			}
 
-			drawState = ItemDrawState.k;
+			drawState = ItemDrawState.Normal;
 
 			bool selected = (state & BetterListViewItemState.Selected) == BetterListViewItemState.Selected;
 			bool hot = (state & BetterListViewItemState.Hot) == BetterListViewItemState.Hot;
@@ -789,7 +789,7 @@ namespace ComponentOwl.BetterListView
 				{
 					// A drop target takes the states of a selected, non-hot item in a focused
 					// control: f if selected, else e.
-					drawState = (selected) ? ItemDrawState.f : ItemDrawState.e;
+					drawState = (selected) ? ItemDrawState.SelectedFocused : ItemDrawState.Selected;
 				}
 				else
 				{
@@ -798,24 +798,24 @@ namespace ComponentOwl.BetterListView
 						if (hot)
 						{
 							if (controlFocused)
-								drawState = (focused) ? ItemDrawState.i : ItemDrawState.h;
+								drawState = (focused) ? ItemDrawState.SelectedHotFocused : ItemDrawState.SelectedHot;
 							else
-								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.h : ItemDrawState.j;
+								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.SelectedHot : ItemDrawState.SelectedHotInactive;
 						}
 						else
 						{
 							if (controlFocused)
-								drawState = (focused) ? ItemDrawState.f : ItemDrawState.e;
+								drawState = (focused) ? ItemDrawState.SelectedFocused : ItemDrawState.Selected;
 							else
-								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.e : ItemDrawState.g;
+								drawState = (HideSelectionMode == BetterListViewHideSelectionMode.KeepSelection) ? ItemDrawState.Selected : ItemDrawState.SelectedInactive;
 						}
 					}
 					else
 					{
 						if (hot)
-							drawState = (focused) ? ItemDrawState.d : ItemDrawState.c;
+							drawState = (focused) ? ItemDrawState.HotFocused : ItemDrawState.Hot;
 						else if (focused)
-							drawState = ItemDrawState.b;
+							drawState = ItemDrawState.Focused;
 					}
 				}
 			}
@@ -823,7 +823,7 @@ namespace ComponentOwl.BetterListView
 			{
 				// Without activeState only selection is shown; every other case stays k.
 				if (selected)
-					drawState = ItemDrawState.a;
+					drawState = ItemDrawState.SelectedDisabled;
 			}
 
 			// The overlay is always e, whatever the item state.

@@ -773,7 +773,7 @@ namespace ComponentOwl.BetterListView
 
 				autoSizeItems = value;
 				foreach (var item in this)
-					((IBetterListViewStateElement)item).ChangeState(ElementState2.b);
+					((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Remeasure);
 
 				// Changing item width needs measuring again, not just a redraw, so layout is
 				// invalidated at MeasureElements level.

@@ -254,14 +254,14 @@ namespace ComponentOwl.BetterListView
 					// marked Modified so they are measured again.
 					if (level >= BetterListViewInvalidationLevel.LayoutCache)
 					{
-						((IBetterListViewStateElement)defaultGroup).ChangeState(ElementState2.Modified);
+						((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Modified);
 						foreach (BetterListViewGroup group in Groups)
 						{
-							((IBetterListViewStateElement)group).ChangeState(ElementState2.Modified);
+							((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Modified);
 						}
 						foreach (BetterListViewItem item in this)
 						{
-							((IBetterListViewStateElement)item).ChangeState(ElementState2.Modified);
+							((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Modified);
 						}
 					}
 					Invalidate(level, flags);
@@ -482,7 +482,7 @@ namespace ComponentOwl.BetterListView
 						{
 							foreach (BetterListViewItem item in visibleItems)
 							{
-								((IBetterListViewStateElement)item).ChangeState(ElementState2.Modified);
+								((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Modified);
 							}
 							UpdateLayout(false, heightHeaderExceeded || heightExceeded);
 						}
@@ -508,7 +508,7 @@ namespace ComponentOwl.BetterListView
 				{
 					foreach (BetterListViewItem item in visibleItems)
 					{
-						((IBetterListViewStateElement)item).ChangeState(ElementState2.Modified);
+						((IBetterListViewStateElement)item).ChangeState(ElementStateChange.Modified);
 					}
 					UpdateLayout(false, heightHeaderExceeded || heightExceeded);
 				}

@@ -460,8 +460,8 @@ namespace ComponentOwl.BetterListView {
 				BetterListViewItemCollection dragCollection = new BetterListViewItemCollection(dragItems);
 				BetterListViewItemCollection selectedCollection = new BetterListViewItemCollection(selectedItems);
 				// Both sets are sorted with the same comparer as the other selection events.
-				dragCollection.Sort(BetterListViewItemComparer2.Instance);
-				selectedCollection.Sort(BetterListViewItemComparer2.Instance);
+				dragCollection.Sort(BetterListViewItemAddressComparer.Instance);
+				selectedCollection.Sort(BetterListViewItemAddressComparer.Instance);
 				OnSelectedItemsChanged(new BetterListViewSelectedItemsChangedEventArgs(BetterListViewSelectionChangeMode.MouseDragSelectionEnd, dragCollection, selectedCollection));
 			}
 			finally {
@@ -564,7 +564,7 @@ namespace ComponentOwl.BetterListView {
 					}
 					// Both arrays are sorted together, so per-item events fire in comparer order
 					// with deselections and selections mixed.
-					Array.Sort<BetterListViewItem, KeyValuePair<BetterListViewAddress, bool>>(changedItems, changes, BetterListViewItemComparer2.Instance);
+					Array.Sort<BetterListViewItem, KeyValuePair<BetterListViewAddress, bool>>(changedItems, changes, BetterListViewItemAddressComparer.Instance);
 					index = 0;
 					while (index < changeCount) {
 						BetterListViewItem changedItem = changedItems[index];
@@ -576,8 +576,8 @@ namespace ComponentOwl.BetterListView {
 				}
 				BetterListViewItemCollection currentItems = new BetterListViewItemCollection(snapshot.HitTestItemMap.Keys);
 				BetterListViewItemCollection previousItems = new BetterListViewItemCollection(previous.HitTestItemMap.Keys);
-				currentItems.Sort(BetterListViewItemComparer2.Instance);
-				previousItems.Sort(BetterListViewItemComparer2.Instance);
+				currentItems.Sort(BetterListViewItemAddressComparer.Instance);
+				previousItems.Sort(BetterListViewItemAddressComparer.Instance);
 				OnSelectedItemsChanged(new BetterListViewSelectedItemsChangedEventArgs(mode, currentItems, previousItems));
 				OnSelectedIndexChanged(this, EventArgs.Empty);
 				if (changedItems != null) {

@@ -158,7 +158,7 @@ namespace ComponentOwl.BetterListView
 			if (items.Count == 0) return;
 
 			/* sort items so we have a predictable order of selected items for the event */
-			items.Sort(BetterListViewItemComparer2.Instance);
+			items.Sort(BetterListViewItemAddressComparer.Instance);
 
 			/* determine reference check state */
 			CheckState referenceState;
@@ -432,7 +432,7 @@ namespace ComponentOwl.BetterListView
 										checkableItems.Add(selectedItem);
 								}
 
-								checkableItems.Sort(BetterListViewItemComparer2.Instance);
+								checkableItems.Sort(BetterListViewItemAddressComparer.Instance);
 
 								if (item != null) {
 									// Group checking applies only when the focused item is among

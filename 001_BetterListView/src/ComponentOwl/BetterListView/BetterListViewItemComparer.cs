@@ -54,11 +54,11 @@ namespace ComponentOwl.BetterListView
     /// <summary>
     /// Orders items by their address: the position in the tree of groups and items.
     /// </summary>
-    internal sealed class BetterListViewItemComparer2 : IComparer<BetterListViewItem>
+    internal sealed class BetterListViewItemAddressComparer : IComparer<BetterListViewItem>
     {
-        public static readonly BetterListViewItemComparer2 Instance = new BetterListViewItemComparer2();
+        public static readonly BetterListViewItemAddressComparer Instance = new BetterListViewItemAddressComparer();
 
-        private BetterListViewItemComparer2()
+        private BetterListViewItemAddressComparer()
         {
         }
 

@@ -119,7 +119,7 @@ namespace ComponentOwl.BetterListView
         Hand,
         Move,
         ResizeColumn,
-        c
+        Default
     }
 
     /// <summary>Layout state of an element.</summary>
@@ -130,12 +130,12 @@ namespace ComponentOwl.BetterListView
         Layouted,
         Displayed,
         LayoutMeasureOnly,
-        e,
-        f
+        MeasurePending,
+        ContentMeasured
     }
 
     /// <summary>State change requested of an element.</summary>
-    internal enum ElementState2
+    internal enum ElementStateChange
     {
         Undefined,
         Invalid,
@@ -145,82 +145,82 @@ namespace ComponentOwl.BetterListView
         Modified,
         Position,
         Reset,
-        b,
-        c,
-        d,
-        f,
-        g,
-        h
+        Remeasure,
+        Activate,
+        Deactivate,
+        ContentMeasured,
+        Display,
+        MarkVisible
     }
 
     /// <summary>Drawing state of an item.</summary>
     internal enum ItemDrawState
     {
         None,
-        a,
-        b,
-        c,
-        d,
-        e,
-        f,
-        g,
-        h,
-        i,
-        j,
-        k
+        SelectedDisabled,
+        Focused,
+        Hot,
+        HotFocused,
+        Selected,
+        SelectedFocused,
+        SelectedInactive,
+        SelectedHot,
+        SelectedHotFocused,
+        SelectedHotInactive,
+        Normal
     }
 
     /// <summary>Column header image.</summary>
-    internal enum ColumnHeaderImage2
+    internal enum ColumnHeaderImage
     {
-        a,
-        b,
-        c,
-        d,
-        e,
-        f,
-        g,
-        h,
-        i,
-        j,
-        k,
-        l,
-        m
+        FirstNormal,
+        FirstHot,
+        FirstPressed,
+        FirstSorted,
+        MiddleNormal,
+        MiddleHot,
+        MiddlePressed,
+        MiddleSorted,
+        LastNormal,
+        LastHot,
+        LastPressed,
+        LastSorted,
+        None
     }
 
     /// <summary>Group background style.</summary>
     internal enum GroupBackgroundStyle
     {
-        a,
-        b,
-        c,
-        d,
-        e,
-        f,
-        g,
-        h,
-        i,
-        j,
-        k,
-        l,
-        m,
-        n,
-        o,
-        p
+        Focused,
+        CollapsedHot,
+        CollapsedHotFocused,
+        CollapsedSelectedDisabled,
+        CollapsedSelectedHotDisabled,
+        CollapsedSelected,
+        CollapsedSelectedHot,
+        ExpandedHot,
+        ExpandedHotFocused,
+        ExpandedSelectedDisabled,
+        ExpandedSelectedHotDisabled,
+        ExpandedSelected,
+        ExpandedSelectedFocused,
+        ExpandedSelectedHot,
+        ExpandedSelectedHotFocused,
+        Normal
     }
 
     /// <summary>Group expand button image.</summary>
     internal enum GroupExpandButtonImage
     {
-        a,
-        b,
-        c,
-        d,
-        e,
-        f,
-        g,
-        h,
-        i,
-        j
+        CollapsedNormal,
+        CollapsedHot,
+        CollapsedPressed,
+        ExpandedNormal,
+        ExpandedHot,
+        ExpandedPressed,
+        CollapsedNormalSelected,
+        CollapsedHotSelected,
+        CollapsedPressedSelected,
+        None
     }
 }

@@ -43,43 +43,43 @@ namespace ComponentOwl.BetterListView
         /// ready for drawing (g). c and d only place the element in the current layout or take it
         /// out of it.
         /// </summary>
-        void IBetterListViewStateElement.ChangeState(ElementState2 change)
+        void IBetterListViewStateElement.ChangeState(ElementStateChange change)
         {
             switch (change)
             {
-                case ElementState2.Undefined:
-                case ElementState2.Invalid:
-                case ElementState2.Invalidated:
-                case ElementState2.Modified:
-                case ElementState2.Reset:
-                case ElementState2.Measure:
-                case ElementState2.b:
+                case ElementStateChange.Undefined:
+                case ElementStateChange.Invalid:
+                case ElementStateChange.Invalidated:
+                case ElementStateChange.Modified:
+                case ElementStateChange.Reset:
+                case ElementStateChange.Measure:
+                case ElementStateChange.Remeasure:
                     state = ElementState.Measured;
                     break;
-                case ElementState2.Layout:
+                case ElementStateChange.Layout:
                     state = ElementState.Layouted;
                     break;
-                case ElementState2.Position:
+                case ElementStateChange.Position:
                     state = ElementState.Positioned;
                     break;
-                case ElementState2.c:
+                case ElementStateChange.Activate:
                     isActive = true;
                     break;
-                case ElementState2.d:
+                case ElementStateChange.Deactivate:
                     isActive = false;
                     displayIndex = -1;
                     selectionIndex = -1;
                     break;
-                case ElementState2.h:
+                case ElementStateChange.MarkVisible:
                     if (state != ElementState.Measured)
                     {
-                        state = ElementState.e;
+                        state = ElementState.MeasurePending;
                     }
                     break;
-                case ElementState2.f:
-                    state = ElementState.f;
+                case ElementStateChange.ContentMeasured:
+                    state = ElementState.ContentMeasured;
                     break;
-                case ElementState2.g:
+                case ElementStateChange.Display:
                     state = ElementState.Displayed;
                     break;
             }

@@ -66,7 +66,7 @@ namespace ComponentOwl.BetterListView
         internal static List<BetterListViewItem> SelectedInOrder(BetterListView listView)
         {
             List<BetterListViewItem> items = new List<BetterListViewItem>(listView.SelectedItemKeys);
-            items.Sort(BetterListViewItemComparer2.Instance);
+            items.Sort(BetterListViewItemAddressComparer.Instance);
             return items;
         }
 

@@ -12,7 +12,7 @@ namespace ComponentOwl.BetterListView
         bool IsActive { get; }
 
         /// <summary>Moves the element to the state that the given change asks for.</summary>
-        void ChangeState(ElementState2 change);
+        void ChangeState(ElementStateChange change);
     }
 
     /// <summary>

@@ -282,7 +282,7 @@ namespace ComponentOwl.BetterListView
             BetterListViewColumnState state = PlaceItems(items, first, last, contentSize, origin);
             for (int index = first; index <= last; index++)
             {
-                ((IBetterListViewStateElement)items[index]).ChangeState(ElementState2.Position);
+                ((IBetterListViewStateElement)items[index]).ChangeState(ElementStateChange.Position);
             }
             return state;
         }

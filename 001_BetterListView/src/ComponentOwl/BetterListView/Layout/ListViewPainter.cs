@@ -98,14 +98,14 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Draws a column header's background: normal, hot or pressed.
         /// </summary>
-        public static void DrawColumnHeaderBackground(Graphics graphics, Rectangle bounds, ColumnHeaderImage2 headerImage)
+        public static void DrawColumnHeaderBackground(Graphics graphics, Rectangle bounds, ColumnHeaderImage headerImage)
         {
             if (bounds.Width <= 0 || bounds.Height <= 0)
             {
                 return;
             }
-            bool hot = headerImage == ColumnHeaderImage2.b || headerImage == ColumnHeaderImage2.f || headerImage == ColumnHeaderImage2.j;
-            bool pressed = headerImage == ColumnHeaderImage2.c || headerImage == ColumnHeaderImage2.g || headerImage == ColumnHeaderImage2.k;
+            bool hot = headerImage == ColumnHeaderImage.FirstHot || headerImage == ColumnHeaderImage.MiddleHot || headerImage == ColumnHeaderImage.LastHot;
+            bool pressed = headerImage == ColumnHeaderImage.FirstPressed || headerImage == ColumnHeaderImage.MiddlePressed || headerImage == ColumnHeaderImage.LastPressed;
             if (Application.RenderWithVisualStyles && VisualStyleRenderer.IsSupported)
             {
                 VisualStyleElement element = pressed ? VisualStyleElement.Header.Item.Pressed : (hot ? VisualStyleElement.Header.Item.Hot : VisualStyleElement.Header.Item.Normal);
@@ -142,7 +142,7 @@ namespace ComponentOwl.BetterListView
             local.Offset(new Point(-outer.Left, -outer.Top));
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                DrawColumnHeaderBackground(graphics, new Rectangle(Point.Empty, bitmap.Size), ColumnHeaderImage2.e);
+                DrawColumnHeaderBackground(graphics, new Rectangle(Point.Empty, bitmap.Size), ColumnHeaderImage.MiddleNormal);
                 DrawColumnHeaderContent(graphics, columnHeader, local, imageList, sortOrder, true);
             }
             return bitmap;
@@ -181,10 +181,10 @@ namespace ComponentOwl.BetterListView
             {
                 return;
             }
-            bool selected = backgroundStyle >= GroupBackgroundStyle.d && backgroundStyle <= GroupBackgroundStyle.g || backgroundStyle >= GroupBackgroundStyle.j && backgroundStyle <= GroupBackgroundStyle.o;
-            bool selectedActive = backgroundStyle == GroupBackgroundStyle.f || backgroundStyle == GroupBackgroundStyle.g || backgroundStyle >= GroupBackgroundStyle.l && backgroundStyle <= GroupBackgroundStyle.o;
-            bool hot = backgroundStyle == GroupBackgroundStyle.b || backgroundStyle == GroupBackgroundStyle.c || backgroundStyle == GroupBackgroundStyle.e || backgroundStyle == GroupBackgroundStyle.g || backgroundStyle == GroupBackgroundStyle.h || backgroundStyle == GroupBackgroundStyle.i || backgroundStyle == GroupBackgroundStyle.k || backgroundStyle == GroupBackgroundStyle.n || backgroundStyle == GroupBackgroundStyle.o;
-            bool focused = backgroundStyle == GroupBackgroundStyle.a || backgroundStyle == GroupBackgroundStyle.c || backgroundStyle == GroupBackgroundStyle.i || backgroundStyle == GroupBackgroundStyle.m || backgroundStyle == GroupBackgroundStyle.o;
+            bool selected = backgroundStyle >= GroupBackgroundStyle.CollapsedSelectedDisabled && backgroundStyle <= GroupBackgroundStyle.CollapsedSelectedHot || backgroundStyle >= GroupBackgroundStyle.ExpandedSelectedDisabled && backgroundStyle <= GroupBackgroundStyle.ExpandedSelectedHotFocused;
+            bool selectedActive = backgroundStyle == GroupBackgroundStyle.CollapsedSelected || backgroundStyle == GroupBackgroundStyle.CollapsedSelectedHot || backgroundStyle >= GroupBackgroundStyle.ExpandedSelected && backgroundStyle <= GroupBackgroundStyle.ExpandedSelectedHotFocused;
+            bool hot = backgroundStyle == GroupBackgroundStyle.CollapsedHot || backgroundStyle == GroupBackgroundStyle.CollapsedHotFocused || backgroundStyle == GroupBackgroundStyle.CollapsedSelectedHotDisabled || backgroundStyle == GroupBackgroundStyle.CollapsedSelectedHot || backgroundStyle == GroupBackgroundStyle.ExpandedHot || backgroundStyle == GroupBackgroundStyle.ExpandedHotFocused || backgroundStyle == GroupBackgroundStyle.ExpandedSelectedHotDisabled || backgroundStyle == GroupBackgroundStyle.ExpandedSelectedHot || backgroundStyle == GroupBackgroundStyle.ExpandedSelectedHotFocused;
+            bool focused = backgroundStyle == GroupBackgroundStyle.Focused || backgroundStyle == GroupBackgroundStyle.CollapsedHotFocused || backgroundStyle == GroupBackgroundStyle.ExpandedHotFocused || backgroundStyle == GroupBackgroundStyle.ExpandedSelectedFocused || backgroundStyle == GroupBackgroundStyle.ExpandedSelectedHotFocused;
             if (selected)
             {
                 graphics.FillRectangle(selectedActive ? SystemBrushes.Highlight : SystemBrushes.Control, header);
@@ -201,11 +201,11 @@ namespace ComponentOwl.BetterListView
             {
                 graphics.DrawLine(pen, bounds.BoundsInner.Left, header.Bottom - 1, bounds.BoundsInner.Right - 1, header.Bottom - 1);
             }
-            if (!bounds.BoundsExpandButton.IsEmpty && expandButtonImage != GroupExpandButtonImage.j)
+            if (!bounds.BoundsExpandButton.IsEmpty && expandButtonImage != GroupExpandButtonImage.None)
             {
-                bool collapsed = expandButtonImage <= GroupExpandButtonImage.c || expandButtonImage >= GroupExpandButtonImage.g;
-                bool buttonHot = expandButtonImage == GroupExpandButtonImage.b || expandButtonImage == GroupExpandButtonImage.e || expandButtonImage == GroupExpandButtonImage.h;
-                bool buttonPressed = expandButtonImage == GroupExpandButtonImage.c || expandButtonImage == GroupExpandButtonImage.f || expandButtonImage == GroupExpandButtonImage.i;
+                bool collapsed = expandButtonImage <= GroupExpandButtonImage.CollapsedPressed || expandButtonImage >= GroupExpandButtonImage.CollapsedNormalSelected;
+                bool buttonHot = expandButtonImage == GroupExpandButtonImage.CollapsedHot || expandButtonImage == GroupExpandButtonImage.ExpandedHot || expandButtonImage == GroupExpandButtonImage.CollapsedHotSelected;
+                bool buttonPressed = expandButtonImage == GroupExpandButtonImage.CollapsedPressed || expandButtonImage == GroupExpandButtonImage.ExpandedPressed || expandButtonImage == GroupExpandButtonImage.CollapsedPressedSelected;
                 DrawExpandButton(graphics, bounds.BoundsExpandButton, collapsed, buttonHot || buttonPressed, enabled);
             }
             Image image = BetterListViewImageUtil.GetElementImage(group, imageList);
@@ -264,31 +264,31 @@ namespace ComponentOwl.BetterListView
             }
             switch (drawState)
             {
-                case ItemDrawState.e:
-                case ItemDrawState.f:
-                case ItemDrawState.h:
-                case ItemDrawState.i:
+                case ItemDrawState.Selected:
+                case ItemDrawState.SelectedFocused:
+                case ItemDrawState.SelectedHot:
+                case ItemDrawState.SelectedHotFocused:
                     graphics.FillRectangle(SystemBrushes.Highlight, selection);
                     break;
-                case ItemDrawState.a:
-                case ItemDrawState.g:
-                case ItemDrawState.j:
+                case ItemDrawState.SelectedDisabled:
+                case ItemDrawState.SelectedInactive:
+                case ItemDrawState.SelectedHotInactive:
                     graphics.FillRectangle(SystemBrushes.Control, selection);
                     break;
-                case ItemDrawState.c:
-                case ItemDrawState.d:
+                case ItemDrawState.Hot:
+                case ItemDrawState.HotFocused:
                     using (SolidBrush brush = new SolidBrush(Color.FromArgb(HotAlpha, SystemColors.Highlight)))
                     {
                         graphics.FillRectangle(brush, selection);
                     }
                     break;
             }
-            bool focused = drawState == ItemDrawState.b || drawState == ItemDrawState.d || drawState == ItemDrawState.f || drawState == ItemDrawState.i;
+            bool focused = drawState == ItemDrawState.Focused || drawState == ItemDrawState.HotFocused || drawState == ItemDrawState.SelectedFocused || drawState == ItemDrawState.SelectedHotFocused;
             if (focused && (flags & ItemDrawFlags.FocusRectangle) == ItemDrawFlags.FocusRectangle)
             {
                 // A focused sub-item past the first gets the focus rectangle around its cell.
                 Rectangle focus = focusedColumn > 0 && focusedColumn < bounds.SubItemBounds.Count ? bounds.SubItemBounds[focusedColumn].BoundsCell : selection;
-                if (drawState == ItemDrawState.f || drawState == ItemDrawState.i)
+                if (drawState == ItemDrawState.SelectedFocused || drawState == ItemDrawState.SelectedHotFocused)
                 {
                     ControlPaint.DrawFocusRectangle(graphics, focus, SystemColors.HighlightText, SystemColors.Highlight);
                 }
@@ -308,7 +308,7 @@ namespace ComponentOwl.BetterListView
             Graphics graphics = eventArgs.Graphics;
             BetterListViewItem item = eventArgs.Item;
             BetterListViewItemBounds bounds = eventArgs.ItemBounds;
-            bool selectedActive = eventArgs.DrawSelection && (drawState == ItemDrawState.e || drawState == ItemDrawState.f || drawState == ItemDrawState.h || drawState == ItemDrawState.i);
+            bool selectedActive = eventArgs.DrawSelection && (drawState == ItemDrawState.Selected || drawState == ItemDrawState.SelectedFocused || drawState == ItemDrawState.SelectedHot || drawState == ItemDrawState.SelectedHotFocused);
             if (!bounds.a.IsEmpty)
             {
                 DrawExpandButton(graphics, bounds.a, !item.IsExpanded, false, enabled);
