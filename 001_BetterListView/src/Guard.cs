@@ -42,7 +42,7 @@ internal static class Guard
     }
 
     /// <summary>Throws <see cref="ArgumentException" /> when the value is null.</summary>
-    public static void ax(object value, string paramName, string message)
+    public static void NotNullArgument(object value, string paramName, string message)
     {
         if (value == null)
         {
@@ -51,7 +51,7 @@ internal static class Guard
     }
 
     /// <summary>Throws <see cref="ArgumentException" /> when the value is not an instance of the type.</summary>
-    public static void ay(object value, Type type, string message)
+    public static void InstanceOf(object value, Type type, string message)
     {
         if (!type.IsInstanceOfType(value))
         {
@@ -60,7 +60,7 @@ internal static class Guard
     }
 
     /// <summary>Throws <see cref="ArgumentException" /> when the value is an instance of none of the types.</summary>
-    public static void ba(object value, Type[] types, string message)
+    public static void InstanceOfAny(object value, Type[] types, string message)
     {
         foreach (Type type in types)
         {
@@ -73,7 +73,7 @@ internal static class Guard
     }
 
     /// <summary>Throws <see cref="ArgumentOutOfRangeException" /> when the value is not positive.</summary>
-    public static void bj(float value, string message)
+    public static void Positive(float value, string message)
     {
         if (!(value > 0))
         {

@@ -175,7 +175,7 @@ namespace ComponentOwl.BetterListView {
 		public float MouseWheelScrollExtent {
 			get { return mouseWheelScrollExtent; }
 			set {
-				Guard.bj(value, ResourceStrings.GetString(13878));
+				Guard.Positive(value, ResourceStrings.GetString(13878));
 				// Zero is rejected, so each wheel detent scrolls some amount. Fractions such as
 				// 0.5 are allowed.
 				Guard.Requires(value > 0f, ResourceStrings.GetString(32010));
@@ -351,7 +351,7 @@ namespace ComponentOwl.BetterListView {
 				
 
 				// Focus is only re-checked when NavigationState.ColumnIndex is positive. None always resets
-				// the column, All never does, and Auto resets it when the item's am_ flag is
+				// the column, All never does, and Auto resets it when the item's ChildItemsSelectable flag is
 				// false.
 				if (NavigationState.ColumnIndex > 0)
 				{
@@ -368,7 +368,7 @@ namespace ComponentOwl.BetterListView {
 							break;
 							
 						case BetterListViewSubItemFocusBehavior.Auto:
-							resetColumn = !((BetterListViewItem)NavigationState.Element).am_;
+							resetColumn = !((BetterListViewItem)NavigationState.Element).ChildItemsSelectable;
 							break;
 							
 						default:

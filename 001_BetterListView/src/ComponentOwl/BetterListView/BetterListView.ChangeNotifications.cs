@@ -71,14 +71,14 @@ namespace ComponentOwl.BetterListView
           {
             // The set starts with every item in the hit-test map of the current selection. Items
             // of each removed group are then taken out of it, and the remainder is passed to
-            // f_RemoveFromHitTestMap together with the groups of those items.
+            // SetSelection together with the groups of those items.
             BetterListViewItemSet itemsAboutToBeRemoved = new BetterListViewItemSet(SelectionSnapshot.HitTestItemMap.Keys);
             foreach (KeyValuePair<BetterListViewElementBase, int> element in changeInfo.Elements)
             {
               BetterListViewGroup group = (BetterListViewGroup)element.Key;
               itemsAboutToBeRemoved.RemoveRange(group.GetItemsInOrder(this));
             }
-            selectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
+            selectionSnapshot.SetSelection(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
           }
 
           // Cached checked collections depend on how items are grouped. Setting the hit-test map
@@ -139,7 +139,7 @@ namespace ComponentOwl.BetterListView
               BetterListViewItem listviewItem = (BetterListViewItem)element.Key;
               itemsAboutToBeRemoved.Remove(listviewItem);
             }
-            selectionSnapshot.f_RemoveFromHitTestMap(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
+            selectionSnapshot.SetSelection(GetItemGroups(itemsAboutToBeRemoved), itemsAboutToBeRemoved);
           }
 
           // When added items carry nested items while hasChildItems is false, or removed

@@ -691,7 +691,7 @@ namespace ComponentOwl.BetterListView
 				}
 
 				if ( GridLines != BetterListViewGridLines.None && View == BetterListViewView.Details && contentBounds.Width > 0 && contentBounds.Height > 0 )
-					ListViewPainter.ab( graphics, GridLines, columnHeaders, visibleColumnRange, selectableItems, visibleSelectableItemRange, contentBounds, ContentOrigin, ColorGridLines );
+					ListViewPainter.DrawColumnGridLines( graphics, GridLines, columnHeaders, visibleColumnRange, selectableItems, visibleSelectableItemRange, contentBounds, ContentOrigin, ColorGridLines );
 
 				for ( int itemIndex = visibleItemRange.First; itemIndex <= visibleItemRange.Last; itemIndex++ )
 				{
@@ -777,16 +777,16 @@ namespace ComponentOwl.BetterListView
 				dragColumnBounds.Offset( contentOffset );
 
 				// The drag image follows the pointer and ignores scrolling. Its left edge is the
-				// column's left, plus the scroll change since the drag began (columnDragState.c),
+				// column's left, plus the scroll change since the drag began (columnDragState.StartScrollPosition),
 				// plus the pointer's move from columnDragState.b. Example: left 100, scroll 10
 				// then 30, pointer 200 then 250, so the image left is 100 + 20 + 50 = 170.
 				Rectangle dragImageBounds = new Rectangle(
-					dragColumnBounds.BoundsOuter.Left + ( ScrollPositionHorizontal - columnDragState.c ) + ( mousePosition.X - columnDragState.b.X ),
+					dragColumnBounds.BoundsOuter.Left + ( ScrollPositionHorizontal - columnDragState.StartScrollPosition ) + ( mousePosition.X - columnDragState.StartLocation.X ),
 					dragColumnBounds.BoundsOuter.Top,
 					dragColumnBounds.BoundsOuter.Width,
 					dragColumnBounds.BoundsOuter.Height );
 
-				Bitmap dragImage = InteractionState.ColumnDragInfo.e;
+				Bitmap dragImage = InteractionState.ColumnDragInfo.Image;
 				graphics.DrawImage( dragImage, dragImageBounds, 0, 0, dragImage.Width, dragImage.Height, GraphicsUnit.Pixel );
 
 				BetterListViewColumnHeader targetColumn;

@@ -71,7 +71,7 @@ namespace ComponentOwl.BetterListView
         /// Gets the area an item covers, in content coordinates; it is redrawn when the item
         /// changes.
         /// </summary>
-        private Rectangle de(BetterListViewItem item)
+        private Rectangle GetItemInvalidationBounds(BetterListViewItem item)
         {
             return ((IBetterListViewLayoutElementDisplayable)item).LayoutBounds.BoundsOuterExtended;
         }

@@ -74,7 +74,7 @@ namespace ComponentOwl.BetterListView
             // list. In DetailsColumns view the item's paired index is sent as the child ID.
             if (newItem != null && newItem.ListView != null)
             {
-                int accessibleChildIndex = BetterListViewAccessibility.a(newItem);
+                int accessibleChildIndex = BetterListViewAccessibility.GetChildIndex(newItem);
                 if (ViewInternal == BetterListViewViewInternal.DetailsColumns)
                 {
                     AccessibilityNotifyClients(AccessibleEvents.Focus, accessibleChildIndex, newColumnIndex);
@@ -205,7 +205,7 @@ namespace ComponentOwl.BetterListView
                     Rectangle oldItemBounds;
                     if (oldItem != null)
                     {
-                        oldItemBounds = de(oldItem);
+                        oldItemBounds = GetItemInvalidationBounds(oldItem);
                         oldItemBounds.Offset(contentOrigin);
                     }
                     else
@@ -215,7 +215,7 @@ namespace ComponentOwl.BetterListView
                     Rectangle newItemBounds;
                     if (newItem != null)
                     {
-                        newItemBounds = de(newItem);
+                        newItemBounds = GetItemInvalidationBounds(newItem);
                         newItemBounds.Offset(contentOrigin);
                     }
                     else
@@ -422,7 +422,7 @@ namespace ComponentOwl.BetterListView
             // delegate, its threshold and any arguments after the first. Only its column
             // dictionary is updated. args[0] must be a dictionary of the same type, or the cast
             // throws.
-            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> pendingStyles = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)postponedCalls[actionType].b[0];
+            Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> pendingStyles = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)postponedCalls[actionType].Args[0];
             Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> newStyles = (Dictionary<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle>)args[0];
             foreach (KeyValuePair<BetterListViewColumnHeader, BetterListViewColumnHeaderAutoResizeStyle> entry in newStyles)
             {
@@ -464,7 +464,7 @@ namespace ComponentOwl.BetterListView
             }
             // A call runs only when its stored threshold is no greater than the one passed in.
             // Because of this, a Late caller can run Early entries, but not the other way round.
-            if (postponedCall.c > executionFlags)
+            if (postponedCall.Options > executionFlags)
             {
                 return false;
             }
@@ -474,7 +474,7 @@ namespace ComponentOwl.BetterListView
             postponedCalls.Remove(actionType);
             // Control.Invoke runs the delegate synchronously on the thread that owns the control's
             // handle.
-            Invoke(postponedCall.a, postponedCall.b);
+            Invoke(postponedCall.Method, postponedCall.Args);
             return true;
         }
 
@@ -497,7 +497,7 @@ namespace ComponentOwl.BetterListView
             }
             else if (state.State == BetterListViewState.ItemBeforeCheckKeyboard || state.State == BetterListViewState.ItemBeforeCheckMouse)
             {
-                region = de(state.CheckPressInfo.SubItem.Item);
+                region = GetItemInvalidationBounds(state.CheckPressInfo.SubItem.Item);
             }
             else if (state.State == BetterListViewState.ItemBeforeDrag || state.State == BetterListViewState.ItemDrag)
             {
@@ -506,7 +506,7 @@ namespace ComponentOwl.BetterListView
                     // Only active elements are added to the union.
                     if (((IBetterListViewStateElement)item).IsActive)
                     {
-                        Rectangle itemBounds = de(item);
+                        Rectangle itemBounds = GetItemInvalidationBounds(item);
                         // The union of separate rectangles also covers the gaps between them. For
                         // example, (0, 0, 10, 10) and (0, 20, 10, 10) give (0, 0, 10, 30).
                         region = region.IsEmpty ? itemBounds : Rectangle.Union(region, itemBounds);
@@ -515,7 +515,7 @@ namespace ComponentOwl.BetterListView
             }
             else if (state.State == BetterListViewState.ItemBeforeSelection || state.State == BetterListViewState.ItemSelection)
             {
-                foreach (object element in state.DragSelectionInfo.c)
+                foreach (object element in state.DragSelectionInfo.Groups)
                 {
                     if (((IBetterListViewStateElement)element).IsActive)
                     {
@@ -527,7 +527,7 @@ namespace ComponentOwl.BetterListView
                 {
                     if (((IBetterListViewStateElement)item).IsActive)
                     {
-                        Rectangle itemBounds = de(item);
+                        Rectangle itemBounds = GetItemInvalidationBounds(item);
                         region = region.IsEmpty ? itemBounds : Rectangle.Union(region, itemBounds);
                     }
                 }
@@ -582,7 +582,7 @@ namespace ComponentOwl.BetterListView
             stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30768), InteractionState.WasUnfocused));
             // Each section of the report is written only when its flag is false, so inactive parts
             // of the interaction state are left out.
-            if (!InteractionState.ColumnSelectionInfo.c)
+            if (!InteractionState.ColumnSelectionInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(30728));
@@ -591,7 +591,7 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnSelectionInfo.StartLocation));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnSelectionInfo.ColumnHeader));
             }
-            if (!InteractionState.ColumnResizeInfo.f)
+            if (!InteractionState.ColumnResizeInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(30810));
@@ -603,18 +603,18 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31133), InteractionState.ColumnResizeInfo.CurrentWidth));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31217), InteractionState.ColumnResizeInfo.SmoothResize));
             }
-            if (!InteractionState.ColumnDragInfo.a)
+            if (!InteractionState.ColumnDragInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(31171));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31188));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31171));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnDragInfo.b));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31021), InteractionState.ColumnDragInfo.c));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.ColumnDragInfo.StartLocation));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31021), InteractionState.ColumnDragInfo.StartScrollPosition));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30798), InteractionState.ColumnDragInfo.Column));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30991), InteractionState.ColumnDragInfo.e));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30991), InteractionState.ColumnDragInfo.Image));
             }
-            if (!InteractionState.CheckPressInfo.c)
+            if (!InteractionState.CheckPressInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(30728));
@@ -623,7 +623,7 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31092), InteractionState.CheckPressInfo.SubItem));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30916), Environment.NewLine, InteractionState.CheckPressInfo.Items.ToString(true)));
             }
-            if (!InteractionState.dragInfo.d)
+            if (!InteractionState.dragInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(31047));
@@ -633,7 +633,7 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31417), Environment.NewLine, InteractionState.dragInfo.Items.ToString(true)));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31374), InteractionState.dragInfo.DragOverElement));
             }
-            if (!InteractionState.DragSelectionInfo.g)
+            if (!InteractionState.DragSelectionInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(31171));
@@ -641,27 +641,27 @@ namespace ComponentOwl.BetterListView
                 stringBuilder.AppendLine(ResourceStrings.GetString(31171));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(30846), InteractionState.DragSelectionInfo.MouseDownLocation));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31481), InteractionState.DragSelectionInfo.ScrollPosition));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, InteractionState.DragSelectionInfo.c.ToString(true)));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, InteractionState.DragSelectionInfo.Groups.ToString(true)));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31271), Environment.NewLine, InteractionState.DragSelectionInfo.SelectedItems.ToString(true)));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31290), InteractionState.DragSelectionInfo.e));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31245), InteractionState.DragSelectionInfo.f));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31290), InteractionState.DragSelectionInfo.InvertSelection));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31245), InteractionState.DragSelectionInfo.ExtendSelection));
             }
-            if (!InteractionState.LabelEditInfo.c)
+            if (!InteractionState.LabelEditInfo.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(31330));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31351));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31330));
                 stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31092), InteractionState.LabelEditInfo.Target));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31300), InteractionState.LabelEditInfo.b));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31300), InteractionState.LabelEditInfo.Editor));
             }
-            if (!SelectionSnapshot.d)
+            if (!SelectionSnapshot.IsEmpty)
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine(ResourceStrings.GetString(31319));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31649));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31319));
-                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, SelectionSnapshot.p_.ToString(true)));
+                stringBuilder.AppendLine(string.Format(ResourceStrings.GetString(31437), Environment.NewLine, SelectionSnapshot.Groups.ToString(true)));
                 stringBuilder.AppendLine(ResourceStrings.GetString(31667));
                 foreach (KeyValuePair<BetterListViewItem, BetterListViewAddress> entry in SelectionSnapshot.HitTestItemMap)
                 {

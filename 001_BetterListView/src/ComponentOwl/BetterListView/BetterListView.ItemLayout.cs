@@ -34,7 +34,7 @@ namespace ComponentOwl.BetterListView
 				case BetterListViewItemBoundsPortion.Selection:
 					return itemBounds.BoundsSelection;
 				case BetterListViewItemBoundsPortion.ExpandButton:
-					return itemBounds.a;
+					return itemBounds.BoundsExpandButton;
 				case BetterListViewItemBoundsPortion.CheckBox:
 					return itemBounds.SubItemBounds[0].BoundsCheckBox;
 				default:
@@ -126,20 +126,20 @@ namespace ComponentOwl.BetterListView
 				if (searchAll)
 				{
 					// No range is passed, so the search is not limited to the cached range.
-					foundItem = layoutItems.b(selectableItems, layoutPoint, true);
+					foundItem = layoutItems.FindNearestItem(selectableItems, layoutPoint, true);
 				}
 				else
 				{
-					foundItem = layoutItems.a(selectableItems, layoutPoint, visibleSelectableItemRange.First, visibleSelectableItemRange.Last, true);
+					foundItem = layoutItems.FindItem(selectableItems, layoutPoint, visibleSelectableItemRange.First, visibleSelectableItemRange.Last, true);
 				}
 			}
 			else if (searchAll)
 			{
-				foundItem = layoutItems.b(visibleItems, layoutPoint, true);
+				foundItem = layoutItems.FindNearestItem(visibleItems, layoutPoint, true);
 			}
 			else
 			{
-				foundItem = layoutItems.a(visibleItems, layoutPoint, visibleItemRange.First, visibleItemRange.Last, true);
+				foundItem = layoutItems.FindItem(visibleItems, layoutPoint, visibleItemRange.First, visibleItemRange.Last, true);
 			}
 
 			if (foundItem == null)
@@ -198,7 +198,7 @@ namespace ComponentOwl.BetterListView
 
 			if (columnHeaders.Count != 0)
 			{
-				layoutsDetailsColumns.e(columnHeaders, 0, columnHeaders.Count - 1);
+				layoutsDetailsColumns.PlaceColumns(columnHeaders, 0, columnHeaders.Count - 1);
 			}
 
 			// Grouped layout places the items itself through CurrentLayoutItems, so returning here
@@ -206,7 +206,7 @@ namespace ComponentOwl.BetterListView
 			if (ShowGroups && visibleGroups.Count != 0)
 			{
 				BetterListViewLayoutGroups layoutGroups = CurrentLayoutGroups;
-				layoutGroups.j(
+				layoutGroups.PlaceGroups(
 					visibleGroups,
 					visibleItems,
 					columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).LayoutBounds : null,
@@ -226,7 +226,7 @@ namespace ComponentOwl.BetterListView
 			((IBetterListViewLayoutElementDisplayable)visibleGroups[0]).LayoutBounds.Reset();
 
 			BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
-			layoutItems.j(
+			layoutItems.PlaceItems(
 				visibleItems,
 				columnHeaders.Count != 0 ? (BetterListViewColumnHeaderBounds)((IBetterListViewLayoutElementDisplayable)columnHeaders[0]).LayoutBounds : null,
 				0,
@@ -450,7 +450,7 @@ namespace ComponentOwl.BetterListView
 				{
 					// Clamps the previous range into the current column count. An inverted result
 					// collapses to its middle, so 6..2 becomes 4..4. The range is only a seed, and
-					// layoutsDetailsColumns.j's result replaces it.
+					// layoutsDetailsColumns.GetVisibleRange's result replaces it.
 					firstColumn = Math.Min(Math.Max(visibleColumnRange.First, 0), columnHeaders.Count - 1);
 					lastColumn = Math.Min(Math.Max(visibleColumnRange.Last, 0), columnHeaders.Count - 1);
 
@@ -464,7 +464,7 @@ namespace ComponentOwl.BetterListView
 					visibleColumnRange = new VisibleRange(firstColumn, lastColumn);
 				}
 
-				visibleColumnRange = layoutsDetailsColumns.j(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
+				visibleColumnRange = layoutsDetailsColumns.GetVisibleRange(columnHeaders, HeaderBounds, ContentOffset, firstColumn, lastColumn);
 			}
 			else
 			{
@@ -504,7 +504,7 @@ namespace ComponentOwl.BetterListView
 				visibleItemRange = new VisibleRange(firstItem, lastItem);
 
 				BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
-				visibleItemRange = layoutItems.j(visibleItems, BoundsContent, ContentOrigin, firstItem, lastItem);
+				visibleItemRange = layoutItems.GetVisibleRange(visibleItems, BoundsContent, ContentOrigin, firstItem, lastItem);
 
 				if (!visibleItemRange.IsEmpty)
 				{
@@ -551,7 +551,7 @@ namespace ComponentOwl.BetterListView
 						// hasSelectable.
 						if (item.IsSelectable)
 						{
-							int selectionIndex = ((IBetterListViewLayoutElementSelectable)item).x;
+							int selectionIndex = ((IBetterListViewLayoutElementSelectable)item).SelectionIndex;
 							minSelectionIndex = Math.Min(minSelectionIndex, selectionIndex);
 							maxSelectionIndex = Math.Max(maxSelectionIndex, selectionIndex);
 							hasSelectable = true;
@@ -600,7 +600,7 @@ namespace ComponentOwl.BetterListView
 				}
 
 				visibleGroupRange = new VisibleRange(firstGroup, lastGroup);
-				visibleGroupRange = CurrentLayoutGroups.j(visibleGroups, BoundsContent, ContentOrigin, firstGroup, lastGroup);
+				visibleGroupRange = CurrentLayoutGroups.GetVisibleRange(visibleGroups, BoundsContent, ContentOrigin, firstGroup, lastGroup);
 
 				if (!visibleGroupRange.IsEmpty)
 				{
@@ -694,7 +694,7 @@ namespace ComponentOwl.BetterListView
 
 				foreach (BetterListViewItem item in itemsOfGroup)
 				{
-					if (item.ak_)
+					if (item.IsInLayout)
 					{
 						visibleCount++;
 					}
@@ -714,7 +714,7 @@ namespace ComponentOwl.BetterListView
 
 					foreach (BetterListViewItem item in itemsOfGroup)
 					{
-						if (item.ak_)
+						if (item.IsInLayout)
 						{
 							visibleCount++;
 						}
@@ -736,7 +736,7 @@ namespace ComponentOwl.BetterListView
 					ReadOnlyCollection<BetterListViewItem> groupContent = pair.Value;
 
 					((IBetterListViewLayoutElementDisplayable)group).DisplayIndex = groupIndex;
-					((IBetterListViewLayoutElementSelectable)group).x = groupIndex;
+					((IBetterListViewLayoutElementSelectable)group).SelectionIndex = groupIndex;
 					((IBetterListViewStateElement)group).ChangeState(ElementStateChange.Activate);
 					layoutGroups.Add(group);
 
@@ -751,24 +751,24 @@ namespace ComponentOwl.BetterListView
 						// 4..6. A group that placed nothing gets -1..-1.
 						if (itemIndex != nextItemIndex)
 						{
-							group.w_ = itemIndex;
-							group.x_ = nextItemIndex - 1;
+							group.FirstLayoutIndex = itemIndex;
+							group.LastLayoutIndex = nextItemIndex - 1;
 						}
 						else
 						{
-							group.w_ = -1;
-							group.x_ = -1;
+							group.FirstLayoutIndex = -1;
+							group.LastLayoutIndex = -1;
 						}
 
 						if (selectionIndex != nextSelectionIndex)
 						{
-							group.y_ = selectionIndex;
-							group.z_ = nextSelectionIndex - 1;
+							group.FirstSelectionIndex = selectionIndex;
+							group.LastSelectionIndex = nextSelectionIndex - 1;
 						}
 						else
 						{
-							group.y_ = -1;
-							group.z_ = -1;
+							group.FirstSelectionIndex = -1;
+							group.LastSelectionIndex = -1;
 						}
 
 						itemIndex = nextItemIndex;
@@ -776,10 +776,10 @@ namespace ComponentOwl.BetterListView
 					}
 					else
 					{
-						group.w_ = -1;
-						group.x_ = -1;
-						group.y_ = -1;
-						group.z_ = -1;
+						group.FirstLayoutIndex = -1;
+						group.LastLayoutIndex = -1;
+						group.FirstSelectionIndex = -1;
+						group.LastSelectionIndex = -1;
 					}
 
 					groupIndex++;
@@ -788,17 +788,17 @@ namespace ComponentOwl.BetterListView
 			else if (Items.Count != 0)
 			{
 				((IBetterListViewLayoutElementDisplayable)defaultGroup).DisplayIndex = 0;
-				((IBetterListViewLayoutElementSelectable)defaultGroup).x = 0;
+				((IBetterListViewLayoutElementSelectable)defaultGroup).SelectionIndex = 0;
 				((IBetterListViewStateElement)defaultGroup).ChangeState(ElementStateChange.Activate);
 				layoutGroups.Add(defaultGroup);
 
 				LayoutItemsRecursive(defaultGroup, Items, View == BetterListViewView.Details, true, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
 
 				// With no item placed, this gives 0..-1, an empty inclusive range.
-				defaultGroup.w_ = 0;
-				defaultGroup.x_ = layoutItems.Count - 1;
-				defaultGroup.y_ = 0;
-				defaultGroup.z_ = layoutSelectableItems.Count - 1;
+				defaultGroup.FirstLayoutIndex = 0;
+				defaultGroup.LastLayoutIndex = layoutItems.Count - 1;
+				defaultGroup.FirstSelectionIndex = 0;
+				defaultGroup.LastSelectionIndex = layoutSelectableItems.Count - 1;
 			}
 
 			visibleGroups = new ReadOnlyCollection<BetterListViewGroup>(layoutGroups);
@@ -829,7 +829,7 @@ namespace ComponentOwl.BetterListView
 
 			foreach (BetterListViewItem item in items)
 			{
-				if (!item.ak_)
+				if (!item.IsInLayout)
 				{
 					continue;
 				}
@@ -848,7 +848,7 @@ namespace ComponentOwl.BetterListView
 					continue;
 				}
 
-				int subItemCount = currentLayoutItems.n(item, columnCount);
+				int subItemCount = currentLayoutItems.GetSubItemCount(item, columnCount);
 
 				// Bounds are reallocated only when the sub-item count changes. Otherwise the
 				// existing object is reused.
@@ -865,12 +865,12 @@ namespace ComponentOwl.BetterListView
 				// layoutSelectableItems.
 				if (selectable && item.IsSelectable)
 				{
-					selectableElement.x = selectionIndex++;
+					selectableElement.SelectionIndex = selectionIndex++;
 					layoutSelectableItems.Add(item);
 				}
 				else
 				{
-					selectableElement.x = -1;
+					selectableElement.SelectionIndex = -1;
 				}
 
 				if (item.ChildItems.Count == 0 || !detailsView)
@@ -885,8 +885,8 @@ namespace ComponentOwl.BetterListView
 				if (item.IsExpanded)
 				{
 					// A child is selectable only when every ancestor was selectable and this
-					// item's am_ holds.
-					LayoutItemsRecursive(group, item.ChildItems, true, selectable && item.am_, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
+					// item's ChildItemsSelectable holds.
+					LayoutItemsRecursive(group, item.ChildItems, true, selectable && item.ChildItemsSelectable, ref layoutItems, ref layoutSelectableItems, ref itemIndex, ref selectionIndex, ref hasChildItems);
 				}
 			}
 		}

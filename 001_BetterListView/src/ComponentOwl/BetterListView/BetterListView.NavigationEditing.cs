@@ -67,14 +67,14 @@ namespace ComponentOwl.BetterListView {
 			BetterListViewGroup group = (BetterListViewGroup)current.Element;
 			switch (direction) {
 				case BetterListViewTargetElement.Up: {
-					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					if (this.CircularSelection) {
 						index = currentIndex > 0 ? currentIndex - 1 : this.visibleGroups.Count - 1;
 						BetterListViewGroup previousGroup = this.visibleGroups[index];
 						// If the wrap lands on the default group while its header is hidden and it
-						// has no z_ item, the wrap goes on to the last group instead.
-						if (object.ReferenceEquals(previousGroup, this.defaultGroup) && !this.ShowDefaultGroupHeader && previousGroup.z_ == -1) {
+						// has no LastSelectionIndex item, the wrap goes on to the last group instead.
+						if (object.ReferenceEquals(previousGroup, this.defaultGroup) && !this.ShowDefaultGroupHeader && previousGroup.LastSelectionIndex == -1) {
 							index = this.visibleGroups.Count - 1;
 						}
 					}
@@ -85,8 +85,8 @@ namespace ComponentOwl.BetterListView {
 					// one is visible.
 					if (index >= 0 && index != currentIndex) {
 						BetterListViewGroup targetGroup = this.visibleGroups[index];
-						if (targetGroup.IsExpanded && targetGroup.z_ != -1) {
-							return new BetterListViewNavigationState(this.selectableItems[targetGroup.z_], 0);
+						if (targetGroup.IsExpanded && targetGroup.LastSelectionIndex != -1) {
+							return new BetterListViewNavigationState(this.selectableItems[targetGroup.LastSelectionIndex], 0);
 						}
 						else if (this.ShouldShowGroupHeader(targetGroup)) {
 							return new BetterListViewNavigationState(targetGroup);
@@ -100,7 +100,7 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				case BetterListViewTargetElement.Down: {
-					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					if (this.CircularSelection) {
 						index = currentIndex < this.visibleGroups.Count - 1 ? currentIndex + 1 : 0;
@@ -113,8 +113,8 @@ namespace ComponentOwl.BetterListView {
 						// This tests the current group, not the target. Down from the header of an
 						// expanded group with items enters that group's first item; only otherwise
 						// does focus go to the next header.
-						if (group.IsExpanded && group.y_ != -1) {
-							return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
+						if (group.IsExpanded && group.FirstSelectionIndex != -1) {
+							return new BetterListViewNavigationState(this.selectableItems[group.FirstSelectionIndex], 0);
 						}
 						else if (this.ShouldShowGroupHeader(targetGroup)) {
 							return new BetterListViewNavigationState(targetGroup);
@@ -125,8 +125,8 @@ namespace ComponentOwl.BetterListView {
 					}
 					// Also reached from the last group when there is no wrap, so Down from its
 					// header still enters its items.
-					if (group.IsExpanded && group.y_ != -1) {
-						return new BetterListViewNavigationState(this.selectableItems[group.y_], 0);
+					if (group.IsExpanded && group.FirstSelectionIndex != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[group.FirstSelectionIndex], 0);
 					}
 					return current;
 				}
@@ -136,7 +136,7 @@ namespace ComponentOwl.BetterListView {
 					if (this.CurrentLayoutGroups.OrientationVertical) {
 						return current;
 					}
-					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					if (this.CircularSelection) {
 						index = currentIndex > 0 ? currentIndex - 1 : this.visibleGroups.Count - 1;
@@ -161,7 +161,7 @@ namespace ComponentOwl.BetterListView {
 					if (this.CurrentLayoutGroups.OrientationVertical) {
 						return current;
 					}
-					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int currentIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					if (this.CircularSelection) {
 						index = currentIndex < this.visibleGroups.Count - 1 ? currentIndex + 1 : 0;
@@ -185,9 +185,9 @@ namespace ComponentOwl.BetterListView {
 				case BetterListViewTargetElement.PageUp: {
 					BetterListViewGroup previousGroup = null;
 					// Only groups that have items and a shown header count as paging anchors.
-					for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+					for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex - 1; index >= 0; --index) {
 						BetterListViewGroup targetGroup = this.visibleGroups[index];
-						if (targetGroup.y_ != -1 && this.ShouldShowGroupHeader(targetGroup)) {
+						if (targetGroup.FirstSelectionIndex != -1 && this.ShouldShowGroupHeader(targetGroup)) {
 							previousGroup = targetGroup;
 							break;
 						}
@@ -196,13 +196,13 @@ namespace ComponentOwl.BetterListView {
 						// Paging starts from the current group's first item, or from the previous
 						// group's last item when the current group has none. It then defers to
 						// item paging.
-						BetterListViewItem betterListViewItem = this.selectableItems[group.y_ != -1 ? group.y_ : previousGroup.z_];
+						BetterListViewItem betterListViewItem = this.selectableItems[group.FirstSelectionIndex != -1 ? group.FirstSelectionIndex : previousGroup.LastSelectionIndex];
 						return this.FindItemNavigationTarget(new BetterListViewNavigationState(betterListViewItem, 0), BetterListViewTargetElement.PageUp);
 					}
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the first visible group.
-							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.visibleGroupRange.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.GetAdjacentGroup(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).SelectionIndex, this.contentExtent.ElementsPerRow, this.visibleGroupRange.PageSize, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageUp) ?? this.visibleGroups[0];
 							if (this.ShouldShowGroupHeader(targetGroup)) {
 								return new BetterListViewNavigationState(targetGroup);
 							}
@@ -217,21 +217,21 @@ namespace ComponentOwl.BetterListView {
 				}
 				case BetterListViewTargetElement.PageDown: {
 					BetterListViewGroup nextGroup = null;
-					for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+					for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex + 1; index < this.visibleGroups.Count; ++index) {
 						BetterListViewGroup targetGroup = this.visibleGroups[index];
-						if (targetGroup.y_ != -1 && this.ShouldShowGroupHeader(targetGroup)) {
+						if (targetGroup.FirstSelectionIndex != -1 && this.ShouldShowGroupHeader(targetGroup)) {
 							nextGroup = targetGroup;
 							break;
 						}
 					}
 					if (nextGroup != null) {
-						BetterListViewItem betterListViewItem = this.selectableItems[group.y_ != -1 ? group.y_ : nextGroup.z_];
+						BetterListViewItem betterListViewItem = this.selectableItems[group.FirstSelectionIndex != -1 ? group.FirstSelectionIndex : nextGroup.LastSelectionIndex];
 						return this.FindItemNavigationTarget(new BetterListViewNavigationState(betterListViewItem, 0), BetterListViewTargetElement.PageDown);
 					}
 					else {
 						if ((this.GroupHeaderBehavior & BetterListViewGroupHeaderBehavior.KeyboardFocus) == BetterListViewGroupHeaderBehavior.KeyboardFocus) {
 							// When d returns null, ?? falls back to the last visible group.
-							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.d(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).x, this.contentExtent.a, this.visibleGroupRange.c, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
+							BetterListViewGroup targetGroup = this.CurrentLayoutGroups.GetAdjacentGroup(this.visibleGroups, ((IBetterListViewLayoutElementSelectable)group).SelectionIndex, this.contentExtent.ElementsPerRow, this.visibleGroupRange.PageSize, 0, this.visibleGroups.Count - 1, BetterListViewTargetElement.PageDown) ?? this.visibleGroups[this.visibleGroups.Count - 1];
 							if (this.ShouldShowGroupHeader(targetGroup)) {
 								return new BetterListViewNavigationState(targetGroup);
 							}
@@ -246,8 +246,8 @@ namespace ComponentOwl.BetterListView {
 				}
 				case BetterListViewTargetElement.Home: {
 					BetterListViewGroup firstGroup = this.visibleGroups[0];
-					if (firstGroup.y_ != -1) {
-						return new BetterListViewNavigationState(this.selectableItems[firstGroup.y_], 0);
+					if (firstGroup.FirstSelectionIndex != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[firstGroup.FirstSelectionIndex], 0);
 					}
 					else if (this.ShouldShowGroupHeader(firstGroup)) {
 						return new BetterListViewNavigationState(firstGroup);
@@ -258,8 +258,8 @@ namespace ComponentOwl.BetterListView {
 				}
 				case BetterListViewTargetElement.End: {
 					BetterListViewGroup lastGroup = this.visibleGroups[this.visibleGroups.Count - 1];
-					if (lastGroup.z_ != -1) {
-						return new BetterListViewNavigationState(this.selectableItems[lastGroup.z_], 0);
+					if (lastGroup.LastSelectionIndex != -1) {
+						return new BetterListViewNavigationState(this.selectableItems[lastGroup.LastSelectionIndex], 0);
 					}
 					else if (this.ShouldShowGroupHeader(lastGroup)) {
 						return new BetterListViewNavigationState(lastGroup);
@@ -277,18 +277,18 @@ namespace ComponentOwl.BetterListView {
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
 			BetterListViewLayoutItems layoutItems = this.CurrentLayoutItems;
 			int pageSize;
-			// The page size is visibleItemRange.c when items are shown, visibleGroupRange.c when only
+			// The page size is visibleItemRange.PageSize when items are shown, visibleGroupRange.PageSize when only
 			// headers are shown, and 0 otherwise. For the in-group search it is capped at
 			// selectableItems.Count.
 			if (this.ShowItems)
-				pageSize = this.visibleItemRange.c;
+				pageSize = this.visibleItemRange.PageSize;
 			else if (this.ShowGroupHeaders)
-				pageSize = this.visibleGroupRange.c;
+				pageSize = this.visibleGroupRange.PageSize;
 			else
 				pageSize = 0;
-			// The in-group search through d runs only when the group has both y_ and z_ set.
+			// The in-group search through GetAdjacentItem runs only when the group has both FirstSelectionIndex and LastSelectionIndex set.
 			// Otherwise navigation falls through to the cross-group cases below.
-			BetterListViewItem target = group.y_ != -1 && group.z_ != -1 ? layoutItems.d(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).x, group.BoundsCache.a, Math.Min(pageSize, this.selectableItems.Count), group.y_, group.z_, direction) : null;
+			BetterListViewItem target = group.FirstSelectionIndex != -1 && group.LastSelectionIndex != -1 ? layoutItems.GetAdjacentItem(this.selectableItems, ((IBetterListViewLayoutElementSelectable)item).SelectionIndex, group.BoundsCache.ElementsPerRow, Math.Min(pageSize, this.selectableItems.Count), group.FirstSelectionIndex, group.LastSelectionIndex, direction) : null;
 			if (target != null) {
 				int columnIndex;
 				switch (this.SubItemFocusBehavior) {
@@ -299,8 +299,8 @@ namespace ComponentOwl.BetterListView {
 						columnIndex = current.ColumnIndex;
 						break;
 					case BetterListViewSubItemFocusBehavior.Auto:
-						// Auto keeps the column only when the target's am_ is set.
-						columnIndex = target.am_ ? current.ColumnIndex : 0;
+						// Auto keeps the column only when the target's ChildItemsSelectable is set.
+						columnIndex = target.ChildItemsSelectable ? current.ColumnIndex : 0;
 						break;
 					default:
 						throw new ApplicationException(string.Format(ResourceStrings.GetString(31901), this.SubItemFocusBehavior));
@@ -310,15 +310,15 @@ namespace ComponentOwl.BetterListView {
 			}
 			switch (direction) {
 				case BetterListViewTargetElement.Up: {
-					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int startIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					// Moves to the previous group, wrapping when circular, until it finds a shown
-					// header or a group with a z_ item. In circular mode it stops after a full
+					// header or a group with a LastSelectionIndex item. In circular mode it stops after a full
 					// lap.
 					do {
 						if (this.ShouldShowGroupHeader(group))
 							return new BetterListViewNavigationState(group);
-						index = ((IBetterListViewLayoutElementSelectable)group).x;
+						index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 						if (this.CircularSelection) {
 							index = index == 0 ? this.visibleGroups.Count - 1 : index - 1;
 						}
@@ -328,17 +328,17 @@ namespace ComponentOwl.BetterListView {
 							index--;
 						}
 						group = this.visibleGroups[index];
-						if (group.z_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.z_], current.ColumnIndex);
+						if (group.LastSelectionIndex != -1)
+							return new BetterListViewNavigationState(this.selectableItems[group.LastSelectionIndex], current.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
 					return current;
 				}
 				case BetterListViewTargetElement.Down: {
-					int startIndex = ((IBetterListViewLayoutElementSelectable)group).x;
+					int startIndex = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 					int index;
 					// This mirrors Up: a shown header is taken before the next group's first item.
 					do {
-						index = ((IBetterListViewLayoutElementSelectable)group).x;
+						index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex;
 						if (this.CircularSelection) {
 							index = index < this.visibleGroups.Count - 1 ? index + 1 : 0;
 						}
@@ -350,17 +350,17 @@ namespace ComponentOwl.BetterListView {
 						group = this.visibleGroups[index];
 						if (this.ShouldShowGroupHeader(group))
 							return new BetterListViewNavigationState(group);
-						if (group.y_ != -1)
-							return new BetterListViewNavigationState(this.selectableItems[group.y_], current.ColumnIndex);
+						if (group.FirstSelectionIndex != -1)
+							return new BetterListViewNavigationState(this.selectableItems[group.FirstSelectionIndex], current.ColumnIndex);
 					} while (!this.CircularSelection || index != startIndex);
 					return current;
 				}
 				case BetterListViewTargetElement.Left: {
 					BetterListViewGroup previousGroup = null;
 					if (this.CircularSelection) {
-						for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex - 1; index >= 0; --index) {
 							BetterListViewGroup candidate = this.visibleGroups[index];
-							if (candidate.y_ != -1) {
+							if (candidate.FirstSelectionIndex != -1) {
 								previousGroup = candidate;
 								break;
 							}
@@ -368,9 +368,9 @@ namespace ComponentOwl.BetterListView {
 						if (previousGroup == null) {
 							// The wrap search runs down to the current group's own index, so it
 							// can end on the item's own group.
-							for (int index = this.visibleGroups.Count - 1; index >= ((IBetterListViewLayoutElementSelectable)group).x; --index) {
+							for (int index = this.visibleGroups.Count - 1; index >= ((IBetterListViewLayoutElementSelectable)group).SelectionIndex; --index) {
 								BetterListViewGroup candidate = this.visibleGroups[index];
-								if (candidate.y_ != -1) {
+								if (candidate.FirstSelectionIndex != -1) {
 									previousGroup = candidate;
 									break;
 								}
@@ -378,9 +378,9 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					else {
-						for (int index = ((IBetterListViewLayoutElementSelectable)group).x - 1; index >= 0; --index) {
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex - 1; index >= 0; --index) {
 							BetterListViewGroup candidate = this.visibleGroups[index];
-							if (candidate.y_ != -1) {
+							if (candidate.FirstSelectionIndex != -1) {
 								previousGroup = candidate;
 								break;
 							}
@@ -388,13 +388,13 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (previousGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[previousGroup.z_], current.ColumnIndex);
-						// Worked example: previousGroup w_=10, x_=21, aa_.a=4 gives 21 - (11 % 4)
-						// = 18. An item at 13 in a group with w_=5 and aa_.a=4 adds (13 - 5) % 4 =
-						// 0, so targetIndex = 18. The result is capped at x_ and then stepped back past
+							return new BetterListViewNavigationState(this.selectableItems[previousGroup.LastSelectionIndex], current.ColumnIndex);
+						// Worked example: previousGroup FirstLayoutIndex=10, LastLayoutIndex=21, LayoutInfo.ItemsPerRow=4 gives 21 - (11 % 4)
+						// = 18. An item at 13 in a group with FirstLayoutIndex=5 and LayoutInfo.ItemsPerRow=4 adds (13 - 5) % 4 =
+						// 0, so targetIndex = 18. The result is capped at LastLayoutIndex and then stepped back past
 						// entries whose IsSelectable is false.
-						int targetIndex = previousGroup.x_ - (previousGroup.x_ - previousGroup.w_) % previousGroup.BoundsCache.a + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
-						targetIndex = Math.Min(targetIndex, previousGroup.x_);
+						int targetIndex = previousGroup.LastLayoutIndex - (previousGroup.LastLayoutIndex - previousGroup.FirstLayoutIndex) % previousGroup.BoundsCache.ElementsPerRow + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.FirstLayoutIndex) % group.BoundsCache.ElementsPerRow;
+						targetIndex = Math.Min(targetIndex, previousGroup.LastLayoutIndex);
 						while (targetIndex >= 0 && !this.visibleItems[targetIndex].IsSelectable)
 							--targetIndex;
 						if (targetIndex >= 0)
@@ -408,17 +408,17 @@ namespace ComponentOwl.BetterListView {
 				case BetterListViewTargetElement.Right: {
 					BetterListViewGroup nextGroup = null;
 					if (this.CircularSelection) {
-						for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex + 1; index < this.visibleGroups.Count; ++index) {
 							BetterListViewGroup candidate = this.visibleGroups[index];
-							if (candidate.y_ != -1) {
+							if (candidate.FirstSelectionIndex != -1) {
 								nextGroup = candidate;
 								break;
 							}
 						}
 						if (nextGroup == null) {
-							for (int index = 0; index <= ((IBetterListViewLayoutElementSelectable)group).x; ++index) {
+							for (int index = 0; index <= ((IBetterListViewLayoutElementSelectable)group).SelectionIndex; ++index) {
 								BetterListViewGroup candidate = this.visibleGroups[index];
-								if (candidate.y_ != -1) {
+								if (candidate.FirstSelectionIndex != -1) {
 									nextGroup = candidate;
 									break;
 								}
@@ -426,9 +426,9 @@ namespace ComponentOwl.BetterListView {
 						}
 					}
 					else {
-						for (int index = ((IBetterListViewLayoutElementSelectable)group).x + 1; index < this.visibleGroups.Count; ++index) {
+						for (int index = ((IBetterListViewLayoutElementSelectable)group).SelectionIndex + 1; index < this.visibleGroups.Count; ++index) {
 							BetterListViewGroup candidate = this.visibleGroups[index];
-							if (candidate.y_ != -1) {
+							if (candidate.FirstSelectionIndex != -1) {
 								nextGroup = candidate;
 								break;
 							}
@@ -436,12 +436,12 @@ namespace ComponentOwl.BetterListView {
 					}
 					if (nextGroup != null) {
 						if (layoutItems.OrientationVertical)
-							return new BetterListViewNavigationState(this.selectableItems[nextGroup.y_], current.ColumnIndex);
-						// This applies the same offset toward the next group. With nextGroup.w_=30
-						// and an offset of 3, targetIndex is 33, which is then capped at nextGroup.x_ and
+							return new BetterListViewNavigationState(this.selectableItems[nextGroup.FirstSelectionIndex], current.ColumnIndex);
+						// This applies the same offset toward the next group. With nextGroup.FirstLayoutIndex=30
+						// and an offset of 3, targetIndex is 33, which is then capped at nextGroup.LastLayoutIndex and
 						// stepped forward past entries whose IsSelectable is false.
-						int targetIndex = nextGroup.w_ + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.w_) % group.BoundsCache.a;
-						targetIndex = Math.Min(targetIndex, nextGroup.x_);
+						int targetIndex = nextGroup.FirstLayoutIndex + (((IBetterListViewLayoutElementDisplayable)item).DisplayIndex - group.FirstLayoutIndex) % group.BoundsCache.ElementsPerRow;
+						targetIndex = Math.Min(targetIndex, nextGroup.LastLayoutIndex);
 						while (targetIndex < this.visibleItems.Count && !this.visibleItems[targetIndex].IsSelectable)
 							++targetIndex;
 						if (targetIndex < this.visibleItems.Count)
@@ -585,14 +585,14 @@ namespace ComponentOwl.BetterListView {
 			if (this.InteractionState.State == BetterListViewState.LabelEditInit || this.InteractionState.State == BetterListViewState.LabelEdit) {
 				InteractionState state = this.InteractionState;
 				EditSession session = state.LabelEditInfo;
-				IBetterListViewEmbeddedControl editor = session.b;
-				IBetterListViewEmbeddedControlExtended extendedEditor = session.b as IBetterListViewEmbeddedControlExtended;
+				IBetterListViewEmbeddedControl editor = session.Editor;
+				IBetterListViewEmbeddedControlExtended extendedEditor = session.Editor as IBetterListViewEmbeddedControlExtended;
 				// Only an editor already in LabelEdit state can refuse, and only when the end is
 				// not forced. Returning false leaves the edit open and the state unchanged.
 				if (this.InteractionState.State == BetterListViewState.LabelEdit && !force && extendedEditor != null && !extendedEditor.RequestEndEdit())
 					return false;
 				state.State = BetterListViewState.Normal;
-				state.LabelEditInfo = EditSession.tx;
+				state.LabelEditInfo = EditSession.Empty;
 				if (editor != null) {
 					try {
 						this.BeginUpdate();
@@ -604,7 +604,7 @@ namespace ComponentOwl.BetterListView {
 						// so their handlers run with no edit active.
 						this.SetInteractionState(state);
 						// The cancel flag is the inverse of accept.
-						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!accept, session.b.LabelText, session.Target);
+						BetterListViewLabelEditCancelEventArgs e = new BetterListViewLabelEditCancelEventArgs(!accept, session.Editor.LabelText, session.Target);
 						this.OnAfterLabelEditCancel(e);
 						// This is checked again because AfterLabelEditCancel handlers run in
 						// between and may have taken the subitem out of this list view.
@@ -616,7 +616,7 @@ namespace ComponentOwl.BetterListView {
 							itemIndex = session.Target.Item.Index;
 							subItemIndex = session.Target.Index;
 							if (!e.CancelEdit) {
-								session.b.SetData(session.Target, e.Label);
+								session.Editor.SetData(session.Target, e.Label);
 								// Item and subitem are looked up again by the indexes taken before
 								// SetData. When either index is now out of range, the session
 								// subitem becomes null.
@@ -633,14 +633,14 @@ namespace ComponentOwl.BetterListView {
 							// && binds tighter than ||, so column 0 follows LabelEditModeItems and
 							// every other column follows LabelEditModeSubItems.
 							if (subItemIndex == 0 && this.LabelEditModeItems == BetterListViewLabelEditMode.CustomControl || subItemIndex != 0 && this.LabelEditModeSubItems == BetterListViewLabelEditMode.CustomControl)
-								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, session.Target, session.b));
+								this.OnAfterLabelEditEmbeddedControl(new BetterListViewAfterLabelEditEmbeddedControlEventArgs(e.CancelEdit, e.Label, session.Target, session.Editor));
 						}
 						else {
 							itemIndex = 0;
 							subItemIndex = 0;
 						}
 						this.OnAfterLabelEdit(e);
-						Control control = (Control) session.b;
+						Control control = (Control) session.Editor;
 						// The keyboard goes back to the list when its editor had it.
 						if (control.ContainsFocus) this.Focus();
 						this.Controls.Remove(control);
@@ -648,8 +648,8 @@ namespace ComponentOwl.BetterListView {
 						// links into this list view.
 						control.Leave -= this.editLeaveHandler;
 						control.LostFocus -= this.editLostFocusHandler;
-						session.b.RequestAccept -= this.editAcceptHandler;
-						session.b.RequestCancel -= this.editCancelHandler;
+						session.Editor.RequestAccept -= this.editAcceptHandler;
+						session.Editor.RequestCancel -= this.editCancelHandler;
 						control.Dispose();
 						if (isOwnTarget)
 							this.ResumeSort(!this.sortList.Contains(subItemIndex));
@@ -701,7 +701,7 @@ namespace ComponentOwl.BetterListView {
 					// When no editor is supplied, the pending edit is ended as forced, so no
 					// refusal is possible.
 					if (embeddedControl != null) {
-						Guard.ay(embeddedControl, typeof(Control), ResourceStrings.GetString(32140));
+						Guard.InstanceOf(embeddedControl, typeof(Control), ResourceStrings.GetString(32140));
 						embeddedControl.SetSize(subItem, controlPlacement);
 						Control control = (Control) embeddedControl;
 						control.Leave += this.editLeaveHandler;
@@ -772,7 +772,7 @@ namespace ComponentOwl.BetterListView {
 							// control gives 0.
 							control.Location = new Point(Math.Max(Math.Min(requestArgs.ControlPlacement.Bounds.Left + offsetX, boundsContent.Right - control.Width), boundsContent.Left), Math.Max(Math.Min(requestArgs.ControlPlacement.Bounds.Top + offsetY, boundsContent.Bottom - control.Height), boundsContent.Top));
 							session.Target = subItem;
-							session.b = embeddedControl;
+							session.Editor = embeddedControl;
 							state.State = BetterListViewState.LabelEdit;
 							state.LabelEditInfo = session;
 							this.RefreshView();

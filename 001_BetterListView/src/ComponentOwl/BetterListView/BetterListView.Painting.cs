@@ -450,7 +450,7 @@ namespace ComponentOwl.BetterListView
 		{
 			// When either check is true, this paint is dropped in favor of a full remeasure and
 			// refresh, and base painting waits for the next paint.
-			if (ListViewPainter.g() || BetterListViewImageUtil.a())
+			if (ListViewPainter.IsThemeChanged() || BetterListViewImageUtil.ImagesNeedRemeasure())
 			{
 				// invalidate whole control
 				foreach (BetterListViewItem item in this)
@@ -490,7 +490,7 @@ namespace ComponentOwl.BetterListView
 			// Layouts without expandable groups treat every group as expanded.
 			bool expanded = CurrentLayoutGroups.AllowsExpandableGroups ? group.IsExpanded : true;
 
-			bool selected = SelectionSnapshot.p_.Contains(group);
+			bool selected = SelectionSnapshot.Groups.Contains(group);
 			bool enabled = Enabled;
 
 			// Later assignments override earlier ones, so selection outranks hot and hot outranks

@@ -320,7 +320,7 @@ namespace ComponentOwl.BetterListView
 				{
 					// perform sorting
 					sortList = (BetterListViewSortList)value.Clone();
-					sortList.a(Columns);
+					sortList.RemoveMissingColumns(Columns);
 					ApplySort(false, false);
 					RefreshView();
 				}
@@ -689,7 +689,7 @@ namespace ComponentOwl.BetterListView
 				// The type is checked only for non-null values. Null is allowed and unbinds the
 				// control.
 				if (value != null)
-					Guard.ba(value, new[] { typeof(IList), typeof(IListSource) }, ResourceStrings.GetString(13878));
+					Guard.InstanceOfAny(value, new[] { typeof(IList), typeof(IListSource) }, ResourceStrings.GetString(13878));
 
 				// Assigning the same reference again does not rebind.
 				if (ReferenceEquals(dataSource, value))

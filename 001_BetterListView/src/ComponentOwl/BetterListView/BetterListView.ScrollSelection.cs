@@ -17,13 +17,13 @@ namespace ComponentOwl.BetterListView {
 				// Paired with EndUpdate(suppressRefresh) in the finally.
 				BeginUpdate();
 				Rectangle targetBounds = Rectangle.Empty;
-				if (request.a != null) {
-					BetterListViewItem item = request.a as BetterListViewItem;
-					BetterListViewGroup group = request.a as BetterListViewGroup;
-					BetterListViewSubItem subItem = request.a as BetterListViewSubItem;
+				if (request.Element != null) {
+					BetterListViewItem item = request.Element as BetterListViewItem;
+					BetterListViewGroup group = request.Element as BetterListViewGroup;
+					BetterListViewSubItem subItem = request.Element as BetterListViewSubItem;
 
 					if (item == null && group == null && subItem == null) {
-						throw new ArgumentException(string.Format(ResourceStrings.GetString(32358), request.a.GetType().FullName));
+						throw new ArgumentException(string.Format(ResourceStrings.GetString(32358), request.Element.GetType().FullName));
 					}
 					// Elements that belong to another list are ignored rather than rejected.
 					if ((item != null && !ReferenceEquals(item.ListView, this)) || (group != null && !ReferenceEquals(group.ListView, this)) || (subItem != null && !ReferenceEquals(subItem.ListView, this))) {
@@ -65,15 +65,15 @@ namespace ComponentOwl.BetterListView {
 					// BoundsContent before comparing.
 					targetBounds.Offset(ContentOrigin);
 				}
-				else if (request.b != null) {
+				else if (request.Items != null) {
 					// One item from another list cancels the whole request.
-					foreach (BetterListViewItem requestedItem in request.b) {
+					foreach (BetterListViewItem requestedItem in request.Items) {
 						if (!ReferenceEquals(requestedItem.ListView, this)) {
 							return;
 						}
 					}
 					int firstIndex = int.MaxValue, lastIndex = int.MinValue;
-					foreach (BetterListViewItem requestedItem in request.b) {
+					foreach (BetterListViewItem requestedItem in request.Items) {
 						if (requestedItem != null) {
 							int layoutIndex = ((IBetterListViewLayoutElementDisplayable)requestedItem).DisplayIndex;
 							// Only active items count toward the index range.
@@ -144,7 +144,7 @@ namespace ComponentOwl.BetterListView {
 				}
 				else {
 					// The requested area is used as given, with no origin shift.
-					targetBounds = request.c;
+					targetBounds = request.Area;
 				}
 				// The item-list branch never sets targetBounds, so it always leaves here. Every
 				// return inside the try still reaches EndUpdate in the finally.
@@ -219,7 +219,7 @@ namespace ComponentOwl.BetterListView {
 			ReadOnlyCollection<BetterListViewItem> toItems, fromItems, toGroupItems, fromGroupItems;
 			if (fromIsItem) {
 				if (toIsItem) {
-					if (((IBetterListViewLayoutElementSelectable)toItem).x > ((IBetterListViewLayoutElementSelectable)fromItem).x) {
+					if (((IBetterListViewLayoutElementSelectable)toItem).SelectionIndex > ((IBetterListViewLayoutElementSelectable)fromItem).SelectionIndex) {
 						firstItem = fromItem;
 						lastItem = toItem;
 					}
@@ -230,7 +230,7 @@ namespace ComponentOwl.BetterListView {
 				}
 				else {
 					toItems = toGroup.GetItemsInOrder(this);
-					if (((IBetterListViewLayoutElementSelectable)toGroup).x > ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(fromItem, false)).x) {
+					if (((IBetterListViewLayoutElementSelectable)toGroup).SelectionIndex > ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(fromItem, false)).SelectionIndex) {
 						firstItem = fromItem;
 						lastItem = toItems[toItems.Count - 1];
 					}
@@ -244,7 +244,7 @@ namespace ComponentOwl.BetterListView {
 				fromItems = fromGroup.GetItemsInOrder(this);
 				// On a tie, when the item lies in the group, the range runs from the group's first
 				// item to the item.
-				if (((IBetterListViewLayoutElementSelectable)ResolveItemGroup(toItem, false)).x >= ((IBetterListViewLayoutElementSelectable)fromGroup).x) {
+				if (((IBetterListViewLayoutElementSelectable)ResolveItemGroup(toItem, false)).SelectionIndex >= ((IBetterListViewLayoutElementSelectable)fromGroup).SelectionIndex) {
 					firstItem = fromItems[0];
 					lastItem = toItem;
 				}
@@ -256,7 +256,7 @@ namespace ComponentOwl.BetterListView {
 			else {
 				toGroupItems = toGroup.GetItemsInOrder(this);
 				fromGroupItems = fromGroup.GetItemsInOrder(this);
-				if (((IBetterListViewLayoutElementSelectable)toGroup).x >= ((IBetterListViewLayoutElementSelectable)fromGroup).x) {
+				if (((IBetterListViewLayoutElementSelectable)toGroup).SelectionIndex >= ((IBetterListViewLayoutElementSelectable)fromGroup).SelectionIndex) {
 					firstItem = fromGroupItems[0];
 					lastItem = toGroupItems[toGroupItems.Count - 1];
 				}
@@ -268,20 +268,20 @@ namespace ComponentOwl.BetterListView {
 			List<BetterListViewItem> items = new List<BetterListViewItem>();
 			if (ShowGroups) {
 				bool allowsExpandableGroups = CurrentLayoutGroups.AllowsExpandableGroups;
-				for (int groupIndex = ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(firstItem, false)).x; groupIndex <= ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(lastItem, false)).x; groupIndex++) {
+				for (int groupIndex = ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(firstItem, false)).SelectionIndex; groupIndex <= ((IBetterListViewLayoutElementSelectable)ResolveItemGroup(lastItem, false)).SelectionIndex; groupIndex++) {
 					BetterListViewGroup group = visibleGroups[groupIndex];
-					// A collapsed group, or one with y_ of -1, adds every item GetItemsInOrder returns, not an
+					// A collapsed group, or one with FirstSelectionIndex of -1, adds every item GetItemsInOrder returns, not an
 					// index range from selectableItems.
-					if (allowsExpandableGroups && (!group.IsExpanded || group.y_ == -1)) {
+					if (allowsExpandableGroups && (!group.IsExpanded || group.FirstSelectionIndex == -1)) {
 						items.AddRange(group.GetItemsInOrder(this));
 					}
 					else {
 						int startIndex, endIndex;
 						// The first and last groups are clipped to the endpoint indices, and
-						// groups in between are taken from y_ through z_. Example: y_ 5, z_ 9 and
+						// groups in between are taken from FirstSelectionIndex through LastSelectionIndex. Example: FirstSelectionIndex 5, LastSelectionIndex 9 and
 						// a first item at 7 give 7..9.
-						startIndex = (((IBetterListViewLayoutElementSelectable)firstItem).x >= group.y_ && ((IBetterListViewLayoutElementSelectable)firstItem).x <= group.z_) ? ((IBetterListViewLayoutElementSelectable)firstItem).x : group.y_;
-						endIndex = (((IBetterListViewLayoutElementSelectable)lastItem).x >= group.y_ && ((IBetterListViewLayoutElementSelectable)lastItem).x <= group.z_) ? ((IBetterListViewLayoutElementSelectable)lastItem).x : group.z_;
+						startIndex = (((IBetterListViewLayoutElementSelectable)firstItem).SelectionIndex >= group.FirstSelectionIndex && ((IBetterListViewLayoutElementSelectable)firstItem).SelectionIndex <= group.LastSelectionIndex) ? ((IBetterListViewLayoutElementSelectable)firstItem).SelectionIndex : group.FirstSelectionIndex;
+						endIndex = (((IBetterListViewLayoutElementSelectable)lastItem).SelectionIndex >= group.FirstSelectionIndex && ((IBetterListViewLayoutElementSelectable)lastItem).SelectionIndex <= group.LastSelectionIndex) ? ((IBetterListViewLayoutElementSelectable)lastItem).SelectionIndex : group.LastSelectionIndex;
 						for (int itemIndex = startIndex; itemIndex <= endIndex; itemIndex++) {
 							items.Add(selectableItems[itemIndex]);
 						}
@@ -289,7 +289,7 @@ namespace ComponentOwl.BetterListView {
 				}
 			}
 			else {
-				for (int itemIndex = ((IBetterListViewLayoutElementSelectable)firstItem).x; itemIndex <= ((IBetterListViewLayoutElementSelectable)lastItem).x; itemIndex++) {
+				for (int itemIndex = ((IBetterListViewLayoutElementSelectable)firstItem).SelectionIndex; itemIndex <= ((IBetterListViewLayoutElementSelectable)lastItem).SelectionIndex; itemIndex++) {
 					items.Add(selectableItems[itemIndex]);
 				}
 			}
@@ -311,7 +311,7 @@ namespace ComponentOwl.BetterListView {
 			Point bottomRight = new Point(selection.Right - 1 + hitOffset.X, selection.Bottom - 1 + hitOffset.Y);
 			BetterListViewItem firstHitItem = null;
 			BetterListViewItemSet items = new BetterListViewItemSet();
-			bool invert = args.e, extend = args.f;
+			bool invert = args.InvertSelection, extend = args.ExtendSelection;
 
 			// Without DragSelectionInversion, an inversion request is handled as an extension.
 			if (!DragSelectionInversion) {
@@ -327,8 +327,8 @@ namespace ComponentOwl.BetterListView {
 				BetterListViewLayoutItems layoutItems = CurrentLayoutItems;
 				// Only the selectable indices between the two corners' hits are tested against the
 				// rectangle.
-				firstItemIndex = ((IBetterListViewLayoutElementSelectable)layoutItems.b(selectableItems, topLeft, true)).x;
-				lastItemIndex = ((IBetterListViewLayoutElementSelectable)layoutItems.b(selectableItems, bottomRight, true)).x;
+				firstItemIndex = ((IBetterListViewLayoutElementSelectable)layoutItems.FindNearestItem(selectableItems, topLeft, true)).SelectionIndex;
+				lastItemIndex = ((IBetterListViewLayoutElementSelectable)layoutItems.FindNearestItem(selectableItems, bottomRight, true)).SelectionIndex;
 			}
 			else {
 				firstItemIndex = lastItemIndex = 0;
@@ -337,8 +337,8 @@ namespace ComponentOwl.BetterListView {
 			bool showGroupHeaders = ShowGroupHeaders;
 			if (showGroupHeaders) {
 				BetterListViewLayoutGroups layoutGroups = CurrentLayoutGroups;
-				firstGroupIndex = ((IBetterListViewLayoutElementSelectable)layoutGroups.b(visibleGroups, topLeft, true)).x;
-				lastGroupIndex = ((IBetterListViewLayoutElementSelectable)layoutGroups.b(visibleGroups, bottomRight, true)).x;
+				firstGroupIndex = ((IBetterListViewLayoutElementSelectable)layoutGroups.FindNearestGroup(visibleGroups, topLeft, true)).SelectionIndex;
+				lastGroupIndex = ((IBetterListViewLayoutElementSelectable)layoutGroups.FindNearestGroup(visibleGroups, bottomRight, true)).SelectionIndex;
 			}
 			else {
 				firstGroupIndex = lastGroupIndex = 0;
@@ -602,7 +602,7 @@ namespace ComponentOwl.BetterListView {
 					// Headers of groups that enter or leave the snapshot's groups change their look
 					// with the items, so they are repainted too.
 					foreach (BetterListViewGroup group in GetItemGroups(changedItems)) {
-						if (snapshot.p_.Contains(group) != previous.p_.Contains(group)) {
+						if (snapshot.Groups.Contains(group) != previous.Groups.Contains(group)) {
 							Rectangle bounds = ((IBetterListViewLayoutElementDisplayable)group).LayoutBounds.BoundsOuter;
 							bounds.Offset(origin);
 							Invalidate(BetterListViewInvalidationLevel.None, BetterListViewInvalidationFlags.Draw, bounds);
@@ -615,19 +615,19 @@ namespace ComponentOwl.BetterListView {
 				if (currentItems.Count == 1) {
 					BetterListViewItem selectedItem = currentItems[0];
 					if (selectedItem.ListView != null) {
-						AccessibilityNotifyClients(AccessibleEvents.Selection, BetterListViewAccessibility.a(selectedItem));
+						AccessibilityNotifyClients(AccessibleEvents.Selection, BetterListViewAccessibility.GetChildIndex(selectedItem));
 					}
 				}
 				else if (selected.Count == 1 && deselected.Count == 0) {
 					BetterListViewItem addedItem = selected[0].Key;
 					if (addedItem.ListView != null) {
-						AccessibilityNotifyClients(AccessibleEvents.SelectionAdd, BetterListViewAccessibility.a(addedItem));
+						AccessibilityNotifyClients(AccessibleEvents.SelectionAdd, BetterListViewAccessibility.GetChildIndex(addedItem));
 					}
 				}
 				else if (selected.Count == 0 && deselected.Count == 1) {
 					BetterListViewItem removedItem = deselected[0].Key;
 					if (removedItem.ListView != null) {
-						AccessibilityNotifyClients(AccessibleEvents.SelectionRemove, BetterListViewAccessibility.a(removedItem));
+						AccessibilityNotifyClients(AccessibleEvents.SelectionRemove, BetterListViewAccessibility.GetChildIndex(removedItem));
 					}
 				}
 				else {

@@ -83,7 +83,7 @@ namespace ComponentOwl.BetterListView {
 			return false;
 		}
 
-		private static void AddSearchResult(aq result, bool isPrefixMatch, bool prefixPreference, int maxCount, ref List<aq> prefixResults, ref List<aq> otherResults) {
+		private static void AddSearchResult(SearchMatch result, bool isPrefixMatch, bool prefixPreference, int maxCount, ref List<SearchMatch> prefixResults, ref List<SearchMatch> otherResults) {
 			if (isPrefixMatch) {
 				prefixResults.Add(result);
 				if (prefixPreference) {
@@ -204,8 +204,8 @@ namespace ComponentOwl.BetterListView {
 			} else {
 				capacity = items.Count;
 			}
-			List<aq> prefixResults = new List<aq>(capacity);
-			List<aq> otherResults = new List<aq>(capacity);
+			List<SearchMatch> prefixResults = new List<SearchMatch>(capacity);
+			List<SearchMatch> otherResults = new List<SearchMatch>(capacity);
 			try {
 				this.BeginUpdate();
 				// Case-insensitive matching upper-cases both the search and each sub-item text.
@@ -254,7 +254,7 @@ namespace ComponentOwl.BetterListView {
 								bool isPrefixMatch;
 								BetterListViewSearchHighlight highlight;
 								if (MatchSearchText(subItemIndex, search, text, settings.Mode, settings.Options, out isPrefixMatch, out highlight)) {
-									AddSearchResult(new aq(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
+									AddSearchResult(new SearchMatch(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
 									break;
 								}
 							}
@@ -289,7 +289,7 @@ namespace ComponentOwl.BetterListView {
 								bool isPrefixMatch;
 								BetterListViewSearchHighlight highlight;
 								if (MatchSearchText(subItemIndex, search, text, settings.Mode, settings.Options, out isPrefixMatch, out highlight)) {
-									AddSearchResult(new aq(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
+									AddSearchResult(new SearchMatch(item, highlight, limitReached), isPrefixMatch, prefixPreference, maxCount, ref prefixResults, ref otherResults);
 									break;
 								}
 							}
@@ -297,11 +297,11 @@ namespace ComponentOwl.BetterListView {
 					}
 				}
 				if ((settings.Options & BetterListViewSearchOptions.UpdateSearchHighlight) == BetterListViewSearchOptions.UpdateSearchHighlight) {
-					foreach (aq result in prefixResults) {
-						result.a.SearchHighlight = result.b;
+					foreach (SearchMatch result in prefixResults) {
+						result.Item.SearchHighlight = result.Highlight;
 					}
-					foreach (aq result in otherResults) {
-						result.a.SearchHighlight = result.b;
+					foreach (SearchMatch result in otherResults) {
+						result.Item.SearchHighlight = result.Highlight;
 					}
 				}
 			} finally {
@@ -309,14 +309,14 @@ namespace ComponentOwl.BetterListView {
 			}
 			BetterListViewItemCollection foundItems = new BetterListViewItemCollection();
 			// Prefix matches come first in the result, then the others, each in scan order.
-			foreach (aq result in prefixResults) {
-				if (!result.c) {
-					foundItems.Add(result.a);
+			foreach (SearchMatch result in prefixResults) {
+				if (!result.LimitReached) {
+					foundItems.Add(result.Item);
 				}
 			}
-			foreach (aq result in otherResults) {
-				if (!result.c) {
-					foundItems.Add(result.a);
+			foreach (SearchMatch result in otherResults) {
+				if (!result.LimitReached) {
+					foundItems.Add(result.Item);
 				}
 			}
 			if (foundItems.Count == 0) {
@@ -379,7 +379,7 @@ namespace ComponentOwl.BetterListView {
 
 		public BetterListViewItem FindNearestItem(BetterListViewItem item, SearchDirectionHint searchDirection) {
 			Guard.NotNull(item, ResourceStrings.GetString(14066));
-			Guard.ax(item.ListView, ResourceStrings.GetString(32066), ResourceStrings.GetString(7023));
+			Guard.NotNullArgument(item.ListView, ResourceStrings.GetString(32066), ResourceStrings.GetString(7023));
 			// An item owned by another list view is resolved by that list view.
 			if (!(object.ReferenceEquals(item.ListView, this))) {
 				return item.ListView.FindNearestItem(item, searchDirection);
@@ -392,22 +392,22 @@ namespace ComponentOwl.BetterListView {
 			BetterListViewGroup group = this.ResolveItemGroup(item, false);
 			int layoutIndex = ((IBetterListViewLayoutElementDisplayable)item).DisplayIndex;
 			// These checks return null when a move in the given direction would leave the item's
-			// group. They compare the layout index, shifted by group.BoundsCache.a or tested modulo it,
+			// group. They compare the layout index, shifted by group.BoundsCache.ElementsPerRow or tested modulo it,
 			// against the group's limits.
 			if (vertical && searchDirection == SearchDirectionHint.Up) {
-				if (layoutIndex - group.BoundsCache.a < group.w_) {
+				if (layoutIndex - group.BoundsCache.ElementsPerRow < group.FirstLayoutIndex) {
 					return null;
 				}
 			} else if (vertical && searchDirection == SearchDirectionHint.Down) {
-				if (layoutIndex + group.BoundsCache.a > group.x_) {
+				if (layoutIndex + group.BoundsCache.ElementsPerRow > group.LastLayoutIndex) {
 					return null;
 				}
 			} else if ((vertical && searchDirection == SearchDirectionHint.Left) || (horizontal && searchDirection == SearchDirectionHint.Up)) {
-				if (layoutIndex % group.BoundsCache.a == 0) {
+				if (layoutIndex % group.BoundsCache.ElementsPerRow == 0) {
 					return null;
 				}
 			} else if ((vertical && searchDirection == SearchDirectionHint.Right) || (horizontal && searchDirection == SearchDirectionHint.Down)) {
-				if ((layoutIndex + 1) % group.BoundsCache.a == 0) {
+				if ((layoutIndex + 1) % group.BoundsCache.ElementsPerRow == 0) {
 					return null;
 				}
 			}
@@ -460,8 +460,8 @@ namespace ComponentOwl.BetterListView {
 			}
 			BetterListViewGroup group = element as BetterListViewGroup;
 			if (group != null) {
-				isSelected = snapshot.p_.Contains(group);
-				hasSelection = snapshot.p_.Count != 0;
+				isSelected = snapshot.Groups.Contains(group);
+				hasSelection = snapshot.Groups.Count != 0;
 				return;
 			}
 			// Only items and groups can be tested. Any other element type throws.

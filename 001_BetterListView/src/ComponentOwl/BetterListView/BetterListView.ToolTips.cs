@@ -273,7 +273,7 @@ namespace ComponentOwl.BetterListView
 			if (newKey != shownKey)
 				this.ResetToolTip();
 
-			if (shownKey.c && !info.IsEmpty)
+			if (shownKey.IsEmpty && !info.IsEmpty)
 			{
 				// The reset drops the old text and settings. The new key goes into Tag only after
 				// the options have been reapplied.

@@ -16,7 +16,7 @@ namespace ComponentOwl.BetterListView
         }
 
         /// <summary>The accessible child index of an item.</summary>
-        public static int a(BetterListViewItem item)
+        public static int GetChildIndex(BetterListViewItem item)
         {
             return item.Index;
         }

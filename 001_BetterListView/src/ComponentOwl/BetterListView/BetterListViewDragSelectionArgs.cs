@@ -13,10 +13,10 @@ namespace ComponentOwl.BetterListView
         {
             MouseDownLocation = mouseDownLocation;
             ScrollPosition = scrollPosition;
-            c = groups;
+            Groups = groups;
             SelectedItems = selectedItems;
-            e = controlKey;
-            f = shiftKey;
+            InvertSelection = controlKey;
+            ExtendSelection = shiftKey;
         }
 
         public Point MouseDownLocation { get; set; }
@@ -24,19 +24,19 @@ namespace ComponentOwl.BetterListView
         public Point ScrollPosition { get; set; }
 
         /// <summary>Groups of the items selected before the band.</summary>
-        public BetterListViewReadOnlyGroupSet c { get; }
+        public BetterListViewReadOnlyGroupSet Groups { get; }
 
         /// <summary>Items selected before the band; the band adds to or inverts them.</summary>
         public BetterListViewReadOnlyItemSet SelectedItems { get; set; }
 
         /// <summary>Control was held: the band inverts the selection.</summary>
-        public bool e { get; }
+        public bool InvertSelection { get; }
 
         /// <summary>Shift was held: the band extends the selection.</summary>
-        public bool f { get; }
+        public bool ExtendSelection { get; }
 
         /// <summary>True when no band selection is held.</summary>
-        public bool g
+        public bool IsEmpty
         {
             get { return SelectedItems == null; }
         }

@@ -25,7 +25,7 @@ namespace ComponentOwl.BetterListView
         public BetterListViewElementBase DragOverElement { get; }
 
         /// <summary>True when no drag is held.</summary>
-        public bool d
+        public bool IsEmpty
         {
             get { return Items == null; }
         }

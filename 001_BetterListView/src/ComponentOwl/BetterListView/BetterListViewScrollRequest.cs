@@ -4,29 +4,29 @@ using System.Drawing;
 namespace ComponentOwl.BetterListView
 {
     /// <summary>
-    /// What to scroll into view: one element (a), a set of items (b) or an area (c).
+    /// What to scroll into view: one element (Element), a set of items (Items) or an area (Area).
     /// </summary>
     internal sealed class BetterListViewScrollRequest
     {
         public BetterListViewScrollRequest(BetterListViewElementBase element)
         {
-            a = element;
+            Element = element;
         }
 
         public BetterListViewScrollRequest(ICollection<BetterListViewItem> items)
         {
-            b = items;
+            Items = items;
         }
 
         public BetterListViewScrollRequest(Rectangle area)
         {
-            c = area;
+            Area = area;
         }
 
-        public BetterListViewElementBase a { get; }
+        public BetterListViewElementBase Element { get; }
 
-        public ICollection<BetterListViewItem> b { get; }
+        public ICollection<BetterListViewItem> Items { get; }
 
-        public Rectangle c { get; }
+        public Rectangle Area { get; }
     }
 }

@@ -94,7 +94,7 @@ namespace ComponentOwl.BetterListView
         public BetterListViewColumnHeader ColumnHeader;
 
         /// <summary>No column header is pressed.</summary>
-        public bool c
+        public bool IsEmpty
         {
             get
             {
@@ -137,7 +137,7 @@ namespace ComponentOwl.BetterListView
         public bool IsColumnHeaderAutoResized;
 
         /// <summary>No column is being resized.</summary>
-        public bool f
+        public bool IsEmpty
         {
             get
             {
@@ -156,26 +156,26 @@ namespace ComponentOwl.BetterListView
 
         public ColumnDragState(Point startLocation, int scrollPosition, BetterListViewColumnHeader column, Bitmap image)
         {
-            b = startLocation;
-            c = scrollPosition;
+            StartLocation = startLocation;
+            StartScrollPosition = scrollPosition;
             Column = column;
-            e = image;
+            Image = image;
         }
 
         /// <summary>Location where the drag started.</summary>
-        public Point b;
+        public Point StartLocation;
 
         /// <summary>Horizontal scroll position when the drag started.</summary>
-        public int c;
+        public int StartScrollPosition;
 
         /// <summary>The dragged column.</summary>
         public BetterListViewColumnHeader Column;
 
         /// <summary>Image of the dragged column header.</summary>
-        public Bitmap e;
+        public Bitmap Image;
 
         /// <summary>No column is dragged.</summary>
-        public bool a
+        public bool IsEmpty
         {
             get
             {
@@ -186,9 +186,9 @@ namespace ComponentOwl.BetterListView
         /// <summary>Releases the image of the dragged column header.</summary>
         public void Dispose()
         {
-            if (e != null)
+            if (Image != null)
             {
-                e.Dispose();
+                Image.Dispose();
             }
         }
     }
@@ -215,7 +215,7 @@ namespace ComponentOwl.BetterListView
         public BetterListViewReadOnlyItemSet Items;
 
         /// <summary>No check box is pressed.</summary>
-        public bool c
+        public bool IsEmpty
         {
             get
             {
@@ -230,16 +230,16 @@ namespace ComponentOwl.BetterListView
     internal struct EditSession
     {
         /// <summary>No label is edited.</summary>
-        public static readonly EditSession tx = new EditSession();
+        public static readonly EditSession Empty = new EditSession();
 
         /// <summary>The edited sub-item.</summary>
         public BetterListViewSubItem Target;
 
         /// <summary>The editor control.</summary>
-        public IBetterListViewEmbeddedControl b;
+        public IBetterListViewEmbeddedControl Editor;
 
         /// <summary>No label is edited.</summary>
-        public bool c
+        public bool IsEmpty
         {
             get
             {

@@ -53,41 +53,41 @@ namespace ComponentOwl.BetterListView
     {
         public PostponedCall(Delegate method, object[] args, BetterListViewRedrawOptions options)
         {
-            a = method;
-            b = args;
-            c = options;
+            Method = method;
+            Args = args;
+            Options = options;
         }
 
         /// <summary>Method to call.</summary>
-        public readonly Delegate a;
+        public readonly Delegate Method;
 
         /// <summary>Arguments of the call.</summary>
-        public readonly object[] b;
+        public readonly object[] Args;
 
         /// <summary>Point of a refresh from which the call may run.</summary>
-        public readonly BetterListViewRedrawOptions c;
+        public readonly BetterListViewRedrawOptions Options;
     }
 
     /// <summary>
     /// A search match: the item, its highlight and whether it came after the result limit.
     /// </summary>
-    internal sealed class aq
+    internal sealed class SearchMatch
     {
-        public aq(BetterListViewItem item, BetterListViewSearchHighlight highlight, bool limitReached)
+        public SearchMatch(BetterListViewItem item, BetterListViewSearchHighlight highlight, bool limitReached)
         {
-            a = item;
-            b = highlight;
-            c = limitReached;
+            Item = item;
+            Highlight = highlight;
+            LimitReached = limitReached;
         }
 
         /// <summary>The matching item.</summary>
-        public readonly BetterListViewItem a;
+        public readonly BetterListViewItem Item;
 
         /// <summary>The highlighted part of its text.</summary>
-        public readonly BetterListViewSearchHighlight b;
+        public readonly BetterListViewSearchHighlight Highlight;
 
         /// <summary>The match came after the result limit, so it is only highlighted.</summary>
-        public readonly bool c;
+        public readonly bool LimitReached;
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ namespace ComponentOwl.BetterListView
         }
 
         /// <summary>Gets a value indicating whether the key stands for no tool tip.</summary>
-        public bool c
+        public bool IsEmpty
         {
             get
             {

@@ -44,7 +44,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Gets the selected groups.
         /// </summary>
-        public BetterListViewReadOnlyGroupSet p_
+        public BetterListViewReadOnlyGroupSet Groups
         {
             get
             {
@@ -75,7 +75,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Gets a value indicating whether nothing is selected.
         /// </summary>
-        public bool d
+        public bool IsEmpty
         {
             get
             {
@@ -86,7 +86,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Replaces the selected groups and items; the anchor stays.
         /// </summary>
-        public void f_RemoveFromHitTestMap(IEnumerable<BetterListViewGroup> groups, IEnumerable<BetterListViewItem> items)
+        public void SetSelection(IEnumerable<BetterListViewGroup> groups, IEnumerable<BetterListViewItem> items)
         {
             this.groups = new BetterListViewReadOnlyGroupSet(groups);
             this.items = new List<BetterListViewItem>(items);

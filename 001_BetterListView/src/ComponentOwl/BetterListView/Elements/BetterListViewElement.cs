@@ -113,7 +113,7 @@ namespace ComponentOwl.BetterListView
             }
         }
 
-        int IBetterListViewLayoutElementSelectable.x
+        int IBetterListViewLayoutElementSelectable.SelectionIndex
         {
             get
             {

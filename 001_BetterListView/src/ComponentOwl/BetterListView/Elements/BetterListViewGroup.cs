@@ -44,10 +44,10 @@ namespace ComponentOwl.BetterListView
             this.header = header ?? string.Empty;
             this.headerAlignmentHorizontal = headerAlignmentHorizontal;
             this.ownerListView = ownerListView;
-            w_ = -1;
-            x_ = -1;
-            y_ = -1;
-            z_ = -1;
+            FirstLayoutIndex = -1;
+            LastLayoutIndex = -1;
+            FirstSelectionIndex = -1;
+            LastSelectionIndex = -1;
             LayoutInfo = new BetterListViewGroupLayoutInfo();
         }
 
@@ -220,22 +220,22 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// First layout index of the group's items in the current layout, or -1.
         /// </summary>
-        internal int w_;
+        internal int FirstLayoutIndex;
 
         /// <summary>
         /// Last layout index of the group's items in the current layout, or -1.
         /// </summary>
-        internal int x_;
+        internal int LastLayoutIndex;
 
         /// <summary>
         /// First selection index of the group's items in the current layout, or -1.
         /// </summary>
-        internal int y_;
+        internal int FirstSelectionIndex;
 
         /// <summary>
         /// Last selection index of the group's items in the current layout, or -1.
         /// </summary>
-        internal int z_;
+        internal int LastSelectionIndex;
 
         /// <summary>
         /// Arrangement of the group's items in rows, set by the layout.

@@ -385,7 +385,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Whether the item takes part in the layout. Every item does; there is no per-item hiding.
         /// </summary>
-        internal bool ak_
+        internal bool IsInLayout
         {
             get
             {
@@ -396,7 +396,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Whether the child items of this item can be selected along with it. They always can.
         /// </summary>
-        internal bool am_
+        internal bool ChildItemsSelectable
         {
             get
             {

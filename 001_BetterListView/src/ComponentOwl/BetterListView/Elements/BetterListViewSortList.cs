@@ -129,7 +129,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Drops the keys of columns that the given columns do not have.
         /// </summary>
-        internal void a(BetterListViewColumnHeaderCollection columns)
+        internal void RemoveMissingColumns(BetterListViewColumnHeaderCollection columns)
         {
             sortInfos.RemoveAll(delegate(BetterListViewSortInfo sortInfo)
             {

@@ -33,6 +33,6 @@ namespace ComponentOwl.BetterListView
     internal interface IBetterListViewLayoutElementSelectable
     {
         /// <summary>Index among the selectable elements of the layout, or -1 when not selectable.</summary>
-        int x { get; set; }
+        int SelectionIndex { get; set; }
     }
 }

@@ -188,7 +188,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The expand button of an item with child items.
         /// </summary>
-        public Rectangle a { get; set; }
+        public Rectangle BoundsExpandButton { get; set; }
 
         public ReadOnlyCollection<BetterListViewSubItemBounds> SubItemBounds { get; private set; }
 
@@ -196,7 +196,7 @@ namespace ComponentOwl.BetterListView
         {
             base.Offset(offset);
             BoundsSelection = Move(BoundsSelection, offset);
-            a = Move(a, offset);
+            BoundsExpandButton = Move(BoundsExpandButton, offset);
             foreach (BetterListViewSubItemBounds bounds in subItemBounds)
             {
                 bounds.Offset(offset);
@@ -207,7 +207,7 @@ namespace ComponentOwl.BetterListView
         {
             base.Reset();
             BoundsSelection = Rectangle.Empty;
-            a = Rectangle.Empty;
+            BoundsExpandButton = Rectangle.Empty;
             foreach (BetterListViewSubItemBounds bounds in subItemBounds)
             {
                 bounds.Reset();

@@ -15,7 +15,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Whether the images must be measured again before painting; they never need to.
         /// </summary>
-        public static bool a()
+        public static bool ImagesNeedRemeasure()
         {
             return false;
         }

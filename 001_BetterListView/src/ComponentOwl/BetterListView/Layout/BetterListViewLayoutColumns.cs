@@ -81,7 +81,7 @@ namespace ComponentOwl.BetterListView
         /// Places the columns first..last side by side, starting at the right edge of the column
         /// before first.
         /// </summary>
-        public void e(ReadOnlyCollection<BetterListViewColumnHeader> columns, int first, int last)
+        public void PlaceColumns(ReadOnlyCollection<BetterListViewColumnHeader> columns, int first, int last)
         {
             int left = first > 0 ? GetBounds<BetterListViewColumnHeaderBounds>(columns[first - 1]).BoundsOuter.Right : 0;
             for (int index = first; index <= last; index++)
@@ -138,7 +138,7 @@ namespace ComponentOwl.BetterListView
         /// The columns whose headers lie within the header area, with the headers shifted by the
         /// given offset.
         /// </summary>
-        public VisibleRange j(ReadOnlyCollection<BetterListViewColumnHeader> columns, Rectangle headerBounds, Point offset, int first, int last)
+        public VisibleRange GetVisibleRange(ReadOnlyCollection<BetterListViewColumnHeader> columns, Rectangle headerBounds, Point offset, int first, int last)
         {
             int firstVisible = -1;
             int lastVisible = -1;

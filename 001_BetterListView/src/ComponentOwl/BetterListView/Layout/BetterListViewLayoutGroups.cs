@@ -147,7 +147,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Places all groups with their items in the content size and returns the whole range.
         /// </summary>
-        public VisibleRange j(ReadOnlyCollection<BetterListViewGroup> groups, ReadOnlyCollection<BetterListViewItem> items, BetterListViewColumnHeaderBounds firstColumnBounds, Size contentSize, BetterListViewLayoutItems layoutItems)
+        public VisibleRange PlaceGroups(ReadOnlyCollection<BetterListViewGroup> groups, ReadOnlyCollection<BetterListViewItem> items, BetterListViewColumnHeaderBounds firstColumnBounds, Size contentSize, BetterListViewLayoutItems layoutItems)
         {
             Layout(groups, items, layoutItems, 0, groups.Count - 1, contentSize);
             return new VisibleRange(0, groups.Count - 1);
@@ -156,7 +156,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The groups shown within the content bounds, with the groups shifted by the origin.
         /// </summary>
-        public VisibleRange j(ReadOnlyCollection<BetterListViewGroup> groups, Rectangle contentBounds, Point origin, int first, int last)
+        public VisibleRange GetVisibleRange(ReadOnlyCollection<BetterListViewGroup> groups, Rectangle contentBounds, Point origin, int first, int last)
         {
             return GetVisibleRange<BetterListViewGroupBounds>(groups, contentBounds, origin);
         }
@@ -179,7 +179,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The group whose area contains the point, or else the nearest one (content coordinates).
         /// </summary>
-        public BetterListViewGroup b(ReadOnlyCollection<BetterListViewGroup> groups, Point point, bool nearest)
+        public BetterListViewGroup FindNearestGroup(ReadOnlyCollection<BetterListViewGroup> groups, Point point, bool nearest)
         {
             BetterListViewGroup found = null;
             long bestDistance = long.MaxValue;
@@ -198,7 +198,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The group to move to from the group at currentIndex, within first..last.
         /// </summary>
-        public BetterListViewGroup d(ReadOnlyCollection<BetterListViewGroup> groups, int currentIndex, int groupsPerRow, int pageSize, int first, int last, BetterListViewTargetElement target)
+        public BetterListViewGroup GetAdjacentGroup(ReadOnlyCollection<BetterListViewGroup> groups, int currentIndex, int groupsPerRow, int pageSize, int first, int last, BetterListViewTargetElement target)
         {
             int index = BetterListViewLayoutItems.GetTargetIndex(currentIndex, OrientationVertical ? Math.Max(groupsPerRow, 1) : 1, OrientationVertical ? 1 : Math.Max(groupsPerRow, 1), pageSize, first, last, target);
             return index >= first && index <= last && index >= 0 && index < groups.Count ? groups[index] : null;
@@ -237,14 +237,14 @@ namespace ComponentOwl.BetterListView
                 MoveTo(bounds, bounds.BoundsOuter, location);
                 int header = bounds.BoundsOuter.Height;
                 BetterListViewColumnState itemsState = new BetterListViewColumnState(1, 0, 0);
-                bool hasItems = group.IsExpanded && group.w_ != -1 && group.x_ >= group.w_;
+                bool hasItems = group.IsExpanded && group.FirstLayoutIndex != -1 && group.LastLayoutIndex >= group.FirstLayoutIndex;
                 if (hasItems)
                 {
                     Point itemsOrigin = new Point(location.X + LayoutPadding.Left, location.Y + header + LayoutPadding.Top);
                     Size itemsSize = OrientationVertical
                         ? new Size(Math.Max(0, contentSize.Width - LayoutPadding.Horizontal), contentSize.Height)
                         : new Size(contentSize.Width, Math.Max(0, contentSize.Height - header - LayoutPadding.Vertical));
-                    itemsState = layoutItems.LayoutItems(items, group.w_, group.x_, itemsSize, itemsOrigin);
+                    itemsState = layoutItems.LayoutItems(items, group.FirstLayoutIndex, group.LastLayoutIndex, itemsSize, itemsOrigin);
                 }
                 group.BoundsCache = itemsState;
                 int width;

@@ -201,7 +201,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Number of sub-items laid out for the item.
         /// </summary>
-        public virtual int n(BetterListViewItem item, int columnCount)
+        public virtual int GetSubItemCount(BetterListViewItem item, int columnCount)
         {
             return 1;
         }
@@ -250,7 +250,7 @@ namespace ComponentOwl.BetterListView
         {
             IBetterListViewLayoutElementDisplayable displayable = item;
             BetterListViewItemBounds bounds = displayable.LayoutBounds as BetterListViewItemBounds;
-            int subItemCount = n(item, columns.Count);
+            int subItemCount = GetSubItemCount(item, columns.Count);
             if (bounds == null || bounds.SubItemBounds.Count != subItemCount)
             {
                 bounds = new BetterListViewItemBounds(subItemCount);
@@ -302,7 +302,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Places the items first..last in the content size and returns their range.
         /// </summary>
-        public VisibleRange j(ReadOnlyCollection<BetterListViewItem> items, BetterListViewColumnHeaderBounds firstColumnBounds, int first, int last, Size contentSize, Size minimumSize)
+        public VisibleRange PlaceItems(ReadOnlyCollection<BetterListViewItem> items, BetterListViewColumnHeaderBounds firstColumnBounds, int first, int last, Size contentSize, Size minimumSize)
         {
             LayoutItems(items, first, last, contentSize);
             return new VisibleRange(first, last);
@@ -311,7 +311,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The items shown within the content bounds, with the items shifted by the origin.
         /// </summary>
-        public VisibleRange j(ReadOnlyCollection<BetterListViewItem> items, Rectangle contentBounds, Point origin, int first, int last)
+        public VisibleRange GetVisibleRange(ReadOnlyCollection<BetterListViewItem> items, Rectangle contentBounds, Point origin, int first, int last)
         {
             return GetVisibleRange<BetterListViewItemBounds>(items, contentBounds, origin);
         }
@@ -319,7 +319,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The item among first..last that contains the point (content coordinates), or null.
         /// </summary>
-        public BetterListViewItem a(ReadOnlyCollection<BetterListViewItem> items, Point point, int first, int last, bool extended)
+        public BetterListViewItem FindItem(ReadOnlyCollection<BetterListViewItem> items, Point point, int first, int last, bool extended)
         {
             for (int index = Math.Max(first, 0); index <= last && index < items.Count; index++)
             {
@@ -334,7 +334,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// The item that contains the point, or else the nearest one (content coordinates).
         /// </summary>
-        public BetterListViewItem b(ReadOnlyCollection<BetterListViewItem> items, Point point, bool extended)
+        public BetterListViewItem FindNearestItem(ReadOnlyCollection<BetterListViewItem> items, Point point, bool extended)
         {
             BetterListViewItem found = null;
             long bestDistance = long.MaxValue;
@@ -354,7 +354,7 @@ namespace ComponentOwl.BetterListView
         /// The item to move to from the item at currentIndex, within first..last; null when the
         /// move leaves that range.
         /// </summary>
-        public BetterListViewItem d(ReadOnlyCollection<BetterListViewItem> items, int currentIndex, int itemsPerRow, int pageSize, int first, int last, BetterListViewTargetElement target)
+        public BetterListViewItem GetAdjacentItem(ReadOnlyCollection<BetterListViewItem> items, int currentIndex, int itemsPerRow, int pageSize, int first, int last, BetterListViewTargetElement target)
         {
             int perRow = Math.Max(itemsPerRow, 1);
             int stepUpDown;
@@ -600,7 +600,7 @@ namespace ComponentOwl.BetterListView
             }
         }
 
-        public override int n(BetterListViewItem item, int columnCount)
+        public override int GetSubItemCount(BetterListViewItem item, int columnCount)
         {
             return Math.Max(1, Math.Min(columnCount, item.SubItems.Count));
         }
@@ -628,7 +628,7 @@ namespace ComponentOwl.BetterListView
                 if (item.ChildItems.Count != 0)
                 {
                     int buttonSize = Math.Min(Math.Min(context.Indent, rowHeight), 9);
-                    bounds.a = new Rectangle(contentLeft + (context.Indent - buttonSize) / 2, (rowHeight - buttonSize) / 2, buttonSize, buttonSize);
+                    bounds.BoundsExpandButton = new Rectangle(contentLeft + (context.Indent - buttonSize) / 2, (rowHeight - buttonSize) / 2, buttonSize, buttonSize);
                 }
                 contentLeft += context.Indent;
             }
@@ -913,7 +913,7 @@ namespace ComponentOwl.BetterListView
         {
         }
 
-        public override int n(BetterListViewItem item, int columnCount)
+        public override int GetSubItemCount(BetterListViewItem item, int columnCount)
         {
             return Math.Max(1, item.SubItems.Count);
         }

@@ -26,7 +26,7 @@ namespace ComponentOwl.BetterListView
         /// Number of elements in one row (vertical layouts) or one column (horizontal layouts);
         /// at least 1, as navigation divides by it.
         /// </summary>
-        public int a
+        public int ElementsPerRow
         {
             get
             {
@@ -58,7 +58,7 @@ namespace ComponentOwl.BetterListView
         {
             First = first;
             Last = last;
-            c = pageSize;
+            PageSize = pageSize;
             notEmpty = true;
         }
 
@@ -87,7 +87,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Number of elements that fit into one page of the viewport.
         /// </summary>
-        public int c { get; private set; }
+        public int PageSize { get; private set; }
 
         public bool IsEmpty
         {

@@ -22,7 +22,7 @@ namespace ComponentOwl.BetterListView
         /// Whether the system theme changed so that everything must be measured again; the plain
         /// painting does not depend on it.
         /// </summary>
-        public static bool g()
+        public static bool IsThemeChanged()
         {
             return false;
         }
@@ -309,9 +309,9 @@ namespace ComponentOwl.BetterListView
             BetterListViewItem item = eventArgs.Item;
             BetterListViewItemBounds bounds = eventArgs.ItemBounds;
             bool selectedActive = eventArgs.DrawSelection && (drawState == ItemDrawState.Selected || drawState == ItemDrawState.SelectedFocused || drawState == ItemDrawState.SelectedHot || drawState == ItemDrawState.SelectedHotFocused);
-            if (!bounds.a.IsEmpty)
+            if (!bounds.BoundsExpandButton.IsEmpty)
             {
-                DrawExpandButton(graphics, bounds.a, !item.IsExpanded, false, enabled);
+                DrawExpandButton(graphics, bounds.BoundsExpandButton, !item.IsExpanded, false, enabled);
             }
             int count = Math.Min(Math.Min(subItemCount, bounds.SubItemBounds.Count), item.SubItems.Count);
             for (int index = 0; index < count; index++)
@@ -362,7 +362,7 @@ namespace ComponentOwl.BetterListView
         /// <summary>
         /// Draws the vertical grid lines at the right edges of the shown columns.
         /// </summary>
-        public static void ab(Graphics graphics, BetterListViewGridLines gridLines, ReadOnlyCollection<BetterListViewColumnHeader> columns, VisibleRange columnRange, ReadOnlyCollection<BetterListViewItem> items, VisibleRange itemRange, Rectangle contentBounds, Point origin, Color color)
+        public static void DrawColumnGridLines(Graphics graphics, BetterListViewGridLines gridLines, ReadOnlyCollection<BetterListViewColumnHeader> columns, VisibleRange columnRange, ReadOnlyCollection<BetterListViewItem> items, VisibleRange itemRange, Rectangle contentBounds, Point origin, Color color)
         {
             if (gridLines == BetterListViewGridLines.None || columnRange.IsEmpty)
             {
