@@ -286,7 +286,7 @@ namespace ComponentOwl.BetterListView
     public enum BetterListViewHitPart
     {
         Undefined = 0,
-        // Bottom is bit 1: GetDropPart tests (int)part & 1 for a drop after an item in a vertical layout.
+        // GetDropPart tests Bottom for a drop after an item in a vertical layout.
         Bottom = 1,
         Right = 2,
         Other = 4,
