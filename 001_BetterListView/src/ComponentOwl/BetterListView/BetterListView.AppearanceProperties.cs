@@ -831,7 +831,7 @@ namespace ComponentOwl.BetterListView {
             }
         }
 
-        internal bool SupportsColumnDrag {
+        internal bool MultiColumnSortEnabled {
             get {
                 return false;
             }

@@ -450,9 +450,9 @@ public partial class BetterListView : BetterListViewBase, IEnumerable<BetterList
 				bool modKeyCtrl = (Control.ModifierKeys & Keys.Control) == Keys.Control;
 				bool modKeyShift = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
 				bool sortElements;
-				// Ctrl and Shift only act as modifiers when SupportsColumnDrag is true. Otherwise
+				// Ctrl and Shift only act as modifiers when MultiColumnSortEnabled is true. Otherwise
 				// they are ignored and the click sorts as a plain one.
-				if (SupportsColumnDrag && (modKeyCtrl || modKeyShift))
+				if (MultiColumnSortEnabled && (modKeyCtrl || modKeyShift))
 				{
 					// With Ctrl, a column already in the sort list is reversed and any other
 					// column is added to it.
