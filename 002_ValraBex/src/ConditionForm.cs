@@ -359,7 +359,7 @@ namespace ValraBex {
 
 		/// <summary>
 		/// Joins the non-empty fields in a fixed order (command line, user, caption, app pool, IIS
-		/// Express pool, site); with all fields empty it returns Consts.ShortLabel instead of an empty
+		/// Express pool, site); with all fields empty it returns Consts.NoCondition instead of an empty
 		/// string.
 		/// </summary>
 		public override string ToString() {
@@ -371,7 +371,7 @@ namespace ValraBex {
 			if (iisexpressAppPool != "") parts.Add(iisexpressAppPool);
 			if (iisexpressWebSite != "") parts.Add(iisexpressWebSite);
 			string s = String.Join(Settings.DecodeString("J Rk."), parts.ToArray());
-			if (s == "") s = Consts.ShortLabel;
+			if (s == "") s = Consts.NoCondition;
 			return s; }
 
 		/// <summary>

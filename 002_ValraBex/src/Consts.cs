@@ -7,7 +7,7 @@ namespace ValraBex
     {
         private Consts() {}
         public static readonly string Title = Settings.DecodeString("Pmdta2 Ja Zxk6b W1aXGE.");
-        public static readonly string Notice = Settings.DecodeString("IUd oGWxoZW5tY mh nIg..");
-        public static readonly string ShortLabel = Settings.DecodeString("R2 hnXg..");
+        public static readonly string NoSolution = Settings.DecodeString("IUd oGWxoZW5tY mh nIg..");
+        public static readonly string NoCondition = Settings.DecodeString("R2 hnXg..");
     }
 }

@@ -40,11 +40,11 @@ namespace ValraBex
             flashTimer.Interval = 20;
             flashTimer.Tick += OnFlashTimerTick;
 
-            // The title shows either the Consts.Notice marker or the file name of the current
+            // The title shows either the Consts.NoSolution marker or the file name of the current
             // solution.
-            if (Settings.SolutionPath == Consts.Notice)
+            if (Settings.SolutionPath == Consts.NoSolution)
             {
-                Text += Settings.DecodeString("G Q..") + Consts.Notice;
+                Text += Settings.DecodeString("G Q..") + Consts.NoSolution;
             }
             else
             {
@@ -251,17 +251,17 @@ namespace ValraBex
             else if (eventArgs.SubItem.Index == 4)
             {
                 // The first entry changes with the current text so that choosing it always changes
-                // the value and leads to OnConditionTimerTick, while the Consts.ShortLabel entry is
+                // the value and leads to OnConditionTimerTick, while the Consts.NoCondition entry is
                 // always offered.
-                if (eventArgs.SubItem.Text == Consts.ShortLabel)
+                if (eventArgs.SubItem.Text == Consts.NoCondition)
                 {
                     comboBox.Items.Add(Settings.DecodeString("O l1dJycn"));
-                    comboBox.Items.Add(Consts.ShortLabel);
+                    comboBox.Items.Add(Consts.NoCondition);
                 }
                 else
                 {
                     comboBox.Items.Add(Settings.DecodeString("Pl 1ibScnJw.."));
-                    comboBox.Items.Add(Consts.ShortLabel);
+                    comboBox.Items.Add(Consts.NoCondition);
                 }
             }
             comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -400,7 +400,7 @@ namespace ValraBex
 
         /// <summary>
         /// Reads the text the combo box committed. Either of the two edit entries opens the
-        /// condition dialog on the item's own condition, the Consts.ShortLabel entry swaps in a new empty
+        /// condition dialog on the item's own condition, the Consts.NoCondition entry swaps in a new empty
         /// condition, and anything else puts back the condition's own text.
         /// </summary>
         private void OnConditionTimerTick(object sender, EventArgs e)
@@ -425,10 +425,10 @@ namespace ValraBex
 
                     conditionItem.Text = condition.ToString();
                 }
-                else if (conditionItem.Text == Consts.ShortLabel)
+                else if (conditionItem.Text == Consts.NoCondition)
                 {
                     conditionItem.Tag = new _Condition();
-                    conditionItem.Text = Consts.ShortLabel;
+                    conditionItem.Text = Consts.NoCondition;
                 }
                 else
                 {

@@ -74,15 +74,15 @@ class Settings
 	public static DTE2 Dte;
 	public static WindowProxy OwnerWindow = null;
 
-	public static string SolutionPath = Consts.Notice;
+	public static string SolutionPath = Consts.NoSolution;
 
 	static string lastSentXml = "";
 
 
 	#region Settings
-	public static string ChildDebuggingToString(ChildDebugging cd)
+	public static string ChildDebuggingToString(ChildDebugging childDebugging)
 	{
-		switch (cd)
+		switch (childDebugging)
 		{
 			case ChildDebugging.All: return DecodeString("OmVwWnJs");
 			case ChildDebugging.Children: return DecodeString("QiBmGV1eW25gYGJnYBlibWwZYmZmXl1iWm1eGWlaa15nbQ..");
@@ -152,9 +152,9 @@ class Settings
 	public static void SetSolution(string pathname, bool doLoadSave)
 	{
 		Util.Log_writeLog(Util.LogLevel.INFO, DecodeString("TF5tTGhlbm1iaGdJWm1hZ1pmXiEebCI."), pathname);
-		// A null or empty path falls back to the shared Consts.Notice key. This means settings are
+		// A null or empty path falls back to the shared Consts.NoSolution key. This means settings are
 		// still stored when no solution is open.
-		SolutionPath = (pathname == null || pathname == "" ? Consts.Notice : pathname);
+		SolutionPath = (pathname == null || pathname == "" ? Consts.NoSolution : pathname);
 		if (doLoadSave)
 		{
 			Load();

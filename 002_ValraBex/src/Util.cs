@@ -45,13 +45,13 @@ namespace ValraBex
             // The two colours fill a 79-pixel strip on the left and a 1-pixel separator line at x
             // = 79.
             Brush brush = new SolidBrush(Color.FromArgb(236, 233, 226));
-            Brush blackBrush = new SolidBrush(Color.FromArgb(212, 205, 186));
+            Brush separatorBrush = new SolidBrush(Color.FromArgb(212, 205, 186));
             Rectangle menu = new Rectangle(0, 0, 79, e.ClipRectangle.Bottom);
             Rectangle sep = new Rectangle(79, 0, 1, e.ClipRectangle.Bottom);
             e.Graphics.FillRectangle(brush, menu);
-            e.Graphics.FillRectangle(blackBrush, sep);
+            e.Graphics.FillRectangle(separatorBrush, sep);
             brush.Dispose();
-            blackBrush.Dispose();
+            separatorBrush.Dispose();
         }
 
         public static void FlashMainWindow()

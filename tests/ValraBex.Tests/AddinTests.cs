@@ -154,14 +154,14 @@ namespace ValraBex.Tests
             Assert.Equal(renamed, Settings.SolutionPath);
             Assert.Equal("kept.exe", Assert.Single(Settings.CurrentSolutionSettings.exes).name);
             dte.HostSolution.Close(false);
-            Assert.Equal(Consts.Notice, Settings.SolutionPath);
+            Assert.Equal(Consts.NoSolution, Settings.SolutionPath);
 
             int from = TestHost.ServiceLineCount;
             Array custom = Array.CreateInstance(typeof(object), 1);
             addin.OnBeginShutdown(ref custom);
             TestHost.WaitForService(from, "0 exe(s)");
             dte.HostSolution.Open(first);
-            Assert.Equal(Consts.Notice, Settings.SolutionPath);
+            Assert.Equal(Consts.NoSolution, Settings.SolutionPath);
         }
     }
 }
